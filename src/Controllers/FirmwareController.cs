@@ -1,0 +1,175 @@
+using Microsoft.AspNetCore.Cors;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Newtonsoft.Json.Linq;
+using static MelsaNix.Models.DiscoverModels;
+using System.Security.Claims;
+using System.Data;
+using MelsaNix.Models;
+using MelsaNix.DataService.Interfaces;
+using Microsoft.AspNetCore.Authorization;
+namespace MelsaNix.Controllers
+{
+    [Authorize]
+    [Route("api/[controller]")]
+    [ApiController]
+    public class FirmwareController : ControllerBase
+    {
+        private readonly IFirmwareRepository firmwareRepository;
+        private readonly IUtilitiesRepository utilitiesRepository;
+
+        public FirmwareController(IFirmwareRepository _firmwareRepository, IUtilitiesRepository _utilitiesRepository)
+        {
+            firmwareRepository = _firmwareRepository;
+            utilitiesRepository = _utilitiesRepository;
+        }
+
+        [HttpPost("firmware")]
+        public async Task<IActionResult> GetFirmwareRedirection([FromBody] object input)
+        {
+            var identity = HttpContext.User.Identity as ClaimsIdentity;
+            if (identity != null)
+            {
+                var userClaims = identity.Claims.Where(x => x.Type == ClaimTypes.Role);
+
+                var userclaim = userClaims.FirstOrDefault();
+                if (userclaim != null)
+                {
+                    if (userclaim.Value != "Standard User") { throw new AccessViolationException("Action is invalid"); }
+                }
+            }
+            if (input == null)
+            {
+                throw new AccessViolationException("inputs are empty");
+            }
+            JObject jsonObject = JObject.Parse(input.ToString());
+            var hostname = (JValue)jsonObject["hostname"];
+            var target_id = (JValue)jsonObject["target_id"];
+            var username = (JValue)jsonObject["username"];
+            var session_id = (JValue)jsonObject["session_id"];
+            var group_name = (JValue)jsonObject["group_name"];
+            var connection_id = (JValue)jsonObject["connection_id"];
+            string? hostname1 = null; int target_id1 = 0; string? username1 = null;string session_id1 = null; string? group_name1 = null;string? connection_id1 = null;
+            if (hostname!=null)
+            {
+                hostname1 = Convert.ToString(hostname.Value);
+            }
+            if (target_id!=null)
+            {
+                target_id1 = Convert.ToInt32(target_id.Value);
+            }
+            if (username != null)
+            {
+                username1 = Convert.ToString(username.Value);
+            }
+            if (session_id != null)
+            {
+                session_id1 = Convert.ToString(session_id.Value);
+            }
+            if (group_name != null)
+            {
+                group_name1 = Convert.ToString(group_name.Value);
+            }
+            if (connection_id != null)
+            {
+                connection_id1 = Convert.ToString(connection_id.Value);
+            }
+
+            List<SoftwareMember> mamberResult = await firmwareRepository.GetFirmwareRedirection(hostname1, target_id1, username1, session_id1, group_name1, connection_id1);
+            return Ok(mamberResult);
+        }
+
+        [HttpPost("firmwareupgradefromdb")]
+        public async Task<IActionResult> GetFirmwareupgradefromDB([FromBody] object data)
+        {
+            var identity = HttpContext.User.Identity as ClaimsIdentity;
+            if (identity != null)
+            {
+                var userClaims = identity.Claims.Where(x => x.Type == ClaimTypes.Role);
+
+                var userclaim = userClaims.FirstOrDefault();
+                if (userclaim != null)
+                {
+                    if (userclaim.Value != "Standard User") { throw new AccessViolationException("Action is invalid"); }
+                }
+            }
+            if (data == null)
+            {
+                throw new ArgumentException("inputs are empty");
+            }
+            JObject jsonObject = JObject.Parse(data.ToString());
+            string system_name = jsonObject["system_name"].Value<string>();
+            int system_id = jsonObject["system_id"].Value<int>();
+            string user_id = jsonObject["user_id"].Value<string>();
+            string json_response = jsonObject["json_response"].Value<string>();
+
+            List<SoftwareMember> mamberResult = await firmwareRepository.GetsoftwareupgradefromDB(system_name, system_id, json_response, user_id);
+            return Ok(mamberResult);
+        }
+
+        [HttpPost("apply")]
+        public async Task<IActionResult> Applysoftwareupgrade([FromBody] object data)
+        {
+            var identity = HttpContext.User.Identity as ClaimsIdentity;
+            if (identity != null)
+            {
+                var userClaims = identity.Claims.Where(x => x.Type == ClaimTypes.Role);
+
+                var userclaim = userClaims.FirstOrDefault();
+                if (userclaim != null)
+                {
+                    if (userclaim.Value != "Standard User") { throw new AccessViolationException("Action is invalid"); }
+                }
+            }
+            if (data == null)
+            {
+                throw new ArgumentException("inputs are empty");
+            }
+            JObject jsonObject = JObject.Parse(data.ToString());
+            var hostnametoken = (JValue)jsonObject["hostname"];
+            var target_idtoken = (JValue)jsonObject["target_id"];
+            var urltoken = (JValue)jsonObject["url"];
+            var insistenceNumbertoken = (JValue)jsonObject["instencenumber"];
+            var usernametoken = (JValue)jsonObject["username"];
+            var sessionIDtoken = (JValue)jsonObject["session_id"];
+            var groupnametoken = (JValue)jsonObject["group_name"];
+            var connection_idtoken = (JValue)jsonObject["connection_id"];
+            string? hostname = null; int target_id = 0; string? url = null;int instencenumber = 0; string? username = null;string session_id = null; string? group_name = null; string? connection_id = null;
+            if (hostnametoken != null)
+            {
+                hostname = Convert.ToString(hostnametoken.Value);
+            }
+            if (target_idtoken != null)
+            {
+                target_id = Convert.ToInt32(target_idtoken.Value);
+            }
+            if (urltoken != null)
+            {
+                url = Convert.ToString(urltoken.Value);
+            }
+            if (insistenceNumbertoken != null)
+            {
+                instencenumber = Convert.ToInt32(insistenceNumbertoken.Value);
+            }
+            if (usernametoken != null)
+            {
+                username = Convert.ToString(usernametoken.Value);
+            }
+            if (sessionIDtoken != null)
+            {
+                session_id = Convert.ToString(sessionIDtoken.Value);
+            }
+            if (groupnametoken != null)
+            {
+                group_name = Convert.ToString(groupnametoken.Value);
+            }
+            if (connection_idtoken != null)
+            {
+                connection_id = Convert.ToString(connection_idtoken.Value);
+            }
+
+            CommandError result = await firmwareRepository.Applysoftwareupgrade(hostname, target_id, url, instencenumber, username,session_id, group_name,connection_id);
+            return Ok(result);
+        }
+    }
+}

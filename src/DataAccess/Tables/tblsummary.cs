@@ -1,0 +1,37 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace MelsaNix.DataAccess.Tables
+{
+    /// <summary>
+    /// Keyless, so EF Core reads it but cannot track or update it; every field is a count.
+    /// </summary>
+    [Keyless]
+    public class tblsummary
+    {
+        public long totalgroups { get; set; }
+
+        public long recentlyaddedgroups { get; set; }
+
+        public long totalsystems { get; set; }
+
+        public long connectedsystems { get; set; }
+
+        public long recentlyaddedsoftwares { get; set; }
+
+        public long totaladdedsoftwares { get; set; }
+
+        public long totalunusedsoftwares { get; set; }
+
+        public long totalerrors { get; set; }
+
+        public long totalwarnings { get; set; }
+
+        public long totalinformation { get; set; }
+
+        public long totalreports { get; set; }
+
+        public long recentlyaddedreports { get; set; }
+
+        public long periodicreports { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using MelsaNix.Models;
+
+namespace MelsaNix.DataService.Interfaces
+{
+    /// <summary>
+    /// Sends a message to connected clients.
+    /// </summary>
+    public interface INotifyHub
+    {
+        Task BroadcastMessage(Message message);
+    }
+}

@@ -1,0 +1,51 @@
+/// <summary>
+/// Help topic ids. The BID_ names reuse 1028 to 1031, which HID_LogEntry, HID_BootTextImage,
+/// HID_FirmwareUpgrade and HID_BootToBIOS also hold. Enum.ToString or parsing a number such as 1028
+/// may therefore give either name. 1032 is held only by BID_Alert_reception.
+/// </summary>
+public enum HelpIdDefines
+{
+    BID_Inventory_1 = 1028,
+    BID_Activity_Log_Alerts = 1029,
+    BID_Alerts_Subscription = 1030,
+    BID_Inventory = 1031,
+    BID_Alert_reception = 1032,
+
+    HID_Abbreviations = 1001,
+    HID_Introduction = 1002,
+    HID_ArchitectureOverview = 1003,
+    HID_SystemRequirements = 1004,
+    HID_Prerequisites = 1005,
+    HID_ADMPInstallationSteps = 1006,
+    HID_ConfigureADMP = 1007,
+    HID_Authentication = 1008,
+    HID_About = 1009,
+    HID_LayoutOfADMPUI = 1010,
+    HID_HowToManageClientsFromADMP = 1011,
+    HID_Discovery = 1012,
+    HID_Power = 1013,
+    HID_PowerOperationOnASingleSystem = 1014, 
+    HID_PowerOperationOnAGroupOfSystems = 1015,
+    HID_PoweOperOnASystOrGrouOfSyst = 1016,
+    HID_Boot = 1017,
+    HID_TextRedirection = 1018,
+    HID_USBRedirection = 1019,
+    HID_RedirectUSBForASingleSystem = 1020,
+    HID_USBRediOperOnAGrouOfSyst = 1021,
+    HID_USBRediOnASystOrGrouOfSyst = 1022,
+    HID_AlertsSubscriptionUnSubscription = 1023,
+    HID_Health = 1024,
+    HID_PropertiesOfTheSystem = 1025,
+    HID_Inventory = 1026,
+    HID_AlertReception = 1027,
+    HID_LogEntry = 1028,
+    HID_BootTextImage = 1029,
+    HID_FirmwareUpgrade = 1030,
+    HID_BootToBIOS = 1031,
+    HID_GroupCreation = 1033,
+    HID_DeleteGroup = 1034,
+    HID_KVMRedirection = 1035,
+    HID_RenameGroup= 1036,
+    HID_AddSytemtoSelectedGroup= 1037,
+    HID_Sytemdeletion= 1038
+}

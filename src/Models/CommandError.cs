@@ -1,0 +1,10 @@
+namespace MelsaNix.Models
+{
+    public class CommandError
+    {
+        public int errorCode { get; set; }
+        public string? errorMessage { get; set; }
+        public string? verboseMessage { get; set; }
+        public string? viewer { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using MelsaNix.Helper;
+
+namespace MelsaNix.Models
+   
+{
+    public class LogParameters : QueryStringParameters
+    {
+
+    }
+}

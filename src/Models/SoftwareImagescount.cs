@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace MelsaNix.Models
+{
+    public class SoftwareImagescount
+    {
+        public string imagecategoryname { get; set; }
+        public int imagecount { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MelsaNix.Models
+{
+    public class TCRResponse
+    {
+        public TCRResponse() { }   
+    }
+}

@@ -1,0 +1,33 @@
+namespace MelsaNix.Models
+{
+    public class USBRedirectionMember
+    {
+        public USBRedirectionMember(string? connectionMode,
+                                    string? elementName,
+                                    string? enabledState,
+                                    int instanceNumber,
+                                    string? redirectionName,
+                                    string? requestedState)
+        {
+            ConnectionMode = connectionMode;
+            ElementName = elementName;
+            EnabledState = enabledState;
+            InstanceNumber = instanceNumber;
+            RedirectionName = redirectionName;
+            RequestedState = requestedState;
+        }
+
+        public string? ConnectionMode { get; set; }
+
+        public string? ElementName { get; set; }
+
+        public string? EnabledState { get; set; }
+
+        public int InstanceNumber { get; set; }
+
+        public string? RedirectionName { get; set; }
+
+        public string? RequestedState { get; set; }
+
+    }
+}
