@@ -1,4 +1,3 @@
-using MelsaNix.Method_Files.Member;
 
 namespace MelsaNix.Models
 {

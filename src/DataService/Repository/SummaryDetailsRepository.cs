@@ -1,4 +1,3 @@
-using MelsaNix.DataAccess.Models;
 using MelsaNix.DataService.Interfaces;
 using MelsaNix.Models;
 using MelsaNix.Source_Files;

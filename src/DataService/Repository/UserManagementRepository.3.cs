@@ -231,7 +231,7 @@ namespace MelsaNix.DataService.Repository
         public async Task<MelsaNix.DataAccess.Tables.tbleportalusers> IsValidUserAsync(string username)
 		{
 			// This only looks up the user's details. No credential is checked here.
-			return await this.GetUserDetailByUsernameAsync(username);
+			return await this.GetbyUsername(username);
 		}
 	}
 }

@@ -1,0 +1,65 @@
+using MelsaNix.DataAccess.Context;
+using MelsaNix.DataAccess.CustomException;
+using MelsaNix.DataService.Interfaces;
+using MelsaNix.DataService.Repository;
+using MelsaNix.Source_Files;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.IdentityModel.Tokens;
+using Npgsql;
+using System.Text;
+
+var builder = WebApplication.CreateBuilder(args);
+var configuration = builder.Configuration;
+
+// The code writes local times everywhere.
+AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+Global.SelectedDatabase = configuration["Locations:SelectedDatabase"] ?? "postgres";
+DbContextFactory.SetConnectionString(new Dictionary<string, string>
+{
+    ["postgres"] = configuration["Locations:PostgreSqlConnectionString"]!,
+    ["mssql"] = configuration["Locations:SqlServerConnection"]!,
+});
+
+var services = builder.Services;
+services.AddHttpContextAccessor();
+services.AddDbContext<AMPWebApiContext>(o => o.UseNpgsql(configuration["Locations:PostgreSqlConnectionString"]));
+services.AddScoped<IDbContextFactory, DbContextFactory>();
+services.AddScoped<IDBSelector, DBSelectorRepository>();
+services.AddScoped<IUtilitiesRepository, UtilitiesRepository>();
+services.AddScoped<IUserManagementRepository, UserManagementRepository>();
+services.AddScoped<ISummaryDetailsRepository, SummaryDetailsRepository>();
+services.AddScoped<ITokenManager, TokenManager>();
+services.AddTransient<TokenManagerMiddleware>();
+services.AddHostedService<DumpPreventionService>();
+services.AddSignalR();
+services.AddControllers().AddNewtonsoftJson();
+services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer(o => o.TokenValidationParameters = new TokenValidationParameters
+{
+    ValidIssuer = "http://127.0.0.1",
+    ValidAudience = "http://127.0.0.1",
+    IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(configuration["jwtConfig:Key"]!)),
+});
+
+var app = builder.Build();
+
+// The database script is written to be applied again at every start.
+if (Global.SelectedDatabase == "postgres")
+{
+    using var connection = new NpgsqlConnection(configuration["Locations:PostgreSqlConnectionString"]);
+    connection.Open();
+    foreach (var script in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Scripts"), "*.sql").Order())
+    {
+        new NpgsqlCommand(File.ReadAllText(script), connection).ExecuteNonQuery();
+    }
+}
+
+app.UseMiddleware<ExceptionHandlingMiddleware>();
+app.UseMiddleware<TokenManagerMiddleware>();
+app.UseAuthentication();
+app.UseAuthorization();
+app.MapControllers();
+app.MapHub<NotifyHub>("/notifyhub");
+app.Run();
+
+public partial class Program { }

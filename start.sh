@@ -1,0 +1,12 @@
+#!/bin/sh
+# Starts what the API needs on this machine, then the API on http://127.0.0.1:5000.
+# "./start.sh db" only installs, starts and prepares PostgreSQL (the tests need no more).
+set -e
+cd "$(dirname "$0")"
+command -v pg_ctlcluster >/dev/null || { apt-get update && apt-get install -y postgresql; }
+pg_lsclusters -h | while read version cluster rest; do pg_ctlcluster "$version" "$cluster" start >/dev/null 2>&1 || true; done
+psql_admin() { su postgres -c "psql -qtAc \"$1\""; }
+[ "$(psql_admin "select 1 from pg_roles where rolname = 'melsanix'")" = 1 ] || psql_admin "create role melsanix login createdb password 'melsanix'"
+[ "$(psql_admin "select 1 from pg_database where datname = 'admp'")" = 1 ] || psql_admin "create database admp owner melsanix"
+[ "$1" = db ] && exit 0
+exec dotnet run --project src --urls http://127.0.0.1:5000

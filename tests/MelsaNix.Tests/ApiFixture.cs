@@ -1,0 +1,85 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Newtonsoft.Json.Linq;
+using Npgsql;
+
+namespace MelsaNix.Tests;
+
+/// <summary>
+/// Starts the API on a fresh PostgreSQL database (the start applies the database script) and signs
+/// users in as a client does. The first user, "admin", is created through the first-user routes.
+/// </summary>
+public class ApiFixture : IAsyncLifetime
+{
+    public const string Server = "Host=localhost;Port=5432;Username=melsanix;Password=melsanix";
+    public const string Database = "admp_test";
+    public const string AdminPassword = "Admin#Pass1";
+    public string ConnectionString => $"{Server};Database={Database}";
+    public WebApplicationFactory<Program> Factory { get; private set; } = null!;
+
+    public async Task InitializeAsync()
+    {
+        await using (var connection = new NpgsqlConnection($"{Server};Database=postgres"))
+        {
+            await connection.OpenAsync();
+            await new NpgsqlCommand($"drop database if exists {Database} with (force); create database {Database}", connection).ExecuteNonQueryAsync();
+        }
+        Environment.SetEnvironmentVariable("Locations__PostgreSqlConnectionString", ConnectionString);
+        Factory = new WebApplicationFactory<Program>();
+        var client = Factory.CreateClient();
+        string salt = await (await client.PostAsJsonAsync("api/UserManagement/adminsalt", new { username = "admin" })).Content.ReadAsStringAsync();
+        var created = await client.PostAsJsonAsync("api/UserManagement/createadmin", new { username = "admin", password = AdminPassword, email = "admin@localhost", usertype = "standard", salt });
+        created.EnsureSuccessStatusCode();
+    }
+
+    public async Task DisposeAsync() => await Factory.DisposeAsync();
+
+    /// <summary>The response of the sign-in route to the challenge steps for this password.</summary>
+    public async Task<HttpResponseMessage> LoginAsync(HttpClient client, string username, string password)
+    {
+        var challenge = await ReadJson(await client.PostAsJsonAsync("api/UserManagement/challenge", new { username }));
+        string hash = BCrypt.Net.BCrypt.HashPassword(password, (string)challenge["salt"]!);
+        using var hmac = new HMACSHA256(Encoding.UTF8.GetBytes((string)challenge["challenge"]!));
+        string response = Convert.ToHexStringLower(hmac.ComputeHash(Encoding.UTF8.GetBytes(hash)));
+        return await client.PostAsJsonAsync("api/UserManagement/login", new { username, password = response, challenge = (string)challenge["challenge"]! });
+    }
+
+    /// <summary>A client carrying the token of a fresh sign-in.</summary>
+    public async Task<HttpClient> SignInAsync(string username = "admin", string password = AdminPassword)
+    {
+        var client = Factory.CreateClient();
+        var login = await LoginAsync(client, username, password);
+        login.EnsureSuccessStatusCode();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await login.Content.ReadAsStringAsync());
+        return client;
+    }
+
+    /// <summary>Adds a standard user straight into the database.</summary>
+    public async Task AddUserAsync(string username, string password)
+    {
+        string salt = BCrypt.Net.BCrypt.GenerateSalt(10, 'a');
+        await ExecuteAsync("insert into portal_users (user_id, username, password, salt, iterations, email, is_active, session_active, role_id, date_created, date_modified) " +
+            "values ((select coalesce(max(user_id), 0) + 1 from portal_users), @u, @p, @s, '10', '', true, false, 1, now(), now())",
+            ("u", username), ("p", Encoding.ASCII.GetBytes(BCrypt.Net.BCrypt.HashPassword(password, salt))), ("s", salt));
+    }
+
+    public async Task<object?> ExecuteAsync(string sql, params (string name, object value)[] parameters)
+    {
+        await using var connection = new NpgsqlConnection(ConnectionString);
+        await connection.OpenAsync();
+        await using var command = new NpgsqlCommand(sql, connection);
+        foreach (var (name, value) in parameters)
+        {
+            command.Parameters.AddWithValue(name, value);
+        }
+        return await command.ExecuteScalarAsync();
+    }
+
+    public static async Task<JObject> ReadJson(HttpResponseMessage response) => JObject.Parse(await response.Content.ReadAsStringAsync());
+}
+
+[CollectionDefinition("api")]
+public class ApiCollection : ICollectionFixture<ApiFixture> { }
