@@ -1,5 +1,6 @@
 #!/bin/sh
-# Starts what the API needs on this machine, then the API on http://127.0.0.1:5000.
+# Starts what the API needs on this machine (PostgreSQL, the stand-ins under stubs/), then the API
+# on http://127.0.0.1:5000.
 # "./start.sh db" only installs, starts and prepares PostgreSQL (the tests need no more).
 set -e
 cd "$(dirname "$0")"
@@ -9,4 +10,5 @@ psql_admin() { su postgres -c "psql -qtAc \"$1\""; }
 [ "$(psql_admin "select 1 from pg_roles where rolname = 'melsanix'")" = 1 ] || psql_admin "create role melsanix login createdb password 'melsanix'"
 [ "$(psql_admin "select 1 from pg_database where datname = 'admp'")" = 1 ] || psql_admin "create database admp owner melsanix"
 [ "$1" = db ] && exit 0
+dotnet run --project stubs/agent &
 exec dotnet run --project src --urls http://127.0.0.1:5000

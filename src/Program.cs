@@ -28,6 +28,7 @@ services.AddScoped<IDbContextFactory, DbContextFactory>();
 services.AddScoped<IDBSelector, DBSelectorRepository>();
 services.AddScoped<IUtilitiesRepository, UtilitiesRepository>();
 services.AddScoped<IUserManagementRepository, UserManagementRepository>();
+services.AddScoped<IAuthenticationRepository, AuthenticationRepository>();
 services.AddScoped<ISummaryDetailsRepository, SummaryDetailsRepository>();
 services.AddScoped<ITokenManager, TokenManager>();
 services.AddTransient<TokenManagerMiddleware>();

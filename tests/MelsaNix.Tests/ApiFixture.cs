@@ -2,6 +2,7 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Newtonsoft.Json.Linq;
 using Npgsql;
@@ -9,8 +10,9 @@ using Npgsql;
 namespace MelsaNix.Tests;
 
 /// <summary>
-/// Starts the API on a fresh PostgreSQL database (the start applies the database script) and signs
-/// users in as a client does. The first user, "admin", is created through the first-user routes.
+/// Starts the management agent stand-in and the API on a fresh PostgreSQL database (the start
+/// applies the database script), and signs users in as a client does. The first user, "admin", is
+/// created through the first-user routes.
 /// </summary>
 public class ApiFixture : IAsyncLifetime
 {
@@ -19,9 +21,11 @@ public class ApiFixture : IAsyncLifetime
     public const string AdminPassword = "Admin#Pass1";
     public string ConnectionString => $"{Server};Database={Database}";
     public WebApplicationFactory<Program> Factory { get; private set; } = null!;
+    public WebApplication Agent { get; } = Stubs.Agent.AgentServer.Build("http://localhost:8080");
 
     public async Task InitializeAsync()
     {
+        await Agent.StartAsync();
         await using (var connection = new NpgsqlConnection($"{Server};Database=postgres"))
         {
             await connection.OpenAsync();
@@ -35,7 +39,11 @@ public class ApiFixture : IAsyncLifetime
         created.EnsureSuccessStatusCode();
     }
 
-    public async Task DisposeAsync() => await Factory.DisposeAsync();
+    public async Task DisposeAsync()
+    {
+        await Factory.DisposeAsync();
+        await Agent.DisposeAsync();
+    }
 
     /// <summary>The response of the sign-in route to the challenge steps for this password.</summary>
     public async Task<HttpResponseMessage> LoginAsync(HttpClient client, string username, string password)

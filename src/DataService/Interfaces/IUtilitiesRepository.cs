@@ -25,7 +25,7 @@ namespace MelsaNix.DataService.Interfaces
         /// <summary>
         /// One builder for every command. Arguments a command does not use must still be passed.
         /// </summary>
-        public Task<string> GetvalidJSON(string username, int authenticationid, string systemName, string command, string action, int instenceNumber, IPAddress ipaddress, string instenceNumberstringValue, string URL, int powerstateCode, bool isdiscovering, string discoveryType = "");
+        public Task<string> GetvalidJSON(string username, int authenticationid, string systemName, string command, string action, int instenceNumber, IPAddress ipaddress = null, string instenceNumberstringValue = "", string URL = "", int powerstateCode = 0, bool isdiscovering = false, string discoveryType = "");
 
         /// <summary>
         /// Turns an epoch timestamp string into a display string.

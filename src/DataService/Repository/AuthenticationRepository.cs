@@ -6,7 +6,6 @@ using Microsoft.EntityFrameworkCore;
 using MelsaNix.Source_Files;
 using System.IO;
 using Microsoft.AspNetCore.Http;
-using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 
 
@@ -185,10 +184,10 @@ namespace MelsaNix.DataService.Repository
                             file.CopyTo(fs);
                         }
                     }
-                    mutualFilePath = mutualFilePath.IsNullOrEmpty() ? dashCredentials.mutual_auth_file : mutualFilePath;
-                    cloudcertFilePath = cloudcertFilePath.IsNullOrEmpty() ? dashCredentials.cloud_cert_file : cloudcertFilePath;
-                    cloudkeyFilePath = cloudkeyFilePath.IsNullOrEmpty() ? dashCredentials.cloud_key_file : cloudkeyFilePath;
-                    cloudcaFilePath = cloudcaFilePath.IsNullOrEmpty() ? dashCredentials.cloud_ca_file : cloudcaFilePath;
+                    mutualFilePath = string.IsNullOrEmpty(mutualFilePath) ? dashCredentials.mutual_auth_file : mutualFilePath;
+                    cloudcertFilePath = string.IsNullOrEmpty(cloudcertFilePath) ? dashCredentials.cloud_cert_file : cloudcertFilePath;
+                    cloudkeyFilePath = string.IsNullOrEmpty(cloudkeyFilePath) ? dashCredentials.cloud_key_file : cloudkeyFilePath;
+                    cloudcaFilePath = string.IsNullOrEmpty(cloudcaFilePath) ? dashCredentials.cloud_ca_file : cloudcaFilePath;
                 }
                 else
                 {

@@ -7,12 +7,8 @@ namespace MelsaNix.DataService.Repository
     // Members whose callers are not in the build yet; each is written by the issue that brings its caller in.
     public partial class UtilitiesRepository
     {
-        public Task<string> RestRequestAsync(HttpWebRequest request, string command) => throw new NotImplementedException();
-        public Task<string> RestGroupAsyncRequest(HttpWebRequest request, string command) => throw new NotImplementedException();
-        public Task<string> GetvalidJSONForIPRange(string username, DbContext context, int authenticationid, string systemName, string command, string action, int instenceNumber, IPAddress ipaddress, string instenceNumberstringValue, string URL, int powerstateCode, bool isdiscovering, string discoveryType = "") => throw new NotImplementedException();
         public Task<List<AuthenticatedUser>?> GetAuthenticationDetails() => throw new NotImplementedException();
         public Task<ValidCredential?> Getvalidcredentials(string systemName, int target_id, string selectedradioitem = "") => throw new NotImplementedException();
-        public Task<string> GetvalidJSON(string username, int authenticationid, string systemName, string command, string action, int instenceNumber, IPAddress ipaddress, string instenceNumberstringValue, string URL, int powerstateCode, bool isdiscovering, string discoveryType = "") => throw new NotImplementedException();
         public string Epoch2String(string TS) => throw new NotImplementedException();
         public Task<List<Imagefiledata>> GetSoftwareFiles() => throw new NotImplementedException();
         public Task<bool> Updatestatus(int process_id, string browser_session_id, int system_id) => throw new NotImplementedException();

@@ -4,6 +4,9 @@ using MelsaNix.DataService.Interfaces;
 using MelsaNix.Models;
 using MelsaNix.Source_Files;
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -68,6 +71,64 @@ namespace MelsaNix.DataService.Repository
             }
             await context.SaveChangesAsync();
             return stored?.event_id ?? events.event_id;
+        }
+
+        /// <summary>
+        /// The request document for the agent: the command, every argument given, and the system's
+        /// credentials (the given authentication, else the one stored for the system). For
+        /// HealthDetail the request is sent here and the agent's reply is returned.
+        /// </summary>
+        public async Task<string> GetvalidJSON(string username, int authenticationid, string systemName, string command, string action, int instenceNumber, IPAddress ipaddress = null, string instenceNumberstringValue = "", string URL = "", int powerstateCode = 0, bool isdiscovering = false, string discoveryType = "")
+        {
+            using var contexts = new DbContextFactory();
+            return await GetvalidJSONForIPRange(username, contexts.GetContext(Global.SelectedDatabase), authenticationid, systemName, command, action, instenceNumber, ipaddress, instenceNumberstringValue, URL, powerstateCode, isdiscovering, discoveryType);
+        }
+
+        public async Task<string> GetvalidJSONForIPRange(string username, DbContext context, int authenticationid, string systemName, string command, string action, int instenceNumber, IPAddress ipaddress, string instenceNumberstringValue, string URL, int powerstateCode, bool isdiscovering, string discoveryType = "")
+        {
+            if (authenticationid == 0)
+            {
+                authenticationid = await (from s in context.Set<tblsystems>()
+                                          join c in context.Set<tblSystemCredentials>() on s.system_id equals c.system_id
+                                          where s.dnsname == systemName
+                                          select c.authentication_id).FirstOrDefaultAsync();
+            }
+            var credential = await context.Set<tblDashAuthentication>().FirstOrDefaultAsync(a => a.authentication_id == authenticationid);
+            var settings = await context.Set<tblDashSettings>().OrderByDescending(a => a.id).FirstOrDefaultAsync();
+            string json = new JObject
+            {
+                ["Command"] = command,
+                ["SystemName"] = systemName,
+                ["UserName"] = credential?.username ?? username,
+                ["Password"] = credential?.password ?? string.Empty,
+                ["Action"] = action,
+                ["InstanceNumber"] = instenceNumber,
+                ["IPAddress"] = ipaddress?.ToString(),
+                ["InstanceValue"] = instenceNumberstringValue,
+                ["URL"] = URL,
+                ["PowerStateCode"] = powerstateCode,
+                ["IsDiscovering"] = isdiscovering,
+                ["DiscoveryType"] = discoveryType,
+                ["Transport"] = string.IsNullOrEmpty(settings?.https_port) ? "Http" : "Https",
+                ["AcceptSelfSigned"] = settings?.accept_selfsigned_cert ?? true,
+            }.ToString(Formatting.None);
+            return command == "HealthDetail" ? await RestRequestAsync(Global.ConstructHttpRequest(json), command) : json;
+        }
+
+        /// <summary>
+        /// Sends a request to the agent and gives its reply, or the error document of AMPRestHost.
+        /// </summary>
+        public Task<string> RestRequestAsync(HttpWebRequest request, string command)
+        {
+            return Task.Run(() => new AMPRestHost().CallRestApi(request));
+        }
+
+        /// <summary>
+        /// The same for a request that acts on a whole group.
+        /// </summary>
+        public Task<string> RestGroupAsyncRequest(HttpWebRequest request, string command)
+        {
+            return RestRequestAsync(request, command);
         }
 
         /// <summary>

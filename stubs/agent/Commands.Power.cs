@@ -1,0 +1,44 @@
+// Part of the management agent stand-in: power states.
+using Newtonsoft.Json.Linq;
+
+namespace Stubs.Agent;
+
+public partial class ManagedSystem
+{
+    /// <summary>DMTF power state codes with their names; a new system is on and supports them all.</summary>
+    public static readonly Dictionary<int, string> PowerStateNames = new()
+    {
+        [2] = "On", [3] = "Sleeping Lightly", [4] = "Sleeping", [5] = "Power Cycle (Off Soft)", [6] = "Off - Hard",
+        [7] = "Hibernating", [8] = "Off - Soft", [9] = "Power Cycle (Off Hard)", [10] = "Master Bus Reset",
+        [11] = "Diagnostic Interrupt (NMI)", [12] = "Off - Soft Graceful", [13] = "Off - Hard Graceful",
+        [14] = "Master Bus Reset Graceful", [15] = "Power Cycle (Off - Soft Graceful)", [16] = "Power Cycle (Off - Hard Graceful)",
+    };
+
+    public int PowerState { get; set; } = 2;
+    public List<int> AvailablePowerStates { get; } = new() { 2, 5, 8, 10, 12, 14, 15 };
+}
+
+public static partial class Commands
+{
+    public static JObject powerstatus(JObject request, ManagedSystem system)
+    {
+        var reply = availablepowerstates2(request, system);
+        reply["Id"] = system.PowerState;
+        reply["Name"] = system.Name;
+        reply["PowerState"] = ManagedSystem.PowerStateNames[system.PowerState];
+        return reply;
+    }
+
+    public static JObject availablepowerstates2(JObject request, ManagedSystem system)
+    {
+        return new JObject
+        {
+            ["Available Power States"] = new JArray(system.AvailablePowerStates.Select(code => new JObject
+            {
+                ["Code"] = code.ToString(),
+                ["Name"] = ManagedSystem.PowerStateNames[code],
+                ["Description"] = "Set the power to " + ManagedSystem.PowerStateNames[code],
+            })),
+        };
+    }
+}
