@@ -7,7 +7,7 @@ namespace MelsaNix.DataService.Interfaces
     /// <summary>
     /// Authentication schemes, backup records and the credential setup that is uploaded with files.
     /// </summary>
-    public interface IAuthenticationRepository
+    public partial interface IAuthenticationRepository
     {
         Task<IEnumerable<Scheme>> GetSchemes();
         Task<List<ApplicationBackup>?> GetAppBackups();

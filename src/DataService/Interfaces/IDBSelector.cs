@@ -5,7 +5,7 @@ namespace MelsaNix.DataService.Interfaces
     /// <summary>
     /// Generic data access in which every call names a databaseChoice.
     /// </summary>
-    public interface IDBSelector 
+    public partial interface IDBSelector 
     {
         IQueryable<T> Query<T>(string databaseChoice) where T : class;
         void Add<T>(string databaseChoice, T entity) where T : class;

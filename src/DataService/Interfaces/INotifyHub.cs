@@ -5,7 +5,7 @@ namespace MelsaNix.DataService.Interfaces
     /// <summary>
     /// Sends a message to connected clients.
     /// </summary>
-    public interface INotifyHub
+    public partial interface INotifyHub
     {
         Task BroadcastMessage(Message message);
     }

@@ -8,7 +8,7 @@ namespace MelsaNix.DataService.Interfaces
     /// Shared helpers for REST calls, credentials, logs, events, process tracking, help topics and
     /// hashing.
     /// </summary>
-    public interface IUtilitiesRepository
+    public partial interface IUtilitiesRepository
     {
         public Task<string> RestRequestAsync(HttpWebRequest request, string command);
         public Task<string> RestGroupAsyncRequest(HttpWebRequest request, string command);

@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 
 namespace MelsaNix.DataService.Repository
 {
-    public class AuthenticationRepository : IAuthenticationRepository, IDisposable
+    public partial class AuthenticationRepository : IAuthenticationRepository, IDisposable
     {
         private IDBSelector _context;
         private readonly IDbContextFactory _contextFactory;

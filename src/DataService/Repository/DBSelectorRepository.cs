@@ -4,7 +4,7 @@ using Microsoft.EntityFrameworkCore;
 namespace MelsaNix.DataService.Repository
 {
 
-    public class DBSelectorRepository : IDBSelector, IDisposable, IAsyncDisposable
+    public partial class DBSelectorRepository : IDBSelector, IDisposable, IAsyncDisposable
     {
         private readonly IDbContextFactory _contextFactory;
         private readonly List<DbContextWrapper> _contextWrappers = new List<DbContextWrapper>();

@@ -6,7 +6,7 @@ namespace MelsaNix.DataService.Repository
     /// <summary>
     /// SignalR hub. Clients are typed by INotifyHub.
     /// </summary>
-    public class NotifyHub :Hub<INotifyHub>
+    public partial class NotifyHub :Hub<INotifyHub>
     {
 
         /// <summary>
