@@ -30,6 +30,8 @@ services.AddScoped<IUtilitiesRepository, UtilitiesRepository>();
 services.AddScoped<IUserManagementRepository, UserManagementRepository>();
 services.AddScoped<IAuthenticationRepository, AuthenticationRepository>();
 services.AddScoped<ISummaryDetailsRepository, SummaryDetailsRepository>();
+services.AddScoped<IAlertRepository, AlertRepository>();
+services.AddScoped<ILogentryRepository, LogentryRepository>();
 services.AddScoped<ITokenManager, TokenManager>();
 services.AddTransient<TokenManagerMiddleware>();
 services.AddHostedService<DumpPreventionService>();

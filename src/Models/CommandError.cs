@@ -6,5 +6,8 @@ namespace MelsaNix.Models
         public string? errorMessage { get; set; }
         public string? verboseMessage { get; set; }
         public string? viewer { get; set; }
+        public string? IPAddress { get; set; }
+        public string? commandType { get; set; }
+        public string? commandResult { get; set; }
     }
 }

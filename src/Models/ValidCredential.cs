@@ -7,6 +7,16 @@ namespace MelsaNix.Models
         public int Authentication_id { get; set; }
         public bool IsSelfsigned { get; set; }
         public string SystemType { get; set; }
+        /// <summary>
+        /// "YES" when the user's account is active and signed in.
+        /// </summary>
+        public string ISVALIDUSER { get; set; }
+        /// <summary>
+        /// The user's name, encrypted with the active token key.
+        /// </summary>
+        public string USER_ID { get; set; }
+        public bool AccessGranted { get; set; }
+        public bool IsRoot { get; set; }
       
     }
 }

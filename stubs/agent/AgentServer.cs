@@ -18,6 +18,8 @@ public static class AgentServer
         builder.Logging.ClearProviders();
         var app = builder.Build();
         app.MapPost("/command", async (HttpRequest request) => Reply(Command(JObject.Parse(await new StreamReader(request.Body).ReadToEndAsync()))));
+        Alerts.Map(app);
+        LogEntries.Map(app);
         return app;
     }
 

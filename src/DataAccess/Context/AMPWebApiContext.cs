@@ -94,5 +94,7 @@ namespace MelsaNix.DataAccess.Context
 
         public DbSet<KeyValuePair> KeyValuePairs { get; set; }
 
+        public DbSet<events_mast> events_mast { get; set; }
+
     }
 }

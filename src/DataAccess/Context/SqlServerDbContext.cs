@@ -48,6 +48,7 @@ namespace MelsaNix.DataAccess.Context
         public DbSet<tblinvalidLogins> invalid_logins { get; set; }
         public DbSet<tblblocklistedJwtTokens> blocklisted_jwt_tokens { get; set; }
         public DbSet<KeyValuePair> KeyValuePairs { get; set; }
+        public DbSet<events_mast> events_mast { get; set; }
     }
 
     [Keyless]

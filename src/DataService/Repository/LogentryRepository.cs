@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using System.Net;
 using System.Diagnostics;
 using MelsaNix.Source_Files;
+using Host = MelsaNix.Models.Host;
 
 namespace MelsaNix.DataService.Repository
 {
