@@ -35,13 +35,13 @@ public class AlertTests(ApiFixture api)
         var client = factory.CreateClient();
         var login = await api.LoginAsync(client, user, "Alert#Pass1");
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await login.Content.ReadAsStringAsync());
-        int auth = (int)(await api.ExecuteAsync("insert into dash_authentication (username, password, is_active) values ('agent', 'Agent#1', true) returning authentication_id"))!;
-        int id = (int)(await api.ExecuteAsync("insert into systems (dnsname, ip4address, last_update) values (@n, '127.0.0.1', now()) returning system_id", ("n", user + "-host")))!;
+        int auth = (int)(await api.ExecuteAsync("insert into dash_authentication (scheme_id, username, password, is_active, date_created, date_modified) values (1, 'agent', 'Agent#1', true, now(), now()) returning authentication_id"))!;
+        int id = (int)(await api.ExecuteAsync("insert into systems (is_secure, dnsname, ip4address, last_update) values (false, @n, '127.0.0.1', now()) returning system_id", ("n", user + "-host")))!;
         await api.ExecuteAsync("insert into system_credential values (@s, @a)", ("s", id), ("a", auth));
         return (factory, client, id);
     }
 
-    private static object Filter(JToken filter) => new { CollectionName = (string)filter["CollectionName"]!, InstanceID = (string)filter["InstanceID"]!, InstanceNumber = (int)filter["InstanceNumber"]! };
+    private static object Filter(JToken filter) => new { CollectionName = (string)filter["collectionName"]!, InstanceID = (string)filter["instanceID"]!, InstanceNumber = (int)filter["instanceNumber"]! };
 
     [Fact]
     public async Task FiltersGoToTheCallerAndItsGroup()
@@ -58,7 +58,7 @@ public class AlertTests(ApiFixture api)
         await hub.InvokeAsync("JoinGroup", "alerts10");
 
         var listed = await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/Alert/filtercollection", new { hostname = "alice10-host", target_id = id, username = "alice10", session_id = "1", group_name = "alerts10", connection_id = hub.ConnectionId }));
-        Assert.Equal(new[] { "Power Alerts", "Temperature Alerts", "Fan Alerts", "Processor Alerts" }, listed["filtercollections"]!.Select(f => (string)f["CollectionName"]!));
+        Assert.Equal(new[] { "Power Alerts", "Temperature Alerts", "Fan Alerts", "Processor Alerts" }, listed["filtercollections"]!.Select(f => (string)f["collectionName"]!));
         var (connectionId, sent) = await notified.Task.WaitAsync(TimeSpan.FromSeconds(10));
         Assert.Equal(hub.ConnectionId, connectionId);
         Assert.Equal(4, sent.GetProperty("filtercollections").GetArrayLength());
@@ -75,12 +75,12 @@ public class AlertTests(ApiFixture api)
         var subscribed = await client.PostAsJsonAsync("api/Alert/subscribefiltercollection", new { systemname = "bob10-host", target_id = id, username = "bob10", session_id = "1", group_name = "alerts10", connection_id = "", filtercollection = new[] { Filter(filters[0]!), Filter(filters[2]!) }, unsuscribedcollection = Array.Empty<object>() });
         Assert.Equal(new[] { "Alert Subscribe:Success", "Alert Subscribe:Success" }, JArray.Parse(await subscribed.Content.ReadAsStringAsync()).Select(r => r["commandType"] + ":" + r["commandResult"]));
         var listed = (await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/Alert/filtercollection", request)))["subsribedcollections"]!;
-        Assert.Equal(new[] { 1, 3 }, listed.Select(s => (int)s["InstanceNumber"]!));
+        Assert.Equal(new[] { 1, 3 }, listed.Select(s => (int)s["instanceNumber"]!));
 
         var unsubscribed = await client.PostAsJsonAsync("api/Alert/unsubscribefiltercollection", new { systemname = "bob10-host", target_id = id, username = "bob10", session_id = "1", group_name = "alerts10", filtercollection = new[] { Filter(filters[0]!) } });
         Assert.Equal("Alert Unsubscribe", (string)JArray.Parse(await unsubscribed.Content.ReadAsStringAsync()).Single()["commandType"]!);
         listed = (await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/Alert/filtercollection", request)))["subsribedcollections"]!;
-        Assert.Equal("Fan Alerts", (string)listed.Single()["CollectionName"]!);
+        Assert.Equal("Fan Alerts", (string)listed.Single()["collectionName"]!);
 
         var again = await client.PostAsJsonAsync("api/Alert/unsubscribefiltercollection", new { systemname = "bob10-host", target_id = id, username = "bob10", session_id = "1", group_name = "alerts10", filtercollection = new[] { Filter(filters[0]!), Filter(filters[2]!) } });
         Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
@@ -106,7 +106,7 @@ public class AlertTests(ApiFixture api)
         string subscriptions = "{\"Members\":[{\"Destination\":\"" + Sink + "\",\"FilterName\":\"Fan Alerts\",\"Name\":\"FilterCollection:3\",\"InstanceNumber\":3},"
             + "{\"Destination\":\"http://other-console:8080/eventsink\",\"FilterName\":\"Fan Alerts\",\"Name\":\"FilterCollection:3\",\"InstanceNumber\":3}]}";
         var read = await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/Alert/filtercollectionfromdb", new { system_name = "dora10-host", system_id = id, user_id = "dora10", json_response = filters, json_response2 = subscriptions }));
-        Assert.Equal(3, (int)read["subsribedcollections"]!.Single()["InstanceNumber"]!);
+        Assert.Equal(3, (int)read["subsribedcollections"]!.Single()["instanceNumber"]!);
 
         var failed = await client.PostAsJsonAsync("api/Alert/filtercollectionfromdb", new { system_name = "dora10-host", system_id = id, user_id = "dora10", json_response = "{\"error\":{\"ErrorCode\":-1,\"ErrorMessage\":\"Host is unreachable\"}}", json_response2 = subscriptions });
         Assert.Equal("Error: dora10-host: Host is unreachable", (string)(await ApiFixture.ReadJson(failed))["error"]!);
