@@ -30,6 +30,7 @@ services.AddScoped<IUtilitiesRepository, UtilitiesRepository>();
 services.AddScoped<IUserManagementRepository, UserManagementRepository>();
 services.AddScoped<IAuthenticationRepository, AuthenticationRepository>();
 services.AddScoped<ISummaryDetailsRepository, SummaryDetailsRepository>();
+services.AddScoped<IBootRepository, BootRepository>();
 services.AddScoped<ITokenManager, TokenManager>();
 services.AddTransient<TokenManagerMiddleware>();
 services.AddHostedService<DumpPreventionService>();

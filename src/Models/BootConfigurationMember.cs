@@ -44,6 +44,51 @@ public partial class BootConfigurationMember
 
     [JsonProperty("name")]
     public string? Name { get; set; }
+
+    /// <summary>
+    /// The boot override settings of the system's management controller.
+    /// </summary>
+    [JsonProperty("bootSourceOverrideMode")]
+    public string? BootSourceOverrideMode { get; set; }
+
+    [JsonProperty("bootSourceOverrideSupported")]
+    public List<string>? BootSourceOverrideSupported { get; set; }
+
+    [JsonProperty("uefiTargetBootSourceOverrideSupported")]
+    public List<string>? UefiTargetBootSourceOverrideSupported { get; set; }
+
+    [JsonProperty("trustedModules")]
+    public List<TrustedModule>? TrustedModules { get; set; }
+
+    [JsonProperty("oem")]
+    public BootOem? Oem { get; set; }
+}
+
+public partial class TrustedModule
+{
+    [JsonProperty("interfaceType")]
+    public string? InterfaceType { get; set; }
+
+    [JsonProperty("status")]
+    public TrustedModuleStatus? Status { get; set; }
+}
+
+public partial class TrustedModuleStatus
+{
+    [JsonProperty("state")]
+    public string? State { get; set; }
+}
+
+public partial class BootOem
+{
+    [JsonProperty("hp")]
+    public BootOemHp? Hp { get; set; }
+}
+
+public partial class BootOemHp
+{
+    [JsonProperty("legacyBootOrder")]
+    public List<int>? LegacyBootOrder { get; set; }
 }
 
 public partial class BootDevice

@@ -6,5 +6,6 @@ namespace MelsaNix.Models
         public string? errorMessage { get; set; }
         public string? verboseMessage { get; set; }
         public string? viewer { get; set; }
+        public string? message { get; set; }
     }
 }

@@ -6,6 +6,12 @@ namespace MelsaNix.Models;
 public partial class Events
 {
     /// <summary>
+    /// Event ids whose texts are in master_events.
+    /// </summary>
+    public const int BootSuccess = 1;
+    public const int BootError = 2;
+
+    /// <summary>
     /// Each action on a system is logged here; the second request and response columns hold an
     /// optional follow-up exchange.
     /// </summary>

@@ -7,6 +7,10 @@ namespace MelsaNix.Models
         public int Authentication_id { get; set; }
         public bool IsSelfsigned { get; set; }
         public string SystemType { get; set; }
+        /// <summary>
+        /// "failed" when the system's connection failed; null when it works.
+        /// </summary>
+        public string? connectionstate { get; set; }
       
     }
 }

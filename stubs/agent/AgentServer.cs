@@ -18,6 +18,7 @@ public static class AgentServer
         builder.Logging.ClearProviders();
         var app = builder.Build();
         app.MapPost("/command", async (HttpRequest request) => Reply(Command(JObject.Parse(await new StreamReader(request.Body).ReadToEndAsync()))));
+        app.MapPost("/ilo/{mode}", async (HttpRequest request, string mode) => ManagementController.Run(request.Host.Host, mode, await new StreamReader(request.Body).ReadToEndAsync()));
         return app;
     }
 

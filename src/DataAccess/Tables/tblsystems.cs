@@ -19,6 +19,11 @@ namespace MelsaNix.DataAccess.Tables
 
         public string? ip6address { get; set; }
 
+        /// <summary>
+        /// The IPv4 address under the name some callers use; not a column of its own.
+        /// </summary>
+        public string? ip_address => ip4address;
+
         public string? last_powerstate { get; set; }
 
         public string? operating_system { get; set; }

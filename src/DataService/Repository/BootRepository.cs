@@ -502,6 +502,17 @@ namespace MelsaNix.DataService.Repository
 
                 }
 
+                // The current-boot, one-time-boot and next-boot-default choices send the settings
+                // built above to the controller.
+                if (selectedinstence != (int)CommonEnum.SetBootConfig.ProvisionBootmenu && jsonresponse != "")
+                {
+                    jsonresponse = await new IloRESTAPI(systemName).RunIloRequest("{" + jsonresponse + "}", "C");
+                    if (jsonresponse.Contains("Unable to set") == true)
+                    {
+                        throw new ArgumentException("Value not correct in BIOS");
+                    }
+                }
+
                 // bootmode is never assigned in this method, so this branch cannot run as written.
                 if (bootmode == "LEGACY BIOS MODE" && selectedinstence == (int)CommonEnum.SetBootConfig.NextbootDefault)
                 {
