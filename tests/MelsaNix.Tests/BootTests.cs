@@ -14,8 +14,8 @@ namespace MelsaNix.Tests;
 [Collection("api")]
 public class BootTests(ApiFixture api)
 {
-    private Task AddSystemAsync() => api.ExecuteAsync("insert into systems (dnsname, ip4address, last_powerstate, last_update) " +
-        "select 'localhost', '127.0.0.1', 'On', now() where not exists (select 1 from systems where dnsname = 'localhost')");
+    private Task AddSystemAsync() => api.ExecuteAsync("insert into systems (is_secure, dnsname, ip4address, last_powerstate, last_update) " +
+        "select false, 'localhost', '127.0.0.1', 'On', now() where not exists (select 1 from systems where dnsname = 'localhost')");
 
     private static async Task<JArray> ReadArray(HttpResponseMessage response) => JArray.Parse(await response.Content.ReadAsStringAsync());
 
@@ -76,7 +76,7 @@ public class BootTests(ApiFixture api)
             async Task<JArray> Change(int selectedinstence, params string[] bootorder) => await ReadArray(await client.PostAsJsonAsync("api/Boot/changebootconfig", new
             {
                 systemname = "localhost", username = "admin", target_id = 0, selectedinstence, bootorder, session_id = "2", group_name = "", connection_id = "none",
-                otherparams = new { isDefaultconfiguration = false, isNextConfiguration = true, IsNextSingleConfiguration = false },
+                otherparams = new Dictionary<string, bool> { ["isDefaultconfiguration"] = false, ["isNextConfiguration"] = true, ["IsNextSingleConfiguration"] = false },
             }));
             Assert.Empty(await Change(1, "Pxe", "Usb"));
             var read = await ReadArray(await client.PostAsJsonAsync("api/Boot/bootconfig", new { hostname = "localhost", target_id = 0, username = "admin", session_id = "2", group_name = "", connection_id = "none" }));
