@@ -30,6 +30,8 @@ services.AddScoped<IUtilitiesRepository, UtilitiesRepository>();
 services.AddScoped<IUserManagementRepository, UserManagementRepository>();
 services.AddScoped<IAuthenticationRepository, AuthenticationRepository>();
 services.AddScoped<ISummaryDetailsRepository, SummaryDetailsRepository>();
+services.AddScoped<IDiscoverRepository, DiscoverRepository>();
+services.AddScoped<IActiveDirectoryService, ActiveDirectoryRepository>();
 services.AddScoped<ITokenManager, TokenManager>();
 services.AddTransient<TokenManagerMiddleware>();
 services.AddHostedService<DumpPreventionService>();

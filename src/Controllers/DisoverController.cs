@@ -8,8 +8,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore.Storage;
 using Newtonsoft.Json.Linq;
 using System.Security.Claims;
-using System.Web.Http.Description;
-using static MelsaNix.Models.DiscoverModels;
+using ResponseTypeAttribute = Microsoft.AspNetCore.Mvc.ProducesAttribute;
 namespace MelsaNix.Controllers
 {
     [Authorize]

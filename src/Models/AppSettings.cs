@@ -13,4 +13,6 @@ public class AppSettings
     public string? SQLFileFolder { get; set; }
     public int Scheduletime { get; set; }
 
+    public static string? ConnectionString { get; set; }
+
 }

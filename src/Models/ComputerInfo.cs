@@ -16,4 +16,6 @@ public partial class ComputerInfo
     public DateTime? LastLogon { get; set; }
 
     public bool? Enabled { get; set; }
+
+    public string? hostName { get; set; }
 }

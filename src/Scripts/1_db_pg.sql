@@ -100,7 +100,8 @@ create table if not exists dash_settings (
     cloud_ca_file text,
     mutual_auth_file text,
     cloud_key_file text,
-    accept_selfsigned_cert boolean
+    accept_selfsigned_cert boolean,
+    default_interface text
 );
 
 create table if not exists systems (

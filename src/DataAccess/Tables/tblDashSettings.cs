@@ -33,5 +33,10 @@ namespace MelsaNix.DataAccess.Tables
 
         public bool accept_selfsigned_cert { get; set; }
 
+        /// <summary>
+        /// The network interface whose address the service uses; null means any.
+        /// </summary>
+        public string? default_interface { get; set; }
+
     }
 }

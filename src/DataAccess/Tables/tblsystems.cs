@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace MelsaNix.DataAccess.Tables
 {
@@ -46,5 +47,37 @@ namespace MelsaNix.DataAccess.Tables
 
         public string? labels { get; set; }
         public string? owner { get; set; }
+
+        // What discovery reports. The members that name a column above are that column; the
+        // others are not stored.
+        [NotMapped] public string? username { get => owner; set => owner = value; }
+        [NotMapped] public string? ipaddress { get => ip4address; set => ip4address = value; }
+        [NotMapped] public string? IP { get => ip4address; set => ip4address = value; }
+        [NotMapped] public string? OS { get => operating_system; set => operating_system = value; }
+        [NotMapped] public string? VendorName { get => product_vendor; set => product_vendor = value; }
+        [NotMapped] public DateTime? lastupdatetime { get => last_update; set => last_update = value ?? DateTime.Now; }
+        [NotMapped] public string? groupname { get; set; }
+        [NotMapped] public string? displayname { get; set; }
+        [NotMapped] public string? healthstatus { get; set; }
+        [NotMapped] public string? system_name { get; set; }
+        [NotMapped] public string? bios { get; set; }
+        [NotMapped] public string? ostype { get; set; }
+        [NotMapped] public string? systemid { get; set; }
+        [NotMapped] public string? timezoneoffset { get; set; }
+        [NotMapped] public string? createdby { get; set; }
+        [NotMapped] public string? modifiedby { get; set; }
+        [NotMapped] public DateTime createdtime { get; set; }
+        [NotMapped] public DateTime modifiedtime { get; set; }
+        [NotMapped] public string? os_properties { get; set; }
+        [NotMapped] public string? os_oemproperties { get; set; }
+        [NotMapped] public string? ServiceTag { get; set; }
+        [NotMapped] public string? DeviceType { get; set; }
+        [NotMapped] public string? DeviceTypeValue { get; set; }
+        [NotMapped] public string? PowerState { get; set; }
+        [NotMapped] public string? HealthStatus { get; set; }
+        [NotMapped] public int has_credentials { get; set; }
+        [NotMapped] public int has_access { get; set; }
+        [NotMapped] public int is_online { get; set; }
+        [NotMapped] public bool IsManaged { get; set; }
     }
 }

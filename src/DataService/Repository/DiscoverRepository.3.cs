@@ -2,21 +2,18 @@ using MelsaNix.DataAccess.Tables;
 using MelsaNix.DataService.Interfaces;
 using MelsaNix.Models;
 using MelsaNix.Source_Files;
-using ADMPWRedfish.Models;
 using BCrypt.Net;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.SqlServer.Query.Internal;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Linq;
-using Org.BouncyCastle.Asn1.Ocsp;
 using Serilog;
 using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Linq.Expressions;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using static MelsaNix.DataAccess.RedfishConstants;
 using static MelsaNix.DataService.Source_Files.Enums;
 namespace MelsaNix.DataService.Repository
 {

@@ -638,4 +638,14 @@ public partial class DiscoverRepository : IDiscoverRepository
         }
         return discoveredSystems;
     }
+
+    /// <summary>
+    /// Discovers one computer of a directory domain, on a context of its own.
+    /// </summary>
+    private async Task DiscoverSystem(string systemname, string username, string connection_id, string domainName)
+    {
+        using var scope = _scopeFactory.CreateScope();
+        var context = scope.ServiceProvider.GetRequiredService<AMPWebApiContext>();
+        await DiscoverSystemsInfo(systemname, context, (await context.Set<tblDashSettings>().FirstOrDefaultAsync())!, username, "3");
+    }
 }

@@ -1,9 +1,7 @@
 using MelsaNix.DataAccess;
 using MelsaNix.DataAccess.Tables;
 using MelsaNix.DataService.Interfaces;
-using MelsaNix.Exceptions;
 using MelsaNix.Models;
-using MelsaNix.Source_Code;
 using MelsaNix.Source_Files;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;

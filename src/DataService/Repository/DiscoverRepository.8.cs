@@ -10,18 +10,12 @@ using System.Security.Cryptography.X509Certificates;
 using System.DirectoryServices.ActiveDirectory;
 using System.Security.Principal;
 using MelsaNix.Source_Files;
-using MelsaNix.Model.Connectors;
-using MelsaNix.Connectors.RedFish;
-using MelsaNix.Source_Files.Connectors.RedFish;
 using System.Net.Http.Headers;
 using System.Reflection.Emit;
 using MelsaNix.DataAccess.Tables;
 using MelsaNix.DataAccess;
-using MelsaNix.Connectors.IProFile;
-using MelsaNix.Connectors.WSman;
 using MelsaNix.DataService.Repository;
 using MelsaNix.DataService.Interfaces;
-using MelsaNix.Connectors.WsmaDell;
 
 namespace MelsaNix.DataService.Repository
 {
@@ -96,7 +90,7 @@ namespace MelsaNix.DataService.Repository
                                                 // directory gets one looked up by name. If that
                                                 // lookup also yields null, the computer is skipped
                                                 // and contributes no result.
-                                                string? hostname = createcomputer.hostName == null ? GetHostnameFromSoftware(createcomputer.name, username) : createcomputer.hostName;
+                                                string? hostname = createcomputer.hostName == null ? GetHostnameFromSoftware(createcomputer.Name, username) : createcomputer.hostName;
 
                                                 if (hostname != null)
                                                 {
@@ -104,7 +98,7 @@ namespace MelsaNix.DataService.Repository
                                                     // what gets passed to getSystemInfo. The resolved
                                                     // value only decides whether the call is made.
                                                     sysInfo = await getSystemInfo(
-                                                        createcomputer.name.ToString(),
+                                                        createcomputer.Name.ToString(),
                                                         "discovery",
                                                         username,
                                                         domainName,

@@ -96,7 +96,7 @@ namespace MelsaNix.DataService.Repository
                     {
                         try
                         {
-                            objSystemInfoDetailsList = await DiscoverSystems(current_time, discoveryCollection, jMembers, Global.userName, selectedradioitem);
+                            objSystemInfoDetailsList = await DiscoverSystems(current_time, discoveryCollection, jMembers, username, selectedradioitem);
                             // An empty result list makes this index throw, which lands in the
                             // catch below, rolls back, and leaves the returned detail null.
                             objSystemInfoDetail = objSystemInfoDetailsList[0];
@@ -164,7 +164,7 @@ namespace MelsaNix.DataService.Repository
                     {
                         try
                         {
-                            objSystemInfoDetailsList = await SystemsDiscoveryForRange(current_time, context, discoveryCollection, jMembers, Global.userName, selectedradioitem, systemData);
+                            objSystemInfoDetailsList = await SystemsDiscoveryForRange(current_time, context, discoveryCollection, jMembers, username, selectedradioitem, systemData);
                             objSystemInfoDetail = objSystemInfoDetailsList[0];
                             transaction.Commit();
                         }
@@ -244,7 +244,7 @@ namespace MelsaNix.DataService.Repository
                     {
                         try
                         {
-                            objSystemInfoDetailsList = await DiscoverSystems(current_time, discoveryCollection, jMembers, selectedradioitem);
+                            objSystemInfoDetailsList = await DiscoverSystems(current_time, discoveryCollection, jMembers, Global.userName, selectedradioitem);
                             objSystemInfoDetail = objSystemInfoDetailsList[0];
                             transaction.Commit();
                         }
@@ -392,8 +392,8 @@ namespace MelsaNix.DataService.Repository
                     Discover_To_ADMP _discover_to_admp = new Discover_To_ADMP(utilitiesRepository);
                     await _discover_to_admp.Update_Device(lstSystems_To_Insert, RepositoryServices.DataAccessLayer, Global.SelectedDatabase,context,_logger).ConfigureAwait(false);
                 }
-                // DNSName is filled from the IP, and DNSHostname from ipaddress, which also holds
-                // the IP. The stored dnsname is not returned.
+                // DNSName is the stored dnsname; DNSHostname is filled from ipaddress, which holds
+                // the IP.
                 return lstSystems_To_Insert.Select(p => new SystemInfoDetails()
                 {
                     OS = p.OS,
@@ -405,7 +405,7 @@ namespace MelsaNix.DataService.Repository
                     HealthStatus = p.HealthStatus,
                     IsManaged = p.IsManaged,
                     IP = p.IP,
-                    DNSName = p.IP,
+                    DNSName = p.dnsname,
                     HostName = p.displayname,
                     NodeKey = "",
                     MembershipUUID = "",
@@ -542,7 +542,7 @@ namespace MelsaNix.DataService.Repository
                     HealthStatus = p.HealthStatus,
                     IsManaged = p.IsManaged,
                     IP = p.IP,
-                    DNSName = p.IP,
+                    DNSName = p.dnsname,
                     HostName = p.displayname,
                     NodeKey = "",
                     MembershipUUID = "",

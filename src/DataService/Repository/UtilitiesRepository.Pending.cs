@@ -20,6 +20,5 @@ namespace MelsaNix.DataService.Repository
         public Task<string?> GetEncryptedPassword(string command) => throw new NotImplementedException();
         public Task<string> RunExternalProcess(string arguments) => throw new NotImplementedException();
         public Task<ValidCredential?> GetvalidADcredentials(string systemName, int target_id, string selectedradioitem = "") => throw new NotImplementedException();
-        public List<string> GetIpRange(string startIp, string endIp) => throw new NotImplementedException();
     }
 }

@@ -1,0 +1,96 @@
+using System.Net;
+using System.Net.Http.Json;
+using Newtonsoft.Json.Linq;
+
+namespace MelsaNix.Tests;
+
+[Collection("api")]
+public class DiscoveryTests(ApiFixture api)
+{
+    private static object System(string host, string radio = "1") => new { selectedHostOrIp = host, username = "admin", selectedradioitem = radio, connection_id = "" };
+
+    private Task<object?> Count(string sql, string value) => api.ExecuteAsync(sql, ("v", value));
+
+    private async Task SignedIn(Func<HttpClient, Task> test)
+    {
+        var client = await api.SignInAsync();
+        try
+        {
+            await test(client);
+        }
+        finally
+        {
+            await client.PostAsync("api/UserManagement/logout", null);
+        }
+    }
+
+    [Fact]
+    public Task DiscoverByNameStoresTheSystemOnceAndReadsItBack() => SignedIn(async client =>
+    {
+        var found = await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/discover/nameorip", System("localhost")));
+        Assert.Equal("localhost", (string)found["HostName"]!);
+        Assert.Equal("localhost", (string)found["DNSName"]!);
+        Assert.Equal("127.0.0.1", (string)found["IP"]!);
+        Assert.Equal("On", (string)found["PowerState"]!);
+        Assert.Equal("Desktop", (string)found["DeviceTypeValue"]!);
+
+        await client.PostAsJsonAsync("api/discover/nameorip", System("localhost"));
+        Assert.Equal(1L, await Count("select count(*) from systems where dnsname = @v", "localhost"));
+
+        var stored = await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/discover/systeminfo", System("localhost")));
+        Assert.Equal("127.0.0.1", (string)stored["ip4address"]!);
+        Assert.Equal("On", (string)stored["last_powerstate"]!);
+        Assert.Equal("admin", (string)stored["owner"]!);
+    });
+
+    [Fact]
+    public Task DiscoverOfAnUnknownNameAnswersNothingAndStoresNothing() => SignedIn(async client =>
+    {
+        var response = await client.PostAsJsonAsync("api/discover/nameorip", System("no-such-host.invalid"));
+        Assert.Equal(HttpStatusCode.NoContent, response.StatusCode);
+        Assert.Equal(0L, await Count("select count(*) from systems where dnsname = @v", "no-such-host.invalid"));
+        Assert.Equal(1L, await Count("select count(*) from activity_log where component = 'Discover' and short_description like '%unreachable%' and system = @v", "no-such-host.invalid"));
+    });
+
+    [Fact]
+    public Task InfoProbesAndRegistersTheSystem() => SignedIn(async client =>
+    {
+        var info = await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/discover/info", System("127.0.0.3", "2")));
+        Assert.True((bool)info["isDiscovered"]!);
+        Assert.Equal("623", (string)info["dashport"]!);
+        Assert.Equal("Dell Inc.", (string)info["productVendor"]!);
+        Assert.Equal((long)(int)info["system_id"]!, await Count("select max(system_id)::bigint from systems where ip4address = @v", "127.0.0.3"));
+
+        var refused = await client.PostAsJsonAsync("api/discover/info", System("no-such-host.invalid", "1"));
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        Assert.Equal("Discovery operation failed.", (string)(await ApiFixture.ReadJson(refused))["error"]!);
+    });
+
+    [Fact]
+    public Task SavedRangesAreAddedListedAndRemoved() => SignedIn(async client =>
+    {
+        foreach (var name in new[] { "lab-a", "lab-b" })
+        {
+            var added = await client.PostAsJsonAsync("api/discover/addiprange", new { ipRange = new { IPRangeName = name, IPRangeFrom = "127.0.0.20", IPRangeTo = "127.0.0.29" }, username = "admin" });
+            Assert.Equal(name, await added.Content.ReadFromJsonAsync<string>());
+        }
+        var duplicate = await client.PostAsJsonAsync("api/discover/addiprange", new { ipRange = new { IPRangeName = "lab-a", IPRangeFrom = "127.0.0.1", IPRangeTo = "127.0.0.2" }, username = "admin" });
+        Assert.Equal("IP range name already exists", (string)(await ApiFixture.ReadJson(duplicate))["error"]!);
+
+        var ranges = (JArray)(await ApiFixture.ReadJson(await client.GetAsync("api/discover/allipranges")))["iPRange"]!;
+        Assert.Equal(new[] { "lab-a", "lab-b" }, ranges.Select(r => (string)r["IPRangeName"]!).Where(n => n.StartsWith("lab-")));
+        int id = (int)ranges.First(r => (string)r["IPRangeName"]! == "lab-a")["IPRangeId"]!;
+        Assert.True(await (await client.PostAsJsonAsync("api/discover/removeiprange", new { ipRangeid = id })).Content.ReadFromJsonAsync<bool>());
+        Assert.False(await (await client.PostAsJsonAsync("api/discover/removeiprange", new { ipRangeid = id })).Content.ReadFromJsonAsync<bool>());
+        Assert.Equal(0L, await Count("select count(*) from saved_ipranges where iprange_name = @v", "lab-a"));
+    });
+
+    [Fact]
+    public Task RangeScanDiscoversEveryAddress() => SignedIn(async client =>
+    {
+        var found = await client.PostAsJsonAsync("api/discover/systemrange", new { ipRangeFrom = "127.0.0.10", ipRangeTo = "127.0.0.12", username = "admin", connection_id = "" });
+        var systems = JArray.Parse(await found.Content.ReadAsStringAsync());
+        Assert.Equal(new[] { "127.0.0.10", "127.0.0.11", "127.0.0.12" }, systems.Select(s => (string)s["IP"]!));
+        Assert.Equal(3L, await api.ExecuteAsync("select count(*) from systems where dnsname in ('127.0.0.10', '127.0.0.11', '127.0.0.12')"));
+    });
+}
