@@ -9,5 +9,6 @@ namespace MelsaNix.Models
         public string? IPAddress { get; set; }
         public string? commandType { get; set; }
         public string? commandResult { get; set; }
+        public string? message { get; set; }
     }
 }

@@ -17,6 +17,10 @@ namespace MelsaNix.Models
         public string USER_ID { get; set; }
         public bool AccessGranted { get; set; }
         public bool IsRoot { get; set; }
+        /// <summary>
+        /// "failed" when the system's connection failed; null when it works.
+        /// </summary>
+        public string? connectionstate { get; set; }
       
     }
 }

@@ -27,7 +27,7 @@ public class AlertTests(ApiFixture api)
 
     private const string Sink = "http://127.0.0.1:8080/eventsink";
 
-    /// <summary>The API as called from this machine, a client signed in as a new user, and a system at the caller's address with credentials, as discovery leaves it.</summary>
+    /// <summary>The API as called from this machine, a client signed in as a new user, the agent's credentials configured, and a system as discovery leaves it.</summary>
     private async Task<(WebApplicationFactory<Program> factory, HttpClient client, int systemId)> StartAsync(string user)
     {
         var factory = api.Factory.WithWebHostBuilder(b => b.ConfigureServices(s => s.AddSingleton<IStartupFilter, FromLoopback>()));
@@ -35,9 +35,8 @@ public class AlertTests(ApiFixture api)
         var client = factory.CreateClient();
         var login = await api.LoginAsync(client, user, "Alert#Pass1");
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await login.Content.ReadAsStringAsync());
-        int auth = (int)(await api.ExecuteAsync("insert into dash_authentication (scheme_id, username, password, is_active, date_created, date_modified) values (1, 'agent', 'Agent#1', true, now(), now()) returning authentication_id"))!;
+        await api.ExecuteAsync("insert into dash_authentication (scheme_id, username, password, is_active, date_created, date_modified) values (1, 'agent', 'Agent#1', true, now(), now())");
         int id = (int)(await api.ExecuteAsync("insert into systems (is_secure, dnsname, ip4address, last_update) values (false, @n, '127.0.0.1', now()) returning system_id", ("n", user + "-host")))!;
-        await api.ExecuteAsync("insert into system_credential values (@s, @a)", ("s", id), ("a", auth));
         return (factory, client, id);
     }
 

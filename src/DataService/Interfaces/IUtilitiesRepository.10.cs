@@ -6,13 +6,13 @@ namespace MelsaNix.DataService.Interfaces
     public partial interface IUtilitiesRepository
     {
         /// <summary>
-        /// The credentials stored for the system at the caller's address (which the agent serves),
-        /// or two empty strings.
+        /// The credentials the agent is reached with: those stored for the system at the caller's
+        /// address, else the first active credentials configured; two empty strings when none are.
         /// </summary>
         (string, string) Login_Credentials_For_Agent(string ipaddress, string username);
 
         /// <summary>
-        /// Records the connection state of a system in its error status.
+        /// Records the connection state of a system (0: the connection failed) in its error status.
         /// </summary>
         void updateConnectionState(int target_id, int state);
 

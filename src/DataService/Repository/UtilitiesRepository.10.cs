@@ -14,11 +14,13 @@ namespace MelsaNix.DataService.Repository
         {
             using var contexts = new DbContextFactory();
             var context = contexts.GetContext(Global.SelectedDatabase);
-            var credential = (from s in context.Set<tblsystems>()
-                              join c in context.Set<tblSystemCredentials>() on s.system_id equals c.system_id
-                              join a in context.Set<tblDashAuthentication>() on c.authentication_id equals a.authentication_id
-                              where s.ip4address == ipaddress || s.dnsname == ipaddress
-                              select a).FirstOrDefault();
+            var ofSystem = from s in context.Set<tblsystems>()
+                           join c in context.Set<tblSystemCredentials>() on s.system_id equals c.system_id
+                           where s.ip4address == ipaddress || s.dnsname == ipaddress
+                           select c.authentication_id;
+            var credential = context.Set<tblDashAuthentication>().Where(a => a.is_active)
+                .OrderBy(a => ofSystem.Contains(a.authentication_id) ? 0 : 1).ThenBy(a => a.authentication_id)
+                .Select(a => new { a.username, a.password }).FirstOrDefault();
             return (credential?.username ?? string.Empty, credential?.password ?? string.Empty);
         }
 
@@ -29,7 +31,8 @@ namespace MelsaNix.DataService.Repository
             var system = context.Set<tblsystems>().FirstOrDefault(s => s.system_id == target_id);
             if (system != null)
             {
-                system.error_status = state;
+                // State 0 is a lost connection: the transport's error code -1; any other state clears it.
+                system.error_status = state == 0 ? -1 : null;
                 context.SaveChanges();
             }
         }
