@@ -8,7 +8,6 @@ using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using System.Data;
-using System.DirectoryServices.ActiveDirectory;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Net.Security;

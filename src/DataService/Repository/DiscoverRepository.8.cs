@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using System.DirectoryServices;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography.X509Certificates;
-using System.DirectoryServices.ActiveDirectory;
 using System.Security.Principal;
 using MelsaNix.Source_Files;
 using MelsaNix.Model.Connectors;
