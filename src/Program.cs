@@ -32,6 +32,7 @@ services.AddScoped<IAuthenticationRepository, AuthenticationRepository>();
 services.AddScoped<ISummaryDetailsRepository, SummaryDetailsRepository>();
 services.AddScoped<IDiscoverRepository, DiscoverRepository>();
 services.AddScoped<IActiveDirectoryService, ActiveDirectoryRepository>();
+services.AddScoped<IBootRepository, BootRepository>();
 services.AddScoped<ITokenManager, TokenManager>();
 services.AddTransient<TokenManagerMiddleware>();
 services.AddHostedService<DumpPreventionService>();
