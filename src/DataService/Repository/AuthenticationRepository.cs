@@ -109,7 +109,7 @@ namespace MelsaNix.DataService.Repository
             {
                 foreach (var dashSetting in tblDashSettings)
                 {
-                    DashCredentials.port = dashSetting.https_port == "" ? "664" : "623";
+                    DashCredentials.port = dashSetting.https_port == "" ? "623" : "664";
                     DashCredentials.transport = dashSetting.http_port == "" ? "Https" : "Http";
                     DashCredentials.isselfsigned = dashSetting.accept_selfsigned_cert;
                     DashCredentials.ismutualauth = dashSetting.is_mutual_authentication_enabled;
@@ -284,6 +284,8 @@ namespace MelsaNix.DataService.Repository
                                 {
                                     tblUser.password = tblDashAuthentication.password;
                                 }
+                                tblUser.owner = tblDashAuthentication.owner;
+                                tblUser.date_created = tblDashAuthentication.date_created;
                                 tblUser.user_modified = selectedAuth.user_modified;
                                 tblUser.date_modified = current_time;
                                 tblUser.is_active = true;

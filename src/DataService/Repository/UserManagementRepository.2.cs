@@ -181,6 +181,7 @@ namespace MelsaNix.DataService.Repository
                 tbleportalusers.email = email;
                 tbleportalusers.date_created = DateTime.Now;
                 tbleportalusers.is_active = true;
+                tbleportalusers.role_id = userRoleId.role_id;
                 await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
                 createduser = true;
                 // The row is read back after saving so the log entry uses the username as it is
@@ -243,8 +244,7 @@ namespace MelsaNix.DataService.Repository
         /// </summary>
         public async Task<bool> CreatePortalUser(string username, string password, string email, string usertype, string salt)
         {
-            // Same flow as CreateUser, but this one also assigns the role found from usertype and
-            // resets session_active.
+            // Same flow as CreateUser, but this one also resets session_active.
             bool isuserCreated = false;
             var maxid = 0;
             // Any exception raised inside this try, validation failures included, is handled by

@@ -17,7 +17,6 @@ namespace MelsaNix.DataService.Repository
         public Task<bool> RebootSystem(string systemName) => throw new NotImplementedException();
         public Task<string> GetWebRequestAsync(string url) => throw new NotImplementedException();
         public string ShowHTMLHelpTopic(string page, string anchor, string url, string hostname) => throw new NotImplementedException();
-        public Task<string?> GetEncryptedPassword(string command) => throw new NotImplementedException();
         public Task<string> RunExternalProcess(string arguments) => throw new NotImplementedException();
         public Task<ValidCredential?> GetvalidADcredentials(string systemName, int target_id, string selectedradioitem = "") => throw new NotImplementedException();
         public List<string> GetIpRange(string startIp, string endIp) => throw new NotImplementedException();
