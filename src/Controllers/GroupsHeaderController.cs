@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using MelsaNix.DataService.Interfaces;
-using MelsaNix.DataService.Services;
 using MelsaNix.Models;
 using Microsoft.AspNetCore.Cors;
 using Microsoft.AspNetCore.Http;

@@ -627,7 +627,10 @@ namespace MelsaNix.DataService.Repository
         {
             try
             {
-                var dash_password = await _context.Query<tblDashAuthentication>(Global.SelectedDatabase).Where(g => g.system_id == system_id).FirstOrDefaultAsync();
+                var dash_password = await (from c in _context.Query<tblSystemCredentials>(Global.SelectedDatabase)
+                                           join g in _context.Query<tblDashAuthentication>(Global.SelectedDatabase) on c.authentication_id equals g.authentication_id
+                                           where c.system_id == system_id
+                                           select g).FirstOrDefaultAsync();
 
                 return dash_password.password;
             }
@@ -732,9 +735,7 @@ namespace MelsaNix.DataService.Repository
                     }
                 }
 
-                // Any() on a string tests for at least one character, so the rename below runs
-                // only when headername is empty.
-                if (!headername.Any())
+                if (headername.Any())
                 {
 
                     var groupHeaderValueDetails = await _context.Query<tblGroupNames>(Global.SelectedDatabase).FirstOrDefaultAsync(a => a.group_id == menuid);

@@ -5,7 +5,6 @@ using MelsaNix.Models;
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
 using System.Linq.Dynamic.Core;
-using MelsaNix.Utils;
 using Newtonsoft.Json.Linq;
 
 namespace MelsaNix.DataService.Repository

@@ -1,4 +1,3 @@
-using MelsaNix.DataAccess.DBHandler;
 using MelsaNix.DataAccess.Tables;
 using MelsaNix.DataService.Interfaces;
 using MelsaNix.Models;
