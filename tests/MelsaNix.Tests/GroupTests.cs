@@ -24,7 +24,7 @@ public class GroupTests(ApiFixture api)
 
             var renamed = await client.PostAsJsonAsync("api/groups/updatemenuname", new { menuId = id, menuName = "Lab Two", headername = "systems", username = "admin" });
             Assert.Equal("true", await renamed.Content.ReadAsStringAsync());
-            var names = (await Items(client, "systems")).Select(g => (string)g["GroupItemName"]!).ToList();
+            var names = (await Items(client, "systems")).Select(g => (string)g["groupItemName"]!).ToList();
             Assert.Contains("Lab Two", names);
             Assert.Contains("All Devices", names);
             Assert.DoesNotContain("Lab One", names);
@@ -34,10 +34,10 @@ public class GroupTests(ApiFixture api)
             Assert.Equal("1", await (await client.PostAsJsonAsync("api/groups/groupheaderidbymenuid", new { menuid = id })).Content.ReadAsStringAsync());
 
             await client.PostAsJsonAsync("api/system/movesystem", new { menuid = id, targetid = system });
-            Assert.DoesNotContain(await Items(client, "systems", "member.lab"), g => (int)g["GroupItemId"]! == id);
+            Assert.DoesNotContain(await Items(client, "systems", "member.lab"), g => (int)g["groupItemId"]! == id);
 
             Assert.Equal("true", await (await client.PostAsJsonAsync("api/groups/removemenu", new { menuId = id, username = "admin" })).Content.ReadAsStringAsync());
-            Assert.DoesNotContain(await Items(client, "systems"), g => (int)g["GroupItemId"]! == id);
+            Assert.DoesNotContain(await Items(client, "systems"), g => (int)g["groupItemId"]! == id);
         }
         finally
         {
@@ -52,15 +52,15 @@ public class GroupTests(ApiFixture api)
         try
         {
             int id = int.Parse(await (await client.PostAsJsonAsync("api/groups/addmenuitem", new { headername = "software", menuname = "Drivers", username = "admin" })).Content.ReadAsStringAsync());
-            await api.ExecuteAsync($"insert into software_images (image_name, image_category_id, date_created) values ('a.iso', {id}, now()), ('b.iso', {id}, now())");
+            await api.ExecuteAsync($"insert into software_images (image_name, image_category_id, date_created, date_modified) values ('a.iso', {id}, now(), now()), ('b.iso', {id}, now(), now())");
             var counts = JArray.Parse(await (await client.GetAsync("api/groups/softwarecount")).Content.ReadAsStringAsync());
             Assert.Equal(2, (int)counts.Single(c => (string)c["imagecategoryname"]! == "Drivers")["imagecount"]!);
             var items = await Items(client, "software");
-            Assert.Equal(2, (int)items.Single(g => (string)g["GroupItemName"]! == "Drivers")["imagecount"]!);
+            Assert.Equal(2, (int)items.Single(g => (string)g["groupItemName"]! == "Drivers")["imagecount"]!);
 
             await client.PostAsJsonAsync("api/groups/removemenu", new { menuId = id, username = "admin" });
             Assert.Equal(0L, await api.ExecuteAsync($"select count(*) from software_images where image_category_id = {id}"));
-            Assert.DoesNotContain(await Items(client, "software"), g => (string)g["GroupItemName"]! == "Drivers");
+            Assert.DoesNotContain(await Items(client, "software"), g => (string)g["groupItemName"]! == "Drivers");
         }
         finally
         {
@@ -71,7 +71,8 @@ public class GroupTests(ApiFixture api)
     [Fact]
     public async Task EventNoticesAreListedAndRemoved()
     {
-        const string insert = "insert into events_tracking (system_id, profile_name, user_id, is_completed, is_viewed, date_created) values (0, 'p', 'eve', @c, false, now()) returning event_id";
+        const string insert = "insert into events_tracking (system_id, system_name, group_name, profile_name, information, session_id, user_id, action_type, is_success, is_completed, is_viewed, date_created) " +
+            "values (0, '', '', 'p', '', '', 'eve', 'notice', true, @c, false, now()) returning event_id";
         int first = (int)(await api.ExecuteAsync(insert, ("c", true)))!;
         await api.ExecuteAsync(insert, ("c", true));
         await api.ExecuteAsync(insert, ("c", false));
@@ -97,7 +98,7 @@ public class GroupTests(ApiFixture api)
     public async Task StoredPasswordOfASystemIsFoundThroughItsCredential()
     {
         int system = (int)(await api.ExecuteAsync("insert into systems (dnsname, is_secure, last_update) values ('secret.lab', false, now()) returning system_id"))!;
-        int auth = (int)(await api.ExecuteAsync("insert into dash_authentication (username, password, scheme_id, is_active) values ('u', 'S3cret', 1, true) returning authentication_id"))!;
+        int auth = (int)(await api.ExecuteAsync("insert into dash_authentication (username, password, scheme_id, is_active, date_created, date_modified) values ('u', 'S3cret', 1, true, now(), now()) returning authentication_id"))!;
         await api.ExecuteAsync($"insert into system_credential (system_id, authentication_id) values ({system}, {auth})");
         var client = await api.SignInAsync();
         try

@@ -13,7 +13,7 @@ public class SummaryTests(ApiFixture api)
         {
             Assert.Equal(HttpStatusCode.Unauthorized, (await api.Factory.CreateClient().GetAsync("api/Summary/summary/admin")).StatusCode);
             var before = await ApiFixture.ReadJson(await client.GetAsync("api/Summary/summary/admin"));
-            await api.ExecuteAsync("insert into systems (dnsname, last_powerstate, last_update) values ('summary-host', 'On', now())");
+            await api.ExecuteAsync("insert into systems (dnsname, last_powerstate, is_secure, last_update) values ('summary-host', 'On', false, now())");
             var after = await ApiFixture.ReadJson(await client.GetAsync("api/Summary/summary/admin"));
             Assert.Equal((long)before["totalsystems"]! + 1, (long)after["totalsystems"]!);
             Assert.Equal((long)before["connectedsystems"]! + 1, (long)after["connectedsystems"]!);
