@@ -34,6 +34,8 @@ services.AddScoped<ISystemRepository, SystemRepository>();
 services.AddScoped<IGroupHeaderRepository, GroupHeaderRepository>();
 services.AddScoped<IReportRepository, ReportRepository>();
 services.AddScoped<ILogRepository, LogRepository>();
+services.AddScoped<IDiscoverRepository, DiscoverRepository>();
+services.AddScoped<IActiveDirectoryService, ActiveDirectoryRepository>();
 services.AddScoped<ITokenManager, TokenManager>();
 services.AddTransient<TokenManagerMiddleware>();
 services.AddHostedService<DumpPreventionService>();
