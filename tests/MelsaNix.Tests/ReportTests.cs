@@ -30,7 +30,7 @@ public class ReportTests(ApiFixture api)
                 var systems = JArray.Parse(await (await run).Content.ReadAsStringAsync());
                 Assert.All(systems, s => Assert.Equal("On", (string)s["last_powerstate"]!));
                 var names = systems.Select(s => (string)s["dnsname"]!).ToList();
-                Assert.Equal(names.Order(StringComparer.Ordinal), names);
+                Assert.Equal(names.Order(), names);
                 Assert.Contains("report-a.lab", names);
                 Assert.DoesNotContain("report-c.lab", names);
             }
