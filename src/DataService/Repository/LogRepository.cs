@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Microsoft.Extensions.Primitives;
 using System.Security.Principal;
-using Microsoft.SqlServer.Management.Smo;
 using System.Net.NetworkInformation;
 using MelsaNix.Helper;
 
