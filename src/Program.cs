@@ -36,6 +36,7 @@ services.AddScoped<IReportRepository, ReportRepository>();
 services.AddScoped<ILogRepository, LogRepository>();
 services.AddScoped<IDiscoverRepository, DiscoverRepository>();
 services.AddScoped<IActiveDirectoryService, ActiveDirectoryRepository>();
+services.AddScoped<IBootRepository, BootRepository>();
 services.AddScoped<ITokenManager, TokenManager>();
 services.AddTransient<TokenManagerMiddleware>();
 services.AddHostedService<DumpPreventionService>();
