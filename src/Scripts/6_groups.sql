@@ -7,28 +7,15 @@ select v.id, v.name, 'system', now(), 'system', now(), true
 from (values (1, 'systems'), (2, 'software'), (3, 'activitylogs'), (4, 'reports')) as v(id, name)
 where not exists (select 1 from menu_names m where m.menu_id = v.id);
 
--- Master groups: 2 is every system, 3 every software image.
+-- Master group 2, every system.
 insert into master_group_names (group_id, group_name, menu_id, owner, date_created, user_modified, date_modified, is_active)
-select v.id, v.name, v.menu, 'system', now(), 'system', now(), true
-from (values (2, 'All Devices', 1), (3, 'All Images', 2)) as v(id, name, menu)
-where not exists (select 1 from master_group_names m where m.group_id = v.id);
+select 2, 'All Devices', 1, 'system', now(), 'system', now(), true
+where not exists (select 1 from master_group_names where group_id = 2);
 
 -- A group id is looked up in group_names first, then in master_group_names, so new groups take
 -- ids above the master ones.
 select setval('group_names_group_id_seq', 100, false)
 where coalesce((select last_value from pg_sequences where sequencename = 'group_names_group_id_seq'), 0) < 100;
-
-insert into master_powerstates (dmtf_state, power_state, friendly_name)
-select v.state, v.name, v.friendly from (values
-    (2, 'On', 'Power On'), (3, 'Sleeping Lightly', 'Sleep Light'), (4, 'Sleeping', 'Sleep'),
-    (5, 'Power Cycle (Off Soft)', 'Immediate Power Reset'), (6, 'Power Off – Hard', 'Power Off – Hard'),
-    (7, 'Hibernating', 'Hibernate'), (8, 'Off', 'Immediate Power Off'),
-    (9, 'Power Cycle (Off Hard)', 'Power Cycle (Off Hard)'), (10, 'Master Bus Reset', 'Immediate Warm Reset'),
-    (11, 'Diagnostic Interrupt (NMI)', 'Immediate Diagnostic Interrupt'), (12, 'Off', 'Shut down'),
-    (13, 'Power Off - Hard Graceful', 'Power Off - Hard Graceful'), (14, 'Master Bus Reset Graceful', 'Warm Restart'),
-    (15, 'Power Cycle (Off – Soft Graceful)', 'Restart'), (16, 'Power Cycle (Off - Hard Graceful)', 'Power Cycle (Off - Hard Graceful)')
-) as v(state, name, friendly)
-where not exists (select 1 from master_powerstates m where m.dmtf_state = v.state);
 
 -- Systems of a group (0 or a master group of menu 1: all systems), optionally those whose name,
 -- address or tags contain the filter text.
