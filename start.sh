@@ -12,7 +12,7 @@ psql_admin() { su postgres -c "psql -qtAc \"$1\""; }
 [ -x /usr/sbin/slapd ] || { apt-get update && echo "slapd slapd/no_configuration boolean true" | debconf-set-selections && DEBIAN_FRONTEND=noninteractive apt-get install -y slapd; }
 # The directory domain "localhost" (ldap/), loaded afresh whenever its slapd is not running; slapd
 # runs on without the descriptors (3-9) that may hold a caller's lock.
-kill -0 "$(cat /tmp/melsanix-ldap/slapd.pid 2>/dev/null)" 2>/dev/null || { rm -rf /tmp/melsanix-ldap && mkdir /tmp/melsanix-ldap && slapadd -f ldap/slapd.conf -l ldap/domain.ldif && slapd -f ldap/slapd.conf -h ldap://localhost/ 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&-; }
+pgrep -x slapd >/dev/null || { rm -rf /tmp/melsanix-ldap && mkdir /tmp/melsanix-ldap && slapadd -f ldap/slapd.conf -l ldap/domain.ldif && slapd -f ldap/slapd.conf -h ldap://localhost/ 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&-; }
 [ "$1" = db ] && exit 0
 dotnet run --project stubs/agent &
 exec dotnet run --project src --urls http://127.0.0.1:5000
