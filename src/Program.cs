@@ -33,6 +33,8 @@ services.AddScoped<ISummaryDetailsRepository, SummaryDetailsRepository>();
 services.AddScoped<IDiscoverRepository, DiscoverRepository>();
 services.AddScoped<IActiveDirectoryService, ActiveDirectoryRepository>();
 services.AddScoped<IBootRepository, BootRepository>();
+services.AddScoped<IPowerRepository, PowerRepository>();
+services.AddScoped<IDefaultRepository, DefaultRepository>();
 services.AddScoped<ITokenManager, TokenManager>();
 services.AddTransient<TokenManagerMiddleware>();
 services.AddHostedService<DumpPreventionService>();

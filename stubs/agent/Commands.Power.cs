@@ -16,6 +16,9 @@ public partial class ManagedSystem
 
     public int PowerState { get; set; } = 2;
     public List<int> AvailablePowerStates { get; } = new() { 2, 5, 8, 10, 12, 14, 15 };
+
+    /// <summary>Every name this machine was reached by (a group request names it by its address).</summary>
+    public IEnumerable<ManagedSystem> SameMachine => systems.Values.Where(s => s.Address.Equals(Address));
 }
 
 public static partial class Commands
@@ -40,5 +43,23 @@ public static partial class Commands
                 ["Description"] = "Set the power to " + ManagedSystem.PowerStateNames[code],
             })),
         };
+    }
+
+    /// <summary>
+    /// Puts the system in the requested state, whether it is named alone or by its address in a
+    /// group request; a state the system does not support is refused.
+    /// </summary>
+    public static JObject applypowerstate(JObject request, ManagedSystem system)
+    {
+        int code = (int?)request["PowerStateCode"] ?? 0;
+        if (!system.AvailablePowerStates.Contains(code))
+        {
+            return new JObject { ["ErrorCode"] = 1, ["ErrorMessage"] = "Power state " + code + " is not supported by " + system.Name };
+        }
+        foreach (var same in system.SameMachine)
+        {
+            same.PowerState = code;
+        }
+        return new JObject { ["ErrorCode"] = 0, ["ErrorMessage"] = "Power state of " + system.Name + " set to " + ManagedSystem.PowerStateNames[code] };
     }
 }
