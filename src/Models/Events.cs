@@ -26,7 +26,7 @@ public partial class Events
 
     public string profile_name { get; set; } = default!;
 
-    public string information { get; set; } = default!;
+    public string? information { get; set; }
 
     public string session_id { get; set; } = default!;
 
