@@ -39,6 +39,8 @@ services.AddScoped<ILogRepository, LogRepository>();
 services.AddScoped<IDiscoverRepository, DiscoverRepository>();
 services.AddScoped<IActiveDirectoryService, ActiveDirectoryRepository>();
 services.AddScoped<IBootRepository, BootRepository>();
+services.AddScoped<IPowerRepository, PowerRepository>();
+services.AddScoped<IDefaultRepository, DefaultRepository>();
 services.AddScoped<ITokenManager, TokenManager>();
 services.AddTransient<TokenManagerMiddleware>();
 services.AddHostedService<DumpPreventionService>();
