@@ -1,3 +1,4 @@
+using MelsaNix.DataService.Interfaces;
 using Microsoft.EntityFrameworkCore;
 
 
@@ -8,4 +9,10 @@ using Microsoft.EntityFrameworkCore;
 public interface IDbContextFactory
 {
     DbContext GetContext(string databaseChoice);
+
+    /// <summary>
+    /// The data of a system: every system's data is in the one database, reached through this
+    /// factory's contexts.
+    /// </summary>
+    IDBSelector Create(string systemName);
 }

@@ -10,5 +10,13 @@ namespace MelsaNix.Models
         public string? commandType { get; set; }
         public string? commandResult { get; set; }
         public string? message { get; set; }
+        /// <summary>
+        /// The HTTP status name of the outcome ("OK", "Forbidden", ...).
+        /// </summary>
+        public string? code { get; set; }
+        /// <summary>
+        /// "Success" when the system did what was asked.
+        /// </summary>
+        public string? status { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace MelsaNix.Models;
 
@@ -17,6 +18,14 @@ public partial class Events
     /// </summary>
     [Key]
     public int event_id { get; set; }
+
+    [NotMapped] public int id { get => event_id; set => event_id = value; }
+
+    // The master event (master_events) an action reports, with its title and its description, in
+    // which "{User}" stands for the user.
+    [NotMapped] public int eventId { get; set; }
+    [NotMapped] public string? eventName { get; set; }
+    [NotMapped] public string eventDescr { get; set; } = "";
 
     public int system_id { get; set; }
 

@@ -20,5 +20,12 @@ namespace MelsaNix.Models
         public string? Username { get; set; }
         public string? Password { get; set; }
 
+        /// <summary>
+        /// The HTTP status name of the outcome ("OK", "Forbidden", ...), with status and message.
+        /// </summary>
+        public string? code { get; set; }
+        public string? status { get; set; }
+        public string? message { get; set; }
+
     }
 }

@@ -2,6 +2,13 @@ namespace MelsaNix.Models
 {
     public class USBRedirectionMember
     {
+        /// <summary>
+        /// A member that carries only an outcome (status and message).
+        /// </summary>
+        public USBRedirectionMember()
+        {
+        }
+
         public USBRedirectionMember(string? connectionMode,
                                     string? elementName,
                                     string? enabledState,
@@ -23,11 +30,15 @@ namespace MelsaNix.Models
 
         public string? EnabledState { get; set; }
 
-        public int InstanceNumber { get; set; }
+        public int? InstanceNumber { get; set; }
 
         public string? RedirectionName { get; set; }
 
         public string? RequestedState { get; set; }
+
+        public string? status { get; set; }
+
+        public string? message { get; set; }
 
     }
 }

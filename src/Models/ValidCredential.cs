@@ -21,6 +21,16 @@ namespace MelsaNix.Models
         /// "failed" when the system's connection failed; null when it works.
         /// </summary>
         public string? connectionstate { get; set; }
+        /// <summary>
+        /// The user's role name.
+        /// </summary>
+        public string? user_group { get; set; }
+        /// <summary>
+        /// A connection check: "NoResponse" when the system does not answer, "LockedUser" when the
+        /// user may not act; message says why.
+        /// </summary>
+        public string? status { get; set; }
+        public string? message { get; set; }
       
     }
 }

@@ -96,5 +96,7 @@ namespace MelsaNix.DataAccess.Context
 
         public DbSet<events_mast> events_mast { get; set; }
 
+        public DbSet<tblsettings> settings { get; set; }
+
     }
 }

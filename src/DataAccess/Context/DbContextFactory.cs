@@ -1,3 +1,5 @@
+using MelsaNix.DataService.Interfaces;
+using MelsaNix.DataService.Repository;
 using Microsoft.EntityFrameworkCore;
 namespace MelsaNix.DataAccess.Context
 {
@@ -29,6 +31,8 @@ namespace MelsaNix.DataAccess.Context
                 throw new ArgumentNullException("ConnetionId");
             }
         }
+
+        IDBSelector IDbContextFactory.Create(string systemName) => new DBSelectorRepository(this);
 
         public DbContext GetContext(string databaseChoice)
         {

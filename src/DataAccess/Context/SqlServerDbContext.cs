@@ -49,6 +49,7 @@ namespace MelsaNix.DataAccess.Context
         public DbSet<tblblocklistedJwtTokens> blocklisted_jwt_tokens { get; set; }
         public DbSet<KeyValuePair> KeyValuePairs { get; set; }
         public DbSet<events_mast> events_mast { get; set; }
+        public DbSet<tblsettings> settings { get; set; }
     }
 
     [Keyless]

@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace MelsaNix.DataAccess.Tables
 {
@@ -37,6 +38,28 @@ namespace MelsaNix.DataAccess.Tables
         /// The network interface whose address the service uses; null means any.
         /// </summary>
         public string? default_interface { get; set; }
+
+        /// <summary>
+        /// Seconds a console waits after a redirection is connected or disconnected; -1 means the
+        /// settings must be read again. Not stored: no wait.
+        /// </summary>
+        [NotMapped] public int ConnectWaitingTime { get; set; }
+
+        // The console buttons a boot-to-text session offers. Not stored: none is offered.
+        [NotMapped] public bool on { get; set; }
+        [NotMapped] public bool onoff { get; set; }
+        [NotMapped] public bool start { get; set; }
+        [NotMapped] public bool stop { get; set; }
+        [NotMapped] public bool upgrade { get; set; }
+        [NotMapped] public bool update { get; set; }
+        [NotMapped] public bool declassify { get; set; }
+        [NotMapped] public bool locate { get; set; }
+        [NotMapped] public bool clearcontact { get; set; }
+        [NotMapped] public bool clearsn { get; set; }
+        [NotMapped] public bool testalert { get; set; }
+        [NotMapped] public bool iclmgmt { get; set; }
+        [NotMapped] public bool delterm { get; set; }
+        [NotMapped] public bool restart { get; set; }
 
     }
 }

@@ -84,5 +84,19 @@ namespace MelsaNix.DataAccess.Tables
         [NotMapped] public int has_access { get; set; }
         [NotMapped] public int is_online { get; set; }
         [NotMapped] public bool IsManaged { get; set; }
+
+        // The system as the redirection actions reach it (IDBSelector.tblsystems): its id, the name
+        // or address the agent is given, and the credentials stored for it.
+        [NotMapped] public int Id { get => system_id; set => system_id = value; }
+        [NotMapped] public string? DeviceAddress { get; set; }
+        [NotMapped] public string? AmtUserName { get; set; }
+        [NotMapped] public string? AmtPassword { get; set; }
+
+        // What a boot-to-text console supports of the system. Not stored: nothing.
+        [NotMapped] public bool support_kvm_ilo5_bootconfig { get; set; }
+        [NotMapped] public bool tce_support_prof { get; set; }
+        [NotMapped] public bool irc_support_prof { get; set; }
+        [NotMapped] public bool enable_time_out { get; set; }
+        [NotMapped] public bool time_out_in_minutes { get; set; }
     }
 }

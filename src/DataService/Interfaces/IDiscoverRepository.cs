@@ -6,7 +6,7 @@ namespace MelsaNix.DataService.Interfaces
     /// <summary>
     /// Finds systems by name, IP, IP range or domain, and keeps the stored IP ranges.
     /// </summary>
-    public interface IDiscoverRepository
+    public partial interface IDiscoverRepository
     {
         /// <summary>
         /// Overloaded. This form also takes the user and the connection id; the two-argument form

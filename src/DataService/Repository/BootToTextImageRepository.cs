@@ -23,9 +23,11 @@ namespace MelsaNix.DataService.Repository
         private readonly ILogger<BootToTextImageRepository> _logger;
         Dictionary<int, object> Technical_To_HumanReadable_Name_Mapping = new Dictionary<int, object>();
         private IHubContext<NotifyHub, INotifyHub> _hubContext;
+        private readonly IDiscoverRepository discoverRepository;
 
-        public BootToTextImageRepository(IDBSelector _context, ILogger<BootToTextImageRepository> logger, IUtilitiesRepository _utilitiesRepository, IAuthenticationRepository _authenticateRepository, IHubContext<NotifyHub, INotifyHub> hubContext)
+        public BootToTextImageRepository(IDBSelector _context, ILogger<BootToTextImageRepository> logger, IUtilitiesRepository _utilitiesRepository, IAuthenticationRepository _authenticateRepository, IHubContext<NotifyHub, INotifyHub> hubContext, IDiscoverRepository _discoverRepository)
         {
+            discoverRepository = _discoverRepository;
             utilitiesRepository = _utilitiesRepository;
             authenticateRepository = _authenticateRepository;
             this._context = _context;
@@ -90,13 +92,12 @@ namespace MelsaNix.DataService.Repository
                     }
 
                     IEnumerable<tblsystems> getDns = from q in _context.Query<tblsystems>(MelsaNix.Source_Files.Global.SelectedDatabase)
-                                                     where q.system_name == systemName
+                                                     where q.dnsname == systemName
                                                      select q;
                     IEnumerable<tblDashSettings> dashsettings = from q in _context.Query<tblDashSettings>(MelsaNix.Source_Files.Global.SelectedDatabase)
-                                                                where q.system_id == target_id
                                                                 select q;
                     IEnumerable<tblsystems> buttons = from q in _context.Query<tblsystems>(MelsaNix.Source_Files.Global.SelectedDatabase)
-                                                      where q.system_name == systemName
+                                                      where q.dnsname == systemName
                                                       select q;
 
                     IEnumerable<tblsettings> settingsdb = (from q in _context.Query<tblsettings>(MelsaNix.Source_Files.Global.SelectedDatabase)

@@ -1,9 +1,7 @@
-using MelsaNix.BackendProcessor;
 using MelsaNix.DataAccess.Tables;
 using MelsaNix.DataService.Interfaces;
 using MelsaNix.Models;
 using MelsaNix.Source_Files;
-using MelsaNix.ExceptionHandling;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
@@ -134,7 +132,7 @@ namespace MelsaNix.DataService.Repository
                         await utilitiesRepository.SaveNotifications_System(events, systemName, session_id, username, "UI", Sendsuccess: true, Sendinfo: false, SenderrorinBulk: true, SendSuccessinBulk: true, Sendinfoinbulk: false, targetIds: targetIds);
                     }
 
-                        drivecontext = await GetTextredirectionfromDB(systemName, target_id, "", username);
+                        drivecontext = await GetTextredirectionfromDB(systemName, target_id, await utilitiesRepository.GetvalidJSON(username, 0, systemName, Source_Files.Global.getbioscommandfile, "", 0), username);
 
 
                     if (drivecontext != null)
@@ -203,6 +201,11 @@ namespace MelsaNix.DataService.Repository
                     txt.message = "User is Locked Please Contact Admin!!";
                     return txt;
                 }
+                JObject data = JObject.Parse(json_response);
+                Source_Files.Global.CheckHostError(data, system_name);
+                txt.Members = data["Members"]!.Select(m => new TextRedirectionMember(null, null, (string?)m["ElementName"], (string?)m["EnabledState"], (int)m["InstanceNumber"]!,
+                    (string?)m["Name"], (int)m["PortNumber"]!, (string?)m["ProtocolType"], (string?)m["RequestedState"], (string?)m["TextFlowType"])).ToList();
+                return txt;
             }
 
             catch (Exception e)

@@ -1,9 +1,7 @@
-using MelsaNix.BackendProcessor;
 using MelsaNix.DataAccess.Tables;
 using MelsaNix.DataService.Interfaces;
 using MelsaNix.Models;
 using MelsaNix.Source_Files;
-using MelsaNix.ExceptionHandling;
 using Microsoft.AspNetCore.Mvc;
 using System.Net;
 using System.Text.Json;
@@ -172,7 +170,7 @@ namespace MelsaNix.DataService.Repository
                         await utilitiesRepository.SaveNotifications_System(events, systemName, session_id, username, "UI", Sendsuccess: true, Sendinfo: false, SenderrorinBulk: true, SendSuccessinBulk: true, Sendinfoinbulk: false, targetIds: targetIds);
 
                     }
-                        var response = GetUSBredirectionfromDB(systemName, target_id, "", username);
+                        var response = GetUSBredirectionfromDB(systemName, target_id, await utilitiesRepository.GetvalidJSON(username, 0, systemName, Source_Files.Global.usbRedirection, "", 0), username);
 
                     return response.Result;
                     #endregion
@@ -389,7 +387,7 @@ namespace MelsaNix.DataService.Repository
                         #region Send command request
                         CommandError commandError = new CommandError();
                         string method = action == "connect" ? "NotifyUserOfGetUsbRedirection" : "NotifyUserOfRevokeUsbRedirection";
-                        commandError = await utilitiesRepository.ProcessRequest(method, IntelAMTDetails.DeviceAddress, username, IntelAMTDetails.AmtUserName, IntelAMTDetails.AmtPassword, insetencenumber, IntelAMTDetails.Id, systemName);
+                        commandError = await utilitiesRepository.ProcessRequest(method, IntelAMTDetails.DeviceAddress, username, IntelAMTDetails.AmtUserName, IntelAMTDetails.AmtPassword, insetencenumber, IntelAMTDetails.Id, systemName, URL);
                         #endregion
                         return commandError;
                     }

@@ -76,7 +76,8 @@ namespace MelsaNix.DataService.Repository
         /// <summary>
         /// The request document for the agent: the command, every argument given, and the system's
         /// credentials (the given authentication, else the one stored for the system). For
-        /// HealthDetail the request is sent here and the agent's reply is returned.
+        /// HealthDetail and the other Global.ReplyCommands the request is sent here and the agent's
+        /// reply is returned.
         /// </summary>
         public async Task<string> GetvalidJSON(string username, int authenticationid, string systemName, string command, string action, int instenceNumber, IPAddress ipaddress = null, string instenceNumberstringValue = "", string URL = "", int powerstateCode = 0, bool isdiscovering = false, string discoveryType = "")
         {
@@ -112,7 +113,7 @@ namespace MelsaNix.DataService.Repository
                 ["Transport"] = string.IsNullOrEmpty(settings?.https_port) ? "Http" : "Https",
                 ["AcceptSelfSigned"] = settings?.accept_selfsigned_cert ?? true,
             }.ToString(Formatting.None);
-            return command == "HealthDetail" ? await RestRequestAsync(Global.ConstructHttpRequest(json), command) : json;
+            return Global.ReplyCommands.Contains(command) ? await RestRequestAsync(Global.ConstructHttpRequest(json), command) : json;
         }
 
         /// <summary>
