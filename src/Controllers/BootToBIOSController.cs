@@ -1,5 +1,4 @@
 using MelsaNix.DataService.Interfaces;
-using MelsaNix.Logger;
 using MelsaNix.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -224,16 +223,16 @@ namespace MelsaNix.Controllers
         }
 
         [HttpGet("handshake/{process_id}/{browser_session_id}/{system_id}")]
-        public IActionResult Updatestatus(int process_id, string browser_session_id, int system_id)
+        public async Task<IActionResult> Updatestatus(int process_id, string browser_session_id, int system_id)
         {
-            var output = utilitiesRepository.Updatestatus(process_id, browser_session_id, system_id);
+            var output = await utilitiesRepository.Updatestatus(process_id, browser_session_id, system_id);
             return new JsonResult(output);
         }
 
         [HttpGet("waitinglobby/{process_id}/{browser_session_id}/{system_id}")]
-        public IActionResult Waiting(int process_id, string browser_session_id, int system_id)
+        public async Task<IActionResult> Waiting(int process_id, string browser_session_id, int system_id)
         {
-            var output = utilitiesRepository.Waiting(process_id, browser_session_id, system_id);
+            var output = await utilitiesRepository.Waiting(process_id, browser_session_id, system_id);
             return new JsonResult(output);
         }
     }

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Cors;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
-using static MelsaNix.Models.DiscoverModels;
 using System.Security.Claims;
 using System.Data;
 using MelsaNix.Models;

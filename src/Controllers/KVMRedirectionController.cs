@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using MelsaNix.DataService.Interfaces;
-using MelsaNix.DataService.Services;
 using MelsaNix.Models;
 using Microsoft.AspNetCore.Cors;
 using Microsoft.AspNetCore.Http;
@@ -320,21 +319,21 @@ namespace MelsaNix.Controllers
                 connection_id = Convert.ToString(jconnection_id.Value);
                 }
             
-            var result = await kVMRedirectionRepository.KVMConnectDisconnect(hostname, target_id,  instencenumber,  username,  session_id,  group_name, connection_id);
+            var result = await kVMRedirectionRepository.KVMConnectDisconnect(hostname, target_id,  instencenumber,  username,  session_id,  group_name, connection_id, action);
             return Ok(result);
         }
 
         [HttpGet("handshake/{process_id}/{browser_session_id}/{system_id}")]
-        public IActionResult Updatestatus(int process_id,string browser_session_id,int system_id)
+        public async Task<IActionResult> Updatestatus(int process_id,string browser_session_id,int system_id)
         {
-            var result =  utilitiesRepository.Updatestatus(process_id,browser_session_id,system_id);
+            var result = await utilitiesRepository.Updatestatus(process_id,browser_session_id,system_id);
             return new JsonResult(result);
         }
 
         [HttpGet("waitinglobby/{process_id}/{browser_session_id}/{system_id}")]
-        public IActionResult Waiting(int process_id,string browser_session_id,int system_id)
+        public async Task<IActionResult> Waiting(int process_id,string browser_session_id,int system_id)
         {
-            var result =  utilitiesRepository.Waiting(process_id,browser_session_id,system_id);
+            var result = await utilitiesRepository.Waiting(process_id,browser_session_id,system_id);
             return new JsonResult(result);
         }
     }

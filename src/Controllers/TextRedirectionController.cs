@@ -262,9 +262,9 @@ namespace MelsaNix.Controllers
         /// Waiting lobby thread
         /// </summary>
         [HttpGet("waitinglobby/{process_id}/{browser_session_id}/{system_id}")]
-        public IActionResult Waiting(int process_id, string browser_session_id, int system_id)
+        public async Task<IActionResult> Waiting(int process_id, string browser_session_id, int system_id)
         {
-            var response = utilitiesRepository.Waiting(process_id, browser_session_id, system_id);
+            var response = await utilitiesRepository.Waiting(process_id, browser_session_id, system_id);
             return new JsonResult(response);
         }
     }

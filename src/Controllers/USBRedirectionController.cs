@@ -224,9 +224,9 @@ namespace MelsaNix.Controllers
         /// <param name="system_id"></param>
         /// <returns></returns>
         [HttpGet("handshake/{process_id}/{browser_session_id}/{system_id}")]
-        public IActionResult Updatestatus(int process_id, string browser_session_id, int system_id)
+        public async Task<IActionResult> Updatestatus(int process_id, string browser_session_id, int system_id)
         {
-            var task = utilitiesRepository.Updatestatus(process_id, browser_session_id, system_id);
+            var task = await utilitiesRepository.Updatestatus(process_id, browser_session_id, system_id);
 
             return new JsonResult(task);
         }
@@ -239,9 +239,9 @@ namespace MelsaNix.Controllers
         /// <param name="system_id"></param>
         /// <returns></returns>
         [HttpGet("waitinglobby/{process_id}/{browser_session_id}/{system_id}")]
-        public IActionResult Waiting(int process_id, string browser_session_id, int system_id)
+        public async Task<IActionResult> Waiting(int process_id, string browser_session_id, int system_id)
         {
-            var task = utilitiesRepository.Waiting(process_id, browser_session_id, system_id);
+            var task = await utilitiesRepository.Waiting(process_id, browser_session_id, system_id);
             return new JsonResult(task);
         }
     }

@@ -37,6 +37,68 @@ namespace MelsaNix.DataService.Repository
         }
 
         /// <summary>
+        /// Asks the host live for its KVM redirection services and keeps those that serve
+        /// firmware-setup sessions, as GetBootobiosfromDB does with a stored reply. The event is
+        /// opened first and closed afterwards, and the outcome goes only to the caller's connection.
+        /// </summary>
+        public async Task<List<BoottoBIOSMember>> GetBootToBIOS(string systemName, int target_id, string username, string session_id, string group_name, string connection_id)
+        {
+            await this.utilitiesRepository.AddLogs(LogSeverity.Information, "User Interface", "Boot to BIOS",
+                "Boot to BIOS Operation Started on : " + systemName, systemName, username);
+            string json_request = await this.utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName,
+                Global.kvmredirectionaction, Global.startoskvm, 0);
+            Events events = new Events
+            {
+                system_id = target_id,
+                system_name = systemName,
+                profile_name = "boottobios",
+                group_name = group_name,
+                session_id = session_id,
+                user_id = username,
+                action_type = "boottobios",
+                date_created = DateTime.Now,
+                json_request = json_request,
+                json_response = string.Empty,
+            };
+            events.event_id = await this.utilitiesRepository.Addevents(events, true);
+            string output = await this.utilitiesRepository.RestRequestAsync(Global.ConstructHttpRequest(json_request), Global.kvmredirectionaction);
+            List<BoottoBIOSMember> boot_to_BIOS = null;
+            try
+            {
+                boot_to_BIOS = await GetBootobiosfromDB(systemName, target_id, output, username);
+            }
+            finally
+            {
+                events.information = (boot_to_BIOS != null ? "Boot to BIOS completed on : " : "Boot to BIOS failed on : ") + systemName;
+                events.is_success = boot_to_BIOS != null;
+                events.is_completed = true;
+                events.json_response = output;
+                await this.utilitiesRepository.Addevents(events, false);
+                var res = await _context.Query<Events>(Global.SelectedDatabase).FirstAsync(a => a.event_id == events.event_id);
+                await _hubContext.Clients.Client(connection_id).BroadcastMessage(new Message
+                {
+                    profile_name = "boottobios",
+                    information = res.information,
+                    event_id = res.event_id,
+                    system_id = res.system_id,
+                    system_name = res.system_name,
+                    group_name = res.group_name,
+                    session_id = res.session_id,
+                    user_id = res.user_id,
+                    is_success = res.is_success,
+                    json_response = res.json_response,
+                    is_viewed = res.is_viewed,
+                    action_type = res.action_type,
+                    date_created = res.date_created,
+                    date_modified = res.date_modified
+                });
+                await this.utilitiesRepository.AddLogs(res.is_success ? LogSeverity.Information : LogSeverity.Warning, "User Interface",
+                    "Boot to BIOS", res.information, systemName, username);
+            }
+            return boot_to_BIOS;
+        }
+
+        /// <summary>
         /// Filters the session list in json_response down to supported KVM redirection instances.
         /// system_id and user_id are accepted but not read here.
         /// </summary>

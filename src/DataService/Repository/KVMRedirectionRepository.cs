@@ -260,11 +260,11 @@ namespace MelsaNix.DataService.Repository
         }
 
         /// <summary>
-        /// Asks the host to start a KVM session for the given instance and returns its connection
-        /// details, joined with the cloud server settings. The finally block always closes the
+        /// Asks the host to connect or disconnect (action) a KVM session of the given instance and
+        /// returns its connection details, joined with the cloud server settings. The finally block always closes the
         /// event and notifies the caller, even when the request throws.
         /// </summary>
-        public async Task<Members> KVMConnectDisconnect(string systemName, int target_Id, int instenceNumber, string username, string session_id, string group_name, string connection_id)
+        public async Task<Members> KVMConnectDisconnect(string systemName, int target_Id, int instenceNumber, string username, string session_id, string group_name, string connection_id, string action)
         {
             Members members = new Members();
             CommandError commandError = new CommandError();
@@ -310,7 +310,7 @@ namespace MelsaNix.DataService.Repository
                         systemName = csms.dnsname;
                     }
 
-                    var SoapRequest = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.kvmredirectionaction, Global.startoskvm, instenceNumber, null, string.Empty, string.Empty);
+                    var SoapRequest = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.kvmredirectionaction, Global.startoskvm, instenceNumber, null, action, string.Empty);
                     json_request = SoapRequest;
 
                     httprequest = Global.ConstructHttpRequest(SoapRequest);

@@ -1,4 +1,3 @@
-using MelsaNix.DataAccess.Models;
 using MelsaNix.DataAccess.Tables;
 using MelsaNix.DataService.Interfaces;
 using MelsaNix.Models;

@@ -10,10 +10,6 @@ namespace MelsaNix.DataService.Repository
         public Task<List<AuthenticatedUser>?> GetAuthenticationDetails() => throw new NotImplementedException();
         public Task<ValidCredential?> Getvalidcredentials(string systemName, int target_id, string selectedradioitem = "") => throw new NotImplementedException();
         public string Epoch2String(string TS) => throw new NotImplementedException();
-        public Task<List<Imagefiledata>> GetSoftwareFiles() => throw new NotImplementedException();
-        public Task<bool> Updatestatus(int process_id, string browser_session_id, int system_id) => throw new NotImplementedException();
-        public Task<bool> AddexternalThread(int process_id, string browser_session_id, int system_id) => throw new NotImplementedException();
-        public Task<string> Waiting(int process_id, string browser_session_id, int system_id) => throw new NotImplementedException();
         public Task<bool> RebootSystem(string systemName) => throw new NotImplementedException();
         public Task<string> GetWebRequestAsync(string url) => throw new NotImplementedException();
         public string ShowHTMLHelpTopic(string page, string anchor, string url, string hostname) => throw new NotImplementedException();
