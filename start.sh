@@ -10,5 +10,7 @@ psql_admin() { su postgres -c "psql -qtAc \"$1\""; }
 [ "$(psql_admin "select 1 from pg_roles where rolname = 'melsanix'")" = 1 ] || psql_admin "create role melsanix login createdb password 'melsanix'"
 [ "$(psql_admin "select 1 from pg_database where datname = 'admp'")" = 1 ] || psql_admin "create database admp owner melsanix"
 [ "$1" = db ] && exit 0
+# The KVM viewer stand-in, in the folder AppSettings:Filepath names (kvmhandler beneath it).
+mkdir -p /var/lib/melsanix/downloads/kvmhandler && cp stubs/kvmviewer/KVMViewer.exe /var/lib/melsanix/downloads/kvmhandler/
 dotnet run --project stubs/agent &
 exec dotnet run --project src --urls http://127.0.0.1:5000

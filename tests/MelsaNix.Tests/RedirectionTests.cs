@@ -1,0 +1,146 @@
+using System.Net;
+using System.Net.Http.Json;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+
+namespace MelsaNix.Tests;
+
+/// <summary>KVM redirection, boot to BIOS and the external viewer's handshake, on a system of the agent stand-in.</summary>
+[Collection("api")]
+public class RedirectionTests(ApiFixture api)
+{
+    public static async Task<int> AddSystemAsync(ApiFixture api) =>
+        (int)(await api.ExecuteAsync("insert into systems (dnsname, ip4address, last_update) values ('localhost', '127.0.0.1', now()) returning system_id"))!;
+
+    /// <summary>The body of an action on the system, as the client sends it.</summary>
+    public static object Action(int systemId, string action = "", int instance = 0, string hostname = "localhost", string url = "") =>
+        new { hostname, target_id = systemId, username = "admin", session_id = "s7", group_name = "g7", connection_id = "c7", action, instencenumber = instance, url };
+
+    public static async Task<JToken> PostAsync(HttpClient client, string route, object body)
+    {
+        var response = await client.PostAsJsonAsync(route, body);
+        string text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, text);
+        return text.Length == 0 ? JValue.CreateNull() : JToken.Parse(text);
+    }
+
+    /// <summary>The agent's reply stored with the last event of that profile, posted back as the client does.</summary>
+    public static async Task<JToken> FromStoredReplyAsync(ApiFixture api, HttpClient client, string route, int systemId, string profile)
+    {
+        var reply = await api.ExecuteAsync("select json_response from events_tracking where system_id = @s and profile_name = @p order by event_id desc limit 1", ("s", systemId), ("p", profile));
+        return await PostAsync(client, route, new { system_name = "localhost", system_id = systemId, user_id = "admin", json_response = reply });
+    }
+
+    public static async Task SignOutAsync(HttpClient client) => await client.PostAsync("api/UserManagement/logout", null);
+
+    [Fact]
+    public async Task KvmInstancesAreListedLiveAndFromTheStoredReply()
+    {
+        int id = await AddSystemAsync(api);
+        var client = await api.SignInAsync();
+        try
+        {
+            var live = await PostAsync(client, "api/KVMRedirection/kvmredirection", Action(id));
+            Assert.Equal(new[] { 1, 2 }, live.Select(m => (int)m["instanceNumber"]!));
+            var stored = await FromStoredReplyAsync(api, client, "api/KVMRedirection/kvmredirectionfromdb", id, "boottobios");
+            Assert.Equal(live.ToString(), stored.ToString());
+        }
+        finally { await SignOutAsync(client); }
+    }
+
+    [Fact]
+    public async Task KvmInstanceIsConnectedAndDisconnected()
+    {
+        int id = await AddSystemAsync(api);
+        await api.ExecuteAsync("update dash_settings set cloud_server_name = 'cloud.test', cloud_server_port = '8443'");
+        var client = await api.SignInAsync();
+        try
+        {
+            var connected = await PostAsync(client, "api/KVMRedirection/kvmconnectdisconnect", Action(id, "connect", 2));
+            Assert.Equal(("localhost", "5902", true, "cloud.test", "8443"), ((string)connected["hostName"]!, (string)connected["port"]!, (bool)connected["isSuccessful"]!, (string)connected["acmsServer"]!, (string)connected["acmsPort"]!));
+            async Task<string> StateAsync() => (string)(await PostAsync(client, "api/KVMRedirection/kvmredirection", Action(id))).Single(m => (int)m["instanceNumber"]! == 2)["enabledState"]!;
+            Assert.Equal("Enabled", await StateAsync());
+            Assert.True((bool)(await PostAsync(client, "api/KVMRedirection/kvmconnectdisconnect", Action(id, "disconnect", 2)))["isSuccessful"]!);
+            Assert.Equal("Disabled", await StateAsync());
+
+            var unknown = await client.PostAsJsonAsync("api/KVMRedirection/kvmconnectdisconnect", Action(id, "connect", 9));
+            Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
+            Assert.Equal("Error: localhost: No KVM redirection instance 9 on localhost", (string)(await ApiFixture.ReadJson(unknown))["error"]!);
+        }
+        finally { await SignOutAsync(client); }
+    }
+
+    [Fact]
+    public async Task ViewerAndFilesAreDownloaded()
+    {
+        string folder = Path.Combine(api.Factory.Services.GetRequiredService<IConfiguration>()["AppSettings:Filepath"]!, "kvmhandler");
+        Directory.CreateDirectory(folder);
+        byte[] viewer = "#!/bin/sh\necho viewer\n"u8.ToArray();
+        await File.WriteAllBytesAsync(Path.Combine(folder, "KVMViewer.exe"), viewer);
+        var client = await api.SignInAsync();
+        try
+        {
+            Assert.Equal(viewer, await client.GetByteArrayAsync("api/KVMRedirection/downloadfile"));
+            string script = Path.GetRelativePath(Directory.GetCurrentDirectory(), Path.Combine(AppContext.BaseDirectory, "Scripts", "7_software.sql"));
+            Assert.Contains("get_softwares_filtered", await client.GetStringAsync("api/KVMRedirection?fileUrl=" + Uri.EscapeDataString(script)));
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("api/KVMRedirection?fileUrl=" + Uri.EscapeDataString("../outside.txt"))).StatusCode);
+        }
+        finally { await SignOutAsync(client); }
+    }
+
+    [Fact]
+    public async Task BootToBiosInstancesInterfacesAndConnection()
+    {
+        int id = await AddSystemAsync(api);
+        var client = await api.SignInAsync();
+        try
+        {
+            var live = await PostAsync(client, "api/BootToBIOS/boottobios", Action(id));
+            Assert.Equal(new[] { 2, 3 }, live.Select(m => (int)m["instancenumber"]!));
+            Assert.Equal(live.ToString(), (await FromStoredReplyAsync(api, client, "api/BootToBIOS/boottobiosfromdb", id, "boottobios")).ToString());
+
+            var ipinterface = Assert.Single(await PostAsync(client, "api/BootToBIOS/ipinterface", Action(id)));
+            Assert.Equal(("127.0.0.1", 1), ((string)ipinterface["iPv4Address"]!, (int)ipinterface["instanceNumber"]!));
+
+            var connected = await PostAsync(client, "api/BootToBIOS/boottobiosconnectdisconnect", Action(id, "connect", 3));
+            Assert.Equal(("5903", true), ((string)connected["port"]!, (bool)connected["isSuccessful"]!));
+        }
+        finally { await SignOutAsync(client); }
+    }
+
+    [Fact]
+    public async Task HandshakeClosesTheWaitingLobby()
+    {
+        int id = await AddSystemAsync(api);
+        await api.ExecuteAsync("insert into externalapp_status (process_id, browser_session_id, system_id, is_closed) values (77, 'browser7', @s, false)", ("s", id));
+        var client = await api.SignInAsync();
+        try
+        {
+            var waiting = client.GetStringAsync($"api/BootToBIOS/waitinglobby/77/browser7/{id}");
+            await Task.Delay(1000);
+            Assert.False(waiting.IsCompleted);
+            Assert.Equal("true", await client.GetStringAsync($"api/KVMRedirection/handshake/77/browser7/{id}"));
+            Assert.Equal("\"closed\"", await waiting);
+            Assert.Equal("false", await client.GetStringAsync($"api/BootToBIOS/handshake/78/browser7/{id}"));
+        }
+        finally { await SignOutAsync(client); }
+    }
+
+    [Fact]
+    public async Task UnknownSystemsAndUnsupportedInstancesAreRefused()
+    {
+        int id = await AddSystemAsync(api);
+        var client = await api.SignInAsync();
+        try
+        {
+            var unknown = await client.PostAsJsonAsync("api/KVMRedirection/kvmredirection", Action(id, hostname: "elsewhere.invalid"));
+            Assert.Equal("System not found: elsewhere.invalid", (string)(await ApiFixture.ReadJson(unknown))["error"]!);
+
+            string realtekOnly = new JObject { ["Members"] = new JArray(new JObject { ["ElementName"] = "Realtek KVM", ["KVMProtocol"] = "VNC-RFB-AMF", ["InstanceNumber"] = 1 }) }.ToString();
+            var refused = await client.PostAsJsonAsync("api/BootToBIOS/boottobiosfromdb", new { system_name = "localhost", system_id = id, user_id = "admin", json_response = realtekOnly });
+            Assert.Equal("Supported KVM Redirection Instance not found.", (string)(await ApiFixture.ReadJson(refused))["error"]!);
+        }
+        finally { await SignOutAsync(client); }
+    }
+}
