@@ -20,7 +20,10 @@ public partial class Events
 
     public string profile_name { get; set; } = default!;
 
-    public string information { get; set; } = default!;
+    /// <summary>
+    /// Null while the event is open; the call that closes it sets it.
+    /// </summary>
+    public string? information { get; set; }
 
     public string session_id { get; set; } = default!;
 

@@ -11,7 +11,7 @@ namespace MelsaNix.Tests;
 public class RedirectionTests(ApiFixture api)
 {
     public static async Task<int> AddSystemAsync(ApiFixture api) =>
-        (int)(await api.ExecuteAsync("insert into systems (dnsname, ip4address, last_update) values ('localhost', '127.0.0.1', now()) returning system_id"))!;
+        (int)(await api.ExecuteAsync("insert into systems (dnsname, ip4address, is_secure, last_update) values ('localhost', '127.0.0.1', false, now()) returning system_id"))!;
 
     /// <summary>The body of an action on the system, as the client sends it.</summary>
     public static object Action(int systemId, string action = "", int instance = 0, string hostname = "localhost", string url = "") =>
@@ -81,7 +81,7 @@ public class RedirectionTests(ApiFixture api)
         var client = await api.SignInAsync();
         try
         {
-            Assert.Equal(viewer, await client.GetByteArrayAsync("api/KVMRedirection/downloadfile"));
+            Assert.Equal(viewer, await client.GetByteArrayAsync("api/KVMRedirection/downloadfile?file=KVMViewer.exe"));
             string script = Path.GetRelativePath(Directory.GetCurrentDirectory(), Path.Combine(AppContext.BaseDirectory, "Scripts", "7_software.sql"));
             Assert.Contains("get_softwares_filtered", await client.GetStringAsync("api/KVMRedirection?fileUrl=" + Uri.EscapeDataString(script)));
             Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("api/KVMRedirection?fileUrl=" + Uri.EscapeDataString("../outside.txt"))).StatusCode);
