@@ -10,11 +10,14 @@ namespace MelsaNix.Tests;
 [Collection("api")]
 public class RedirectionTests(ApiFixture api)
 {
-    public static async Task<int> AddSystemAsync(ApiFixture api) =>
-        (int)(await api.ExecuteAsync("insert into systems (dnsname, ip4address, is_secure, last_update) values ('localhost', '127.0.0.1', false, now()) returning system_id"))!;
+    /// <summary>The system of these tests: a loopback address of its own, so the stand-in's state of it is theirs.</summary>
+    public const string Host = "127.0.0.7";
+
+    public static async Task<int> AddSystemAsync(ApiFixture api, string host = Host) =>
+        (int)(await api.ExecuteAsync("insert into systems (dnsname, ip4address, is_secure, last_update) values (@h, @h, false, now()) returning system_id", ("h", host)))!;
 
     /// <summary>The body of an action on the system, as the client sends it.</summary>
-    public static object Action(int systemId, string action = "", int instance = 0, string hostname = "localhost", string url = "") =>
+    public static object Action(int systemId, string action = "", int instance = 0, string hostname = Host, string url = "") =>
         new { hostname, target_id = systemId, username = "admin", session_id = "s7", group_name = "g7", connection_id = "c7", action, instencenumber = instance, url };
 
     public static async Task<JToken> PostAsync(HttpClient client, string route, object body)
@@ -26,10 +29,10 @@ public class RedirectionTests(ApiFixture api)
     }
 
     /// <summary>The agent's reply stored with the last event of that profile, posted back as the client does.</summary>
-    public static async Task<JToken> FromStoredReplyAsync(ApiFixture api, HttpClient client, string route, int systemId, string profile)
+    public static async Task<JToken> FromStoredReplyAsync(ApiFixture api, HttpClient client, string route, int systemId, string profile, string host = Host)
     {
         var reply = await api.ExecuteAsync("select json_response from events_tracking where system_id = @s and profile_name = @p order by event_id desc limit 1", ("s", systemId), ("p", profile));
-        return await PostAsync(client, route, new { system_name = "localhost", system_id = systemId, user_id = "admin", json_response = reply });
+        return await PostAsync(client, route, new { system_name = host, system_id = systemId, user_id = "admin", json_response = reply });
     }
 
     public static async Task SignOutAsync(HttpClient client) => await client.PostAsync("api/UserManagement/logout", null);
@@ -58,7 +61,7 @@ public class RedirectionTests(ApiFixture api)
         try
         {
             var connected = await PostAsync(client, "api/KVMRedirection/kvmconnectdisconnect", Action(id, "connect", 2));
-            Assert.Equal(("localhost", "5902", true, "cloud.test", "8443"), ((string)connected["hostName"]!, (string)connected["port"]!, (bool)connected["isSuccessful"]!, (string)connected["acmsServer"]!, (string)connected["acmsPort"]!));
+            Assert.Equal((Host, "5902", true, "cloud.test", "8443"), ((string)connected["hostName"]!, (string)connected["port"]!, (bool)connected["isSuccessful"]!, (string)connected["acmsServer"]!, (string)connected["acmsPort"]!));
             async Task<string> StateAsync() => (string)(await PostAsync(client, "api/KVMRedirection/kvmredirection", Action(id))).Single(m => (int)m["instanceNumber"]! == 2)["enabledState"]!;
             Assert.Equal("Enabled", await StateAsync());
             Assert.True((bool)(await PostAsync(client, "api/KVMRedirection/kvmconnectdisconnect", Action(id, "disconnect", 2)))["isSuccessful"]!);
@@ -66,7 +69,7 @@ public class RedirectionTests(ApiFixture api)
 
             var unknown = await client.PostAsJsonAsync("api/KVMRedirection/kvmconnectdisconnect", Action(id, "connect", 9));
             Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
-            Assert.Equal("Error: localhost: No KVM redirection instance 9 on localhost", (string)(await ApiFixture.ReadJson(unknown))["error"]!);
+            Assert.Equal($"Error: {Host}: No KVM redirection instance 9 on {Host}", (string)(await ApiFixture.ReadJson(unknown))["error"]!);
         }
         finally { await SignOutAsync(client); }
     }
@@ -101,7 +104,7 @@ public class RedirectionTests(ApiFixture api)
             Assert.Equal(live.ToString(), (await FromStoredReplyAsync(api, client, "api/BootToBIOS/boottobiosfromdb", id, "boottobios")).ToString());
 
             var ipinterface = Assert.Single(await PostAsync(client, "api/BootToBIOS/ipinterface", Action(id)));
-            Assert.Equal(("127.0.0.1", 1), ((string)ipinterface["iPv4Address"]!, (int)ipinterface["instanceNumber"]!));
+            Assert.Equal((Host, 1), ((string)ipinterface["iPv4Address"]!, (int)ipinterface["instanceNumber"]!));
 
             var connected = await PostAsync(client, "api/BootToBIOS/boottobiosconnectdisconnect", Action(id, "connect", 3));
             Assert.Equal(("5903", true), ((string)connected["port"]!, (bool)connected["isSuccessful"]!));
@@ -138,7 +141,7 @@ public class RedirectionTests(ApiFixture api)
             Assert.Equal("System not found: elsewhere.invalid", (string)(await ApiFixture.ReadJson(unknown))["error"]!);
 
             string realtekOnly = new JObject { ["Members"] = new JArray(new JObject { ["ElementName"] = "Realtek KVM", ["KVMProtocol"] = "VNC-RFB-AMF", ["InstanceNumber"] = 1 }) }.ToString();
-            var refused = await client.PostAsJsonAsync("api/BootToBIOS/boottobiosfromdb", new { system_name = "localhost", system_id = id, user_id = "admin", json_response = realtekOnly });
+            var refused = await client.PostAsJsonAsync("api/BootToBIOS/boottobiosfromdb", new { system_name = Host, system_id = id, user_id = "admin", json_response = realtekOnly });
             Assert.Equal("Supported KVM Redirection Instance not found.", (string)(await ApiFixture.ReadJson(refused))["error"]!);
         }
         finally { await SignOutAsync(client); }

@@ -14,23 +14,24 @@ public class SoftwareTests(ApiFixture api)
     [Fact]
     public async Task FirmwareInventoryIsReadAndAnImageApplied()
     {
-        int id = await AddSystemAsync(api);
+        const string host = "127.0.0.8";
+        int id = await AddSystemAsync(api, host);
         var client = await api.SignInAsync();
         try
         {
             async Task<JToken> InventoryAsync()
             {
-                await PostAsync(client, "api/Firmware/firmware", Action(id));
-                return await FromStoredReplyAsync(api, client, "api/Firmware/firmwareupgradefromdb", id, "softwareupgrade");
+                await PostAsync(client, "api/Firmware/firmware", Action(id, hostname: host));
+                return await FromStoredReplyAsync(api, client, "api/Firmware/firmwareupgradefromdb", id, "softwareupgrade", host);
             }
             Assert.Equal("1.0.0", (string)(await InventoryAsync()).Single(m => (int)m["instanceNumber"]! == 1)["versionString"]!);
 
-            var applied = await PostAsync(client, "api/Firmware/apply", Action(id, instance: 1, url: "https://images.test/isopath/bios_2.1.bin"));
+            var applied = await PostAsync(client, "api/Firmware/apply", Action(id, instance: 1, hostname: host, url: "https://images.test/isopath/bios_2.1.bin"));
             Assert.Equal(0, (int)applied["errorCode"]!);
             Assert.Equal("bios_2.1", (string)(await InventoryAsync()).Single(m => (int)m["instanceNumber"]! == 1)["versionString"]!);
 
-            var unknown = await client.PostAsJsonAsync("api/Firmware/apply", Action(id, instance: 9, url: "https://images.test/isopath/bios_2.1.bin"));
-            Assert.Equal("Error: localhost: No firmware instance 9 on localhost", (string)(await ApiFixture.ReadJson(unknown))["error"]!);
+            var unknown = await client.PostAsJsonAsync("api/Firmware/apply", Action(id, instance: 9, hostname: host, url: "https://images.test/isopath/bios_2.1.bin"));
+            Assert.Equal($"Error: {host}: No firmware instance 9 on {host}", (string)(await ApiFixture.ReadJson(unknown))["error"]!);
         }
         finally { await SignOutAsync(client); }
     }
