@@ -6,6 +6,9 @@ namespace MelsaNix.Models
         public string? errorMessage { get; set; }
         public string? verboseMessage { get; set; }
         public string? viewer { get; set; }
+        public string? IPAddress { get; set; }
+        public string? commandType { get; set; }
+        public string? commandResult { get; set; }
         public string? message { get; set; }
     }
 }
