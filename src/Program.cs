@@ -62,12 +62,12 @@ services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer(
 
 var app = builder.Build();
 
-// The database script is written to be applied again at every start.
+// The database scripts, in the order of their numbers, are written to be applied again at every start.
 if (Global.SelectedDatabase == "postgres")
 {
     using var connection = new NpgsqlConnection(configuration["Locations:PostgreSqlConnectionString"]);
     connection.Open();
-    foreach (var script in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Scripts"), "*.sql").Order())
+    foreach (var script in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Scripts"), "*.sql").OrderBy(f => int.Parse(Path.GetFileName(f).Split('_')[0])))
     {
         new NpgsqlCommand(File.ReadAllText(script), connection).ExecuteNonQuery();
     }

@@ -75,23 +75,7 @@ namespace MelsaNix.DataService.Repository
                 events.json_response = output;
                 await this.utilitiesRepository.Addevents(events, false);
                 var res = await _context.Query<Events>(Global.SelectedDatabase).FirstAsync(a => a.event_id == events.event_id);
-                await _hubContext.Clients.Client(connection_id).BroadcastMessage(new Message
-                {
-                    profile_name = "boottobios",
-                    information = res.information,
-                    event_id = res.event_id,
-                    system_id = res.system_id,
-                    system_name = res.system_name,
-                    group_name = res.group_name,
-                    session_id = res.session_id,
-                    user_id = res.user_id,
-                    is_success = res.is_success,
-                    json_response = res.json_response,
-                    is_viewed = res.is_viewed,
-                    action_type = res.action_type,
-                    date_created = res.date_created,
-                    date_modified = res.date_modified
-                });
+                await HandlerWebSocket.NotifyToClient(_hubContext, utilitiesRepository, res, connection_id);
                 await this.utilitiesRepository.AddLogs(res.is_success ? LogSeverity.Information : LogSeverity.Warning, "User Interface",
                     "Boot to BIOS", res.information, systemName, username);
             }
