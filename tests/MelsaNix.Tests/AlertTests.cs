@@ -4,7 +4,6 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
@@ -46,11 +45,7 @@ public class AlertTests(ApiFixture api)
     public async Task FiltersGoToTheCallerAndItsGroup()
     {
         var (factory, client, id) = await StartAsync("alice10");
-        await using var hub = new HubConnectionBuilder().WithUrl(new Uri(factory.Server.BaseAddress, "notifyhub"), o =>
-        {
-            o.HttpMessageHandlerFactory = _ => factory.Server.CreateHandler();
-            o.Transports = HttpTransportType.LongPolling;
-        }).Build();
+        await using var hub = ApiFixture.Hub(factory);
         var notified = new TaskCompletionSource<(string, JsonElement)>();
         hub.On<string, JsonElement>("NotifyExistingAlerts", (connection, alerts) => notified.TrySetResult((connection, alerts)));
         await hub.StartAsync();

@@ -3,7 +3,9 @@ using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json.Linq;
 using Npgsql;
 
@@ -85,6 +87,14 @@ public class ApiFixture : IAsyncLifetime
         }
         return await command.ExecuteScalarAsync();
     }
+
+    /// <summary>A SignalR client of the hub, as a browser connects it.</summary>
+    public static HubConnection Hub(WebApplicationFactory<Program> factory) =>
+        new HubConnectionBuilder().WithUrl(new Uri(factory.Server.BaseAddress, "notifyhub"), o =>
+        {
+            o.HttpMessageHandlerFactory = _ => factory.Server.CreateHandler();
+            o.Transports = HttpTransportType.LongPolling;
+        }).Build();
 
     public static async Task<JObject> ReadJson(HttpResponseMessage response) => JObject.Parse(await response.Content.ReadAsStringAsync());
 }

@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
-using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json.Linq;
 
@@ -23,11 +22,7 @@ public class BootTests(ApiFixture api)
     public async Task ReadGivesTheDevicesAndTellsTheConnection()
     {
         await AddSystemAsync();
-        await using var hub = new HubConnectionBuilder().WithUrl(new Uri(api.Factory.Server.BaseAddress, "notifyhub"), o =>
-        {
-            o.HttpMessageHandlerFactory = _ => api.Factory.Server.CreateHandler();
-            o.Transports = HttpTransportType.LongPolling;
-        }).Build();
+        await using var hub = ApiFixture.Hub(api.Factory);
         var received = new TaskCompletionSource<JsonElement>();
         hub.On<JsonElement>("GetMessage", message => received.TrySetResult(message));
         await hub.StartAsync();
