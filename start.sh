@@ -5,13 +5,13 @@
 set -e
 cd "$(dirname "$0")"
 command -v pg_ctlcluster >/dev/null || { apt-get update && apt-get install -y postgresql; }
-pg_lsclusters -h | while read version cluster rest; do pg_ctlcluster "$version" "$cluster" start >/dev/null 2>&1 || true; done
+pg_lsclusters -h | while read version cluster rest; do pg_ctlcluster "$version" "$cluster" start >/dev/null 2>&1 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&- || true; done
 psql_admin() { su postgres -c "psql -qtAc \"$1\""; }
 [ "$(psql_admin "select 1 from pg_roles where rolname = 'melsanix'")" = 1 ] || psql_admin "create role melsanix login createdb password 'melsanix'"
 [ "$(psql_admin "select 1 from pg_database where datname = 'admp'")" = 1 ] || psql_admin "create database admp owner melsanix"
 [ -x /usr/sbin/slapd ] || { apt-get update && echo "slapd slapd/no_configuration boolean true" | debconf-set-selections && DEBIAN_FRONTEND=noninteractive apt-get install -y slapd; }
 # The directory domain "localhost" (ldap/), loaded afresh whenever its slapd is not running; slapd
-# runs on without the descriptors (3-9) that may hold a caller's lock.
+# and PostgreSQL run on without the descriptors (3-9) that may hold a caller's lock.
 pgrep -x slapd >/dev/null || { rm -rf /tmp/melsanix-ldap && mkdir /tmp/melsanix-ldap && slapadd -f ldap/slapd.conf -l ldap/domain.ldif && slapd -f ldap/slapd.conf -h ldap://localhost/ 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&-; }
 [ "$1" = db ] && exit 0
 # The KVM viewer stand-in, in the folder AppSettings:Filepath names (kvmhandler beneath it).
