@@ -11,13 +11,13 @@ create table if not exists settings (
 insert into settings (button_dependency, keyboard_and_mouse_technique)
 select '0', '0' where not exists (select 1 from settings);
 
-insert into master_events (event_id, event_desc, additional_details)
-select v.event_id, v.event_desc, v.additional_details from (values
-    (1008, 'Text redirection of XXXX viewed by {User}', 'The text redirection services of XXXX were listed.'),
-    (1010, 'Text redirection on XXXX connected by {User}', 'A text redirection service of XXXX was enabled.'),
-    (1011, 'Text redirection on XXXX disconnected by {User}', 'A text redirection service of XXXX was disabled.'),
-    (1012, 'USB redirection of XXXX viewed by {User}', 'The USB redirection services of XXXX were listed.'),
-    (1014, 'USB redirection on XXXX connected by {User}', 'An image was connected to a USB redirection service of XXXX.'),
-    (1015, 'USB redirection on XXXX disconnected by {User}', 'An image was disconnected from a USB redirection service of XXXX.')
-) as v(event_id, event_desc, additional_details)
+insert into master_events (event_id, event_desc)
+select v.event_id, v.event_desc from (values
+    (1008, 'Text redirection of XXXX viewed by {User}'),
+    (1010, 'Text redirection on XXXX connected by {User}'),
+    (1011, 'Text redirection on XXXX disconnected by {User}'),
+    (1012, 'USB redirection of XXXX viewed by {User}'),
+    (1014, 'USB redirection on XXXX connected by {User}'),
+    (1015, 'USB redirection on XXXX disconnected by {User}')
+) as v(event_id, event_desc)
 where not exists (select 1 from master_events m where m.event_id = v.event_id);

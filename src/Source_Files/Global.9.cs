@@ -129,14 +129,7 @@ namespace MelsaNix.Source_Files
         /// </summary>
         public static void UpdateEvent(string description, int eventId, string username, string modifiedBy, string requestFrom, int eventCount, int deviceCount, int processCount, string target, string sessionIDName = "")
         {
-            using var contexts = new DbContextFactory();
-            var context = contexts.GetContext(SelectedDatabase);
-            context.Add(new tblActivityLog
-            {
-                severity = (int)LogSeverity.Information, log_time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), source = logsource, component = "Redirection",
-                short_description = description, system = target, owner = username, date_created = DateTime.Now, user_modified = modifiedBy, date_modified = DateTime.Now,
-            });
-            context.SaveChanges();
+            new UtilitiesRepository().AddLogs(LogSeverity.Information, logsource, "Redirection", description, target, username).GetAwaiter().GetResult();
         }
 
         /// <summary>

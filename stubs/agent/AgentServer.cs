@@ -9,7 +9,7 @@ namespace Stubs.Agent;
 
 public static class AgentServer
 {
-    public static void Main(string[] args) => Build(args.FirstOrDefault() ?? "http://localhost:8080").Run();
+    public static void Main() => Build("http://localhost:8080").Run();
 
     public static WebApplication Build(string url)
     {

@@ -21,13 +21,11 @@ public static class Alerts
 {
     public static void Map(WebApplication app)
     {
-        app.MapGet("/CollectionFilters", (HttpRequest request) => OnSystem(request, system => Members(ManagedSystem.FilterCollections.Keys.Select(Filter))));
-        app.MapGet("/CollectionSubscriptions", (HttpRequest request) => OnSystem(request, system => Members(system.Subscriptions.Select(s => Subscription(s.InstanceNumber, s.Destination)))));
+        app.MapGet("/CollectionFilters", (HttpRequest request) => OnSystem(request, system => Commands.Members(ManagedSystem.FilterCollections.Keys.Select(Filter))));
+        app.MapGet("/CollectionSubscriptions", (HttpRequest request) => OnSystem(request, system => Commands.Members(system.Subscriptions.Select(s => Subscription(s.InstanceNumber, s.Destination)))));
         app.MapPost("/CollectionSubscriptionSubscribe", async (HttpRequest request) => Change(request, JObject.Parse(await new StreamReader(request.Body).ReadToEndAsync()), true));
         app.MapPost("/CollectionSubscriptionUnsubscribe", async (HttpRequest request) => Change(request, JObject.Parse(await new StreamReader(request.Body).ReadToEndAsync()), false));
     }
-
-    private static JObject Members(IEnumerable<JObject> members) => new JObject { ["Members"] = new JArray(members) };
 
     private static JObject Filter(int instance) => new JObject
     {
@@ -64,7 +62,6 @@ public static class Alerts
             {
                 system.Subscriptions.Add(subscription);
             }
-            system.AddLogEntry(2, (subscribe ? "Alert subscription added: " : "Alert subscription removed: ") + ManagedSystem.FilterCollections[instance] + " to " + destination);
             return Subscription(instance, destination);
         });
     }

@@ -5,13 +5,11 @@ namespace Stubs.Agent;
 
 public partial class ManagedSystem
 {
-    /// <summary>DMTF power state codes with their names; a new system is on and supports them all.</summary>
+    /// <summary>The DMTF power state codes a system supports, with their names; a new system is on.</summary>
     public static readonly Dictionary<int, string> PowerStateNames = new()
     {
-        [2] = "On", [3] = "Sleeping Lightly", [4] = "Sleeping", [5] = "Power Cycle (Off Soft)", [6] = "Off - Hard",
-        [7] = "Hibernating", [8] = "Off - Soft", [9] = "Power Cycle (Off Hard)", [10] = "Master Bus Reset",
-        [11] = "Diagnostic Interrupt (NMI)", [12] = "Off - Soft Graceful", [13] = "Off - Hard Graceful",
-        [14] = "Master Bus Reset Graceful", [15] = "Power Cycle (Off - Soft Graceful)", [16] = "Power Cycle (Off - Hard Graceful)",
+        [2] = "On", [5] = "Power Cycle (Off Soft)", [8] = "Off - Soft", [10] = "Master Bus Reset",
+        [12] = "Off - Soft Graceful", [14] = "Master Bus Reset Graceful", [15] = "Power Cycle (Off - Soft Graceful)",
     };
 
     public int PowerState { get; set; } = 2;

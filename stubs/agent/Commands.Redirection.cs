@@ -34,8 +34,7 @@ public static partial class Commands
 {
     /// <summary>
     /// Instance 0 lists the KVM redirection services. Another instance is connected or
-    /// disconnected: the operation is InstanceValue when given, else Action ("startoskvm" and
-    /// "connect" connect, "disconnect" disconnects); the reply names the viewer and where it connects.
+    /// disconnected as InstanceValue says; the reply names the viewer and where it connects.
     /// </summary>
     public static JObject kvmredirectionaction(JObject request, ManagedSystem system)
     {
@@ -64,12 +63,12 @@ public static partial class Commands
         {
             return Refused("No KVM redirection instance " + instance + " on " + system.Name);
         }
-        string operation = ((string?)request["InstanceValue"] is { Length: > 0 } value ? value : (string?)request["Action"] ?? "").ToLowerInvariant();
-        if (operation != "startoskvm" && operation != "connect" && operation != "disconnect")
+        string operation = ((string?)request["InstanceValue"] ?? "").ToLowerInvariant();
+        if (operation != "connect" && operation != "disconnect")
         {
             return Refused("Unknown KVM action: " + operation);
         }
-        bool connect = operation != "disconnect";
+        bool connect = operation == "connect";
         bool succeeded = connect || service.Connected;
         service.Connected = connect;
         return new JObject
@@ -101,12 +100,10 @@ public static partial class Commands
         int instance = (int?)request["InstanceNumber"] ?? 0;
         if (instance == 0)
         {
-            return new JObject
-            {
-                ["Members"] = new JArray(system.Firmware.Select(f => new JObject { ["ElementName"] = f.ElementName, ["VersionString"] = f.VersionString, ["InstanceNumber"] = f.InstanceNumber })),
-                ["ErrorCode"] = 0,
-                ["ErrorMessage"] = "",
-            };
+            var inventory = firmwareinventory(request, system);
+            inventory["ErrorCode"] = 0;
+            inventory["ErrorMessage"] = "";
+            return inventory;
         }
         var element = system.Firmware.FirstOrDefault(f => f.InstanceNumber == instance);
         string image = Path.GetFileNameWithoutExtension((string?)request["URL"] ?? "");

@@ -32,7 +32,7 @@ public static partial class Commands
 {
     private static string State(bool enabled) => enabled ? "Enabled" : "Disabled";
 
-    private static JObject Members(IEnumerable<JObject> members) => new JObject { ["Members"] = new JArray(members) };
+    internal static JObject Members(IEnumerable<JObject> members) => new JObject { ["Members"] = new JArray(members) };
 
     public static JObject usbRedirection(JObject request, ManagedSystem system) => Members(system.UsbServices.Select(u => new JObject
     {

@@ -47,14 +47,20 @@ public class ApiFixture : IAsyncLifetime
         await Agent.DisposeAsync();
     }
 
+    /// <summary>A fresh challenge and the client's response to it for this password.</summary>
+    public static async Task<(string challenge, string response, string salt)> RespondAsync(HttpClient client, string username, string password)
+    {
+        var challenge = await ReadJson(await client.PostAsJsonAsync("api/UserManagement/challenge", new { username }));
+        using var hmac = new HMACSHA256(Encoding.UTF8.GetBytes((string)challenge["challenge"]!));
+        string hash = BCrypt.Net.BCrypt.HashPassword(password, (string)challenge["salt"]!);
+        return ((string)challenge["challenge"]!, Convert.ToHexStringLower(hmac.ComputeHash(Encoding.UTF8.GetBytes(hash))), (string)challenge["salt"]!);
+    }
+
     /// <summary>The response of the sign-in route to the challenge steps for this password.</summary>
     public async Task<HttpResponseMessage> LoginAsync(HttpClient client, string username, string password)
     {
-        var challenge = await ReadJson(await client.PostAsJsonAsync("api/UserManagement/challenge", new { username }));
-        string hash = BCrypt.Net.BCrypt.HashPassword(password, (string)challenge["salt"]!);
-        using var hmac = new HMACSHA256(Encoding.UTF8.GetBytes((string)challenge["challenge"]!));
-        string response = Convert.ToHexStringLower(hmac.ComputeHash(Encoding.UTF8.GetBytes(hash)));
-        return await client.PostAsJsonAsync("api/UserManagement/login", new { username, password = response, challenge = (string)challenge["challenge"]! });
+        var (challenge, response, _) = await RespondAsync(client, username, password);
+        return await client.PostAsJsonAsync("api/UserManagement/login", new { username, password = response, challenge });
     }
 
     /// <summary>A client carrying the token of a fresh sign-in.</summary>
@@ -96,7 +102,23 @@ public class ApiFixture : IAsyncLifetime
             o.Transports = HttpTransportType.LongPolling;
         }).Build();
 
+    /// <summary>Runs a test with a signed-in client, and signs it out afterwards.</summary>
+    public async Task SignedIn(Func<HttpClient, Task> test)
+    {
+        var client = await SignInAsync();
+        try
+        {
+            await test(client);
+        }
+        finally
+        {
+            await client.PostAsync("api/UserManagement/logout", null);
+        }
+    }
+
     public static async Task<JObject> ReadJson(HttpResponseMessage response) => JObject.Parse(await response.Content.ReadAsStringAsync());
+
+    public static async Task<JArray> ReadArray(HttpResponseMessage response) => JArray.Parse(await response.Content.ReadAsStringAsync());
 }
 
 [CollectionDefinition("api")]

@@ -11,21 +11,8 @@ public class DiscoveryTests(ApiFixture api)
 
     private Task<object?> Count(string sql, string value) => api.ExecuteAsync(sql, ("v", value));
 
-    private async Task SignedIn(Func<HttpClient, Task> test)
-    {
-        var client = await api.SignInAsync();
-        try
-        {
-            await test(client);
-        }
-        finally
-        {
-            await client.PostAsync("api/UserManagement/logout", null);
-        }
-    }
-
     [Fact]
-    public Task DiscoverByNameStoresTheSystemOnceAndReadsItBack() => SignedIn(async client =>
+    public Task DiscoverByNameStoresTheSystemOnceAndReadsItBack() => api.SignedIn(async client =>
     {
         var found = await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/discover/nameorip", System("localhost")));
         Assert.Equal("localhost", (string)found["hostName"]!);
@@ -44,7 +31,7 @@ public class DiscoveryTests(ApiFixture api)
     });
 
     [Fact]
-    public Task DiscoverOfAnUnknownNameAnswersNothingAndStoresNothing() => SignedIn(async client =>
+    public Task DiscoverOfAnUnknownNameAnswersNothingAndStoresNothing() => api.SignedIn(async client =>
     {
         var response = await client.PostAsJsonAsync("api/discover/nameorip", System("no-such-host.invalid"));
         Assert.Equal(HttpStatusCode.NoContent, response.StatusCode);
@@ -52,7 +39,7 @@ public class DiscoveryTests(ApiFixture api)
     });
 
     [Fact]
-    public Task InfoProbesAndRegistersTheSystem() => SignedIn(async client =>
+    public Task InfoProbesAndRegistersTheSystem() => api.SignedIn(async client =>
     {
         var info = await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/discover/info", System("127.0.0.3", "2")));
         Assert.True((bool)info["isDiscovered"]!);
@@ -66,7 +53,7 @@ public class DiscoveryTests(ApiFixture api)
     });
 
     [Fact]
-    public Task SavedRangesAreAddedListedAndRemoved() => SignedIn(async client =>
+    public Task SavedRangesAreAddedListedAndRemoved() => api.SignedIn(async client =>
     {
         foreach (var name in new[] { "lab-a", "lab-b" })
         {
@@ -85,7 +72,7 @@ public class DiscoveryTests(ApiFixture api)
     });
 
     [Fact]
-    public Task RangeScanDiscoversEveryAddress() => SignedIn(async client =>
+    public Task RangeScanDiscoversEveryAddress() => api.SignedIn(async client =>
     {
         var found = await client.PostAsJsonAsync("api/discover/systemrange", new { ipRangeFrom = "127.0.0.10", ipRangeTo = "127.0.0.12", username = "admin", connection_id = "" });
         var systems = JArray.Parse(await found.Content.ReadAsStringAsync());

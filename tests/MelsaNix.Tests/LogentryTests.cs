@@ -8,15 +8,13 @@ public class LogentryTests(ApiFixture api)
 {
     private static object Request(string hostname, int targetId, string username) => new { hostname, target_id = targetId, username, session_id = "1", group_name = "MainGroup", connection_id = "" };
 
-    private static async Task<JArray> ReadArray(HttpResponseMessage response) => JArray.Parse(await response.Content.ReadAsStringAsync());
-
     [Fact]
     public async Task SystemLogEntriesAreListedWithSeverities()
     {
         await api.AddUserAsync("erin10", "Erin#Pass1");
         var client = await api.SignInAsync("erin10", "Erin#Pass1");
         int id = (int)(await api.ExecuteAsync("insert into systems (is_secure, dnsname, ip4address, last_update) values (false, 'logs10-host', '127.0.0.2', now()) returning system_id"))!;
-        var entries = await ReadArray(await client.PostAsJsonAsync("api/Logentry/logentry", Request("logs10-host", id, "erin10")));
+        var entries = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/Logentry/logentry", Request("logs10-host", id, "erin10")));
         Assert.Equal(new[] { "Information", "Warning", "Error" }, entries.Select(e => (string)e["sev"]!));
         Assert.Equal("127.0.0.2 started", (string)entries[0]["msg"]!);
         Assert.Matches(@"^\d\d/\d\d/\d{4} \d\d:\d\d:\d\d$", (string)entries[0]["ts"]!);
@@ -32,7 +30,7 @@ public class LogentryTests(ApiFixture api)
             new JObject { ["InstanceNumber"] = 1, ["RecordID"] = "1", ["RecordData"] = "minor", ["PerceivedSeverity"] = "3", ["CreationTimeStamp"] = "20240102030405.000000+000", ["LogName"] = "SEL" },
             new JObject { ["InstanceNumber"] = 2, ["RecordID"] = "2", ["RecordData"] = "critical", ["PerceivedSeverity"] = "6", ["CreationTimeStamp"] = "unknown", ["LogName"] = "SEL" },
             new JObject { ["InstanceNumber"] = 3, ["RecordID"] = "3", ["RecordData"] = "other", ["PerceivedSeverity"] = "7", ["CreationTimeStamp"] = "20240102030405", ["LogName"] = "SEL" });
-        var entries = await ReadArray(await client.PostAsJsonAsync("api/Logentry/logentryfromdb", new { system_name = "stored", system_id = 1, user_id = "fred10", json_response = new JObject { ["Members"] = members }.ToString() }));
+        var entries = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/Logentry/logentryfromdb", new { system_name = "stored", system_id = 1, user_id = "fred10", json_response = new JObject { ["Members"] = members }.ToString() }));
         Assert.Equal(new[] { "Warning 02/01/2024 03:04:05", "Error 00/00/0000 00:00:00", "Information 02/01/2024 03:04:05" }, entries.Select(e => e["sev"] + " " + e["ts"]));
         await client.PostAsync("api/UserManagement/logout", null);
     }
@@ -45,10 +43,10 @@ public class LogentryTests(ApiFixture api)
         await api.AddUserAsync("hank10", "Hank#Pass1");
         int far = (int)(await api.ExecuteAsync("insert into systems (is_secure, dnsname, ip4address, last_update) values (false, 'far10-host', 'far10-host.invalid', now()) returning system_id"))!;
         int near = (int)(await api.ExecuteAsync("insert into systems (is_secure, dnsname, ip4address, last_update) values (false, 'near10-host', '127.0.0.3', now()) returning system_id"))!;
-        Assert.Empty(await ReadArray(await client.PostAsJsonAsync("api/Logentry/logentry", Request("nohost10", 0, "gina10"))));
-        Assert.Empty(await ReadArray(await client.PostAsJsonAsync("api/Logentry/logentry", Request("far10-host", far, "gina10"))));
-        Assert.Empty(await ReadArray(await client.PostAsJsonAsync("api/Logentry/logentry", Request("near10-host", near, "hank10"))));
-        Assert.NotEmpty(await ReadArray(await client.PostAsJsonAsync("api/Logentry/logentry", Request("near10-host", near, "gina10"))));
+        Assert.Empty(await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/Logentry/logentry", Request("nohost10", 0, "gina10"))));
+        Assert.Empty(await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/Logentry/logentry", Request("far10-host", far, "gina10"))));
+        Assert.Empty(await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/Logentry/logentry", Request("near10-host", near, "hank10"))));
+        Assert.NotEmpty(await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/Logentry/logentry", Request("near10-host", near, "gina10"))));
         await client.PostAsync("api/UserManagement/logout", null);
     }
 }

@@ -20,28 +20,13 @@ public class PowerTests(ApiFixture api)
         return (int)(await api.ExecuteAsync("select system_id from systems where dnsname = @n", ("n", name)))!;
     }
 
-    private async Task SignedIn(Func<HttpClient, Task> test)
-    {
-        var client = await api.SignInAsync();
-        try
-        {
-            await test(client);
-        }
-        finally
-        {
-            await client.PostAsync("api/UserManagement/logout", null);
-        }
-    }
-
-    private static async Task<JArray> ReadArray(HttpResponseMessage response) => JArray.Parse(await response.Content.ReadAsStringAsync());
-
     private static async Task<string> CurrentState(HttpClient client, string name) =>
         (await (await client.PostAsJsonAsync("api/power/currentpowerstatus", new { hostname = name, target_id = 0, username = "admin" })).Content.ReadFromJsonAsync<string>())!;
 
     [Fact]
-    public Task AvailableStatesAreListedWithTheirLabels() => SignedIn(async client =>
+    public Task AvailableStatesAreListedWithTheirLabels() => api.SignedIn(async client =>
     {
-        var states = await ReadArray(await client.PostAsJsonAsync("api/power/availablepowerstatus", new { hostname = "127.0.0.51", target_id = 7, username = "admin", session_id = "1", group_name = "", connection_id = "none" }));
+        var states = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/power/availablepowerstatus", new { hostname = "127.0.0.51", target_id = 7, username = "admin", session_id = "1", group_name = "", connection_id = "none" }));
         var shutDown = states.Single(s => (int)s["power_state_value"]! == 12);
         Assert.Equal("Shut down", (string?)shutDown["humanreadableoutput"]);
         Assert.Equal(7, (int)shutDown["system_id"]!);
@@ -49,10 +34,10 @@ public class PowerTests(ApiFixture api)
     });
 
     [Fact]
-    public Task StoredReplyIsParsedAndHostErrorsRefused() => SignedIn(async client =>
+    public Task StoredReplyIsParsedAndHostErrorsRefused() => api.SignedIn(async client =>
     {
         string stored = "{\"Available Power States\":[{\"Code\":\"15\",\"Name\":\"Power Cycle\",\"Description\":\"Restart it\"}]}";
-        var parsed = await ReadArray(await client.PostAsJsonAsync("api/power/powerstatusfromdb", new { system_name = "127.0.0.51", system_id = 7, user_id = "admin", json_response = stored }));
+        var parsed = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/power/powerstatusfromdb", new { system_name = "127.0.0.51", system_id = 7, user_id = "admin", json_response = stored }));
         Assert.Equal("Restart", (string?)parsed.Single()["humanreadableoutput"]);
         var refused = await client.PostAsJsonAsync("api/power/powerstatusfromdb", new { system_name = "127.0.0.51", system_id = 7, user_id = "admin", json_response = "{\"ErrorCode\":5,\"ErrorMessage\":\"Access denied\"}" });
         Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
@@ -67,9 +52,9 @@ public class PowerTests(ApiFixture api)
         var received = new TaskCompletionSource<JsonElement>();
         hub.On<JsonElement>("BroadcastMessage", message => received.TrySetResult(message));
         await hub.StartAsync();
-        await SignedIn(async client =>
+        await api.SignedIn(async client =>
         {
-            var applied = await ReadArray(await client.PostAsJsonAsync("api/power/changecurrentpowerstate", new { hostname = "127.0.0.52", target_id = id, powerstatecode = 8, username = "admin", session_id = "1", group_name = "", connection_id = hub.ConnectionId }));
+            var applied = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/power/changecurrentpowerstate", new { hostname = "127.0.0.52", target_id = id, powerstatecode = 8, username = "admin", session_id = "1", group_name = "", connection_id = hub.ConnectionId }));
             Assert.Equal(0, (int)applied.Single()["errorCode"]!);
             var message = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
             Assert.Equal("Power state change completed on : 127.0.0.52", message.GetProperty("information").GetString());
@@ -79,7 +64,7 @@ public class PowerTests(ApiFixture api)
     }
 
     [Fact]
-    public Task UnsupportedCodeFailsAndTheEventIsClosedAsFailed() => SignedIn(async client =>
+    public Task UnsupportedCodeFailsAndTheEventIsClosedAsFailed() => api.SignedIn(async client =>
     {
         var refused = await client.PostAsJsonAsync("api/power/changecurrentpowerstate", new { hostname = "127.0.0.53", target_id = 0, powerstatecode = 3, username = "admin", session_id = "1", group_name = "", connection_id = "none" });
         Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
@@ -93,7 +78,7 @@ public class PowerTests(ApiFixture api)
     {
         await AddSystemAsync("127.0.0.54", "poweruser");
         await api.ExecuteAsync("update systems set last_powerstate = 'Unknown' where dnsname = '127.0.0.54'");
-        var systems = await ReadArray(await api.Factory.CreateClient().PostAsJsonAsync("api/power/alltargetcurrentpowerstatus", new { username = "poweruser" }));
+        var systems = await ApiFixture.ReadArray(await api.Factory.CreateClient().PostAsJsonAsync("api/power/alltargetcurrentpowerstatus", new { username = "poweruser" }));
         Assert.Equal("127.0.0.54", (string?)systems.Single()["dnsname"]);
         Assert.Equal("On", await api.ExecuteAsync("select last_powerstate from systems where dnsname = '127.0.0.54'"));
     }
@@ -105,11 +90,11 @@ public class PowerTests(ApiFixture api)
         await api.ExecuteAsync("insert into group_names (group_id, group_name, menu_id, owner, date_created, date_modified, is_active, show_chart) values (505, 'power lab', 1, 'admin', now(), now(), true, false) on conflict do nothing");
         await api.ExecuteAsync("insert into group_systems values (505, @a), (505, @b) on conflict do nothing", ("a", first), ("b", second));
         await api.ExecuteAsync("insert into supported_powerstate (system_id, power_state_value, date_created) values (@a, 2, now()), (@a, 12, now()), (@b, 12, now())", ("a", first), ("b", second));
-        await SignedIn(async client =>
+        await api.SignedIn(async client =>
         {
-            var common = await ReadArray(await client.PostAsJsonAsync("api/power/currentgrouppowerstatus", new { groupid = 505 }));
+            var common = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/power/currentgrouppowerstatus", new { groupid = 505 }));
             Assert.Equal("Shut down", (string?)common.Single()["humanreadableoutput"]);
-            var applied = await ReadArray(await client.PostAsJsonAsync("api/power/changegrouppowerstate", new { groupid = 505, powerstatecode = 12, username = "admin", session_id = "1" }));
+            var applied = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/power/changegrouppowerstate", new { groupid = 505, powerstatecode = 12, username = "admin", session_id = "1" }));
             Assert.Equal("Group Power operation \"Shut down\" has been initialized.", (string?)applied.Single()["errorMessage"]);
             Assert.Equal("Off - Soft Graceful", await CurrentState(client, "127.0.0.55"));
             Assert.Equal("Off - Soft Graceful", await CurrentState(client, "127.0.0.56"));

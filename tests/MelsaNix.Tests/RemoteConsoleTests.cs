@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using Newtonsoft.Json.Linq;
+using static MelsaNix.Tests.RedirectionTests;
 
 namespace MelsaNix.Tests;
 
@@ -23,31 +24,10 @@ public class RemoteConsoleTests(ApiFixture api)
     private static object Body(string host, int id, string group = "All Devices", string action = "", int instance = 0, string url = "") =>
         new { hostname = host, systemname = host, target_id = id, username = "admin", session_id = "s9", group_name = group + "|9|127_0_0_1", connection_id = "c9", action, instencenumber = instance, url };
 
-    private static async Task<JToken> PostAsync(HttpClient client, string route, object body)
-    {
-        var response = await client.PostAsJsonAsync(route, body);
-        string text = await response.Content.ReadAsStringAsync();
-        Assert.True(response.IsSuccessStatusCode, text);
-        return JToken.Parse(text);
-    }
-
-    private async Task SignedIn(Func<HttpClient, Task> test)
-    {
-        var client = await api.SignInAsync();
-        try
-        {
-            await test(client);
-        }
-        finally
-        {
-            await client.PostAsync("api/UserManagement/logout", null);
-        }
-    }
-
     private static object Stored(string host, int id, string reply) => new { system_name = host, system_id = id, user_id = "admin", json_response = reply };
 
     [Fact]
-    public Task UsbInstancesAreListedLiveAndFromAStoredReply() => SignedIn(async client =>
+    public Task UsbInstancesAreListedLiveAndFromAStoredReply() => api.SignedIn(async client =>
     {
         int id = await AddSystemAsync("127.0.0.91");
         var live = await PostAsync(client, "api/USBRedirection/usbredirection", Body("127.0.0.91", id));
@@ -67,7 +47,7 @@ public class RemoteConsoleTests(ApiFixture api)
     });
 
     [Fact]
-    public Task ImageIsConnectedToAUsbInstanceAndDisconnected() => SignedIn(async client =>
+    public Task ImageIsConnectedToAUsbInstanceAndDisconnected() => api.SignedIn(async client =>
     {
         int id = await AddSystemAsync("127.0.0.92");
         async Task<JToken> Change(string action) => await PostAsync(client, "api/USBRedirection/connectdisconnect", Body("127.0.0.92", id, action: action, instance: 2, url: Image));
@@ -84,7 +64,7 @@ public class RemoteConsoleTests(ApiFixture api)
     });
 
     [Fact]
-    public Task TextRedirectionIsListedLiveAndFromAStoredReply() => SignedIn(async client =>
+    public Task TextRedirectionIsListedLiveAndFromAStoredReply() => api.SignedIn(async client =>
     {
         int id = await AddSystemAsync("127.0.0.91");
         var live = await PostAsync(client, "api/TextRedirection/gettextredirection", Body("127.0.0.91", id));
@@ -98,7 +78,7 @@ public class RemoteConsoleTests(ApiFixture api)
     });
 
     [Fact]
-    public Task TextRedirectionIsConnectedAndDisconnected() => SignedIn(async client =>
+    public Task TextRedirectionIsConnectedAndDisconnected() => api.SignedIn(async client =>
     {
         int id = await AddSystemAsync("127.0.0.93");
         async Task<JToken> Change(string action, int instance = 1) => await PostAsync(client, "api/TextRedirection/connectdisconnect", Body("127.0.0.93", id, action: action, instance: instance));
@@ -114,7 +94,7 @@ public class RemoteConsoleTests(ApiFixture api)
     });
 
     [Fact]
-    public Task SystemBootsATextImage() => SignedIn(async client =>
+    public Task SystemBootsATextImage() => api.SignedIn(async client =>
     {
         int id = await AddSystemAsync("127.0.0.94");
         var session = await PostAsync(client, "api/BootToTextImage/connectdisconnect", Body("127.0.0.94", id, url: Image));
@@ -131,7 +111,7 @@ public class RemoteConsoleTests(ApiFixture api)
     });
 
     [Fact]
-    public Task ActionsOutsideTheUsersGroupsOrOnUnknownSystemsAreRefused() => SignedIn(async client =>
+    public Task ActionsOutsideTheUsersGroupsOrOnUnknownSystemsAreRefused() => api.SignedIn(async client =>
     {
         int id = await AddSystemAsync("127.0.0.91");
         const string denied = "Target Permission Denied! Please contact Administrator";

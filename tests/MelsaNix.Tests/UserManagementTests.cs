@@ -1,6 +1,4 @@
 using System.Net.Http.Json;
-using System.Security.Cryptography;
-using System.Text;
 using MelsaNix.Source_Files;
 using Newtonsoft.Json.Linq;
 
@@ -21,15 +19,6 @@ public class UserManagementTests
         this.api = api;
         Global.appDataPath = Data;
         Global.linuxappSettingsPath = Global.windowsappSettingsPath = Path.Combine(Data, "settings");
-    }
-
-    /// <summary>A fresh challenge and the client's response to it for this password.</summary>
-    private static async Task<(string challenge, string response, string salt)> RespondAsync(HttpClient client, string username, string password)
-    {
-        var challenge = await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/UserManagement/challenge", new { username }));
-        using var hmac = new HMACSHA256(Encoding.UTF8.GetBytes((string)challenge["challenge"]!));
-        string hash = BCrypt.Net.BCrypt.HashPassword(password, (string)challenge["salt"]!);
-        return ((string)challenge["challenge"]!, Convert.ToHexStringLower(hmac.ComputeHash(Encoding.UTF8.GetBytes(hash))), (string)challenge["salt"]!);
     }
 
     private static async Task<string?> ErrorOf(HttpResponseMessage response) => (string?)(await ApiFixture.ReadJson(response))["error"];
@@ -53,7 +42,7 @@ public class UserManagementTests
             Assert.Equal("Read Only User", (string)erin["text"]!);
 
             var own = await api.SignInAsync("erin", "Erin#Pass1");
-            var (challenge, response, ownSalt) = await RespondAsync(own, "erin", "Erin#Pass1");
+            var (challenge, response, ownSalt) = await ApiFixture.RespondAsync(own, "erin", "Erin#Pass1");
             var updated = await own.PostAsJsonAsync("api/UserManagement/updatecurrentuser", new { user_id = (int)erin["user_id"]!, username = "erin", email = "erin@own.example", password = "", currentpassword = response, passwordoriginal = "", salt = ownSalt, challenge });
             Assert.True(await updated.Content.ReadFromJsonAsync<bool>());
             Assert.Equal("erin@own.example", (string)(await ApiFixture.ReadJson(await own.GetAsync("api/UserManagement/currentuser")))["email"]!);
@@ -74,9 +63,9 @@ public class UserManagementTests
         await api.AddUserAsync("gina", "Gina#Pass1");
         var client = await api.SignInAsync("gina", "Gina#Pass1");
         int userId = (int)(await ApiFixture.ReadJson(await client.GetAsync("api/UserManagement/currentuser")))["user_id"]!;
-        var (challenge, response, salt) = await RespondAsync(client, "gina", "Gina#Pass1");
+        var (challenge, response, salt) = await ApiFixture.RespondAsync(client, "gina", "Gina#Pass1");
         Assert.True(await (await client.PostAsJsonAsync("api/UserManagement/verifypassword", new { challenge, password = response })).Content.ReadFromJsonAsync<bool>());
-        var (wrongChallenge, wrongResponse, _) = await RespondAsync(client, "gina", "Wrong#Pass1");
+        var (wrongChallenge, wrongResponse, _) = await ApiFixture.RespondAsync(client, "gina", "Wrong#Pass1");
         Assert.False(await (await client.PostAsJsonAsync("api/UserManagement/verifypassword", new { challenge = wrongChallenge, password = wrongResponse })).Content.ReadFromJsonAsync<bool>());
 
         await client.PostAsJsonAsync("api/UserManagement/updatepassword", new { user_id = userId, username = "gina", email = "gina@localhost", password = "Gina#Pass2", salt });
@@ -102,7 +91,7 @@ public class UserManagementTests
             Assert.True(await (await admin.PostAsJsonAsync("api/UserManagement/createuser", new { username = "ivan", password = "Ivan#Pass1", email = "", usertype = "standard", salt })).Content.ReadFromJsonAsync<bool>());
 
             int adminId = (int)(await ApiFixture.ReadJson(await admin.GetAsync("api/UserManagement/currentuser")))["user_id"]!;
-            var (challenge, response, adminSalt) = await RespondAsync(admin, "admin", "Not#ThePassword");
+            var (challenge, response, adminSalt) = await ApiFixture.RespondAsync(admin, "admin", "Not#ThePassword");
             var refused = await admin.PostAsJsonAsync("api/UserManagement/updatecurrentuser", new { user_id = adminId, username = "admin", email = "", password = "", currentpassword = response, passwordoriginal = "", salt = adminSalt, challenge });
             Assert.Equal("Current password is incorrect", await ErrorOf(refused));
         }

@@ -1,5 +1,4 @@
 using MelsaNix.Models;
-using System.Net;
 
 namespace MelsaNix.DataService.Interfaces
 {
@@ -42,10 +41,5 @@ namespace MelsaNix.DataService.Interfaces
         /// the user has no open session.
         /// </summary>
         Task<string> Get_TPRNO_AccordingSession(string username, string session_id, string databaseChoice);
-
-        /// <summary>
-        /// RestRequestAsync for the user's request in an event, in a restricted mode or none.
-        /// </summary>
-        Task<string> RestRequestAsync(HttpWebRequest request, string command, string username, int eventId, string mode);
     }
 }

@@ -60,7 +60,7 @@ namespace MelsaNix.DataService.Repository
                 json_request = json_request,
                 json_response = string.Empty,
             };
-            events.event_id = await this.utilitiesRepository.Addevents(events, true);
+            await this.utilitiesRepository.Addevents(events, true);
             string output = await this.utilitiesRepository.RestRequestAsync(Global.ConstructHttpRequest(json_request), Global.kvmredirectionaction);
             List<BoottoBIOSMember> boot_to_BIOS = null;
             try

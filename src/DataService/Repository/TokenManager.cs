@@ -3,8 +3,8 @@ using MelsaNix.DataService.Interfaces;
 namespace MelsaNix.DataService.Repository
 {
     /// <summary>
-    /// Checks the bearer token of the current request (or the ADMP-Authorization cookie that
-    /// carries it); a request without a token passes, for the sign-in routes.
+    /// Checks the bearer token of the current request; a request without a token passes, for the
+    /// sign-in routes.
     /// </summary>
     public class TokenManager : ITokenManager
     {
@@ -20,7 +20,7 @@ namespace MelsaNix.DataService.Repository
         public async Task<bool> IsCurrentValidToken()
         {
             var request = _httpContextAccessor.HttpContext!.Request;
-            string? token = request.Headers.Authorization.FirstOrDefault() ?? request.Cookies["ADMP-Authorization"];
+            string? token = request.Headers.Authorization.FirstOrDefault();
             return string.IsNullOrEmpty(token) || await _userManagementRepository.Validaterequest(token);
         }
     }

@@ -209,7 +209,7 @@ namespace MelsaNix.DataService.Repository
             {
                 return false;
             }
-            if (!ChallengeResponseMatches(utilitiesRepository.ComputeHmacSha256(Encoding.UTF8.GetString(user.password), challenge), currentpassword))
+            if (!await Verifycurrentpassword(loggedinusername, challenge, currentpassword))
             {
                 throw new Exception("Current password is incorrect");
             }
@@ -242,19 +242,20 @@ namespace MelsaNix.DataService.Repository
         }
 
         /// <summary>
-        /// Whether the product database "admp" exists on the configured server.
+        /// Whether the product database "admp" exists on the configured server (asked of the
+        /// server's own database, since "admp" may be missing).
         /// </summary>
         public async Task<bool> VerifyDatabaseAsync()
         {
             if (Global.SelectedDatabase == "mssql")
             {
-                using var sqlConnection = new Microsoft.Data.SqlClient.SqlConnection(Configuration["Locations:SqlServerConnection"]);
+                using var sqlConnection = new Microsoft.Data.SqlClient.SqlConnection(new Microsoft.Data.SqlClient.SqlConnectionStringBuilder(Configuration["Locations:SqlServerConnection"]) { InitialCatalog = "master" }.ConnectionString);
                 await sqlConnection.OpenAsync();
                 using var sqlCommand = new Microsoft.Data.SqlClient.SqlCommand("SELECT 1 FROM sys.databases WHERE name = @name", sqlConnection);
                 sqlCommand.Parameters.AddWithValue("@name", "admp");
                 return await sqlCommand.ExecuteScalarAsync() != null;
             }
-            using var connection = new NpgsqlConnection(Configuration["Locations:PostgreSqlConnectionString"]);
+            using var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(Configuration["Locations:PostgreSqlConnectionString"]) { Database = "postgres" }.ConnectionString);
             await connection.OpenAsync();
             using var command = new NpgsqlCommand("SELECT 1 FROM pg_database WHERE datname = @name", connection);
             command.Parameters.AddWithValue("@name", "admp");
@@ -285,8 +286,7 @@ namespace MelsaNix.DataService.Repository
             }
             foreach (var file in files ?? new List<IFormFile>())
             {
-                using var stream = File.Create(Path.Combine(folder, Path.GetFileName(file.FileName)));
-                await file.CopyToAsync(stream);
+                await SaveAppdata(file, folder);
             }
             await File.WriteAllTextAsync(path, settings.ToString());
             return true;
@@ -325,7 +325,6 @@ namespace MelsaNix.DataService.Repository
             backup.backup_interval_name = interval;
             backup.backup_name = condition;
             backup.is_active = is_active;
-            backup.scheduled_days = interval switch { "Daily" => 1, "Weekly" => 7, "Monthly" => 30, _ => 0 };
             backup.date_modified = DateTime.Now;
             return await dBSelector.SaveChangesAsync(Global.SelectedDatabase) > 0;
         }

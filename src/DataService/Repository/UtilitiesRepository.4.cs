@@ -5,7 +5,7 @@ namespace MelsaNix.DataService.Repository
 {
     public partial class UtilitiesRepository
     {
-        public Task<string> RestRequestAsync(HttpWebRequest request, string command, string username)
+        public Task<string> RestRequestAsync(HttpWebRequest request, string command, string username, int eventId = 0, string mode = "")
         {
             return RestRequestAsync(request, command);
         }

@@ -91,10 +91,5 @@ namespace MelsaNix.DataService.Repository
             var user = await FindActiveUser(contexts.GetContext(databaseChoice), username);
             return user?.session_active == true ? user.user_id.ToString() : "0";
         }
-
-        public Task<string> RestRequestAsync(HttpWebRequest request, string command, string username, int eventId, string mode)
-        {
-            return RestRequestAsync(request, command);
-        }
     }
 }

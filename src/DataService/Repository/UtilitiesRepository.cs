@@ -19,13 +19,6 @@ namespace MelsaNix.DataService.Repository
     /// </summary>
     public partial class UtilitiesRepository : IUtilitiesRepository
     {
-        private readonly IConfiguration Configuration;
-
-        public UtilitiesRepository(IConfiguration configuration)
-        {
-            Configuration = configuration;
-        }
-
         public async Task<bool> AddLogs(LogSeverity logSeverity, string source, string component, string description, string inputs, string username)
         {
             using var contexts = new DbContextFactory();
@@ -91,7 +84,7 @@ namespace MelsaNix.DataService.Repository
             {
                 authenticationid = await (from s in context.Set<tblsystems>()
                                           join c in context.Set<tblSystemCredentials>() on s.system_id equals c.system_id
-                                          where s.dnsname == systemName
+                                          where s.dnsname == systemName || s.ip4address == systemName
                                           select c.authentication_id).FirstOrDefaultAsync();
             }
             var credential = await context.Set<tblDashAuthentication>().FirstOrDefaultAsync(a => a.authentication_id == authenticationid);
