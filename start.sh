@@ -14,7 +14,9 @@ psql_admin() { su postgres -c "psql -qtAc \"$1\""; }
 # and PostgreSQL run on without the descriptors (3-9) that may hold a caller's lock.
 pgrep -x slapd >/dev/null || { rm -rf /tmp/melsanix-ldap && mkdir /tmp/melsanix-ldap && slapadd -f ldap/slapd.conf -l ldap/domain.ldif && slapd -f ldap/slapd.conf -h ldap://localhost/ 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&-; }
 [ "$1" = db ] && exit 0
-# The KVM viewer stand-in, in the folder AppSettings:Filepath names (kvmhandler beneath it).
+# The KVM viewer stand-in, in the folder AppSettings:Filepath names (kvmhandler beneath it), and the
+# build version, in the folder AppSettings:WindowsScriptFilepath names.
 mkdir -p /var/lib/melsanix/downloads/kvmhandler && cp stubs/kvmviewer/KVMViewer.exe /var/lib/melsanix/downloads/kvmhandler/
+mkdir -p /var/lib/melsanix/scripts && cp src/Scripts/build-version.txt /var/lib/melsanix/scripts/
 dotnet run --project stubs/agent &
 exec dotnet run --project src --urls http://127.0.0.1:5000

@@ -11,6 +11,8 @@ using System.Text;
 
 var builder = WebApplication.CreateBuilder(args);
 var configuration = builder.Configuration;
+// The settings that the settings jobs write into the settings folder win over the bundled ones.
+configuration.AddJsonFile(Path.Combine(OperatingSystem.IsLinux() ? Global.linuxappSettingsPath : Global.windowsappSettingsPath, "appsettings.json"), optional: true);
 
 // The code writes local times everywhere.
 AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);

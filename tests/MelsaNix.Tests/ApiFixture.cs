@@ -2,6 +2,7 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
+using MelsaNix.Source_Files;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -34,6 +35,9 @@ public class ApiFixture : IAsyncLifetime
             await new NpgsqlCommand($"drop database if exists {Database} with (force); create database {Database}", connection).ExecuteNonQueryAsync();
         }
         Environment.SetEnvironmentVariable("Locations__PostgreSqlConnectionString", ConnectionString);
+        Environment.SetEnvironmentVariable("AppSettings__WindowsScriptFilepath", Path.Combine(AppContext.BaseDirectory, "Scripts"));
+        // A settings file of this machine's settings folder would win over the settings above.
+        Global.linuxappSettingsPath = Global.windowsappSettingsPath = Directory.CreateTempSubdirectory("melsanix").FullName;
         Factory = new WebApplicationFactory<Program>();
         var client = Factory.CreateClient();
         string salt = await (await client.PostAsJsonAsync("api/UserManagement/adminsalt", new { username = "admin" })).Content.ReadAsStringAsync();

@@ -18,6 +18,10 @@ public class LogentryTests(ApiFixture api)
         Assert.Equal(new[] { "Information", "Warning", "Error" }, entries.Select(e => (string)e["sev"]!));
         Assert.Equal("127.0.0.2 started", (string)entries[0]["msg"]!);
         Assert.Matches(@"^\d\d/\d\d/\d{4} \d\d:\d\d:\d\d$", (string)entries[0]["ts"]!);
+        Stubs.Agent.ManagedSystem.Find("127.0.0.2")!.AddLogEntry(5, "Power supply 2 lost");
+        var again = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/Logentry/logentry", Request("logs10-host", id, "erin10")));
+        Assert.Equal(entries.ToString(), new JArray(again.Take(3)).ToString());
+        Assert.Equal("1 2 4 4", await api.ExecuteAsync("select string_agg(\"SEV\"::text, ' ' order by \"SL\") from events_mast where \"SYSTEM_ID\" = @s", ("s", id.ToString())));
         await client.PostAsync("api/UserManagement/logout", null);
     }
 

@@ -84,22 +84,26 @@ public class PowerTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task GroupStatesAreTheOnesEveryMemberSupportsAndAllMembersChange()
+    public Task GroupStatesAreTheOnesEveryMemberSupportsAndAllMembersChange() => api.SignedIn(async client =>
     {
+        foreach (string name in new[] { "127.0.0.55", "127.0.0.56", "127.0.0.55" })
+        {
+            await client.PostAsJsonAsync("api/discover/nameorip", new { selectedHostOrIp = name, username = "admin", selectedradioitem = "1", connection_id = "" });
+        }
         int first = await AddSystemAsync("127.0.0.55"), second = await AddSystemAsync("127.0.0.56");
         await api.ExecuteAsync("insert into group_names (group_id, group_name, menu_id, owner, date_created, date_modified, is_active, show_chart) values (505, 'power lab', 1, 'admin', now(), now(), true, false) on conflict do nothing");
         await api.ExecuteAsync("insert into group_systems values (505, @a), (505, @b) on conflict do nothing", ("a", first), ("b", second));
-        await api.ExecuteAsync("insert into supported_powerstate (system_id, power_state_value, date_created) values (@a, 2, now()), (@a, 12, now()), (@b, 12, now())", ("a", first), ("b", second));
-        await api.SignedIn(async client =>
-        {
-            var common = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/power/currentgrouppowerstatus", new { groupid = 505 }));
-            Assert.Equal("Shut down", (string?)common.Single()["humanreadableoutput"]);
-            var applied = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/power/changegrouppowerstate", new { groupid = 505, powerstatecode = 12, username = "admin", session_id = "1" }));
-            Assert.Equal("Group Power operation \"Shut down\" has been initialized.", (string?)applied.Single()["errorMessage"]);
-            Assert.Equal("Off - Soft Graceful", await CurrentState(client, "127.0.0.55"));
-            Assert.Equal("Off - Soft Graceful", await CurrentState(client, "127.0.0.56"));
-        });
-    }
+        var common = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/power/currentgrouppowerstatus", new { groupid = 505 }));
+        Assert.Equal(new[] { 2, 5, 8, 10, 12, 14, 15 }, common.Select(s => (int)s["power_state_value"]!));
+        Assert.Equal("Shut down", (string?)common.Single(s => (int)s["power_state_value"]! == 12)["humanreadableoutput"]);
+        Assert.Equal(7L, await api.ExecuteAsync("select count(*) from supported_powerstate where system_id = @a", ("a", first)));
+        var applied = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/power/changegrouppowerstate", new { groupid = 505, powerstatecode = 12, username = "admin", session_id = "1" }));
+        Assert.Equal("Group Power operation \"Shut down\" has been initialized.", (string?)applied.Single()["errorMessage"]);
+        Assert.Equal("Off - Soft Graceful", await CurrentState(client, "127.0.0.55"));
+        Assert.Equal("Off - Soft Graceful", await CurrentState(client, "127.0.0.56"));
+        await client.PostAsJsonAsync("api/system/removesystem", new { selectedtargetid = second, groupname = "All Devices", menuid = 2 });
+        Assert.Equal(0L, await api.ExecuteAsync("select count(*) from supported_powerstate where system_id = @b", ("b", second)));
+    });
 
     [Fact]
     public async Task DefaultRouteIsForbidden()

@@ -1,5 +1,8 @@
 using System.Net.Http.Json;
 using MelsaNix.Source_Files;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Newtonsoft.Json.Linq;
 
 namespace MelsaNix.Tests;
@@ -143,9 +146,38 @@ public class UserManagementTests
         }
         finally
         {
+            File.Delete(Path.Combine(Data, "settings", "appsettings.json"));
             await client.PostAsync("api/UserManagement/logout", null);
         }
     }
+
+    [Fact]
+    public Task ModifiedSettingsAreWrittenAndTheNextStartUsesThem() => api.SignedIn(async client =>
+    {
+        string file = Path.Combine(Data, "settings", "appsettings.json");
+        try
+        {
+            await using (var running = new WebApplicationFactory<Program>())
+            {
+                var own = running.CreateClient();
+                own.DefaultRequestHeaders.Authorization = client.DefaultRequestHeaders.Authorization;
+                Assert.True(await (await own.PostAsync("api/UserManagement/modifyappsettings", null)).Content.ReadFromJsonAsync<bool>());
+                Assert.True(File.Exists(file));
+                Assert.True(running.Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.IsCancellationRequested);
+            }
+            var form = new MultipartFormDataContent { { new StringContent("{\"selectedDatabase\":\"postgres\",\"serverName\":\"localhost\",\"selectedAuthInstance\":\"\",\"username\":\"melsanix\",\"password\":\"wrong\"}"), "settings" } };
+            await client.PostAsync("api/UserManagement/updateappsetting", form);
+            await using var next = new WebApplicationFactory<Program>();
+            Assert.Contains("password authentication failed", Assert.ThrowsAny<Exception>(() => next.CreateClient()).ToString());
+        }
+        finally
+        {
+            // Without the file, a start works again (and sets the connection the other tests use).
+            File.Delete(file);
+            await using var restored = new WebApplicationFactory<Program>();
+            restored.CreateClient();
+        }
+    });
 
     [Fact]
     public async Task BackupSettingIsSavedListedAndRun()

@@ -16,10 +16,16 @@ namespace MelsaNix.DataService.Repository
             _context = context;
         }
 
+        /// <summary>
+        /// Keeps each entry of a system once: an entry already stored is left as it is.
+        /// </summary>
         public void SaveEvent(events_mast ev)
         {
-            _context.Add(Global.SelectedDatabase, ev);
-            _context.SaveChanges(Global.SelectedDatabase);
+            if (!_context.Query<events_mast>(Global.SelectedDatabase).Any(e => e.SYSTEM_ID == ev.SYSTEM_ID && e.SL == ev.SL))
+            {
+                _context.Add(Global.SelectedDatabase, ev);
+                _context.SaveChanges(Global.SelectedDatabase);
+            }
         }
     }
 }

@@ -182,11 +182,7 @@ namespace MelsaNix.DataService.Repository
                                                 for (int i = 0; i < logEntriesList.Count; i++)
                                                 {
                                                     ev = new();
-                                                    // Convert.ToInt32 on SEV, which by now holds a name
-                                                    // rather than a number, throws. That exception is
-                                                    // caught above and causes the entries to be returned
-                                                    // early.
-                                                    ev.SEV = Convert.ToInt32(logEntriesList[i].SEV);
+                                                    ev.SEV = (int)Enum.Parse(typeof(Event), logEntriesList[i].SEV);
                                                     ev.LN = logEntriesList[i].LN;
                                                     ev.MSG = logEntriesList[i].MSG;
                                                     ev.SL = Convert.ToInt32(logEntriesList[i].SL);
