@@ -119,5 +119,18 @@ namespace MelsaNix.DataService.Repository
             // an empty string.
             return new Tuple<int?, string, string?>(error_code, error_message!, data);
         }
+
+        /// <summary>
+        /// Stores the power states each stored system supports, asked with the credentials its
+        /// requests use.
+        /// </summary>
+        private async Task StorePowerStates(DbContext context, List<tblsystems> systems, string username, string selectedradioitem)
+        {
+            foreach (tblsystems system in systems)
+            {
+                await GetPowerState(context.Set<tblsystems>().First(p => p.dnsname == system.dnsname).system_id, new tblDashAuthentication { username = username }, system.dnsname, selectedradioitem);
+            }
+            await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
+        }
     }
 }

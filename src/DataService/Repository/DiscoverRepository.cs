@@ -391,13 +391,7 @@ namespace MelsaNix.DataService.Repository
                 {
                     Discover_To_ADMP _discover_to_admp = new Discover_To_ADMP(utilitiesRepository);
                     await _discover_to_admp.Update_Device(lstSystems_To_Insert, RepositoryServices.DataAccessLayer, Global.SelectedDatabase,context,_logger).ConfigureAwait(false);
-                    // The power states each stored system supports, with the credentials its
-                    // requests use.
-                    foreach (tblsystems system in lstSystems_To_Insert)
-                    {
-                        await GetPowerState(context.Set<tblsystems>().First(p => p.dnsname == system.dnsname).system_id, new tblDashAuthentication { username = username }, system.dnsname, selectedradioitem);
-                    }
-                    await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
+                    await StorePowerStates(context, lstSystems_To_Insert, username, selectedradioitem);
                 }
                 // DNSName is the stored dnsname; DNSHostname is filled from ipaddress, which holds
                 // the IP.
@@ -537,13 +531,7 @@ namespace MelsaNix.DataService.Repository
                 {
                     Discover_To_ADMP _discover_to_admp = new Discover_To_ADMP(utilitiesRepository);
                     await _discover_to_admp.Update_Device(lstSystems_To_Insert, RepositoryServices.DataAccessLayer, Global.SelectedDatabase, context,_logger).ConfigureAwait(false);
-                    // The power states each stored system supports, with the credentials its
-                    // requests use.
-                    foreach (tblsystems system in lstSystems_To_Insert)
-                    {
-                        await GetPowerState(context.Set<tblsystems>().First(p => p.dnsname == system.dnsname).system_id, new tblDashAuthentication { username = username }, system.dnsname, selectedradioitem);
-                    }
-                    await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
+                    await StorePowerStates(context, lstSystems_To_Insert, username, selectedradioitem);
                 }
                 return lstSystems_To_Insert.Select(p => new SystemInfoDetails()
                 {
