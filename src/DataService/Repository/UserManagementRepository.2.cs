@@ -248,7 +248,7 @@ namespace MelsaNix.DataService.Repository
             bool isuserCreated = false;
             var maxid = 0;
             // Any exception raised inside this try, validation failures included, is handled by
-            // the catch below. The catch removes the row with this username and rethrows.
+            // the catch below. The catch removes this username's unfinished row and rethrows.
             try
             {
 
@@ -291,8 +291,9 @@ namespace MelsaNix.DataService.Repository
             }
             catch (Exception)
             {
-                //Removing created user in case of api failure.
-                dBSelector.Remove(Global.SelectedDatabase, dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).FirstOrDefault());
+                //Removing created user in case of api failure: only the unfinished row (null
+                // password), never a completed user.
+                dBSelector.RemoveRange(Global.SelectedDatabase, dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower() && a.password == null));
                 // The original exception is not passed on; callers only see this message with the
                 // username.
                 throw new Exception("Problem while creating user :" + username);
@@ -400,7 +401,11 @@ namespace MelsaNix.DataService.Repository
             }
             else
             {
-                // This branch reads the stored row directly, so the username has to exist here.
+                // This branch reads the stored row directly, so an unknown username is refused here.
+                if (objtbleportal == null)
+                {
+                    throw new Exception("Username is incorrect");
+                }
                 objCrypto = new CryptoInfo();
                 objCrypto.challenge = BCrypt.Net.BCrypt.GenerateSalt(10, 'a');
                 objCrypto.salt = objtbleportal.salt;
@@ -589,7 +594,7 @@ namespace MelsaNix.DataService.Repository
                     // the selected database runs.
                     if (Global.SelectedDatabase == "mssql")
                     {
-                        using (SqlConnection connection = new SqlConnection(connectionString))
+                        using (SqlConnection connection = new SqlConnection(this.Configuration["Locations:SqlServerConnection"]))
                         {
                             connection.Open();
 
@@ -635,7 +640,7 @@ namespace MelsaNix.DataService.Repository
                                                     using (SqlCommand command = new SqlCommand())
                                                     {
                                                         command.Connection = connection;
-                                                        command.CommandText = File.ReadAllText(Path.Combine(scriptfilepath, "2_db_1.1_pg.sql"));
+                                                        command.CommandText = File.ReadAllText(Path.Combine(scriptfilepath, "2_db_1.1_mssql.sql"));
                                                         command.ExecuteNonQuery();
                                                     }
                                                 }
