@@ -135,11 +135,16 @@ namespace MelsaNix.DataService.Repository
                             return value switch
                             {
                                 DBNull => "NULL",
-                                string str => $"'{str.Replace("'", "''")}'",
-                                DateTime dateTime => $"'{dateTime:yyyy-MM-dd HH:mm:ss}'",
+                                string str => $"N'{str.Replace("'", "''")}'",
+                                // All fractional seconds that the column type holds: datetime takes at
+                                // most three digits, datetime2 seven.
+                                DateTime dateTime => $"'{dateTime.ToString(c.DataTypeName == "datetime2" ? "yyyy-MM-dd HH:mm:ss.fffffff" : "yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture)}'",
                                 bool boolValue => boolValue ? "1" : "0",
                                 byte[] bytes => $"0x{BitConverter.ToString(bytes).Replace("-", "")}",
-                                _ => value.ToString() // For numeric and other types
+                                Guid guid => $"'{guid}'",
+                                // Numbers with a decimal point, whatever the culture.
+                                IFormattable number => number.ToString(null, System.Globalization.CultureInfo.InvariantCulture),
+                                _ => value.ToString() // For other types
                             };
                         }));
 
@@ -181,13 +186,14 @@ namespace MelsaNix.DataService.Repository
                 var tables = new List<string>();
 
                 // Get the list of tables
-                using (var tableCommand = new Microsoft.Data.SqlClient.SqlCommand("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE = 'BASE TABLE'", connection))
+                using (var tableCommand = new Microsoft.Data.SqlClient.SqlCommand("SELECT TABLE_SCHEMA, TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE = 'BASE TABLE'", connection))
                 {
                     using var tableReader = await tableCommand.ExecuteReaderAsync();
 
                     while (await tableReader.ReadAsync())
                     {
-                        tables.Add(tableReader.GetString(0));
+                        // Each name is kept with its schema, quoted, so tables outside the default schema resolve.
+                        tables.Add($"[{tableReader.GetString(0).Replace("]", "]]")}].[{tableReader.GetString(1).Replace("]", "]]")}]");
                     }
                 }
 
@@ -197,7 +203,7 @@ namespace MelsaNix.DataService.Repository
                 foreach (var tableName in tables)
                 {
                     // Fetch data and generate INSERT statements
-                    var dataCommand = new Microsoft.Data.SqlClient.SqlCommand($"SELECT * FROM [{tableName.Replace("]", "]]")}]", connection);
+                    var dataCommand = new Microsoft.Data.SqlClient.SqlCommand($"SELECT * FROM {tableName}", connection);
                     using var dataReader = await dataCommand.ExecuteReaderAsync();
 
                     var columns = dataReader.GetColumnSchema();
@@ -207,14 +213,20 @@ namespace MelsaNix.DataService.Repository
                         var values = string.Join(", ", columns.Select(c =>
                         {
                             var value = dataReader[c.ColumnName];
-                            return value == DBNull.Value
-                                ? "NULL"
-                                : value is string || value is DateTime
-                                    ? $"'{value.ToString().Replace("'", "''")}'"
-                                    : value.ToString(); // Handle numeric and other types
+                            return value switch
+                            {
+                                DBNull => "NULL",
+                                string str => $"N'{str.Replace("'", "''")}'",
+                                DateTime dateTime => $"'{dateTime.ToString(c.DataTypeName == "datetime2" ? "yyyy-MM-dd HH:mm:ss.fffffff" : "yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture)}'",
+                                bool boolValue => boolValue ? "1" : "0",
+                                byte[] bytes => $"0x{BitConverter.ToString(bytes).Replace("-", "")}",
+                                Guid guid => $"'{guid}'",
+                                IFormattable number => number.ToString(null, System.Globalization.CultureInfo.InvariantCulture),
+                                _ => value.ToString() // Handle other types
+                            };
                         }));
 
-                        scriptBuilder.AppendLine($"INSERT INTO [{tableName}] ({columnNames}) VALUES ({values});");
+                        scriptBuilder.AppendLine($"INSERT INTO {tableName} ({columnNames}) VALUES ({values});");
                     }
                 }
 
