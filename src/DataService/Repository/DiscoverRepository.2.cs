@@ -68,9 +68,8 @@ namespace MelsaNix.DataService.Repository
                                     // case-sensitive.
                                     if (item.Name == "ElementName"|| item.Name == "Manufacturer" || item.Name == "Model"|| item.Name == "SerialNumber"|| item.Name == "PartNumber" || item.Name == "SKU" || item.Name == "Tag")
                                     {
-                                        // The ToString on the unwrapped value throws
-                                        // NullReferenceException when the property is JSON null.
-                                        // It also throws InvalidCastException when the property
+                                        // A property that is JSON null gives a null value. The
+                                        // cast throws InvalidCastException when the property
                                         // holds a nested object or array.
                                         objInventory = new tblinventory
                                         {
@@ -78,7 +77,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = "Asset",
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
                                         lstInventory.Add(objInventory);
@@ -86,7 +85,7 @@ namespace MelsaNix.DataService.Repository
                                         // "Chassis:0" appearing earlier in the same member, or in
                                         // any earlier member, counts. A Manufacturer that comes
                                         // before the chassis marker is not saved.
-                                        if (((JValue)item.Value).Value.ToString() == "Chassis:0")
+                                        if (((JValue)item.Value).Value?.ToString() == "Chassis:0")
                                         {
                                             isrootElementisChassis = true;
                                         }
@@ -101,7 +100,7 @@ namespace MelsaNix.DataService.Repository
                                                 // FirstOrDefault returns null when no system has
                                                 // this dnsname, and the next line would then throw.
                                                 var serverdata = context.Set<tblsystems>().Where(a => a.dnsname == systemName).FirstOrDefault();
-                                                serverdata.chassis = ((JValue)item.Value).Value.ToString();
+                                                serverdata.chassis = ((JValue)item.Value).Value?.ToString();
                                                 // This saves every pending change tracked by this
                                                 // context, not only the chassis column. It runs in
                                                 // the middle of the loop, before any inventory rows
@@ -155,7 +154,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblBios,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -200,7 +199,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblNetwork,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -246,7 +245,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblBattery,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -355,7 +354,7 @@ namespace MelsaNix.DataService.Repository
                                                         instance_id = count,
                                                         header = "System Information",
                                                         key = ((JProperty)secpro).Name,
-                                                        value = ((JValue)((JProperty)secpro).Value).Value.ToString(),
+                                                        value = ((JValue)((JProperty)secpro).Value).Value?.ToString(),
                                                         date_updated = currentTime
                                                     };
                                                     lstInventory.Add(objInventory);
@@ -371,7 +370,7 @@ namespace MelsaNix.DataService.Repository
                                                     instance_id = count,
                                                     header = "System Information",
                                                     key = ((JProperty)secpro).Name,
-                                                    value = ((JValue)((JProperty)secpro).Value).Value.ToString(),
+                                                    value = ((JValue)((JProperty)secpro).Value).Value?.ToString(),
                                                     date_updated = currentTime
                                                 };
                                                 lstInventory.Add(objInventory);
@@ -392,7 +391,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = count,
                                         header = "System Information",
                                         key = item.Name,
-                                        value = ((JValue)item.Value).Value.ToString(),
+                                        value = ((JValue)item.Value).Value?.ToString(),
                                         date_updated = currentTime
                                     };
                                     lstInventory.Add(objInventory);
@@ -454,7 +453,7 @@ namespace MelsaNix.DataService.Repository
                                     instance_id = count,
                                     header = "Power Supply",
                                     key = item.Name,
-                                    value = ((JValue)item.Value).Value.ToString(),
+                                    value = ((JValue)item.Value).Value?.ToString(),
                                     date_updated = currentTime
                                 };
                                 lstInventory.Add(objInventory);
@@ -514,7 +513,7 @@ namespace MelsaNix.DataService.Repository
                                     instance_id = count,
                                     header = "Power Supply",
                                     key = item.Name,
-                                    value = ((JValue)item.Value).Value.ToString(),
+                                    value = ((JValue)item.Value).Value?.ToString(),
                                     date_updated = currentTime
                                 };
                                 lstInventory.Add(objInventory);
@@ -566,7 +565,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblComputerSystem,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -613,7 +612,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblBoot,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -657,7 +656,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lbldhcp,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -701,7 +700,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblDns,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -745,7 +744,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblEthernet,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -789,7 +788,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblFan,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -833,7 +832,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblFiltercollection,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -878,7 +877,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblIndicationFilter,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -921,7 +920,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblIndicationSubscription,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -965,7 +964,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblIndicatorLED,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -1010,7 +1009,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblIpinterface,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -1057,7 +1056,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblProtocol,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -1101,7 +1100,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblKvmRedirection,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -1146,7 +1145,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblLogEntry,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -1191,7 +1190,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblMediaRedirection,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -1235,7 +1234,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblManagementData,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -1281,7 +1280,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblOs,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -1326,7 +1325,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblPhysicalComputerSystem,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);
@@ -1371,7 +1370,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = count,
                                             header = lblPlatformWatchdog,
                                             key = item.Name,
-                                            value = ((JValue)item.Value).Value.ToString(),
+                                            value = ((JValue)item.Value).Value?.ToString(),
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(objInventory);

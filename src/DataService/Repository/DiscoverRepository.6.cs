@@ -255,7 +255,7 @@ namespace MelsaNix.DataService.Repository
                                                 instance_id = i,
                                                 header = "Battery",
                                                 key = attribute.Name,
-                                                value = ((JValue)attribute.Value).Value.ToString(),
+                                                value = ((JValue)attribute.Value).Value?.ToString(),
                                                 date_updated = currentTime
                                             };
                                             lstInventory.Add(inventory);
