@@ -43,14 +43,13 @@ namespace MelsaNix.DataService.Repository
                                     switch (((JProperty)row).Name)
                                     {
                                         case "BIOSAttributes":
-                                            switch (row.Type)
+                                            attributes = new JArray();
+                                            switch (((JProperty)row).Value.Type)
                                             {
                                                 case JTokenType.Array:
-                                                    // Only an array replaces the attribute list. Any
-                                                    // other token type leaves the list from an earlier
-                                                    // member, so a later member without an array of its
-                                                    // own writes that earlier member's attributes again
-                                                    // under its own instance_id.
+                                                    // Only an array fills the attribute list. Any other
+                                                    // token type leaves it empty, so a member without
+                                                    // an array of its own writes no attribute rows.
                                                     attributes = (JArray)((JProperty)row).Value;
                                                     break;
                                                 case JTokenType.String:
@@ -97,9 +96,8 @@ namespace MelsaNix.DataService.Repository
                                                         continue;
                                                     }
 
-                                                    // The row stores the property name in value as well
-                                                    // as key, so the attribute's actual name and
-                                                    // read-only flag are not recorded here.
+                                                    // The row stores the property name as key and the
+                                                    // attribute's name or read-only flag as value.
                                                     if (pname == "AttributeName" || pname == "IsReadOnly")
                                                     {
                                                         tblinventory attrow = new tblinventory()
@@ -108,7 +106,7 @@ namespace MelsaNix.DataService.Repository
                                                             instance_id = j,
                                                             header = "Bios",
                                                             key = pname,
-                                                            value = pname,
+                                                            value = ((JValue)((JProperty)kvpset).Value).Value?.ToString(),
                                                             date_updated = currentTime,
                                                         };
                                                         lstInventory.Add(attrow);
@@ -128,7 +126,7 @@ namespace MelsaNix.DataService.Repository
                                                 instance_id = j,
                                                 header = "Bios",
                                                 key =((JProperty)row).Name,
-                                                value = ((JValue)((JProperty)row).Value).Value.ToString(),
+                                                value = ((JValue)((JProperty)row).Value).Value?.ToString(),
                                                 date_updated = currentTime,
                                             };
                                             lstInventory.Add(trow);
@@ -216,7 +214,7 @@ namespace MelsaNix.DataService.Repository
                                                                         // Only the device names are kept, in array order. A
                                                                         // device entry without Name adds nothing, and an
                                                                         // empty array gives an empty string value.
-                                                                        bootconfigList.Add(((JValue)((JProperty)rowBootConfig).Value).Value.ToString());
+                                                                        bootconfigList.Add(((JValue)((JProperty)rowBootConfig).Value).Value?.ToString());
                                                                         break;
                                                                 }
                                                             }
@@ -254,7 +252,7 @@ namespace MelsaNix.DataService.Repository
                                                             instance_id = j,
                                                             header = "Boot Config",
                                                             key = ((JProperty)row1).Name,
-                                                            value = ((JValue)((JProperty)row1).Value).Value.ToString(),
+                                                            value = ((JValue)((JProperty)row1).Value).Value?.ToString(),
                                                             date_updated = currentTime,
 
                                                         };
@@ -270,7 +268,7 @@ namespace MelsaNix.DataService.Repository
                                                         instance_id = j,
                                                         header = "Boot Config",
                                                         key = ((JProperty)row1).Name,
-                                                        value = ((JValue)((JProperty)row1).Value).Value.ToString(),
+                                                        value = ((JValue)((JProperty)row1).Value).Value?.ToString(),
                                                         date_updated = currentTime,
 
 
@@ -399,8 +397,7 @@ namespace MelsaNix.DataService.Repository
                                                     lstInventory.Add(row);
                                                     break;
 
-                                                // A scalar that is JSON null throws on ToString and
-                                                // aborts the section.
+                                                // A scalar that is JSON null gives a null value.
                                                 default:
                                                     row = new tblinventory()
                                                     {
@@ -408,7 +405,7 @@ namespace MelsaNix.DataService.Repository
                                                         instance_id = j,
                                                         header = "Computer System",
                                                         key = ((JProperty)row1).Name,
-                                                        value = ((JValue)((JProperty)row1).Value).Value.ToString(),
+                                                        value = ((JValue)((JProperty)row1).Value).Value?.ToString(),
                                                         date_updated = currentTime,
                                                     };
 
@@ -474,7 +471,7 @@ namespace MelsaNix.DataService.Repository
                                                 instance_id = j,
                                                 header = "DHCP Client",
                                                 key = ((JProperty)row).Name,
-                                                value = ((JValue)((JProperty)row).Value).Value.ToString(),
+                                                value = ((JValue)((JProperty)row).Value).Value?.ToString(),
                                                 date_updated = currentTime,
                                             };
                                             lstInventory.Add(trow);
@@ -537,7 +534,7 @@ namespace MelsaNix.DataService.Repository
                                                 instance_id = j,
                                                 header = "DNS Client",
                                                 key = ((JProperty)row).Name,
-                                                value = ((JValue)((JProperty)row).Value).Value.ToString(),
+                                                value = ((JValue)((JProperty)row).Value).Value?.ToString(),
                                                 date_updated = currentTime,
                                             };
                                             lstInventory.Add(trow);
