@@ -891,13 +891,13 @@ namespace MelsaNix.DataService.Repository
                     tagetsystemPowerState = jPowerStateMembers[0]["PowerState"].Value<string>();
 
                     // The raw state is replaced only by an entry whose value is a
-                    // Dictionary<string, string> and whose first key equals the state. The first
-                    // such entry wins. If nothing matches, the raw text is returned unchanged.
+                    // KeyValuePair<string, string> whose key equals the state. The first such
+                    // entry wins. If nothing matches, the raw text is returned unchanged.
                     foreach (var item in Technical_To_HumanReadable_Name_Mapping)
                     {
-                        if (item.Value is Dictionary<string, string> && ((Dictionary<string, string>)item.Value).Keys.First() == tagetsystemPowerState)
+                        if (item.Value is KeyValuePair<string, string> && ((KeyValuePair<string, string>)item.Value).Key == tagetsystemPowerState)
                         {
-                            tagetsystemPowerState = ((Dictionary<string, string>)item.Value).Values.First();
+                            tagetsystemPowerState = ((KeyValuePair<string, string>)item.Value).Value;
                             break;
                         }
                     }
@@ -944,9 +944,9 @@ namespace MelsaNix.DataService.Repository
 
                     foreach (var item in Technical_To_HumanReadable_Name_Mapping)
                     {
-                        if (item.Value is Dictionary<string, string> && ((Dictionary<string, string>)item.Value).Keys.First() == tagetsystemPowerState)
+                        if (item.Value is KeyValuePair<string, string> && ((KeyValuePair<string, string>)item.Value).Key == tagetsystemPowerState)
                         {
-                            tagetsystemPowerState = ((Dictionary<string, string>)item.Value).Values.First();
+                            tagetsystemPowerState = ((KeyValuePair<string, string>)item.Value).Value;
                             break;
                         }
                     }
