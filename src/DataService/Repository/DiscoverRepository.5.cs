@@ -97,7 +97,7 @@ namespace MelsaNix.DataService.Repository
                         {
                             try
                             {
-                                systemInfoDetailsList = await DiscoverSystems(discoveryInitiatedTime, discoveryCollection, filteredDiscoveryMembers, Global.userName, selectedradioitem);
+                                systemInfoDetailsList = await DiscoverSystems(discoveryInitiatedTime, discoveryCollection, filteredDiscoveryMembers, username, selectedradioitem);
 
                                 // Only the first discovered system is returned. An empty list
                                 // throws here, which rolls the transaction back.
@@ -110,8 +110,8 @@ namespace MelsaNix.DataService.Repository
                                 // rollback all database operations if any error occurs during
                                 // the transaction
                                 transaction.Rollback();
-                                // Only a failure inside the transaction sets isSuccess to false,
-                                // which turns the event and closing log into a failure report.
+                                // A failure sets isSuccess to false, which turns the event and
+                                // closing log into a failure report.
                                 isSuccess = false;
                                 throw new ArgumentException("Discovery operation is failed.");
                             }
@@ -131,6 +131,7 @@ namespace MelsaNix.DataService.Repository
                     // Every failure in the steps above is replaced by the same generic message.
                     // The specific reason only reaches the log when the host error check catches
                     // it.
+                    isSuccess = false;
                     throw new ArgumentException("Discovery operation is failed.");
                 }
             }
