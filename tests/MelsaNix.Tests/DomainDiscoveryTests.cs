@@ -16,7 +16,7 @@ public class DomainDiscoveryTests(ApiFixture api)
         try
         {
             var found = await client.PostAsJsonAsync("api/discover/activedirectorydiscover", new { domainName = "localhost", username = "admin", connection_id = "" });
-            Assert.Equal("[]", await found.Content.ReadAsStringAsync());
+            Assert.Equal("[\"127.0.0.31\",\"127.0.0.32\"]", await found.Content.ReadAsStringAsync());
             Assert.Equal("127.0.0.31,127.0.0.32", await api.ExecuteAsync("select string_agg(dnsname, ',' order by dnsname) from systems where system_environment = 'AD'"));
 
             string errors = "select count(*) from activity_log where severity = 2 and component = 'Discovery'";

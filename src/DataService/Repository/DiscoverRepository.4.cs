@@ -130,9 +130,9 @@ public partial class DiscoverRepository : IDiscoverRepository
                         // If the name could not be resolved, both dnsname and ip4address fall back
                         // to the raw input, so one string fills both columns.
                         objsystems.dnsname = string.IsNullOrEmpty(hostError) ? hostnameDetails.HostName : systemname;
-                        // This takes the first address the lookup returned, whatever its address
-                        // family.
-                        objsystems.ip4address = string.IsNullOrEmpty(hostError) ? hostnameDetails.AddressList[0].ToString() : systemname;
+                        // This takes the first IPv4 address the lookup returned, or its first
+                        // address when it returned none.
+                        objsystems.ip4address = string.IsNullOrEmpty(hostError) ? (hostnameDetails.AddressList.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork) ?? hostnameDetails.AddressList[0]).ToString() : systemname;
                         objsystems.last_powerstate = "Off";
                         objsystems.operating_system = string.Empty;
                         objsystems.mac_address = string.Empty;
@@ -343,9 +343,10 @@ public partial class DiscoverRepository : IDiscoverRepository
                             tblsystems objsystems = new tblsystems();
                             objsystems.is_secure = objSystemInfoDetail.dashport == "664" ? true : false;
                             objsystems.dnsname = string.IsNullOrEmpty(hostError) ? hostnameDetails.HostName : systemname;
-                            // When the name also resolves to an IPv6 address, the second entry of
-                            // the lookup's address list is stored instead of the first.
-                            objsystems.ip4address = !string.IsNullOrEmpty(hostError) ? systemname : hasIPv6 ? hostnameDetails.AddressList[1].ToString() : hostnameDetails.AddressList[0].ToString();
+                            // When the name also resolves to an IPv6 address, the first IPv4 entry
+                            // of the lookup's address list is stored, or its first entry when it has
+                            // none.
+                            objsystems.ip4address = !string.IsNullOrEmpty(hostError) ? systemname : hasIPv6 ? (hostnameDetails.AddressList.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork) ?? hostnameDetails.AddressList[0]).ToString() : hostnameDetails.AddressList[0].ToString();
                             objsystems.last_powerstate = "Off";
                             objsystems.operating_system = string.Empty;
                             objsystems.mac_address = string.Empty;
@@ -627,6 +628,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                     {
                         // Get the computer's name
                         await DiscoverSystem(result.Properties["name"][0].ToString(), username, connection_id, domainName);
+                        discoveredSystems.Add(result.Properties["name"][0].ToString());
                     }
                 }
             }

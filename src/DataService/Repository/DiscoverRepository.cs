@@ -290,9 +290,9 @@ namespace MelsaNix.DataService.Repository
                     tblsystems existing_system = lstSystems_To_Update.Where(c => c.displayname == _member.HostName).FirstOrDefault();
                     #region "Get BIOSVersion from Health Detail API"
                     string biosversion = "";
-                    // VendorName must be non-null here, since it is lowered without a check. Only
-                    // Dell members trigger the extra health-detail call.
-                    if (_member.VendorName.ToLower().Contains("dell"))
+                    // A member without a VendorName counts as not Dell. Only Dell members trigger
+                    // the extra health-detail call.
+                    if (_member.VendorName?.ToLower().Contains("dell") == true)
                     {
                         string fullString = _member.ServiceTag; string serialNumber = Global.GetSerialNumber(fullString);
                         // For Dell members the stored dnsname is the agent's DNSHostname when
@@ -363,8 +363,8 @@ namespace MelsaNix.DataService.Repository
                         is_online = 1,
                         system_name = _member.HostName,
                         bios = biosversion,
-                        ostype = _member.VendorName.ToLower().Contains("dell") ? "DLLinuxOS" : (_member.OSFamily == null ? String.Empty : _member.OSFamily.ToLower()),
-                        systemid = _member.VendorName.ToLower().Contains("dell") == true ? DiscoveryGroup + "@" + username : _member.OSFamily == null ? String.Empty : _member.OSFamily.ToLower() + "@" + username,
+                        ostype = _member.VendorName?.ToLower().Contains("dell") == true ? "DLLinuxOS" : (_member.OSFamily == null ? String.Empty : _member.OSFamily.ToLower()),
+                        systemid = _member.VendorName?.ToLower().Contains("dell") == true ? DiscoveryGroup + "@" + username : _member.OSFamily == null ? String.Empty : _member.OSFamily.ToLower() + "@" + username,
                         timezoneoffset = "",
                         createdby = username,
                         createdtime = current_time,
@@ -447,7 +447,7 @@ namespace MelsaNix.DataService.Repository
                     tblsystems existing_system = lstSystems_To_Update.Where(c => c.displayname == _member.HostName).FirstOrDefault();
                     #region "Get BIOSVersion from Health Detail API"
                     string biosversion = "";
-                    if (_member.VendorName.ToLower().Contains("dell"))
+                    if (_member.VendorName?.ToLower().Contains("dell") == true)
                     {
                         string fullString = _member.ServiceTag; string serialNumber = Global.GetSerialNumber(fullString);
                         dnsname = _member.DNSHostname == null ? _member.IP : _member.DNSHostname;
@@ -489,8 +489,8 @@ namespace MelsaNix.DataService.Repository
                     DateTime? LastUpdatedTime = existing_system != null ? existing_system.lastupdatetime : current_time;
                     string oslowered = _member.OS == null ? String.Empty : _member.OS.ToLower();
                     // The same mapping as in DiscoverSystems applies here, except that a null
-                    // VendorName gives an empty ostype. The systemid expression still dereferences
-                    // VendorName. Unknown health or power strings throw KeyNotFoundException.
+                    // VendorName gives an empty ostype. Unknown health or power strings throw
+                    // KeyNotFoundException.
                     tblsystems lstobjsystems = new tblsystems()
                     {
                         dnsname = dnsname,
@@ -506,7 +506,7 @@ namespace MelsaNix.DataService.Repository
                         system_name = _member.HostName,
                         bios = biosversion,
                         ostype = _member.VendorName == null ? String.Empty : _member.VendorName.ToLower().Contains("dell") ? "DLLinuxOS" : (_member.OSFamily == null ? String.Empty : _member.OSFamily.ToLower()),
-                        systemid = _member.VendorName.ToLower().Contains("dell") == true ? DiscoveryGroup + "@" + username : _member.OSFamily == null ? String.Empty : _member.OSFamily.ToLower() + "@" + username,
+                        systemid = _member.VendorName?.ToLower().Contains("dell") == true ? DiscoveryGroup + "@" + username : _member.OSFamily == null ? String.Empty : _member.OSFamily.ToLower() + "@" + username,
                         timezoneoffset = "",
                         createdby = username,
                         createdtime = current_time,
