@@ -31,6 +31,23 @@ public class DiscoveryTests(ApiFixture api)
     });
 
     [Fact]
+    public Task SupportedStateWithoutAMasterEntryIsStoredOnce() => api.SignedIn(async client =>
+    {
+        // Code 15, taken out of the master table, stands for a code that the table lacks.
+        await api.ExecuteAsync("update master_powerstates set dmtf_state = -15 where dmtf_state = 15");
+        try
+        {
+            await client.PostAsJsonAsync("api/discover/nameorip", System("127.0.0.57"));
+            await client.PostAsJsonAsync("api/discover/nameorip", System("127.0.0.57"));
+        }
+        finally
+        {
+            await api.ExecuteAsync("update master_powerstates set dmtf_state = 15 where dmtf_state = -15");
+        }
+        Assert.Equal(1L, await Count("select count(*) from supported_powerstate p join systems s on s.system_id = p.system_id where s.dnsname = @v and p.power_state_value = 15", "127.0.0.57"));
+    });
+
+    [Fact]
     public Task DiscoverOfAnUnknownNameAnswersNothingAndStoresNothing() => api.SignedIn(async client =>
     {
         var response = await client.PostAsJsonAsync("api/discover/nameorip", System("no-such-host.invalid"));

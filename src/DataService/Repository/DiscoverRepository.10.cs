@@ -187,7 +187,7 @@ namespace MelsaNix.DataService.Repository
 
                         if (lsttargetlist != null && lsttargetlist.Count > 0)
                         {
-                            foreach (tblSPGetTargetList item in lsttargetlist)
+                            foreach (tblSPGetTargetList item in lsttargetlist.Where(t => t.ip_address == systemName || t.name == systemName))
                             {
 
                                 try
@@ -206,7 +206,7 @@ namespace MelsaNix.DataService.Repository
                                         var j = JObject.Parse(responseString);
                                         for (int i = 0; i < j.Count; i++)
                                         {
-                                            foreach (var hkey in j.Properties())
+                                            var hkey = j.Properties().ElementAt(i);
                                             {
                                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                                 {
@@ -216,7 +216,7 @@ namespace MelsaNix.DataService.Repository
                                                         instance_id = i,
                                                         header = property.Name,
                                                         key = hkey.Name,
-                                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                                        value = Convert.ToString(property.Value)!,
                                                         date_updated = DateTime.Now
                                                     };
                                                     lstInventory.Add(s);
@@ -263,7 +263,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -273,7 +273,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -311,7 +311,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -321,7 +321,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -383,7 +383,7 @@ namespace MelsaNix.DataService.Repository
 
                         if (lsttargetlist != null && lsttargetlist.Count > 0)
                         {
-                            foreach (tblSPGetTargetList item in lsttargetlist)
+                            foreach (tblSPGetTargetList item in lsttargetlist.Where(t => t.ip_address == systemName || t.name == systemName))
                             {
 
                                 try
@@ -401,7 +401,7 @@ namespace MelsaNix.DataService.Repository
                                         var j = JObject.Parse(responseString);
                                         for (int i = 0; i < j.Count; i++)
                                         {
-                                            foreach (var hkey in j.Properties())
+                                            var hkey = j.Properties().ElementAt(i);
                                             {
                                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                                 {
@@ -411,7 +411,7 @@ namespace MelsaNix.DataService.Repository
                                                         instance_id = i,
                                                         header = property.Name,
                                                         key = hkey.Name,
-                                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                                        value = Convert.ToString(property.Value)!,
                                                         date_updated = DateTime.Now
                                                     };
                                                     lstInventory.Add(s);
@@ -466,7 +466,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -476,7 +476,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -520,7 +520,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -530,7 +530,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -592,7 +592,7 @@ namespace MelsaNix.DataService.Repository
 
                         if (lsttargetlist != null && lsttargetlist.Count > 0)
                         {
-                            foreach (tblSPGetTargetList item in lsttargetlist)
+                            foreach (tblSPGetTargetList item in lsttargetlist.Where(t => t.ip_address == systemName || t.name == systemName))
                             {
 
                                 try
@@ -610,7 +610,7 @@ namespace MelsaNix.DataService.Repository
                                         var j = JObject.Parse(responseString);
                                         for (int i = 0; i < j.Count; i++)
                                         {
-                                            foreach (var hkey in j.Properties())
+                                            var hkey = j.Properties().ElementAt(i);
                                             {
                                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                                 {
@@ -620,7 +620,7 @@ namespace MelsaNix.DataService.Repository
                                                         instance_id = i,
                                                         header = property.Name,
                                                         key = hkey.Name,
-                                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                                        value = Convert.ToString(property.Value)!,
                                                         date_updated = DateTime.Now
                                                     };
                                                     lstInventory.Add(s);
@@ -666,7 +666,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -676,7 +676,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -713,7 +713,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -723,7 +723,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -778,7 +778,7 @@ namespace MelsaNix.DataService.Repository
 
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -788,7 +788,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -829,7 +829,7 @@ namespace MelsaNix.DataService.Repository
 
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 if (hkey.Name == "MemorySummary")
                                 {
@@ -841,7 +841,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = i,
                                             header = property.Name,
                                             key = hkey.Name,
-                                            value = Convert.ToString(((JValue)property.Value).Value)!,
+                                            value = Convert.ToString(property.Value)!,
                                             date_updated = DateTime.Now
                                         };
                                         lstInventory.Add(s);
@@ -894,7 +894,7 @@ namespace MelsaNix.DataService.Repository
                         {
                             var j1 = JObject.Parse(responseString2);
 
-                            string? network_resource_function_id = j1["Members"]?[1]?["Id"]?.ToString();
+                            string? network_resource_function_id = (j1["Members"]?.ElementAtOrDefault(1) ?? j1["Members"]?.FirstOrDefault())?["Id"]?.ToString();
                             string? originprefix_url1 = "https://" + systemName + ":443/redfish/v1/Systems/System.Embedded.1/NetworkAdapters/" + network_resource_instance_id + "/NetworkDeviceFunctions/" + network_resource_function_id;
                             var response3 = await _client.GetAsync(originprefix_url1);
 
@@ -906,7 +906,7 @@ namespace MelsaNix.DataService.Repository
                                 var j2 = JObject.Parse(responseString3);
                                 for (int i = 0; i < j2.Count; i++)
                                 {
-                                    foreach (var hkey in j2.Properties())
+                                    var hkey = j2.Properties().ElementAt(i);
                                     {
                                         foreach (var property in j2[hkey.Name].Children<JProperty>())
                                         {
@@ -916,7 +916,7 @@ namespace MelsaNix.DataService.Repository
                                                 instance_id = i,
                                                 header = property.Name,
                                                 key = hkey.Name,
-                                                value = Convert.ToString(((JValue)property.Value).Value)!,
+                                                value = Convert.ToString(property.Value)!,
                                                 date_updated = DateTime.Now
                                             };
                                             lstInventory.Add(s);
@@ -956,7 +956,7 @@ namespace MelsaNix.DataService.Repository
 
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -966,7 +966,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -1015,7 +1015,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -1025,7 +1025,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -1073,7 +1073,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -1083,7 +1083,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -1136,7 +1136,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -1146,7 +1146,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -1184,7 +1184,7 @@ namespace MelsaNix.DataService.Repository
                     #region System Inventory
                     List<tblinventory> lstInventory = new List<tblinventory>();
 
-                    var url = "http://" + systemName + ":8888/service/memory/";
+                    var url = "http://" + systemName + ":8888/service/processor/";
                     var osusername = credentials.username;
                     var ospassword = credentials.password;
                     var json = new { username = osusername, password = ospassword };
@@ -1198,7 +1198,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -1208,7 +1208,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -1258,7 +1258,7 @@ namespace MelsaNix.DataService.Repository
                     var j = JObject.Parse(responseString);
                     for (int i = 0; i < j.Count; i++)
                     {
-                        foreach (var hkey in j.Properties())
+                        var hkey = j.Properties().ElementAt(i);
                         {
                             foreach (var property in j[hkey.Name].Children<JProperty>())
                             {
@@ -1268,7 +1268,7 @@ namespace MelsaNix.DataService.Repository
                                     instance_id = i,
                                     header = property.Name,
                                     key = hkey.Name,
-                                    value = Convert.ToString(((JValue)property.Value).Value)!,
+                                    value = Convert.ToString(property.Value)!,
                                     date_updated = DateTime.Now
                                 };
                                 lstInventory.Add(s);
@@ -1309,7 +1309,7 @@ namespace MelsaNix.DataService.Repository
                         var j1 = JObject.Parse(responseString2);
                         for (int i = 0; i < j1.Count; i++)
                         {
-                            foreach (var hkey in j1.Properties())
+                            var hkey = j1.Properties().ElementAt(i);
                             {
                                 foreach (var property in j1[hkey.Name].Children<JProperty>())
                                 {
@@ -1319,7 +1319,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -1339,7 +1339,7 @@ namespace MelsaNix.DataService.Repository
                         var j2 = JObject.Parse(responseString3);
                         for (int i = 0; i < j2.Count; i++)
                         {
-                            foreach (var hkey in j2.Properties())
+                            var hkey = j2.Properties().ElementAt(i);
                             {
                                 foreach (var property in j2[hkey.Name].Children<JProperty>())
                                 {
@@ -1349,7 +1349,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -1396,7 +1396,7 @@ namespace MelsaNix.DataService.Repository
                     var j = JObject.Parse(responseString);
                     for (int i = 0; i < j.Count; i++)
                     {
-                        foreach (var hkey in j.Properties())
+                        var hkey = j.Properties().ElementAt(i);
                         {
                             foreach (var property in j[hkey.Name].Children<JProperty>())
                             {
@@ -1406,7 +1406,7 @@ namespace MelsaNix.DataService.Repository
                                     instance_id = i,
                                     header = property.Name,
                                     key = hkey.Name,
-                                    value = Convert.ToString(((JValue)property.Value).Value)!,
+                                    value = Convert.ToString(property.Value)!,
                                     date_updated = DateTime.Now
                                 };
                                 lstInventory.Add(s);
@@ -1463,7 +1463,7 @@ namespace MelsaNix.DataService.Repository
 
                         if (lsttargetlist != null && lsttargetlist.Count > 0)
                         {
-                            foreach (tblSPGetTargetList item in lsttargetlist)
+                            foreach (tblSPGetTargetList item in lsttargetlist.Where(t => t.ip_address == systemName || t.name == systemName))
                             {
                                 try
                                 {
@@ -1482,7 +1482,7 @@ namespace MelsaNix.DataService.Repository
                                         var j = JObject.Parse(responseString);
                                         for (int i = 0; i < j.Count; i++)
                                         {
-                                            foreach (var hkey in j.Properties())
+                                            var hkey = j.Properties().ElementAt(i);
                                             {
                                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                                 {
@@ -1492,7 +1492,7 @@ namespace MelsaNix.DataService.Repository
                                                         instance_id = i,
                                                         header = property.Name,
                                                         key = hkey.Name,
-                                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                                        value = Convert.ToString(property.Value)!,
                                                         date_updated = DateTime.Now
                                                     };
                                                     lstInventory.Add(s);
@@ -1553,7 +1553,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -1565,7 +1565,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -1620,7 +1620,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -1630,7 +1630,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -1698,7 +1698,7 @@ namespace MelsaNix.DataService.Repository
 
                         if (lsttargetlist != null && lsttargetlist.Count > 0)
                         {
-                            foreach (tblSPGetTargetList item in lsttargetlist)
+                            foreach (tblSPGetTargetList item in lsttargetlist.Where(t => t.ip_address == systemName || t.name == systemName))
                             {
                                 try
                                 {
@@ -1717,7 +1717,7 @@ namespace MelsaNix.DataService.Repository
                                         var j = JObject.Parse(responseString);
                                         for (int i = 0; i < j.Count; i++)
                                         {
-                                            foreach (var hkey in j.Properties())
+                                            var hkey = j.Properties().ElementAt(i);
                                             {
                                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                                 {
@@ -1727,7 +1727,7 @@ namespace MelsaNix.DataService.Repository
                                                         instance_id = i,
                                                         header = property.Name,
                                                         key = hkey.Name,
-                                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                                        value = Convert.ToString(property.Value)!,
                                                         date_updated = DateTime.Now
                                                     };
                                                     lstInventory.Add(s);
@@ -1777,7 +1777,7 @@ namespace MelsaNix.DataService.Repository
                     var j = JObject.Parse(responseString);
                     for (int i = 0; i < j.Count; i++)
                     {
-                        foreach (var hkey in j.Properties())
+                        var hkey = j.Properties().ElementAt(i);
                         {
                             foreach (var property in j[hkey.Name].Children<JProperty>())
                             {
@@ -1787,7 +1787,7 @@ namespace MelsaNix.DataService.Repository
                                     instance_id = i,
                                     header = property.Name,
                                     key = hkey.Name,
-                                    value = Convert.ToString(((JValue)property.Value).Value)!,
+                                    value = Convert.ToString(property.Value)!,
                                     date_updated = DateTime.Now
                                 };
                                 if (j.Type != JTokenType.Null && (s.key != "@odata.context" && s.key != "Entries" && s.key != "@odata.id" && s.key != "@odata.type" && s.key != "@odata.etag" && s.key != "Description" || (s.key == "Entries" && property.Value.HasValues)))
@@ -1843,7 +1843,7 @@ namespace MelsaNix.DataService.Repository
 
                     if (lsttargetlist != null && lsttargetlist.Count > 0)
                     {
-                        foreach (tblSPGetTargetList item in lsttargetlist)
+                        foreach (tblSPGetTargetList item in lsttargetlist.Where(t => t.ip_address == systemName || t.name == systemName))
                         {
                             try
                             {
@@ -1862,7 +1862,7 @@ namespace MelsaNix.DataService.Repository
                                     var j = JObject.Parse(responseString);
                                     for (int i = 0; i < j.Count; i++)
                                     {
-                                        foreach (var hkey in j.Properties())
+                                        var hkey = j.Properties().ElementAt(i);
                                         {
                                             foreach (var property in j[hkey.Name].Children<JProperty>())
                                             {
@@ -1872,7 +1872,7 @@ namespace MelsaNix.DataService.Repository
                                                     instance_id = i,
                                                     header = property.Name,
                                                     key = hkey.Name,
-                                                    value = Convert.ToString(((JValue)property.Value).Value)!,
+                                                    value = Convert.ToString(property.Value)!,
                                                     date_updated = DateTime.Now
                                                 };
                                                 lstInventory.Add(s);
@@ -1915,7 +1915,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -1925,7 +1925,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
 
@@ -1984,7 +1984,7 @@ namespace MelsaNix.DataService.Repository
                     var j = JObject.Parse(jsonResult);
                     for (int i = 0; i < j.Count; i++)
                     {
-                        foreach (var hkey in j.Properties())
+                        var hkey = j.Properties().ElementAt(i);
                         {
                             foreach (var property in j[hkey.Name].Children<JProperty>())
                             {
@@ -1994,7 +1994,7 @@ namespace MelsaNix.DataService.Repository
                                     instance_id = i,
                                     header = property.Name,
                                     key = hkey.Name,
-                                    value = Convert.ToString(((JValue)property.Value).Value)!,
+                                    value = Convert.ToString(property.Value)!,
                                     date_updated = DateTime.Now
                                 };
                                 lstInventory.Add(s);
@@ -2043,7 +2043,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -2053,7 +2053,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -2117,7 +2117,7 @@ namespace MelsaNix.DataService.Repository
                     var j = JObject.Parse(responseString);
                     for (int i = 0; i < j.Count; i++)
                     {
-                        foreach (var hkey in j.Properties())
+                        var hkey = j.Properties().ElementAt(i);
                         {
                             foreach (var property in j[hkey.Name].Children<JProperty>())
                             {
@@ -2127,7 +2127,7 @@ namespace MelsaNix.DataService.Repository
                                     instance_id = i,
                                     header = property.Name,
                                     key = hkey.Name,
-                                    value = Convert.ToString(((JValue)property.Value).Value)!,
+                                    value = Convert.ToString(property.Value)!,
                                     date_updated = DateTime.Now
                                 };
                                 lstInventory.Add(s);
@@ -2182,7 +2182,7 @@ namespace MelsaNix.DataService.Repository
                         var j = JObject.Parse(responseString);
                         for (int i = 0; i < j.Count; i++)
                         {
-                            foreach (var hkey in j.Properties())
+                            var hkey = j.Properties().ElementAt(i);
                             {
                                 foreach (var property in j[hkey.Name].Children<JProperty>())
                                 {
@@ -2192,7 +2192,7 @@ namespace MelsaNix.DataService.Repository
                                         instance_id = i,
                                         header = property.Name,
                                         key = hkey.Name,
-                                        value = Convert.ToString(((JValue)property.Value).Value)!,
+                                        value = Convert.ToString(property.Value)!,
                                         date_updated = DateTime.Now
                                     };
                                     lstInventory.Add(s);
@@ -2242,7 +2242,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = instance,
                                             header = "Log Entry",
                                             key = property.Name,
-                                            value = ((JValue)property.Value).Value.ToString(),
+                                            value = ((JValue)property.Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
                                         lstInventory.Add(s);
@@ -2287,7 +2287,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = instance,
                                             header = "Management Data",
                                             key = property.Name,
-                                            value = ((JValue)property.Value).Value.ToString(),
+                                            value = ((JValue)property.Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
                                         lstInventory.Add(s);
@@ -2332,7 +2332,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = instance,
                                             header = "Media Redirection",
                                             key = property.Name,
-                                            value = ((JValue)property.Value).Value.ToString(),
+                                            value = ((JValue)property.Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
                                         lstInventory.Add(s);
@@ -2377,7 +2377,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = instance,
                                             header = "Network Port",
                                             key = property.Name,
-                                            value = ((JValue)property.Value).Value.ToString(),
+                                            value = ((JValue)property.Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
                                         lstInventory.Add(s);
@@ -2422,7 +2422,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = instance,
                                             header = "Operating System",
                                             key = property.Name,
-                                            value = ((JValue)property.Value).Value.ToString(),
+                                            value = ((JValue)property.Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
                                         lstInventory.Add(s);
@@ -2467,7 +2467,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = instance,
                                             header = "Physical Computer System View",
                                             key = property.Name,
-                                            value = ((JValue)property.Value).Value.ToString(),
+                                            value = ((JValue)property.Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
                                         lstInventory.Add(s);
@@ -2512,7 +2512,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = instance,
                                             header = "Platform Watchdog",
                                             key = property.Name,
-                                            value = ((JValue)property.Value).Value.ToString(),
+                                            value = ((JValue)property.Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
                                         lstInventory.Add(s);

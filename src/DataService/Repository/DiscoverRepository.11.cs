@@ -78,11 +78,10 @@ namespace MelsaNix.DataService.Repository
                             Technical_To_HumanReadable_Name_Mapping.TryGetValue(selectedsupportedstate!.Code, out pairs);
                             ApplyingPowerstates = pairs.powerStateToApply;
                         }
-                        // A stored row counts only if its value also has a match in
-                        // tblMasterPowerstates. The query is scoped to this target, so other
-                        // systems' rows never suppress an insert.
+                        // Any stored row of this code counts, whether or not tblMasterPowerstates
+                        // knows it. The query is scoped to this target, so other systems' rows
+                        // never suppress an insert.
                         List<int> check = await (from sp in dBSelector.Query<tblSupportedPowerStates>(Global.SelectedDatabase)
-                                                 join mp in dBSelector.Query<tblMasterPowerstates>(Global.SelectedDatabase) on sp.power_state_value equals mp.dmtf_state
                                                  where sp.power_state_value == selectedsupportedstate!.Code
                                                        && sp.system_id == target_id
                                                  select new { power_state_value = sp.power_state_value }).Select(session => session.power_state_value).ToListAsync();

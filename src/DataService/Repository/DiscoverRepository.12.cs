@@ -73,17 +73,12 @@ namespace MelsaNix.DataService.Repository
                             Technical_To_HumanReadable_Name_Mapping.TryGetValue(selectedsupportedstate.Code, out availablestates);
                             selectedpowerstate = availablestates.powerStateToApply;
                         }
-                        // The join with the master table means a stored row only counts as present
-                        // when its code also exists in tblMasterPowerstates, so a code missing
-                        // from the master table is added again on every call.
+                        // Any stored row of this code for this target counts as present, whether
+                        // or not tblMasterPowerstates knows the code.
                         var same = await dBSelector.Query<tblSupportedPowerStates>(Global.SelectedDatabase)
-                                .Join(dBSelector.Query<tblMasterPowerstates>(Global.SelectedDatabase),
-                                    sp => sp.power_state_value,
-                                    mp => mp.dmtf_state,
-                                    (sp, mp) => new { sp, mp })
-                                .Where(pm => pm.sp.power_state_value == selectedsupportedstate.Code
-                                            && pm.sp.system_id == target_id)
-                                .Select(pm => new { pm.sp.power_state_value })
+                                .Where(sp => sp.power_state_value == selectedsupportedstate.Code
+                                            && sp.system_id == target_id)
+                                .Select(sp => new { sp.power_state_value })
                                 .ToListAsync();
                         if (!same.Any())
                         {
@@ -170,10 +165,10 @@ namespace MelsaNix.DataService.Repository
                                                     operationalStates.Add(operationalState.Value<string>());
                                                 }
                                                 // operationalStates is declared outside the member
-                                                // loop and never cleared, so a second processor's
-                                                // row also holds the first processor's states, for
-                                                // example "2,3,2".
+                                                // loop, so it is reset after each join to keep one
+                                                // processor's states out of the next one's row.
                                                 processorValue = string.Join(",", operationalStates);
+                                                operationalStates = new List<string>();
                                                 o = new tblinventory()
                                                 {
                                                     system_id = target_id,
@@ -193,7 +188,7 @@ namespace MelsaNix.DataService.Repository
                                                     instance_id = instance_id,
                                                     header = "Processor",
                                                     key = element.Name,
-                                                    value = ((JValue)element.Value).Value.ToString(),
+                                                    value = ((JValue)element.Value).Value?.ToString(),
                                                     date_updated = currentTime
                                                 };
                                                 lstInventory.Add(o);
@@ -202,16 +197,15 @@ namespace MelsaNix.DataService.Repository
                                         else
                                         {
                                             // The value must be a JSON primitive; an object or
-                                            // array here fails the cast, and a JSON null gives a
-                                            // null Value, so ToString throws. Either way the whole
-                                            // call fails.
+                                            // array here fails the cast and the whole call fails.
+                                            // A JSON null is stored as a null value.
                                             o = new tblinventory()
                                             {
                                                 system_id = target_id,
                                                 instance_id = instance_id,
                                                 header = "Processor",
                                                 key = element.Name,
-                                                value = ((JValue)element.Value).Value.ToString(),
+                                                value = ((JValue)element.Value).Value?.ToString(),
                                                 date_updated = currentTime
                                             };
                                             lstInventory.Add(o);

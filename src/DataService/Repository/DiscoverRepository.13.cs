@@ -101,7 +101,7 @@ namespace MelsaNix.DataService.Repository
                                                     instance_id = instanceID,
                                                     header = "Registered Profile",
                                                     key = ((JProperty)Memberitem).Name,
-                                                    value = ((JValue)(((JProperty)Memberitem).Value)).Value.ToString(),
+                                                    value = ((JValue)(((JProperty)Memberitem).Value)).Value?.ToString(),
                                                     date_updated = currentTime
                                                 };
 
@@ -118,7 +118,7 @@ namespace MelsaNix.DataService.Repository
                                                 instance_id = instanceID,
                                                 header = "Registered Profile",
                                                 key = ((JProperty)Memberitem).Name,
-                                                value = ((JValue)(((JProperty)Memberitem).Value)).Value.ToString(),
+                                                value = ((JValue)(((JProperty)Memberitem).Value)).Value?.ToString(),
                                                 date_updated = currentTime
                                             };
 
@@ -180,7 +180,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = instanceID,
                                             header = "Role",
                                             key = ((JProperty)Memberitem).Name,
-                                            value = ((JValue)(((JProperty)Memberitem).Value)).Value.ToString(),
+                                            value = ((JValue)(((JProperty)Memberitem).Value)).Value?.ToString(),
                                             date_updated = currentTime
                                         };
 
@@ -272,7 +272,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = instanceID,
                                             header = "SSH",
                                             key = ((JProperty)Memberitem).Name,
-                                            value = ((JValue)(((JProperty)Memberitem).Value)).Value.ToString(),
+                                            value = ((JValue)(((JProperty)Memberitem).Value)).Value?.ToString(),
                                             date_updated = currentTime
                                         };
 
@@ -365,7 +365,7 @@ namespace MelsaNix.DataService.Repository
                                                     instance_id = instanceID,
                                                     header = "Sensor",
                                                     key = ((JProperty)Memberitem).Name,
-                                                    value = ((JValue)(((JProperty)Memberitem).Value)).Value.ToString(),
+                                                    value = ((JValue)(((JProperty)Memberitem).Value)).Value?.ToString(),
                                                     date_updated = currentTime
                                                 };
 
@@ -382,7 +382,7 @@ namespace MelsaNix.DataService.Repository
                                                 instance_id = instanceID,
                                                 header = "Sensor",
                                                 key = ((JProperty)Memberitem).Name,
-                                                value = ((JValue)(((JProperty)Memberitem).Value)).Value.ToString(),
+                                                value = ((JValue)(((JProperty)Memberitem).Value)).Value?.ToString(),
                                                 date_updated = currentTime
                                             };
 
@@ -514,7 +514,7 @@ namespace MelsaNix.DataService.Repository
                                                     instance_id = instanceID,
                                                     header = "Software",
                                                     key = ((JProperty)Memberitem).Name,
-                                                    value = ((JValue)(((JProperty)Memberitem).Value)).Value.ToString(),
+                                                    value = ((JValue)(((JProperty)Memberitem).Value)).Value?.ToString(),
                                                     date_updated = currentTime
                                                 };
 
@@ -531,7 +531,7 @@ namespace MelsaNix.DataService.Repository
                                                 instance_id = instanceID,
                                                 header = "Software",
                                                 key = ((JProperty)Memberitem).Name,
-                                                value = ((JValue)(((JProperty)Memberitem).Value)).Value.ToString(),
+                                                value = ((JValue)(((JProperty)Memberitem).Value)).Value?.ToString(),
                                                 date_updated = currentTime
                                             };
 
@@ -560,7 +560,7 @@ namespace MelsaNix.DataService.Repository
 
         /// <summary>
         /// Converts telnet.Members into rows headed "Telnet". Every kept property must be a
-        /// primitive value. A null, array or object value throws and aborts the section.
+        /// primitive value or null. An array or object value throws and aborts the section.
         /// </summary>
         async Task<List<tblinventory>> telnet_service(JObject jsonObj, int target_id, DateTime currentTime)
         {
@@ -624,7 +624,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = instanceID,
                                             header = "Telnet",
                                             key = ((JProperty)Memberitem).Name,
-                                            value = ((JValue)(((JProperty)Memberitem).Value)).Value.ToString(),
+                                            value = ((JValue)(((JProperty)Memberitem).Value)).Value?.ToString(),
                                             date_updated = currentTime
                                         };
 

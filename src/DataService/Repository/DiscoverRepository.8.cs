@@ -121,9 +121,9 @@ namespace MelsaNix.DataService.Repository
 
                                 try
                                 {
-                                    // If any task in the batch faults, WhenAll throws and none of
-                                    // that batch's results are kept, including those from hosts
-                                    // that succeeded. Discovery then moves on to the next batch.
+                                    // If any task in the batch faults, WhenAll throws; the catch
+                                    // below still keeps the results of the hosts that succeeded.
+                                    // Discovery then moves on to the next batch.
                                     var results = await Task.WhenAll(tasks);
                                     // Hosts that were skipped or failed return null and are
                                     // filtered out here.
@@ -132,6 +132,7 @@ namespace MelsaNix.DataService.Repository
                                 catch (Exception ex)
                                 {
                                     _logger.LogError($"Error during batch discovery: {ex.Message}");
+                                    distinctSystems.AddRange(tasks.Where(t => t.IsCompletedSuccessfully && t.Result != null).Select(t => t.Result!));
                                 }
                             }
                             // Per-batch errors are logged and swallowed above, so reaching this
@@ -312,7 +313,7 @@ namespace MelsaNix.DataService.Repository
                                                         instance_id = instance_id,
                                                         header = "Ethernet Port",
                                                         key = ((Newtonsoft.Json.Linq.JProperty)(variable)).Name,
-                                                        value = ((Newtonsoft.Json.Linq.JValue)((Newtonsoft.Json.Linq.JProperty)(variable)).Value).Value.ToString(),
+                                                        value = ((Newtonsoft.Json.Linq.JValue)((Newtonsoft.Json.Linq.JProperty)(variable)).Value).Value?.ToString(),
                                                         date_updated = currentTime
                                                     };
                                                     lstInventory.Add(tblinventory);
@@ -320,15 +321,15 @@ namespace MelsaNix.DataService.Repository
                                             }
                                             else
                                             {
-                                                // A property with a JSON null value makes Value
-                                                // null, and ToString throws here.
+                                                // A property with a JSON null value is stored
+                                                // with a null value.
                                                 tblinventory tblinventory = new tblinventory()
                                                 {
                                                     system_id = target_id,
                                                     instance_id = instance_id,
                                                     header = "Ethernet Port",
                                                     key = ((Newtonsoft.Json.Linq.JProperty)(variable)).Name,
-                                                    value = ((Newtonsoft.Json.Linq.JValue)((Newtonsoft.Json.Linq.JProperty)(variable)).Value).Value.ToString(),
+                                                    value = ((Newtonsoft.Json.Linq.JValue)((Newtonsoft.Json.Linq.JProperty)(variable)).Value).Value?.ToString(),
                                                     date_updated = currentTime
                                                 };
                                                 lstInventory.Add(tblinventory);
@@ -416,7 +417,7 @@ namespace MelsaNix.DataService.Repository
                                                         instance_id = instance_id,
                                                         header = "Fan",
                                                         key = ((Newtonsoft.Json.Linq.JProperty)(variable)).Name,
-                                                        value = ((Newtonsoft.Json.Linq.JValue)((Newtonsoft.Json.Linq.JProperty)(variable)).Value).Value.ToString(),
+                                                        value = ((Newtonsoft.Json.Linq.JValue)((Newtonsoft.Json.Linq.JProperty)(variable)).Value).Value?.ToString(),
                                                         date_updated = currentTime
                                                     };
                                                     lstInventory.Add(tblinventory);
@@ -430,7 +431,7 @@ namespace MelsaNix.DataService.Repository
                                                     instance_id = instance_id,
                                                     header = "Fan",
                                                     key = ((Newtonsoft.Json.Linq.JProperty)(variable)).Name,
-                                                    value = ((Newtonsoft.Json.Linq.JValue)((Newtonsoft.Json.Linq.JProperty)(variable)).Value).Value.ToString(),
+                                                    value = ((Newtonsoft.Json.Linq.JValue)((Newtonsoft.Json.Linq.JProperty)(variable)).Value).Value?.ToString(),
                                                     date_updated = currentTime
                                                 };
                                                 lstInventory.Add(tblinventory);

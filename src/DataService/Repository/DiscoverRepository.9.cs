@@ -55,7 +55,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = index,
                                             header = "Filter Collection",
                                             key = ((JProperty)token).Name,
-                                            value = ((JValue)((JProperty)token).Value).Value.ToString(),
+                                            value = ((JValue)((JProperty)token).Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
 
@@ -118,7 +118,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = index,
                                             header = "IP Configuration",
                                             key = ((JProperty)token).Name,
-                                            value = ((JValue)((JProperty)token).Value).Value.ToString(),
+                                            value = ((JValue)((JProperty)token).Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
 
@@ -170,7 +170,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = index,
                                             header = "IP Interface",
                                             key = ((JProperty)token).Name,
-                                            value = ((JValue)((JProperty)token).Value).Value.ToString(),
+                                            value = ((JValue)((JProperty)token).Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
 
@@ -223,7 +223,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = index,
                                             header = "Indication Filter",
                                             key = ((JProperty)token).Name,
-                                            value = ((JValue)((JProperty)token).Value).Value.ToString(),
+                                            value = ((JValue)((JProperty)token).Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
 
@@ -278,7 +278,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = index,
                                             header = "Indication Subscription",
                                             key = ((JProperty)token).Name,
-                                            value = ((JValue)((JProperty)token).Value).Value.ToString(),
+                                            value = ((JValue)((JProperty)token).Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
 
@@ -336,7 +336,7 @@ namespace MelsaNix.DataService.Repository
                                             instance_id = index,
                                             header = "Indicator LED",
                                             key = ((JProperty)token).Name,
-                                            value = ((JValue)((JProperty)token).Value).Value.ToString(),
+                                            value = ((JValue)((JProperty)token).Value).Value?.ToString(),
                                             date_updated = currentTime
                                         };
 
@@ -439,7 +439,7 @@ namespace MelsaNix.DataService.Repository
                                                     instance_id = index,
                                                     header = "KVM Redirection",
                                                     key = ((JProperty)token).Name,
-                                                    value = ((JValue)((JProperty)token).Value).Value.ToString(),
+                                                    value = ((JValue)((JProperty)token).Value).Value?.ToString(),
                                                     date_updated = currentTime
                                                 };
 
@@ -454,7 +454,7 @@ namespace MelsaNix.DataService.Repository
                                                 instance_id = index,
                                                 header = "KVM Redirection",
                                                 key = ((JProperty)token).Name,
-                                                value = ((JValue)((JProperty)token).Value).Value.ToString(),
+                                                value = ((JValue)((JProperty)token).Value).Value?.ToString(),
                                                 date_updated = currentTime
                                             };
 
