@@ -94,7 +94,7 @@ namespace MelsaNix.Controllers
                             queryList.Add("ORDERBY");
                             break;
                         default:
-                            queryList.Add("\"" + value.ToString() + "\"");
+                            queryList.Add("\"" + value.ToString().Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
                             break;
                     }
                 }

@@ -45,4 +45,48 @@ public class ReportTests(ApiFixture api)
             await client.PostAsync("api/UserManagement/logout", null);
         }
     }
+
+    [Fact]
+    public async Task ValuesWithQuotesAndSortAloneRun()
+    {
+        await api.ExecuteAsync("insert into systems (dnsname, chassis, is_secure, last_update) values ('rack-b.lab', '19\" Rack', false, now()), ('rack-a.lab', 'Desktop', false, now())");
+        string[] rack = ["Chassis", "=", "19\" Rack"], sorted = ["OrderBy", "System name", "DESC"];
+        var client = await api.SignInAsync();
+        try
+        {
+            foreach (var tokens in new[] { rack, sorted })
+            {
+                string query = JToken.Parse(await (await client.PostAsJsonAsync("api/report/getformatedquery", new { inputs = tokens })).Content.ReadAsStringAsync()).ToString();
+                foreach (var run in new[] { client.PostAsJsonAsync("api/report/getreport", new { inputs = query }), client.PostAsJsonAsync("api/report/filteredreportdata", new { inputs = tokens }) })
+                {
+                    var names = JArray.Parse(await (await run).Content.ReadAsStringAsync()).Select(s => (string)s["dnsname"]!).ToList();
+                    Assert.Equal(tokens == rack ? new[] { "rack-b.lab" } : names.OrderDescending().ToArray(), names);
+                    Assert.Contains("rack-b.lab", names);
+                }
+            }
+        }
+        finally
+        {
+            await client.PostAsync("api/UserManagement/logout", null);
+        }
+    }
+
+    [Fact]
+    public async Task MasterReportIsAddedAgainAndUnknownNameFindsNone()
+    {
+        await api.ExecuteAsync("insert into master_group_names (group_id, group_name, menu_id, owner, date_created, date_modified, is_active) values (40, 'Weekly', 4, 'system', now(), now(), false)");
+        var client = await api.SignInAsync();
+        try
+        {
+            var saved = await client.PostAsJsonAsync("api/report/addreport", new { headername = "reports", menuname = "Weekly", username = "admin", selectedquery = "chassis = \"Desktop\"", querystring = new[] { "Chassis", "=", "Desktop" }, condition = true, menuid = 0, show_chart = false });
+            Assert.Equal("40", await saved.Content.ReadAsStringAsync());
+            Assert.Equal("40", await (await client.PostAsJsonAsync("api/report/getmenuid", new { filtername = "weekly" })).Content.ReadAsStringAsync());
+            Assert.Equal("chassis = \"Desktop\"", (string)(await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/report/getreportquery", new { headername = 40 })))["querystring"]!);
+            Assert.Equal("0", await (await client.PostAsJsonAsync("api/report/getmenuid", new { filtername = "no such report" })).Content.ReadAsStringAsync());
+        }
+        finally
+        {
+            await client.PostAsync("api/UserManagement/logout", null);
+        }
+    }
 }

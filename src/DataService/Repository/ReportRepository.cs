@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using System.Linq;
 using System.Linq.Dynamic.Core;
 using Newtonsoft.Json.Linq;
+using System.Text.RegularExpressions;
 
 namespace MelsaNix.DataService.Repository
 {
@@ -66,7 +67,7 @@ namespace MelsaNix.DataService.Repository
                                 STRArray.Add("ORDERBY");
                                 break;
                             default:
-                                STRArray.Add("\"" + item.ToString() + "\"");
+                                STRArray.Add("\"" + item.ToString().Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
                                 break;
                         }
                     }
@@ -105,17 +106,17 @@ namespace MelsaNix.DataService.Repository
                     else
                         queryConditions.Add(conditions[i]);
                 }
-                if (orderbykey != string.Empty && queryConditions.Count > 0)
+                if (orderbykey != string.Empty)
                 {
                     combinedQueryString = string.Join(" ", queryConditions);
-                    var retres = await _context.systems.Where(combinedQueryString).ToListAsync();
+                    var retres = await Filtered(combinedQueryString).ToListAsync();
                     var orderbytext = orderbyvalue + " " + orderbykey;
                     retres = retres.AsQueryable().OrderBy(orderbytext).ToList();
                     return retres;
                 }
                 else
                 {
-                    var res = await _context.systems.Where(combinedQueryString).ToListAsync();
+                    var res = await Filtered(combinedQueryString).ToListAsync();
                     return res;
                 }
             }
@@ -205,6 +206,18 @@ namespace MelsaNix.DataService.Repository
                         objGroupHeaderValue.view_query = selectedviewquery;
                         objGroupHeaderValue.is_active = true;
                         objGroupHeaderValue.show_chart = show_pie;
+                        // A group found only in master_group_names is a new object that the
+                        // context does not track: its changes go to that row.
+                        var masterGroup = _context.Entry(objGroupHeaderValue).State == EntityState.Detached ? await _context.master_group_names.FindAsync(objGroupHeaderValue.group_id) : null;
+                        if (masterGroup != null)
+                        {
+                            masterGroup.group_name = objGroupHeaderValue.group_name;
+                            masterGroup.owner = username;
+                            masterGroup.user_modified = username;
+                            masterGroup.date_modified = objGroupHeaderValue.date_modified;
+                            masterGroup.query_string = selectedquery;
+                            masterGroup.is_active = true;
+                        }
                         await _context.SaveChangesAsync();
                         return objGroupHeaderValue.group_id;
                     }
@@ -283,19 +296,39 @@ namespace MelsaNix.DataService.Repository
                 else
                     queryConditions.Add(conditions[i]);
             }
-            if (orderbykey != string.Empty && queryConditions.Count > 0)
+            if (orderbykey != string.Empty)
             {
                 query = string.Join(" ", queryConditions);
-                var retres = await _context.systems.Where(query).ToListAsync();
+                var retres = await Filtered(query).ToListAsync();
                 var orderbytext = orderbyvalue + " " + orderbykey;
                 retres = retres.AsQueryable().OrderBy(orderbytext).ToList();
                 return retres;
             }
             else
             {
-                var res = await _context.systems.Where(query).ToListAsync();
+                var res = await Filtered(query).ToListAsync();
                 return res;
             }
+        }
+        /// <summary>
+        /// The systems that match the conditions of a report query (field op "value", joined by
+        /// And/Or, a quote or backslash in a value written after a backslash), all systems when
+        /// there are none. Each value goes to the dynamic LINQ expression as a parameter (@0, @1
+        /// ...), so no value is read as expression text.
+        /// </summary>
+        private IQueryable<tblsystems> Filtered(string conditions)
+        {
+            if (conditions == string.Empty)
+            {
+                return _context.systems;
+            }
+            var matches = Regex.Matches(conditions, @"(\w+) (=|!=|>) ""((?:[^""\\]|\\.)*)""( (?:And|Or) |$)").ToList();
+            if (string.Concat(matches.Select(m => m.Value)) != conditions)
+            {
+                throw new ArgumentException("Invalid query: " + conditions);
+            }
+            var values = matches.Select(m => (object)Regex.Replace(m.Groups[3].Value, @"\\(.)", "$1")).ToArray();
+            return _context.systems.Where(string.Concat(matches.Select((m, i) => m.Groups[1].Value + " " + m.Groups[2].Value + " @" + i + m.Groups[4].Value)), values);
         }
         public async Task<int> GetmenuidbasedonSearch(string filtername)
         {
@@ -310,7 +343,7 @@ namespace MelsaNix.DataService.Repository
                 else
                 {
                     var listmenunamesmasterdeltbl = await _context.master_group_names.Where(a => a.group_name.ToLower() == filtername.ToLower()  && a.is_active == true && a.menu_id== 4).FirstOrDefaultAsync();
-                    groupid = listmenunamesmasterdeltbl.group_id;
+                    groupid = listmenunamesmasterdeltbl?.group_id ?? 0;
                 }
                 return groupid;
             }
