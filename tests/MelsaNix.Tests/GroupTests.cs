@@ -46,6 +46,24 @@ public class GroupTests(ApiFixture api)
     }
 
     [Fact]
+    public async Task MasterGroupIsRemovedAndAddedAgain()
+    {
+        await api.ExecuteAsync("insert into master_group_names (group_id, group_name, menu_id, owner, date_created, date_modified, is_active) values (41, 'Site Devices', 1, 'system', now(), now(), true)");
+        var client = await api.SignInAsync();
+        try
+        {
+            Assert.Equal("true", await (await client.PostAsJsonAsync("api/groups/removemenu", new { menuId = 41, username = "admin" })).Content.ReadAsStringAsync());
+            Assert.DoesNotContain(await Items(client, "systems"), g => (int)g["groupItemId"]! == 41);
+            Assert.Equal("41", await (await client.PostAsJsonAsync("api/groups/addmenuitem", new { headername = "systems", menuname = "Site Devices", username = "admin" })).Content.ReadAsStringAsync());
+            Assert.Contains(await Items(client, "systems"), g => (int)g["groupItemId"]! == 41);
+        }
+        finally
+        {
+            await client.PostAsync("api/UserManagement/logout", null);
+        }
+    }
+
+    [Fact]
     public async Task SoftwareCategoriesCountTheirImages()
     {
         var client = await api.SignInAsync();
@@ -57,6 +75,9 @@ public class GroupTests(ApiFixture api)
             Assert.Equal(2, (int)counts.Single(c => (string)c["imagecategoryname"]! == "Drivers")["imagecount"]!);
             var items = await Items(client, "software");
             Assert.Equal(2, (int)items.Single(g => (string)g["groupItemName"]! == "Drivers")["imagecount"]!);
+            await api.ExecuteAsync("insert into systems (dnsname, is_secure, last_update) values ('grouped.lab', false, now()); insert into group_systems select 2, system_id from systems where dnsname = 'grouped.lab'");
+            Assert.Equal(items.ToString(), (await Items(client, "software", "grouped.lab")).ToString());
+            Assert.Contains(await Items(client, "activitylogs", "grouped.lab"), g => (string)g["groupItemName"]! == "All Logs");
 
             await client.PostAsJsonAsync("api/groups/removemenu", new { menuId = id, username = "admin" });
             Assert.Equal(0L, await api.ExecuteAsync($"select count(*) from software_images where image_category_id = {id}"));

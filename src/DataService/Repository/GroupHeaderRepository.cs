@@ -42,8 +42,7 @@ namespace MelsaNix.DataService.Repository
         /// Groups come from both tblGroupNames and tblMasterGroupNames. Only active ones are
         /// listed. The value of groupname picks one of three shapes: "software" adds image counts,
         /// "activitylogs" adds one entry per log source, and any other value is a plain list. When
-        /// systemname matches groups linked to that system, the result is the list from the plain
-        /// branch minus those groups.
+        /// systemname matches groups linked to that system, the plain list leaves those groups out.
         /// </summary>
         public async Task<IEnumerable<GroupItem>> GetGroupItems(string groupname, string systemname)
         {
@@ -133,6 +132,7 @@ namespace MelsaNix.DataService.Repository
                     }
 
                     listOfGroupitems = menuDetails;
+                    countoflicenselist = listOfGroupitems;
 
                 }
                 else if (groupname != "activitylogs")
@@ -206,7 +206,7 @@ namespace MelsaNix.DataService.Repository
                         GroupItem itemvalue = new GroupItem { GroupItemId = i, GroupItemName = listOfDistinctNames[i - 1], GroupId = menuDetails[0].menu_id };
                         listOfGroupitems.Add(itemvalue);
                     }
-                    
+                    countoflicenselist = listOfGroupitems;
                 }
                 
                 return selectedgroupHeaderValues.Count > 0 ? countoflicenselist : listOfGroupitems;
@@ -338,7 +338,8 @@ namespace MelsaNix.DataService.Repository
                                                           date_created = mgn.date_created,
                                                           user_modified = mgn.user_modified,
                                                           date_modified = mgn.date_modified,
-                                                          is_active = mgn.is_active
+                                                          is_active = mgn.is_active,
+                                                          query_string = mgn.query_string
                                                       }).FirstOrDefaultAsync();
                         }
 
@@ -349,6 +350,7 @@ namespace MelsaNix.DataService.Repository
                         // The flag change and the category row are written by the single
                         // SaveChangesAsync call below.
                         groupHeaderValue.is_active = true;
+                        await UpdateGroup(groupHeaderValue);
 
                         // This lookup ignores case and surrounding spaces, unlike the exact match
                         // used for a new group.
@@ -361,7 +363,7 @@ namespace MelsaNix.DataService.Repository
                             string str = Regex.Replace(menuname.Trim(), @"\s+", "").ToLower();
                             tblSoftwareImageCategory imagecategory = new tblSoftwareImageCategory();
                             {
-                                imagecategory.image_category_id = groupnameDetails.group_id;
+                                imagecategory.image_category_id = groupnameDetails?.group_id ?? groupHeaderValue.group_id;
                                 imagecategory.image_category_string = str;
                                 imagecategory.image_category_name = menuname.Trim();
 
@@ -794,7 +796,8 @@ namespace MelsaNix.DataService.Repository
                                                            date_created = mgn.date_created,
                                                            user_modified = mgn.user_modified,
                                                            date_modified = mgn.date_modified,
-                                                           is_active = mgn.is_active
+                                                           is_active = mgn.is_active,
+                                                           query_string = mgn.query_string
                                                        }).FirstOrDefaultAsync();
                 }
 
@@ -808,7 +811,7 @@ namespace MelsaNix.DataService.Repository
                     groupheader_value_Details.is_active = false;
                     groupheader_value_Details.query_string = string.Empty;
 
-                    _context.Update<tblGroupNames>(Global.SelectedDatabase, groupheader_value_Details);
+                    await UpdateGroup(groupheader_value_Details);
                     await _context.SaveChangesAsync(Global.SelectedDatabase);
 
                     await utilitiesRepository.AddLogs(LogSeverity.Information, "User Interface", "Groups", "Removed Group: " + groupheader_value_Details.group_name, "Group", username);
@@ -830,7 +833,7 @@ namespace MelsaNix.DataService.Repository
                     groupheader_value_Details.is_active = false;
                     groupheader_value_Details.query_string = string.Empty;
 
-                    _context.Update<tblGroupNames>(Global.SelectedDatabase, groupheader_value_Details);
+                    await UpdateGroup(groupheader_value_Details);
 
                     _context.RemoveRange<tblSoftwareImages>(Global.SelectedDatabase, softwareDetails);
                     _context.RemoveRange<tblSoftwareImageCategory>(Global.SelectedDatabase, imagecategoryDetails);
@@ -842,7 +845,7 @@ namespace MelsaNix.DataService.Repository
                 }
 
                 // Loaded so the group's own row is deleted. A group only in tblMasterGroupNames
-                // yields no rows here.
+                // yields no rows here, and its master row is marked inactive.
                 var entityData = await _context.Query<tblGroupNames>(Global.SelectedDatabase).Where(p => p.group_id == menuid).ToListAsync();
 
                 DateTime e = DateTime.Now;
@@ -852,7 +855,7 @@ namespace MelsaNix.DataService.Repository
                 groupheader_value_Details.date_modified = e;
                 groupheader_value_Details.is_active = false;
 
-                _context.Update<tblGroupNames>(Global.SelectedDatabase, groupheader_value_Details);
+                await UpdateGroup(groupheader_value_Details);
                 _context.RemoveRange<tblGroupNames>(Global.SelectedDatabase, entityData);
 
                 await _context.SaveChangesAsync(Global.SelectedDatabase);
@@ -920,6 +923,26 @@ namespace MelsaNix.DataService.Repository
             var searchDetails = await dbcontext.Set<Mastersearchcount>().FromSqlRaw(query, search).ToListAsync();
 
             return searchDetails;
+        }
+
+        /// <summary>
+        /// Marks a group's changes for the next save. A group found only in tblMasterGroupNames is
+        /// a new object built from the master row that no context tracks, so its changes go to
+        /// that row.
+        /// </summary>
+        private async Task UpdateGroup(tblGroupNames group)
+        {
+            var masterGroup = await _context.Query<tblGroupNames>(Global.SelectedDatabase).AnyAsync(a => a.group_id == group.group_id) ? null
+                : await _context.Query<tblMasterGroupNames>(Global.SelectedDatabase).FirstOrDefaultAsync(mgn => mgn.group_id == group.group_id);
+            if (masterGroup == null)
+            {
+                _context.Update<tblGroupNames>(Global.SelectedDatabase, group);
+                return;
+            }
+            masterGroup.user_modified = group.user_modified;
+            masterGroup.date_modified = group.date_modified;
+            masterGroup.is_active = group.is_active;
+            masterGroup.query_string = group.query_string;
         }
 
         public void Dispose()
