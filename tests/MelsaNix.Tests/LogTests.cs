@@ -33,6 +33,8 @@ public class LogTests(ApiFixture api)
             var errors = JArray.Parse(await (await client.PostAsJsonAsync("api/logs/all", new { menuName = "Pager errors", filtername = "", isfiltering = false, iscustomlogs = true })).Content.ReadAsStringAsync());
             Assert.Equal(50, errors.Count);
             Assert.All(errors, l => Assert.Equal("Error", (string)l["severity"]!));
+            var today = new { groupName = "Pager today", chosenSources = new[] { "pager" }, startDate = DateTime.Today };
+            Assert.Equal(101, JArray.Parse(await (await client.PostAsJsonAsync("api/logs/addlogreport", new { toFilterData = today, groupname = "Pager today", loggedusername = "admin", menuid = 3, isedit = false, group_id = 0 })).Content.ReadAsStringAsync()).Count);
 
             var severities = JArray.Parse(await (await client.GetAsync("api/logs/masterseverity")).Content.ReadAsStringAsync());
             Assert.Equal(["Information", "Error", "Warning"], severities.Select(s => (string)s["severity_name"]!));

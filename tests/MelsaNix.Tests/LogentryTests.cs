@@ -26,6 +26,25 @@ public class LogentryTests(ApiFixture api)
     }
 
     [Fact]
+    public async Task EntriesOfEverySystemListedAreGathered()
+    {
+        await api.AddUserAsync("ivan10", "Ivan#Pass1");
+        var client = await api.SignInAsync("ivan10", "Ivan#Pass1");
+        string listed = Path.Combine(AppContext.BaseDirectory, "Source_Files", "Systems.json");
+        File.WriteAllText(listed, new JArray(new JObject { ["Host_Name"] = "127.0.0.61", ["System_ID"] = 1, ["Status"] = "Active" }, new JObject { ["Host_Name"] = "127.0.0.62", ["System_ID"] = 2, ["Status"] = "Active" }).ToString());
+        try
+        {
+            var entries = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/Logentry/logentry", new { hostname = "", target_id = 0, username = "ivan10", session_id = "1", group_name = "Lab", connection_id = "" }));
+            Assert.Equal(new[] { "127.0.0.61 started", "127.0.0.62 started" }, entries.Select(e => (string)e["msg"]!).Where(m => m.EndsWith(" started")));
+        }
+        finally
+        {
+            File.WriteAllText(listed, "[]");
+            await client.PostAsync("api/UserManagement/logout", null);
+        }
+    }
+
+    [Fact]
     public async Task StoredReplyIsRead()
     {
         await api.AddUserAsync("fred10", "Fred#Pass1");

@@ -79,21 +79,19 @@ namespace MelsaNix.DataService.Repository
                             logDetails = logDetails.Where(i => (i.date_created >= userInputlfo.startDate) && (i.date_created <= userInputlfo.endDate)).ToList();
                         }
                     }
-                    // With only one date set, the match is exact equality on date_created,
-                    // including the time part. A midnight-only date matches only entries stamped
-                    // exactly at midnight.
+                    // With only one date set, the entries of that day are kept.
                     if (userInputlfo.startDate != null)
                     {
                         if (userInputlfo.endDate == null)
                         {
-                                  logDetails = logDetails.Where(i => i.date_created == userInputlfo.startDate).ToList();
+                                  logDetails = logDetails.Where(i => i.date_created.Date == userInputlfo.startDate.Value.Date).ToList();
                               }
                     }
                     if (userInputlfo.startDate == null)
                     {
                         if (userInputlfo.endDate != null)
                         {
-                              logDetails = logDetails.Where(i => i.date_created == userInputlfo.endDate).ToList();
+                              logDetails = logDetails.Where(i => i.date_created.Date == userInputlfo.endDate.Value.Date).ToList();
                               }
                     }
 
@@ -163,14 +161,14 @@ namespace MelsaNix.DataService.Repository
                         {
                             if (userInputlfo.endDate == null)
                             {
-                                logDetails = logDetails.Where(i => i.date_created == userInputlfo.startDate).ToList();
+                                logDetails = logDetails.Where(i => i.date_created.Date == userInputlfo.startDate.Value.Date).ToList();
                             }
                         }
                         if (userInputlfo.startDate == null)
                         {
                             if (userInputlfo.endDate != null)
                             {
-                                logDetails = logDetails.Where(i => i.date_created == userInputlfo.endDate).ToList();
+                                logDetails = logDetails.Where(i => i.date_created.Date == userInputlfo.endDate.Value.Date).ToList();
                             }
                         }
 
@@ -342,14 +340,14 @@ namespace MelsaNix.DataService.Repository
                     {
                         if (userInputlfo.endDate == null)
                         {
-                            logDetails = logDetails.Where(i => i.date_created == userInputlfo.startDate).ToList();
+                            logDetails = logDetails.Where(i => i.date_created.Date == userInputlfo.startDate.Value.Date).ToList();
                         }
                     }
                     if (userInputlfo.startDate == null)
                     {
                         if (userInputlfo.endDate != null)
                         {
-                            logDetails = logDetails.Where(i => i.date_created == userInputlfo.endDate).ToList();
+                            logDetails = logDetails.Where(i => i.date_created.Date == userInputlfo.endDate.Value.Date).ToList();
                         }
                     }
 
@@ -367,14 +365,10 @@ namespace MelsaNix.DataService.Repository
             List<tblMasterSeverity> masterLabel = await _context.Query<tblMasterSeverity>(Global.SelectedDatabase).ToListAsync();
             return masterLabel;
         }
-        /// <summary>
-        /// SaveChangesAsync is not awaited, so the method returns before the save completes and
-        /// save errors are not seen here.
-        /// </summary>
         public void AddLogs(tblActivityLog log)
         {
             _context.Add<tblActivityLog>(Global.SelectedDatabase,log);
-            _context.SaveChangesAsync(Global.SelectedDatabase);
+            _context.SaveChanges(Global.SelectedDatabase);
         }
 
     }

@@ -146,7 +146,7 @@ namespace MelsaNix.DataService.Repository
                                             if (requestmsg.IsSuccessStatusCode)
                                             {
                                                 fin_response = await requestmsg.Content.ReadAsStringAsync();
-                                                await GetLogentryfromDB(res["Host_Name"].Value<string>(), res["System_ID"].Value<int>(), fin_response, flag.USER_ID);
+                                                logEntriesList.AddRange(await GetLogentryfromDB(res["Host_Name"].Value<string>(), res["System_ID"].Value<int>(), fin_response, flag.USER_ID));
                                             }
                                             else
                                             {
@@ -233,6 +233,7 @@ namespace MelsaNix.DataService.Repository
         public async Task<List<LogEntry>> GetLogentryfromDB(string system_name, int system_id, string json_response, string user_id)
         {
             List<LogEntryMember> LogEntries = new List<LogEntryMember>();
+            List<LogEntry> logEntriesList = new List<LogEntry>();
             try
             {
                 string fin_res = string.Empty;
@@ -274,9 +275,6 @@ namespace MelsaNix.DataService.Repository
                     result1.Add(logEntry);
                 }
                 LogEntry leogEntry = new LogEntry();
-                // This replaces the shared field, so the last call's entries are what GetLogentry
-                // returns. In the all-systems loop each host's call overwrites the previous one.
-                logEntriesList = new List<LogEntry>();
                 for (int i = 0; i < result1.Count; i++)
                 {
 
