@@ -52,6 +52,10 @@ public class AuthenticationTests(ApiFixture api)
             Assert.Equal("dash1b", (string)kept["username"]!);
             Assert.Equal("admin", (string)kept["owner"]!);
             Assert.Equal("Secret#1", await api.ExecuteAsync("select password from dash_authentication where authentication_id = @id", ("id", int.Parse(id))));
+
+            var replaced = new { identifier = "rack-3", scheme_id = digest, username = "dash3", password = "Secret#3", owner = "admin" };
+            await client.PostAsync("api/authentication/addauthdata", Settings(new { transport = "Http", tblDashAuthentications = new[] { replaced } }));
+            Assert.Equal("rack-3", (string)Assert.Single((JArray)JObject.Parse(await client.GetStringAsync("api/authentication/authdata"))["tblDashAuthentications"]!)["identifier"]!);
         }
         finally
         {

@@ -323,7 +323,7 @@ namespace MelsaNix.DataService.Repository
                         _context.Add(Global.SelectedDatabase, objDashSettings);
 
                         // Remove deleted authentications
-                        if (authDetails.Count != dashCredentials.tblDashAuthentications.Count) // If there is any changes in number of authentications 
+                        if (authDetails.Any(a => !dashCredentials.tblDashAuthentications.Any(x => x.authentication_id == a.authentication_id))) // If any stored authentication is left out
                         {
                             foreach (var selectedauthDetails in authDetails)
                             {
