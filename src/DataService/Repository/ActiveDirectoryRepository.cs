@@ -18,8 +18,10 @@ namespace MelsaNix.DataService.Repository
 
         public ActiveDirectoryRepository(IConfiguration configuration, ILogger<ActiveDirectoryRepository> logger)
         {
-            _username = string.Empty;
-            _password = string.Empty;
+            _ldapPath = configuration["ActiveDirectory:LdapPath"] ?? string.Empty;
+            _defaultOU = configuration["ActiveDirectory:DefaultOU"] ?? string.Empty;
+            _username = configuration["ActiveDirectory:Username"] ?? string.Empty;
+            _password = configuration["ActiveDirectory:Password"] ?? string.Empty;
             _logger = logger;
         }
 
