@@ -21,8 +21,8 @@ public class RemoteConsoleTests(ApiFixture api)
     }
 
     /// <summary>The body of an action as the client sends it; the group is "group|id|origin".</summary>
-    private static object Body(string host, int id, string group = "All Devices", string action = "", int instance = 0, string url = "") =>
-        new { hostname = host, systemname = host, target_id = id, username = "admin", session_id = "s9", group_name = group + "|9|127_0_0_1", connection_id = "c9", action, instencenumber = instance, url };
+    private static object Body(string host, int id, string group = "All Devices", string action = "", int instance = 0, string url = "", string username = "admin") =>
+        new { hostname = host, systemname = host, target_id = id, username, session_id = "s9", group_name = group + "|9|127_0_0_1", connection_id = "c9", action, instencenumber = instance, url };
 
     private static object Stored(string host, int id, string reply) => new { system_name = host, system_id = id, user_id = "admin", json_response = reply };
 
@@ -108,6 +108,11 @@ public class RemoteConsoleTests(ApiFixture api)
 
         var unknown = await client.PostAsJsonAsync("api/BootToTextImage/connectdisconnect", Body("127.0.0.95", id, url: Image));
         Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
+        foreach (string route in new[] { "api/BootToTextImage/connectdisconnect", "api/BootToTextImage/usbredirection" })
+        {
+            var anonymous = await client.PostAsJsonAsync(route, Body("127.0.0.94", id, url: Image, username: ""));
+            Assert.Equal("Invalid Session id", (string?)(await ApiFixture.ReadJson(anonymous))["error"]);
+        }
     });
 
     [Fact]

@@ -52,7 +52,7 @@ namespace MelsaNix.DataService.Repository
                 string restringentMode = string.Empty;
                 if (username == null || username == "")
                 {
-                    result = true; username = "Anybody"; session_id = "86516516516";
+                    result = false; username = "Anybody"; session_id = "86516516516";
                 }
                 else
                 {
@@ -218,7 +218,7 @@ namespace MelsaNix.DataService.Repository
 
                 if (username == null || username == "")
                 {
-                    result = true; username = "Anybody"; session_id = "86516516516";
+                    result = false; username = "Anybody"; session_id = "86516516516";
                 }
                 else
                 {
