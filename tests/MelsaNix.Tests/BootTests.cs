@@ -74,6 +74,8 @@ public class BootTests(ApiFixture api)
             Assert.Empty(await Change(1, "Pxe", "Usb"));
             var read = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/Boot/bootconfig", new { hostname = "localhost", target_id = 0, username = "admin", session_id = "2", group_name = "", connection_id = "none" }));
             Assert.Equal(new[] { "Pxe", "Usb" }, read[0]["bootDevices"]!.Take(2).Select(d => (string?)d["name"]));
+            // Of several devices left for the current boot, the first is the override target.
+            Assert.Empty(await Change(0, "Pxe,NotBooted"));
             // The system has no floppy drive: the controller refuses it in a boot order and as the next boot's target.
             Assert.Equal("Value not correct in BIOS", (string?)(await Change(1, "Floppy", "Hdd")).Single()["message"]);
             Assert.Equal("Value not correct in BIOS", (string?)(await Change(0, "Floppy")).Single()["message"]);

@@ -264,7 +264,8 @@ namespace MelsaNix.DataService.Repository
                                     bootorder = new string[] { bootorder[0] };
                                 }                                
                             }
-                            var orders = String.Join(",", bootorder);
+                            // The override target is a single device: the first that is left.
+                            var orders = bootorder[0];
 
                             // Without next configuration, only the target is sent and the override
                             // mode stays as it is. With it, the single flag chooses Continuous and
