@@ -139,6 +139,10 @@ public class RedirectionTests(ApiFixture api)
         {
             var unknown = await client.PostAsJsonAsync("api/KVMRedirection/kvmredirection", Action(id, hostname: "elsewhere.invalid"));
             Assert.Equal("System not found: elsewhere.invalid", (string)(await ApiFixture.ReadJson(unknown))["error"]!);
+            // A stored system that does not answer: the event opened for the query is closed as failed.
+            int unreachable = await AddSystemAsync(api, "unreachable7.invalid");
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("api/KVMRedirection/kvmredirection", Action(unreachable, hostname: "unreachable7.invalid"))).StatusCode);
+            Assert.Equal(true, await api.ExecuteAsync("select is_completed from events_tracking where system_id = @s and action_type = 'kvmredirection'", ("s", unreachable)));
 
             string realtekOnly = new JObject { ["Members"] = new JArray(new JObject { ["ElementName"] = "Realtek KVM", ["KVMProtocol"] = "VNC-RFB-AMF", ["InstanceNumber"] = 1 }) }.ToString();
             var refused = await client.PostAsJsonAsync("api/BootToBIOS/boottobiosfromdb", new { system_name = Host, system_id = id, user_id = "admin", json_response = realtekOnly });

@@ -289,14 +289,14 @@ namespace MelsaNix.DataService.Repository
             }
             catch (Exception e)
             {
+                isSuccessful = false;
                 throw new System.ArgumentException(e.Message);
             }
             finally
             {
                 
-                // isSuccessful stays true unless CheckHostError threw; a failure elsewhere (bad
-                // URL, parse error, missing settings row) still records and broadcasts
-                // "completed".
+                // isSuccessful stays true unless something above threw (a host error, bad URL,
+                // parse error, missing settings row), which records and broadcasts "failed".
                 var information = isSuccessful ? "Boot to BIOS completed on : " + systemName :
                 "Boot to BIOS  failed on : " + systemName;
                     var events = new Events

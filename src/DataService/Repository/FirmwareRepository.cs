@@ -91,6 +91,7 @@ namespace MelsaNix.DataService.Repository
 				}
 				catch (Exception ex)
 				{
+					isSuccess = false;
 					throw new ArgumentException(ex.Message);
 				}
 			}
@@ -243,6 +244,7 @@ namespace MelsaNix.DataService.Repository
 				}
 				catch (Exception ex)
 				{
+					isSuccess = false;
 					throw new ArgumentException(ex.Message);
 				}
 			}

@@ -110,13 +110,15 @@ namespace MelsaNix.DataService.Repository
             //validate for WSMANFault
             try
             {
-                // Any fault or unreachable-host condition is logged here and rethrown with an
-                // "Error: " prefix. The pending event is never closed on this path.
+                // Any fault or unreachable-host condition is logged here, closes the pending event
+                // as failed, tells the caller's connection, and is rethrown with an "Error: " prefix.
                 Global.CheckHostError(responseObject, systemName);
             }
             catch (Exception WsManFault)
             {
                 var resp = await utilitiesRepository.AddLogs(LogSeverity.Error, "AMA", "KVM Redirection", $"{systemName} : {WsManFault.Message}", systemName, username);
+                await utilitiesRepository.Addevents(new Events { event_id = eventId, information = $"KVM Redirection failed on : {systemName}", is_completed = true, json_response = json_response }, false);
+                await HandlerWebSocket.NotifyToClient(_hubContext, utilitiesRepository, await _context.Query<Events>(Global.SelectedDatabase).FirstAsync(a => a.event_id == eventId), connection_id);
                 throw new Exception($"Error: {WsManFault.Message}");
             }
 
@@ -324,8 +326,6 @@ namespace MelsaNix.DataService.Repository
                     catch (Exception ex)
                     {
                         await utilitiesRepository.AddLogs(LogSeverity.Error, "AMA", "KVM Redirection", $"{systemName} : {ex.Message}", systemName, username);
-                        // Only this host-error path marks the event as failed. Other exceptions
-                        // still reach the finally block with isSuccess true.
                         isSuccess = false;
                         throw new Exception($"Error: {ex.Message}");
                     }
@@ -356,6 +356,8 @@ namespace MelsaNix.DataService.Repository
                 }
                 catch (Exception ex)
                 {
+                    // Any failure, a host error or another, marks the event as failed.
+                    isSuccess = false;
                     throw new ArgumentException(ex.Message);
                 }
             }
