@@ -45,9 +45,10 @@ public class SoftwareTests(ApiFixture api)
         try
         {
             Assert.Contains("Drivers7", (await client.GetStringAsync("api/Software/imagecategory")));
+            // A browser's folder upload names each file with its folder; the image is the file alone.
             var form = new MultipartFormDataContent
             {
-                { new ByteArrayContent("driver bytes"u8.ToArray()), "file", "netdriver7.bin" },
+                { new ByteArrayContent("driver bytes"u8.ToArray()), "file", "drivers/netdriver7.bin" },
                 { new StringContent("[\"nic\"]"), "array" }, { new StringContent("9007"), "category" }, { new StringContent("admin"), "username" },
                 { new StringContent("12"), "filesize" }, { new StringContent("add"), "condition" }, { new StringContent("0"), "imageid" },
             };
@@ -60,6 +61,7 @@ public class SoftwareTests(ApiFixture api)
             Assert.Contains("netdriver7.bin", await ListAsync(3));
             Assert.Equal(new[] { "netdriver7.bin" }, await ListAsync(3, "DRIVER7"));
             Assert.Empty(await ListAsync(3, "nosuchimage"));
+            Assert.Empty(await ListAsync(9999));
             using (var scope = api.Factory.Services.CreateScope())
             {
                 var file = Assert.Single(await scope.ServiceProvider.GetRequiredService<IUtilitiesRepository>().GetSoftwareFiles(), f => f.name == "netdriver7.bin");

@@ -68,6 +68,11 @@ namespace MelsaNix.DataService.Repository
                                                                   is_active = mgn.is_active
                                                               })
                                                               .FirstOrDefaultAsync();
+            // An image id that names no group has no images.
+            if (imagecategoryName == null)
+            {
+                return softwareImages;
+            }
 
             var masterimageId = await _context.Query<tblSoftwareImageCategory>(Global.SelectedDatabase)
                                                 .Where(a => a.image_category_name == imagecategoryName.group_name)
@@ -213,10 +218,10 @@ namespace MelsaNix.DataService.Repository
                     var count = _context.Query<tblSoftwareImages>(Global.SelectedDatabase).Count();
                     var memory = new tblSoftwareImages()
                     {
-                        image_name = formFile.FileName,
+                        image_name = Path.GetFileName(formFile.FileName),
                         image_category_id = Convert.ToInt32(category),
-                        image_url = Convert.ToInt32(category) == 7 ? Path.Combine(keysFolderPath, formFile.FileName) : "https://" + hostname + "/isopath/" + formFile.FileName,
-                        image_path = Convert.ToInt32(category) == 7 ? Path.Combine(keysFolderPath, formFile.FileName) : Path.Combine(subFolderPath, formFile.FileName),
+                        image_url = Convert.ToInt32(category) == 7 ? Path.Combine(keysFolderPath, Path.GetFileName(formFile.FileName)) : "https://" + hostname + "/isopath/" + Path.GetFileName(formFile.FileName),
+                        image_path = Convert.ToInt32(category) == 7 ? Path.Combine(keysFolderPath, Path.GetFileName(formFile.FileName)) : Path.Combine(subFolderPath, Path.GetFileName(formFile.FileName)),
                         owner = creadeUser,
                         date_created = DateTime.Now,
                         date_modified = DateTime.Now,
@@ -235,9 +240,9 @@ namespace MelsaNix.DataService.Repository
                     string sv_image_path = string.Empty;
                     if (formFile != null)
                     {
-                        sv_image_url = Convert.ToInt32(category) == 7 ? Path.Combine(keysFolderPath, (formFile.FileName)) : "https://" + hostname + "/isopath/" + (formFile.FileName);
+                        sv_image_url = Convert.ToInt32(category) == 7 ? Path.Combine(keysFolderPath, Path.GetFileName(formFile.FileName)) : "https://" + hostname + "/isopath/" + Path.GetFileName(formFile.FileName);
 
-                        sv_image_path = Convert.ToInt32(category) == 7 ? Path.Combine(keysFolderPath, (formFile.FileName)) : Path.Combine(subFolderPath, (formFile.FileName));
+                        sv_image_path = Convert.ToInt32(category) == 7 ? Path.Combine(keysFolderPath, Path.GetFileName(formFile.FileName)) : Path.Combine(subFolderPath, Path.GetFileName(formFile.FileName));
                     }
                     else
                     {
@@ -245,7 +250,7 @@ namespace MelsaNix.DataService.Repository
                         sv_image_path = biosImages.image_path;
                     }
 
-                    biosImages.image_name = formFile != null ? formFile.FileName : biosImages.image_name;
+                    biosImages.image_name = formFile != null ? Path.GetFileName(formFile.FileName) : biosImages.image_name;
                     biosImages.image_category_id = Convert.ToInt32(category);
                     biosImages.image_url = sv_image_url;
                     biosImages.image_path = sv_image_path;
