@@ -14,12 +14,12 @@ namespace MelsaNix.Tests;
 [Collection("api")]
 public class AlertTests(ApiFixture api)
 {
-    /// <summary>The test server leaves the caller's address empty; a browser on this machine has this one.</summary>
-    private sealed class FromLoopback : IStartupFilter
+    /// <summary>The test server leaves the caller's address empty; a browser on this machine has this one (IPv4-mapped where the server listens on IPv6).</summary>
+    private sealed class FromLoopback(IPAddress address) : IStartupFilter
     {
         public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
         {
-            app.Use((context, following) => { context.Connection.RemoteIpAddress = IPAddress.Loopback; return following(context); });
+            app.Use((context, following) => { context.Connection.RemoteIpAddress = address; return following(context); });
             next(app);
         };
     }
@@ -27,9 +27,9 @@ public class AlertTests(ApiFixture api)
     private const string Sink = "http://127.0.0.1:8080/eventsink";
 
     /// <summary>The API as called from this machine, a client signed in as a new user, the agent's credentials configured, and a system as discovery leaves it.</summary>
-    private async Task<(WebApplicationFactory<Program> factory, HttpClient client, int systemId)> StartAsync(string user)
+    private async Task<(WebApplicationFactory<Program> factory, HttpClient client, int systemId)> StartAsync(string user, string address = "127.0.0.1")
     {
-        var factory = api.Factory.WithWebHostBuilder(b => b.ConfigureServices(s => s.AddSingleton<IStartupFilter, FromLoopback>()));
+        var factory = api.Factory.WithWebHostBuilder(b => b.ConfigureServices(s => s.AddSingleton<IStartupFilter>(new FromLoopback(IPAddress.Parse(address)))));
         await api.AddUserAsync(user, "Alert#Pass1");
         var client = factory.CreateClient();
         var login = await api.LoginAsync(client, user, "Alert#Pass1");
@@ -59,24 +59,26 @@ public class AlertTests(ApiFixture api)
         await client.PostAsync("api/UserManagement/logout", null);
     }
 
-    [Fact]
-    public async Task SubscribeTwoThenUnsubscribeOne()
+    [Theory]
+    [InlineData("bob10", "127.0.0.1")]
+    [InlineData("bob11", "::ffff:127.0.0.1")]
+    public async Task SubscribeTwoThenUnsubscribeOne(string user, string address)
     {
-        var (_, client, id) = await StartAsync("bob10");
-        var request = new { hostname = "bob10-host", target_id = id, username = "bob10", session_id = "1", group_name = "alerts10", connection_id = "" };
+        var (_, client, id) = await StartAsync(user, address);
+        var request = new { hostname = user + "-host", target_id = id, username = user, session_id = "1", group_name = "alerts10", connection_id = "" };
         var filters = (await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/Alert/filtercollection", request)))["filtercollections"]!;
 
-        var subscribed = await client.PostAsJsonAsync("api/Alert/subscribefiltercollection", new { systemname = "bob10-host", target_id = id, username = "bob10", session_id = "1", group_name = "alerts10", connection_id = "", filtercollection = new[] { Filter(filters[0]!), Filter(filters[2]!) }, unsuscribedcollection = Array.Empty<object>() });
+        var subscribed = await client.PostAsJsonAsync("api/Alert/subscribefiltercollection", new { systemname = user + "-host", target_id = id, username = user, session_id = "1", group_name = "alerts10", connection_id = "", filtercollection = new[] { Filter(filters[0]!), Filter(filters[2]!) }, unsuscribedcollection = Array.Empty<object>() });
         Assert.Equal(new[] { "Alert Subscribe:Success", "Alert Subscribe:Success" }, JArray.Parse(await subscribed.Content.ReadAsStringAsync()).Select(r => r["commandType"] + ":" + r["commandResult"]));
         var listed = (await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/Alert/filtercollection", request)))["subsribedcollections"]!;
         Assert.Equal(new[] { 1, 3 }, listed.Select(s => (int)s["instanceNumber"]!));
 
-        var unsubscribed = await client.PostAsJsonAsync("api/Alert/unsubscribefiltercollection", new { systemname = "bob10-host", target_id = id, username = "bob10", session_id = "1", group_name = "alerts10", filtercollection = new[] { Filter(filters[0]!) } });
+        var unsubscribed = await client.PostAsJsonAsync("api/Alert/unsubscribefiltercollection", new { systemname = user + "-host", target_id = id, username = user, session_id = "1", group_name = "alerts10", filtercollection = new[] { Filter(filters[0]!) } });
         Assert.Equal("Alert Unsubscribe", (string)JArray.Parse(await unsubscribed.Content.ReadAsStringAsync()).Single()["commandType"]!);
         listed = (await ApiFixture.ReadJson(await client.PostAsJsonAsync("api/Alert/filtercollection", request)))["subsribedcollections"]!;
         Assert.Equal("Fan Alerts", (string)listed.Single()["collectionName"]!);
 
-        var again = await client.PostAsJsonAsync("api/Alert/unsubscribefiltercollection", new { systemname = "bob10-host", target_id = id, username = "bob10", session_id = "1", group_name = "alerts10", filtercollection = new[] { Filter(filters[0]!), Filter(filters[2]!) } });
+        var again = await client.PostAsJsonAsync("api/Alert/unsubscribefiltercollection", new { systemname = user + "-host", target_id = id, username = user, session_id = "1", group_name = "alerts10", filtercollection = new[] { Filter(filters[0]!), Filter(filters[2]!) } });
         Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
         await client.PostAsync("api/UserManagement/logout", null);
     }

@@ -111,9 +111,9 @@ namespace MelsaNix.DataService.Repository
                                 if (authuser != "" && authpass != "")
                                 {
                                     httprequest.Credentials = new NetworkCredential(authuser, authpass);
-                                    // Any failure while fetching subscriptions is caught here, so
-                                    // response2 keeps its initial value and the filter list is
-                                    // still processed below.
+                                    // Any failure while fetching subscriptions is caught here and
+                                    // logged; response2 is then an empty reply (no subscriptions),
+                                    // so the filter list is still processed below.
                                     try
                                     {
                                         using (var mywebresp = (HttpWebResponse)httprequest.GetResponse())
@@ -141,6 +141,8 @@ namespace MelsaNix.DataService.Repository
                                     }
                                     catch (Exception ex)
                                     {
+                                        Logging.AppendLog(upAddress + "- Error - " + ex.Message, connection_id);
+                                        response2 = "{}";
                                     }
             
                                     alertfilter = await filtercollectionfromDB(systemName, target_id, response, response2, username, ipaddress);
@@ -196,10 +198,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (ipaddress.AddressFamily == AddressFamily.InterNetworkV6)
                 {
-                    // An IPv6 caller is resolved through DNS to its first IPv4 address. First
-                    // throws when the host has no IPv4 entry, and the outer catch turns that into
-                    // an ArgumentException.
-                    ipaddress = Dns.GetHostEntry(ipaddress).AddressList.First(x => x.AddressFamily == AddressFamily.InterNetwork);
+                    // An IPv6 caller is taken by the IPv4 address it maps, else resolved through
+                    // DNS to its first IPv4 address. First throws when the host has no IPv4 entry,
+                    // and the outer catch turns that into an ArgumentException. Subscribing and
+                    // unsubscribing name the caller the same way.
+                    ipaddress = ipaddress.IsIPv4MappedToIPv6 ? ipaddress.MapToIPv4() : Dns.GetHostEntry(ipaddress).AddressList.First(x => x.AddressFamily == AddressFamily.InterNetwork);
                 }
                 upAddress = ipaddress.ToString();
             }
@@ -294,6 +297,11 @@ namespace MelsaNix.DataService.Repository
             List<CommandError> errorlist = new List<CommandError>();
             try
             {
+                // The destination names the caller as the filter list looks it up (see filtercollectionfromDB).
+                if (ipaddress.AddressFamily == AddressFamily.InterNetworkV6)
+                {
+                    ipaddress = ipaddress.IsIPv4MappedToIPv6 ? ipaddress.MapToIPv4() : Dns.GetHostEntry(ipaddress).AddressList.First(x => x.AddressFamily == AddressFamily.InterNetwork);
+                }
                 ValidCredential validCredential = await authenticateRepository.Validateuserallsession(username);
 
                 if (validCredential != null)
@@ -471,6 +479,11 @@ namespace MelsaNix.DataService.Repository
             List<CommandError> errorlist = new List<CommandError>();
             try
             {
+                // The destination names the caller as the filter list looks it up (see filtercollectionfromDB).
+                if (ipaddress.AddressFamily == AddressFamily.InterNetworkV6)
+                {
+                    ipaddress = ipaddress.IsIPv4MappedToIPv6 ? ipaddress.MapToIPv4() : Dns.GetHostEntry(ipaddress).AddressList.First(x => x.AddressFamily == AddressFamily.InterNetwork);
+                }
                 ValidCredential validCredential = await authenticateRepository.Validateuserallsession(username);
 
                 if (validCredential != null)
