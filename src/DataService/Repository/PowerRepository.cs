@@ -834,7 +834,6 @@ namespace MelsaNix.DataService.Repository
         /// </summary>
         public void Initialize_TargetCurrentPowerState_MappingToHumanReadable_Dictionary()
         {
-            Technical_To_HumanReadable_Name_Mapping.Clear();
             Technical_To_HumanReadable_Name_Mapping.Add(2, new { powerState = "On", powerStateToApply = "Power On" });
             Technical_To_HumanReadable_Name_Mapping.Add(3, new { powerState = "Sleeping Lightly", powerStateToApply = "Sleep Light" });
             Technical_To_HumanReadable_Name_Mapping.Add(4, new { powerState = "Sleeping", powerStateToApply = "Sleep" });
