@@ -200,6 +200,10 @@ namespace MelsaNix.Controllers
             string user_id = jsonObject["user_id"].Value<string>();
             string profilename =jsonObject["profile_name"].Value<string>();
             string action_type  = jsonObject["action_type"].Value<string>();
+            if (!string.Equals(user_id, User.FindFirstValue(ClaimTypes.NameIdentifier), StringComparison.OrdinalIgnoreCase))
+            {
+                throw new AccessViolationException("Action is invalid");
+            }
             var result = await groupRepository.RemoveEvents(event_id,  system_id, action_type, user_id, profilename);
 
             return Ok(result);
@@ -214,6 +218,10 @@ namespace MelsaNix.Controllers
             }
             JObject jsonObject = JObject.Parse(data.ToString());
             string user_id = jsonObject["user_id"].Value<string>();
+            if (!string.Equals(user_id, User.FindFirstValue(ClaimTypes.NameIdentifier), StringComparison.OrdinalIgnoreCase))
+            {
+                throw new AccessViolationException("Action is invalid");
+            }
             var result = await groupRepository.RemoveAllEvents(user_id);
 
             return Ok(result);
@@ -222,7 +230,16 @@ namespace MelsaNix.Controllers
         [HttpGet("getpassword/{system_id}")]
         public async Task<IActionResult> Getpassword(int system_id)
         {
-            
+            var identity = HttpContext.User.Identity as ClaimsIdentity;
+            if (identity != null)
+            {
+                var userClaims = identity.Claims;
+                var roleclaim = userClaims.Where(x => x.Type == ClaimTypes.Role).FirstOrDefault();
+                if (roleclaim != null && roleclaim.Value != "Standard User")
+                {
+                    throw new AccessViolationException("Action is invalid");
+                }
+            }
             var result = await groupRepository.Getpassword(system_id);
             return Ok(result);
         }

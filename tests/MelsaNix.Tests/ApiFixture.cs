@@ -36,6 +36,7 @@ public class ApiFixture : IAsyncLifetime
         }
         Environment.SetEnvironmentVariable("Locations__PostgreSqlConnectionString", ConnectionString);
         Environment.SetEnvironmentVariable("AppSettings__WindowsScriptFilepath", Path.Combine(AppContext.BaseDirectory, "Scripts"));
+        Environment.SetEnvironmentVariable("AppSettings__Filepath", Directory.CreateTempSubdirectory("melsanix").FullName);
         // A settings file of this machine's settings folder would win over the settings above.
         Global.linuxappSettingsPath = Global.windowsappSettingsPath = Directory.CreateTempSubdirectory("melsanix").FullName;
         Factory = new WebApplicationFactory<Program>();
@@ -77,13 +78,13 @@ public class ApiFixture : IAsyncLifetime
         return client;
     }
 
-    /// <summary>Adds a standard user straight into the database.</summary>
-    public async Task AddUserAsync(string username, string password)
+    /// <summary>Adds a user (by default a standard one) straight into the database.</summary>
+    public async Task AddUserAsync(string username, string password, string usertype = "standard")
     {
         string salt = BCrypt.Net.BCrypt.GenerateSalt(10, 'a');
         await ExecuteAsync("insert into portal_users (user_id, username, password, salt, iterations, email, is_active, session_active, role_id, date_created, date_modified) " +
-            "values ((select coalesce(max(user_id), 0) + 1 from portal_users), @u, @p, @s, '10', '', true, false, 1, now(), now())",
-            ("u", username), ("p", Encoding.ASCII.GetBytes(BCrypt.Net.BCrypt.HashPassword(password, salt))), ("s", salt));
+            "values ((select coalesce(max(user_id), 0) + 1 from portal_users), @u, @p, @s, '10', '', true, false, (select role_id from portal_users_roles where role_string = @r), now(), now())",
+            ("u", username), ("p", Encoding.ASCII.GetBytes(BCrypt.Net.BCrypt.HashPassword(password, salt))), ("s", salt), ("r", usertype));
     }
 
     public async Task<object?> ExecuteAsync(string sql, params (string name, object value)[] parameters)

@@ -76,13 +76,16 @@ public class GroupTests(ApiFixture api)
         int first = (int)(await api.ExecuteAsync(insert, ("c", true)))!;
         await api.ExecuteAsync(insert, ("c", true));
         await api.ExecuteAsync(insert, ("c", false));
-        var client = await api.SignInAsync();
+        await api.AddUserAsync("eve", "Eve#Pass1");
+        var client = await api.SignInAsync("eve", "Eve#Pass1");
         try
         {
             async Task<JArray> Notices() => JArray.Parse(await (await client.PostAsJsonAsync("api/groups/eventtracking", new { username = "eve" })).Content.ReadAsStringAsync());
             Assert.Equal(2, (await Notices()).Count);
             var left = JArray.Parse(await (await client.PostAsJsonAsync("api/groups/removeevents", new { event_id = first, system_id = 0, user_id = "eve", profile_name = "p", action_type = "notice" })).Content.ReadAsStringAsync());
             Assert.DoesNotContain(left, e => (int)e["event_id"]! == first);
+            Assert.Single(await Notices());
+            await api.SignedIn(async admin => Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsJsonAsync("api/groups/removeallevents", new { user_id = "eve" })).StatusCode));
             Assert.Single(await Notices());
             await client.PostAsJsonAsync("api/groups/removeallevents", new { user_id = "eve" });
             Assert.Empty(await Notices());
@@ -109,6 +112,16 @@ public class GroupTests(ApiFixture api)
         finally
         {
             await client.PostAsync("api/UserManagement/logout", null);
+        }
+        await api.AddUserAsync("rita", "Rita#Pass1", "readonly");
+        var reader = await api.SignInAsync("rita", "Rita#Pass1");
+        try
+        {
+            Assert.Equal("Action is invalid", (string)(await ApiFixture.ReadJson(await reader.GetAsync($"api/groups/getpassword/{system}")))["error"]!);
+        }
+        finally
+        {
+            await reader.PostAsync("api/UserManagement/logout", null);
         }
     }
 
