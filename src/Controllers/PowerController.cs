@@ -155,7 +155,6 @@ namespace MelsaNix.Controllers
             return new JsonResult(currentpowerstatusreport);
         }
 
-        [AllowAnonymous]
         [HttpPost]
         [Route("alltargetcurrentpowerstatus")]
         public async Task<IActionResult> GetAllTargetCurrentPowerstatus(object inputs)

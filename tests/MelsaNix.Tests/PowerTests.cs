@@ -74,14 +74,15 @@ public class PowerTests(ApiFixture api)
     });
 
     [Fact]
-    public async Task RefreshStoresTheStatesOfTheUsersSystems()
+    public Task RefreshStoresTheStatesOfTheUsersSystems() => api.SignedIn(async client =>
     {
         await AddSystemAsync("127.0.0.54", "poweruser");
         await api.ExecuteAsync("update systems set last_powerstate = 'Unknown' where dnsname = '127.0.0.54'");
-        var systems = await ApiFixture.ReadArray(await api.Factory.CreateClient().PostAsJsonAsync("api/power/alltargetcurrentpowerstatus", new { username = "poweruser" }));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await api.Factory.CreateClient().PostAsJsonAsync("api/power/alltargetcurrentpowerstatus", new { username = "poweruser" })).StatusCode);
+        var systems = await ApiFixture.ReadArray(await client.PostAsJsonAsync("api/power/alltargetcurrentpowerstatus", new { username = "poweruser" }));
         Assert.Equal("127.0.0.54", (string?)systems.Single()["dnsname"]);
         Assert.Equal("On", await api.ExecuteAsync("select last_powerstate from systems where dnsname = '127.0.0.54'"));
-    }
+    });
 
     [Fact]
     public Task GroupStatesAreTheOnesEveryMemberSupportsAndAllMembersChange() => api.SignedIn(async client =>
