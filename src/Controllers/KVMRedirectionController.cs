@@ -194,12 +194,23 @@ namespace MelsaNix.Controllers
             }
             catch (Exception)
             {
+                return NotFound();
             }
             return File(memory, GetContentType(selectedPath), selectedPath);
         }
 
         public async Task<IActionResult> DocumentsDownload([FromQuery] string fileUrl)
         {
+            var identity = HttpContext.User.Identity as ClaimsIdentity;
+            if (identity != null)
+            {
+                var userClaims = identity.Claims;
+                var roleclaim = userClaims.Where(x => x.Type == ClaimTypes.Role).FirstOrDefault();
+                if (roleclaim != null && roleclaim.Value != "Standard User")
+                {
+                    throw new AccessViolationException("Action is invalid");
+                }
+            }
             var basePath = Path.GetFullPath(Directory.GetCurrentDirectory());
             var filePath = Path.GetFullPath(Path.Combine(basePath, fileUrl));
             var basePrefix = Path.TrimEndingDirectorySeparator(basePath) + Path.DirectorySeparatorChar;

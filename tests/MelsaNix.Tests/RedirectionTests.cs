@@ -78,18 +78,26 @@ public class RedirectionTests(ApiFixture api)
     public async Task ViewerAndFilesAreDownloaded()
     {
         string folder = Path.Combine(api.Factory.Services.GetRequiredService<IConfiguration>()["AppSettings:Filepath"]!, "kvmhandler");
-        Directory.CreateDirectory(folder);
         byte[] viewer = "#!/bin/sh\necho viewer\n"u8.ToArray();
-        await File.WriteAllBytesAsync(Path.Combine(folder, "KVMViewer.exe"), viewer);
+        string script = Path.GetRelativePath(Directory.GetCurrentDirectory(), Path.Combine(AppContext.BaseDirectory, "Scripts", "7_software.sql"));
         var client = await api.SignInAsync();
         try
         {
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("api/KVMRedirection/downloadfile?file=KVMViewer.exe")).StatusCode);
+            Directory.CreateDirectory(folder);
+            await File.WriteAllBytesAsync(Path.Combine(folder, "KVMViewer.exe"), viewer);
             Assert.Equal(viewer, await client.GetByteArrayAsync("api/KVMRedirection/downloadfile?file=KVMViewer.exe"));
-            string script = Path.GetRelativePath(Directory.GetCurrentDirectory(), Path.Combine(AppContext.BaseDirectory, "Scripts", "7_software.sql"));
             Assert.Contains("get_softwares_filtered", await client.GetStringAsync("api/KVMRedirection?fileUrl=" + Uri.EscapeDataString(script)));
             Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("api/KVMRedirection?fileUrl=" + Uri.EscapeDataString("../outside.txt"))).StatusCode);
         }
         finally { await SignOutAsync(client); }
+        await api.AddUserAsync("rob", "Rob#Pass1", "readonly");
+        var reader = await api.SignInAsync("rob", "Rob#Pass1");
+        try
+        {
+            Assert.Equal("Action is invalid", (string)(await ApiFixture.ReadJson(await reader.GetAsync("api/KVMRedirection?fileUrl=" + Uri.EscapeDataString(script))))["error"]!);
+        }
+        finally { await SignOutAsync(reader); }
     }
 
     [Fact]
