@@ -11,7 +11,7 @@ namespace MelsaNix.DataAccess.CustomException
 {
     /// <summary>
     /// First-in-pipeline handler: sets the CSP header, mirrors the bearer token into a cookie, and
-    /// turns any exception into a JSON 400.
+    /// turns any exception raised before the response starts into a JSON 400.
     /// </summary>
     public class ExceptionHandlingMiddleware
     {
@@ -72,17 +72,23 @@ namespace MelsaNix.DataAccess.CustomException
             }
             catch (Exception ex)
             {
-                // Writes the JSON error; if the response has already started, the status and
-                // content type can no longer be changed.
-                await HandleException(context, ex);
+                // Writes the JSON error; once the response has started, the status and content
+                // type can no longer be changed, so the exception goes on to the server.
                 _logger.LogError(ex.Message);
+                if (context.Response.HasStarted)
+                {
+                    throw;
+                }
+                await HandleException(context, ex);
             }
         }
         private static Task HandleException(HttpContext context, Exception ex)
         {
-            // The null-reference message is replaced with a generic text; every other message goes
-            // to the client as is. Code is always 400.
-            var result = JsonConvert.SerializeObject(new { error = ex.Message == "Object reference not set to an instance of an object." ? "Something Went Wrong" : ex.Message, code = 400 });
+            // The messages of the exceptions the program throws for its users go to the client as
+            // they are, but for the null-reference message; any other exception (a database or
+            // library failure) is replaced with a generic text. Code is always 400.
+            var message = ex is ArgumentException || ex is AccessViolationException || ex.GetType() == typeof(Exception) ? ex.Message : "Something Went Wrong";
+            var result = JsonConvert.SerializeObject(new { error = message == "Object reference not set to an instance of an object." ? "Something Went Wrong" : message, code = 400 });
             context.Response.ContentType = "application/json";
             context.Response.StatusCode = (int)StatusCodes.Status400BadRequest;
             return context.Response.WriteAsync(result);
