@@ -20,14 +20,16 @@ namespace MelsaNix.Helper
             }
 
             byte[] key = Convert.FromBase64String(clientKeyIV.Key);
-            byte[] iv = Convert.FromBase64String(clientKeyIV.IV);
             using (Aes aesAlg = Aes.Create())
             {
+                // A fresh IV for every message, sent ahead of the ciphertext, and an HMAC-SHA256
+                // of both after it.
                 aesAlg.Key = key;
-                aesAlg.IV = iv;
+                aesAlg.GenerateIV();
                 ICryptoTransform encryptor = aesAlg.CreateEncryptor(aesAlg.Key, aesAlg.IV);
                 using (MemoryStream msEncrypt = new MemoryStream())
                 {
+                    msEncrypt.Write(aesAlg.IV);
                     using (CryptoStream csEncrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write))
                     {
                         using (StreamWriter swEncrypt = new StreamWriter(csEncrypt))
@@ -35,7 +37,8 @@ namespace MelsaNix.Helper
                             swEncrypt.Write(plainText);
                         }
                     }
-                    return Convert.ToBase64String(msEncrypt.ToArray());
+                    byte[] message = msEncrypt.ToArray();
+                    return Convert.ToBase64String(message.Concat(HMACSHA256.HashData(MacKey(key), message)).ToArray());
                 }
             }
         }
@@ -49,16 +52,20 @@ namespace MelsaNix.Helper
             }
 
             byte[] key = Convert.FromBase64String(clientKeyIV.Key);
-            byte[] iv = Convert.FromBase64String(clientKeyIV.IV);
 
             byte[] buffer = Convert.FromBase64String(cipherText);
+            byte[] message = buffer[..^32];
+            if (!CryptographicOperations.FixedTimeEquals(HMACSHA256.HashData(MacKey(key), message), buffer[^32..]))
+            {
+                throw new CryptographicException("The message was altered");
+            }
             using (Aes aesAlg = Aes.Create())
             {
                 aesAlg.Key = key;
-                aesAlg.IV = iv;
+                aesAlg.IV = message[..16];
 
                 ICryptoTransform decryptor = aesAlg.CreateDecryptor(aesAlg.Key, aesAlg.IV);
-                using (var msDecrypt = new MemoryStream(buffer))
+                using (var msDecrypt = new MemoryStream(message, 16, message.Length - 16))
                 {
                     using (var csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
                     {
@@ -71,6 +78,11 @@ namespace MelsaNix.Helper
                 }
             }
         }
+
+        /// <summary>
+        /// The HMAC key of a client, derived from its AES key.
+        /// </summary>
+        private static byte[] MacKey(byte[] key) => HMACSHA256.HashData(key, Encoding.UTF8.GetBytes("mac"));
 
         private CryptoStream EncryptStream(Stream responseStream)
         {

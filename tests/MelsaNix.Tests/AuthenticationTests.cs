@@ -42,10 +42,12 @@ public class AuthenticationTests(ApiFixture api)
             Assert.All(credentials, c => Assert.Equal("********", (string)c["password"]!));
             var first = credentials.Single(c => (string)c["identifier"]! == "rack-1");
             string id = (string)first["authentication_id"]!;
-            Assert.Equal("Secret#1", AesEncryptionService.DecryptString(id, (string)GlobalCache.Get(id)));
+            string encrypted = (string)GlobalCache.Get(id);
+            Assert.Equal("Secret#1", AesEncryptionService.DecryptString(id, encrypted));
 
             first["username"] = "dash1b";
             await client.PostAsync("api/authentication/addauthdata", Settings(new { transport = "Http", tblDashAuthentications = new[] { first } }));
+            Assert.NotEqual(encrypted, (string)GlobalCache.Get(id));
             details = JObject.Parse(await client.GetStringAsync("api/authentication/authdata"));
             Assert.Equal("623", (string)details["port"]!);
             var kept = Assert.Single((JArray)details["tblDashAuthentications"]!);
