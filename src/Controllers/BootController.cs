@@ -156,7 +156,7 @@ namespace MelsaNix.Controllers
 
             var bootdevices = bootorders.ToObject<string[]>();
 
-            var output = await bootRepository.ChangeBootConfig(systemname, target_id, selectedInstence, bootdevices, IsDefaultconfiguration, IsNextConfiguration, IsNextSingleConfiguration, userName, sessionId.ToString(), groupname.ToString(), connectionId);
+            var output = await bootRepository.ChangeBootConfig(systemname, target_id, selectedInstence, bootdevices, IsDefaultconfiguration, IsNextConfiguration, IsNextSingleConfiguration, userName, sessionId?.ToString(), groupname?.ToString(), connectionId);
             return Ok(output);
         }
     }

@@ -187,7 +187,7 @@ namespace MelsaNix.Controllers
             if (username == null)
                 throw new ArgumentException("Username is empty");
 
-            List<SystemInfoDetails> systems = await discoverRepository.GetAllSystemsFromRange(startRange.Value.ToString(), endRange.Value.ToString(), username.Value.ToString(), connection_id.ToString());
+            List<SystemInfoDetails> systems = await discoverRepository.GetAllSystemsFromRange(startRange.Value.ToString(), endRange.Value.ToString(), username.Value.ToString(), connection_id?.ToString());
             return Ok(systems);
         }
         [HttpPost("activedirectorydiscover")]
