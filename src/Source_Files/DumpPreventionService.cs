@@ -22,13 +22,13 @@ namespace MelsaNix.Source_Files
                     werKey?.SetValue("Disabled", 1, RegistryValueKind.DWord);
                 }
 
-                // Disable LocalDumps for this process: a DumpCount of 0 keeps no dump of it
+                // Disable LocalDumps for this process
                 string exeName = Process.GetCurrentProcess().ProcessName + ".exe";
                 // Registry.SetValue creates the per-executable key if absent, e.g. process
                 // "MelsaNix" gives subkey "MelsaNix.exe".
                 Registry.SetValue(
                     $@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\Windows Error Reporting\LocalDumps\{exeName}",
-                    "DumpCount",
+                    "DumpType",
                     0,
                     RegistryValueKind.DWord);
             }
