@@ -161,9 +161,11 @@ public class UserManagementTests
             {
                 var own = running.CreateClient();
                 own.DefaultRequestHeaders.Authorization = client.DefaultRequestHeaders.Authorization;
+                // Taken before the request: the host that stops disposes its services.
+                var lifetime = running.Services.GetRequiredService<IHostApplicationLifetime>();
                 Assert.True(await (await own.PostAsync("api/UserManagement/modifyappsettings", null)).Content.ReadFromJsonAsync<bool>());
                 Assert.True(File.Exists(file));
-                Assert.True(running.Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.IsCancellationRequested);
+                Assert.True(lifetime.ApplicationStopping.IsCancellationRequested);
             }
             var form = new MultipartFormDataContent { { new StringContent("{\"selectedDatabase\":\"postgres\",\"serverName\":\"localhost\",\"selectedAuthInstance\":\"\",\"username\":\"melsanix\",\"password\":\"wrong\"}"), "settings" } };
             await client.PostAsync("api/UserManagement/updateappsetting", form);
