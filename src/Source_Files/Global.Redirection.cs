@@ -99,9 +99,9 @@ namespace MelsaNix.Source_Files
         }
 
         /// <summary>
-        /// True while the system target_id can be acted on (its callers read it so): it is stored.
+        /// Whether the system target_id is stored, so that it can be acted on.
         /// </summary>
-        public static bool IsSystemDisabled(int target_id)
+        public static bool IsSystemStored(int target_id)
         {
             using var contexts = new DbContextFactory();
             return contexts.GetContext(SelectedDatabase).Set<tblsystems>().Any(s => s.system_id == target_id);

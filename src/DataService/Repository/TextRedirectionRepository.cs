@@ -68,7 +68,7 @@ namespace MelsaNix.DataService.Repository
 
                     if (valid)
                     {
-                        valid = Source_Files.Global.IsSystemDisabled(target_id);
+                        valid = Source_Files.Global.IsSystemStored(target_id);
 
                     }
                 }
@@ -259,7 +259,7 @@ namespace MelsaNix.DataService.Repository
 
                     if (valid)
                     {
-                        valid = Source_Files.Global.IsSystemDisabled(target_id);
+                        valid = Source_Files.Global.IsSystemStored(target_id);
 
                     }
                 }

@@ -73,7 +73,7 @@ namespace MelsaNix.DataService.Repository
 
                     if (valid)
                     {
-                        valid = Source_Files.Global.IsSystemDisabled(target_id);
+                        valid = Source_Files.Global.IsSystemStored(target_id);
 
                     }
                 }
@@ -296,7 +296,7 @@ namespace MelsaNix.DataService.Repository
 
                     if (valid)
                     {
-                        valid = Source_Files.Global.IsSystemDisabled(target_Id);
+                        valid = Source_Files.Global.IsSystemStored(target_Id);
 
                     }
                 }
