@@ -144,7 +144,7 @@ namespace MelsaNix.Source_Files
             };
         }
 
-        public static void WriteErrorLog2(Exception ex, string module, string systemName)
+        public static void WriteErrorLog(Exception ex, string module, string systemName)
         {
             Serilog.Log.Error(ex, "{Module} on {System}", module, systemName);
         }

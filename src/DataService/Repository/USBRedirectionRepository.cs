@@ -208,7 +208,7 @@ namespace MelsaNix.DataService.Repository
                 // save notification to "Error" 
                 utilitiesRepository.SaveNotifications_Error(events.eventId.ToString(), events.eventName, events.eventDescr.Replace("{User}", username), systemName, "Error", session_id, username, "UI", Sendsuccess: false, Senderror: true, Senderrorinbulk: false, Sendinfoinbulk: false, Sendsuccessinbulk: false);
 
-                Global.WriteErrorLog2(ex, "USB REDIRECTION", systemName);
+                Global.WriteErrorLog(ex, "USB REDIRECTION", systemName);
 #if DEBUG
                 throw new Exception("Error:- " + ex.Message);
 #endif
@@ -418,7 +418,7 @@ namespace MelsaNix.DataService.Repository
                 // save connection error notifications
                 utilitiesRepository.SaveNotifications_Error(events.eventId.ToString(), events.eventName, events.eventDescr.Replace("{User}", username), systemName, "Error", session_id, username, "UI", Sendsuccess: false, Senderror: true, Senderrorinbulk: false, Sendinfoinbulk: false, Sendsuccessinbulk: false);
 
-                Global.WriteErrorLog2(ex, "USB REDIRECTION", systemName);
+                Global.WriteErrorLog(ex, "USB REDIRECTION", systemName);
 #if DEBUG
                 throw new Exception("Error: " + ex.Message);
 #endif
