@@ -98,7 +98,7 @@ namespace MelsaNix.Source_Files
         /// The first IPv4 address of the named network interface, or of any interface when none is
         /// named; empty when there is none.
         /// </summary>
-        public static string GetLocalIPv4AddressAsync(string? ifaceName)
+        public static string GetLocalIPv4Address(string? ifaceName)
         {
             return NetworkInterface.GetAllNetworkInterfaces()
                 .Where(n => string.IsNullOrEmpty(ifaceName) || n.Name == ifaceName)

@@ -63,7 +63,7 @@ namespace MelsaNix.DataService.Repository
                 // below throws, the outer catch logs it, and the method returns null.
                 tblDashSettings selsettings = context.Set<tblDashSettings>().ToList().FirstOrDefault();
                 int accept_selfsigned_cert = selsettings.accept_selfsigned_cert == true ? 1 : 0;
-                string myipaddress = Global.GetLocalIPv4AddressAsync(selsettings.default_interface);
+                string myipaddress = Global.GetLocalIPv4Address(selsettings.default_interface);
 
                 await utilitiesRepository.AddLogs(LogSeverity.Information, "User Interface", "Discover", "Discovery started on machine " + systemData, systemData, username);
                 DateTime current_time = DateTime.Now;
