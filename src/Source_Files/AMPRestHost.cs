@@ -15,9 +15,7 @@ namespace MelsaNix.Source_Files
     {
         public string CallRestApi(HttpWebRequest request)
         {           
-            string responseValue = null;
-            responseValue = Post(request);                
-            return responseValue;
+            return Post(request);
         }
         public string Post(HttpWebRequest request)
         {
@@ -75,8 +73,7 @@ namespace MelsaNix.Source_Files
             using (Stream responseStream = response.GetResponseStream())
             using (StreamReader sr = new StreamReader(responseStream))
             {
-                string strContent = sr.ReadToEnd();
-                return strContent;
+                return sr.ReadToEnd();
             }
         }
         public static void IgnoreBadCertificates()
