@@ -76,12 +76,12 @@ namespace MelsaNix.Source_Files
                 return sr.ReadToEnd();
             }
         }
-        public static void IgnoreBadCertificates()
+        public static void AcceptOnlyValidCertificates()
         {
-            ServicePointManager.ServerCertificateValidationCallback = (AcceptAllCertifications);
+            ServicePointManager.ServerCertificateValidationCallback = AcceptValidCertificate;
         }
 
-        private static bool AcceptAllCertifications(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certification, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        private static bool AcceptValidCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == SslPolicyErrors.None;
         }
