@@ -24,13 +24,13 @@ namespace MelsaNix.Source_Files
         /// <summary>
         /// The result comes back through the ref parameter; any earlier value is overwritten.
         /// </summary>
-        public static void Serialize(T serliazableObject, ref string jsonString)
+        public static void Serialize(T serializableObject, ref string jsonString)
         {
             using (MemoryStream stream = new MemoryStream())
             {
                 // serialize the object into the memory stream
                 DataContractJsonSerializer Serializer = new DataContractJsonSerializer(typeof(T));
-                Serializer.WriteObject(stream, serliazableObject);
+                Serializer.WriteObject(stream, serializableObject);
 
                 // read the serialized json back out of the memory stream as a string
                 byte[] ByteArray = stream.ToArray();
@@ -44,7 +44,7 @@ namespace MelsaNix.Source_Files
         /// The JSON must match T's data contract, or ReadObject throws and the ref value is left
         /// unchanged.
         /// </summary>
-        public static void Deserialize(ref T deserliazableObject, string jsonString)
+        public static void Deserialize(ref T deserializableObject, string jsonString)
         {
             // create memory stream to convert the json into a memory object
             using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(jsonString)))
@@ -53,11 +53,11 @@ namespace MelsaNix.Source_Files
                 DataContractJsonSerializer Deserializer = new DataContractJsonSerializer(typeof(T));
 
                 // convert the stream into an object
-                deserliazableObject = (T)Deserializer.ReadObject(stream);
+                deserializableObject = (T)Deserializer.ReadObject(stream);
             }
         }
 
-        public static void FileDeserialize(ref T deserliazableObject, string filePath)
+        public static void FileDeserialize(ref T deserializableObject, string filePath)
         {
             // A missing file leaves the ref value as the caller passed it, so callers can preset a
             // default.
@@ -70,7 +70,7 @@ namespace MelsaNix.Source_Files
                     DataContractJsonSerializer Deserializer = new DataContractJsonSerializer(typeof(T));
 
                     // convert the stream into an object
-                    deserliazableObject = (T)Deserializer.ReadObject(stream);
+                    deserializableObject = (T)Deserializer.ReadObject(stream);
                 }
             }
         }
