@@ -15,9 +15,7 @@ namespace MelsaNix.Source_Files
     {
         public string CallRestApi(HttpWebRequest request)
         {           
-            string responseValue = null;
-            responseValue = Post(request);                
-            return responseValue;
+            return Post(request);
         }
         public string Post(HttpWebRequest request)
         {
@@ -75,16 +73,15 @@ namespace MelsaNix.Source_Files
             using (Stream responseStream = response.GetResponseStream())
             using (StreamReader sr = new StreamReader(responseStream))
             {
-                string strContent = sr.ReadToEnd();
-                return strContent;
+                return sr.ReadToEnd();
             }
         }
-        public static void IgnoreBadCertificates()
+        public static void AcceptOnlyValidCertificates()
         {
-            ServicePointManager.ServerCertificateValidationCallback = (AcceptAllCertifications);
+            ServicePointManager.ServerCertificateValidationCallback = AcceptValidCertificate;
         }
 
-        private static bool AcceptAllCertifications(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certification, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        private static bool AcceptValidCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == SslPolicyErrors.None;
         }
