@@ -9,7 +9,7 @@ namespace MelsaNix.DataService.Interfaces
     public interface ISystemRepository
     {
         public Task<IEnumerable<Systems>> GetAllTargets(int? menuid, bool isfiltering, string filtername);
-        public Task<IEnumerable<tblinventory>> GetSystemInventory(string invenotryname);
+        public Task<IEnumerable<tblinventory>> GetSystemInventory(string inventoryname);
 
         public Task<bool> UpdateTagInformation(int targetid, int imageid, string category, string jtagsinformation);
 

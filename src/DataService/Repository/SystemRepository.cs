@@ -51,11 +51,11 @@ namespace MelsaNix.DataService.Repository
                 // bool itself.
                 var intfilter=isfiltering == true ? 1 : 0;
 
-                string quary = "select * from get_targets({0},{1},{2})";
+                string query = "select * from get_targets({0},{1},{2})";
 
                 // The {0}..{2} placeholders are passed to FromSqlRaw as parameters, not spliced
                 // into the SQL text. A null filtername is sent as an empty string.
-                List<Systems> tblresult = await dbcontext.Set<Systems>().FromSqlRaw(quary, menuid, Global.SelectedDatabase == "mssql" ? (object)intfilter : (object)isfiltering, filtername ?? string.Empty).ToListAsync();
+                List<Systems> tblresult = await dbcontext.Set<Systems>().FromSqlRaw(query, menuid, Global.SelectedDatabase == "mssql" ? (object)intfilter : isfiltering, filtername ?? string.Empty).ToListAsync();
 
                 return tblresult;
 
@@ -70,29 +70,29 @@ namespace MelsaNix.DataService.Repository
         /// Returns inventory rows, newest first, with a blank divider row inserted where one header
         /// switches to a new instance.
         /// </summary>
-        public async Task<IEnumerable<tblinventory>> GetSystemInventory(string invenotryname)
+        public async Task<IEnumerable<tblinventory>> GetSystemInventory(string inventoryname)
         {
             try
             {
-                // -1 marks "no row seen yet", so the first row only seeds instence_id and header
+                // -1 marks "no row seen yet", so the first row only seeds instanceId and header
                 // and never gets a divider before it.
-                int instence_id = -1;
+                int instanceId = -1;
                 string header = string.Empty;
                 var dbcontext = _contextFactory.GetContext(Global.SelectedDatabase);
 
                 List<tblinventory> tblinventories = new List<tblinventory>();
 
-                string quary = "select * from get_inventry({0})";
+                string query = "select * from get_inventry({0})";
 
                  // The descending date_updated order is what the divider pass below works from, so
                  // changing the sort changes where dividers fall.
-                 List<tblinventory> tblresult = await dbcontext.Set<tblinventory>().FromSqlRaw(quary, invenotryname ?? string.Empty).OrderByDescending (x=>x.date_updated).ToListAsync();
+                 List<tblinventory> tblresult = await dbcontext.Set<tblinventory>().FromSqlRaw(query, inventoryname ?? string.Empty).OrderByDescending (x=>x.date_updated).ToListAsync();
 
                 for (int i = 0; i < tblresult.Count; i++)
                 {
-                    if (instence_id == -1)
+                    if (instanceId == -1)
                     {
-                        instence_id = tblresult[i].instance_id;
+                        instanceId = tblresult[i].instance_id;
                         header = tblresult[i].header;
                     }
 
@@ -101,11 +101,11 @@ namespace MelsaNix.DataService.Repository
                     // same. For example, rows (instance 5, "Disk"), (5, "Disk"), (7, "Disk")
                     // become 5, 5, divider, 7. A change from (5, "Disk") to (7, "CPU") adds no
                     // divider.
-                    if (instence_id != tblresult[i].instance_id && header == tblresult[i].header)
+                    if (instanceId != tblresult[i].instance_id && header == tblresult[i].header)
                     {
                         // The divider has zero ids and an empty key and value. It is not saved,
                         // only returned to the caller.
-                        tblinventory devider = new tblinventory()
+                        tblinventory divider = new tblinventory()
                         {
                             inventory_id = 0,
                             system_id = 0,
@@ -118,12 +118,12 @@ namespace MelsaNix.DataService.Repository
                         };
                        
 
-                        tblinventories.Add(devider);
+                        tblinventories.Add(divider);
 
                         tblinventories.Add(tblresult[i]);
 
 
-                        instence_id = tblresult[i].instance_id;
+                        instanceId = tblresult[i].instance_id;
                         header = tblresult[i].header;
                        
                     }
@@ -131,7 +131,7 @@ namespace MelsaNix.DataService.Repository
                     {
                        
                         tblinventories.Add(tblresult[i]);
-                        instence_id = tblresult[i].instance_id;
+                        instanceId = tblresult[i].instance_id;
                         header = tblresult[i].header;
 
                     }
@@ -323,7 +323,7 @@ namespace MelsaNix.DataService.Repository
         public async Task<bool> Movesystem(int menuid, int targetid)
         {
             var dbcontext = _contextFactory.GetContext(Global.SelectedDatabase);
-            using IDbContextTransaction transaction2 = dbcontext.Database.BeginTransaction();
+            using IDbContextTransaction transaction = dbcontext.Database.BeginTransaction();
             try
             {
                 tblGroupNames? groupTableInfo = await _context.Query<tblGroupNames>(Global.SelectedDatabase)
@@ -359,13 +359,13 @@ namespace MelsaNix.DataService.Repository
                 _context.Add<tblGroupSystems>(Global.SelectedDatabase, groupsystems);
                 await _context.SaveChangesAsync(Global.SelectedDatabase);
 
-                transaction2.Commit();
+                transaction.Commit();
                 return true;
 
             }
             catch (Exception ex)
             {
-                transaction2.Rollback();
+                transaction.Rollback();
                 throw new ArgumentException(ex.Message);
             }
 
