@@ -38,11 +38,11 @@ namespace MelsaNix.DataService.Repository
                 // record, a decrypted user that differs from username, or a failed validation all
                 // leave isvalid false, and the method then returns an empty list.
                 isvalid = false;
-                var flag = await utilitiesRepository.GetConfigureCredentials(username, session_id);
-                if (flag != null)
+                var credentials = await utilitiesRepository.GetConfigureCredentials(username, session_id);
+                if (credentials != null)
                 {
                     string token_key = new Global().GetActiveTokenKey();
-                    string userid = new Global().Decrypt(flag.USER_ID, token_key);
+                    string userid = new Global().Decrypt(credentials.USER_ID, token_key);
                     if ((!string.IsNullOrEmpty(userid)) && (username == userid))
                     {
                         // The account "ADMP" is granted access without the ValidateUser call. Any
@@ -118,14 +118,14 @@ namespace MelsaNix.DataService.Repository
                                 HttpResponseMessage requestmsg;
 
                                 string fin_response = string.Empty;
-                                dynamic json_respose;
+                                dynamic json_response;
 
 
                                 if (all_systems.Count > 0)
                                 {
                                     // Clients in the group are notified before the loop, except
                                     // the caller's own connection.
-                                    await _hubContext.Clients.GroupExcept(group_name, new[] { connection_id }).ReceiveMessage(group_name, Payload_Token.ToString(), true, 10, string.Empty, string.Empty);
+                                    await _hubContext.Clients.GroupExcept(group_name, new[] { connection_id }).ReceiveMessage(group_name, Payload_Token, true, 10, string.Empty, string.Empty);
                                     foreach (var c in all_systems)
                                     {
                                         JObject res = JObject.Parse(c.ToString());
@@ -146,11 +146,11 @@ namespace MelsaNix.DataService.Repository
                                             if (requestmsg.IsSuccessStatusCode)
                                             {
                                                 fin_response = await requestmsg.Content.ReadAsStringAsync();
-                                                logEntriesList.AddRange(await GetLogentryfromDB(res["Host_Name"].Value<string>(), res["System_ID"].Value<int>(), fin_response, flag.USER_ID));
+                                                logEntriesList.AddRange(await GetLogentryfromDB(res["Host_Name"].Value<string>(), res["System_ID"].Value<int>(), fin_response, credentials.USER_ID));
                                             }
                                             else
                                             {
-                                                json_respose = $"Error: {requestmsg.ReasonPhrase}";
+                                                json_response = $"Error: {requestmsg.ReasonPhrase}";
                                             }
                                         }
                                     }
@@ -196,7 +196,7 @@ namespace MelsaNix.DataService.Repository
                                         }
                                         else
                                         {
-                                            json_respose = $"Error: {requestmsg.ReasonPhrase}";
+                                            json_response = $"Error: {requestmsg.ReasonPhrase}";
                                         }
                                     }
                                 }
@@ -236,7 +236,6 @@ namespace MelsaNix.DataService.Repository
             List<LogEntry> logEntriesList = new List<LogEntry>();
             try
             {
-                string fin_res = string.Empty;
                 DateTime tim;
                 JArray members = new JArray();
                 JObject Res = JObject.Parse(json_response);
@@ -274,11 +273,11 @@ namespace MelsaNix.DataService.Repository
 
                     result1.Add(logEntry);
                 }
-                LogEntry leogEntry = new LogEntry();
+                LogEntry currentEntry = new LogEntry();
                 for (int i = 0; i < result1.Count; i++)
                 {
 
-                    leogEntry = result1[i];
+                    currentEntry = result1[i];
 
                     try
                     {
@@ -286,12 +285,12 @@ namespace MelsaNix.DataService.Repository
                         // "20240101123000.000000+000" is read as "20240101123000" with the
                         // 14-character pattern that is left after the split. Any stamp that does
                         // not match goes to the catch below, which still keeps the entry.
-                        tim = DateTime.ParseExact(leogEntry.TS.Split(".")[0], "yyyyMMddHHmmss.MMMMMMSUTC".Split(".")[0], null);
+                        tim = DateTime.ParseExact(currentEntry.TS.Split(".")[0], "yyyyMMddHHmmss.MMMMMMSUTC".Split(".")[0], null);
                         string strNum = string.Empty;
                         // Raw severities "3" and "4" map to Event value 2, "5" and "6" map to 4,
                         // and any other value, including null, maps to 1. The same table is
                         // repeated in the catch, so a change must be made in both places.
-                        switch (leogEntry.SEV)
+                        switch (currentEntry.SEV)
                         {
                             case "3":
                                 strNum = "2";
@@ -309,19 +308,19 @@ namespace MelsaNix.DataService.Repository
                                 strNum = "1";
                                 break;
                         }
-                        leogEntry.TS = tim.ToString("dd/MM/yyyy HH:mm:ss");
+                        currentEntry.TS = tim.ToString("dd/MM/yyyy HH:mm:ss");
                         // Enum.Parse accepts a numeric string even if no member has that value,
                         // and ToString then gives the number itself. The names shown therefore
                         // depend on Event defining 1, 2 and 4.
                         Event e = (Event)(Enum.Parse(typeof(Event), strNum));
-                        leogEntry.SEV = e.ToString();
+                        currentEntry.SEV = e.ToString();
 
-                        logEntriesList.Add(leogEntry);
+                        logEntriesList.Add(currentEntry);
                     }
                     catch (Exception)
                     {
                         string strNum = string.Empty;
-                        switch (leogEntry.SEV)
+                        switch (currentEntry.SEV)
                         {
                             case "3":
                                 strNum = "2";
@@ -342,10 +341,10 @@ namespace MelsaNix.DataService.Repository
                         // When the timestamp cannot be parsed, the entry is kept with this
                         // placeholder text rather than dropped. Nothing here checks whether the
                         // severity mapping was already done when the parse failed.
-                        leogEntry.TS = "00/00/0000 00:00:00";
+                        currentEntry.TS = "00/00/0000 00:00:00";
                         Event e = (Event)(Enum.Parse(typeof(Event), strNum));
-                        leogEntry.SEV = e.ToString();
-                        logEntriesList.Add(leogEntry);
+                        currentEntry.SEV = e.ToString();
+                        logEntriesList.Add(currentEntry);
                     }
                 }
             }
