@@ -56,8 +56,8 @@ namespace MelsaNix.DataService.Repository
         public async Task<List<SupportedPowerStates>> GetavailablePowerstatusDB
             (string system_name, int system_id, string json_response, string user_id)
         {
-            SupportedPowerStates afterresp;
-            string powerstatesCombobox = string.Empty;
+            SupportedPowerStates supportedState;
+            string humanReadableName = string.Empty;
             // Fills the instance lookup table from code to display names. The loops below read
             // powerStateToApply from the entries added there.
             Initialize_TargetCurrentPowerState_MappingToHumanReadable_Dictionary();
@@ -100,11 +100,11 @@ namespace MelsaNix.DataService.Repository
                         {
                             Technical_To_HumanReadable_Name_Mapping.TryGetValue(key: powerstates.Code, out selectedsupportedstate);
 
-                            powerstatesCombobox = selectedsupportedstate.powerStateToApply;
+                            humanReadableName = selectedsupportedstate.powerStateToApply;
 
                         }
 
-                        afterresp = new SupportedPowerStates()
+                        supportedState = new SupportedPowerStates()
                         {
                             id = 0,
                             system_id = system_id,
@@ -112,9 +112,9 @@ namespace MelsaNix.DataService.Repository
                             text = powerstates.Name,
                             description = powerstates.Description,
                             date_created = DateTime.Now,
-                            humanreadableoutput = powerstatesCombobox
+                            humanreadableoutput = humanReadableName
                         };
-                        powerStatesList.Add(afterresp);
+                        powerStatesList.Add(supportedState);
                     }
                 }
                 else
@@ -160,8 +160,8 @@ namespace MelsaNix.DataService.Repository
                 { 16,     new { powerStateToApply = "Power Cycle (Off - Hard Graceful)",         description = "Set the power to Power Cycle (Off - Hard Graceful)" } },
             };
 
-            SupportedPowerStates afterresp;
-            string powerstatesCombobox = string.Empty;
+            SupportedPowerStates supportedState;
+            string humanReadableName = string.Empty;
             Initialize_TargetCurrentPowerState_MappingToHumanReadable_Dictionary();
             List<SupportedPowerStates> powerStatesList = new List<SupportedPowerStates>();
             try
@@ -201,12 +201,12 @@ namespace MelsaNix.DataService.Repository
                         {
                             Technical_To_HumanReadable_Name_Mapping.TryGetValue(key: powerstatecode, out selectedsupportedstate);
 
-                            powerstatesCombobox = selectedsupportedstate.powerStateToApply;
+                            humanReadableName = selectedsupportedstate.powerStateToApply;
 
                         }
 
 
-                        afterresp = new SupportedPowerStates()
+                        supportedState = new SupportedPowerStates()
                         {
                             id = 0,
                             system_id = target_id,
@@ -214,15 +214,13 @@ namespace MelsaNix.DataService.Repository
                             text = (string)powerstates["Name"],
                             description = (string)powerstates["Description"],
                             date_created = DateTime.Now,
-                            humanreadableoutput = powerstatesCombobox
+                            humanreadableoutput = humanReadableName
                         };
-                        powerStatesList.Add(afterresp);
+                        powerStatesList.Add(supportedState);
                     }
                 }
                 else
                 {
-                    var loginuser = new ValidCredential();
-
                     var notimplementedEvent = new Events()
                     {
                         event_id = 0,
@@ -262,7 +260,7 @@ namespace MelsaNix.DataService.Repository
             DbContext context = _contextFactory.GetContext(Global.SelectedDatabase);
             List<SupportedPowerStates> powerStatesList = new List<SupportedPowerStates>();
             Initialize_TargetCurrentPowerState_MappingToHumanReadable_Dictionary();
-            string powerStatesCombobox = string.Empty;
+            string humanReadableName = string.Empty;
             string query = string.Format("select * from get_group_supported_powerstates('{0}')", groupid);
 
             List<PowerstatesGroup> groupPowerStates = await context.Set<PowerstatesGroup>()
@@ -275,12 +273,12 @@ namespace MelsaNix.DataService.Repository
                 {
                     Technical_To_HumanReadable_Name_Mapping.TryGetValue(key: groupPowerState.value, out selectedsupportedstate);
 
-                    powerStatesCombobox = selectedsupportedstate.powerStateToApply;
+                    humanReadableName = selectedsupportedstate.powerStateToApply;
                 }
                 supportedState.power_state_value = groupPowerState.value;
                 supportedState.text = groupPowerState.text;
                 supportedState.description = groupPowerState.description;
-                supportedState.humanreadableoutput = powerStatesCombobox;
+                supportedState.humanreadableoutput = humanReadableName;
                 powerStatesList.Add(supportedState);
             }
             return powerStatesList;
@@ -361,10 +359,9 @@ namespace MelsaNix.DataService.Repository
             {
                 foreach (var target in allTargets)
                 {
-                    JObject spgstaterec = new JObject();
+                    JObject errorObj = new JObject();
 
                     int errorCode = 0;
-                    string responseBody = string.Empty;
                     string json_response = null;
                     string json_request = string.Empty;
                     string selectedradioitem = string.Empty;
@@ -391,8 +388,8 @@ namespace MelsaNix.DataService.Repository
                     // nonzero, also skips the refresh below.
                     if (jsonObj.ContainsKey("error"))
                     {
-                        spgstaterec = (JObject)jsonObj["error"];
-                        errorCode = (int)spgstaterec["ErrorCode"];
+                        errorObj = (JObject)jsonObj["error"];
+                        errorCode = (int)errorObj["ErrorCode"];
 
                         target.last_powerstate = "Off";
                         var targetId = target.system_id;
@@ -407,7 +404,6 @@ namespace MelsaNix.DataService.Repository
                         errorCode = (int)jsonObj["ErrorCode"];
 
                         target.last_powerstate = "Off";
-                        var targetId = target.system_id;
                     }
                     // errorCode stays 0 when the reply has neither error form, or when the error
                     // carries code 0. In both cases PowerState is read and the stored state is
@@ -418,7 +414,7 @@ namespace MelsaNix.DataService.Repository
 
                         _logger.LogInformation("Current power status on : " + target.dnsname + "is " + powerState);
                         target.last_powerstate = powerState;
-                       var result= await discoverRepository.RunningPowerstatusonallTargets(target.dnsname, target.last_powerstate, selectedradioitem);
+                       await discoverRepository.RunningPowerstatusonallTargets(target.dnsname, target.last_powerstate, selectedradioitem);
                     }
                 }
             }
@@ -444,10 +440,9 @@ namespace MelsaNix.DataService.Repository
                     ToListAsync();
                 foreach (var target in allTargets)
                 {
-                    JObject spgstaterec = new JObject();
+                    JObject errorObj = new JObject();
 
                     int errorCode = 0;
-                    string responseBody = string.Empty;
                     string json_response = null;
                     string json_request = string.Empty;
                     string selectedradioitem = string.Empty;
@@ -467,8 +462,8 @@ namespace MelsaNix.DataService.Repository
 
                     if (jsonObj.ContainsKey("error"))
                     {
-                        spgstaterec = (JObject)jsonObj["error"];
-                        errorCode = (int)spgstaterec["ErrorCode"];
+                        errorObj = (JObject)jsonObj["error"];
+                        errorCode = (int)errorObj["ErrorCode"];
 
                         target.last_powerstate = "Off";
                         var targetId = target.system_id;
@@ -494,7 +489,7 @@ namespace MelsaNix.DataService.Repository
                         powerState = (string)jsonObj["PowerState"];
                         _logger.LogInformation("Current power status on : " + target.dnsname + "is " + powerState);
                         target.last_powerstate = powerState;
-                        var systemDetails = await discoverRepository.DiscoverByNameOrIp(target.dnsname, selectedradioitem);
+                        await discoverRepository.DiscoverByNameOrIp(target.dnsname, selectedradioitem);
                     }
                 }
                 // This single save commits both the state changes and the inventory removals for
@@ -594,7 +589,7 @@ namespace MelsaNix.DataService.Repository
             }
             finally
             {
-                var completeinfo1 = isSuccess ?
+                var completeInfo = isSuccess ?
                                    "Power state change completed on : " + systemName :
                                    "Power state change failed on : " + systemName;
                 powerEvent = new Events()
@@ -606,7 +601,7 @@ namespace MelsaNix.DataService.Repository
                     action_type = "action",
                     session_id = session_id,
                     group_name = group_name,
-                    information = completeinfo1,
+                    information = completeInfo,
                     user_id = username,
                     is_success = isSuccess,
                     is_completed = true,
@@ -624,7 +619,7 @@ namespace MelsaNix.DataService.Repository
                 var msg = new Message()
                 {
                     profile_name = "power",
-                    information = completeinfo1,
+                    information = completeInfo,
                     event_id = eventId,
                     system_id = retrievedEvent.system_id,
                     system_name = retrievedEvent.system_name,
@@ -668,8 +663,6 @@ namespace MelsaNix.DataService.Repository
             Events powerEvent;
             try
             {
-                var loginuser = new ValidCredential();
-
                 // if selected group type is 2 at that time the group names table changed to master group names table
                 if (groupid == 2)
                 {
