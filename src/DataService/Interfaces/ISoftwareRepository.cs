@@ -14,7 +14,7 @@ namespace MelsaNix.DataService.Interfaces
         /// <summary>
         /// The same call serves add and edit; condition and imageid tell them apart.
         /// </summary>
-        Task<bool> AddBIOSImage(IFormFile formFile, string tagsArray, string category, string creadeUser, string filesize, string condition, int imageid, string url);
+        Task<bool> AddBIOSImage(IFormFile formFile, string tagsArray, string category, string username, string filesize, string condition, int imageid, string url);
         Task<bool> DeleteImage(int imageid);
     }
 }

@@ -38,7 +38,7 @@ namespace MelsaNix.DataService.Repository
             List<SoftwareImages> softwareImages = new List<SoftwareImages>();
 
             // Check if the group exists in the master table
-            var masterGroupNames = await _context.Query<tblMasterGroupNames>(Global.SelectedDatabase)
+            var masterGroup = await _context.Query<tblMasterGroupNames>(Global.SelectedDatabase)
                                                   .Where(mgn => mgn.group_id == imageId)
                                                   .Select(mgn => new tblGroupNames
                                                   {
@@ -54,7 +54,7 @@ namespace MelsaNix.DataService.Repository
                                                   .FirstOrDefaultAsync();
 
             // Fallback to the original table if not found in the master table
-            var imagecategoryName = masterGroupNames ?? await _context.Query<tblGroupNames>(Global.SelectedDatabase)
+            var imageGroup = masterGroup ?? await _context.Query<tblGroupNames>(Global.SelectedDatabase)
                                                               .Where(mgn => mgn.group_id == imageId)
                                                               .Select(mgn => new tblGroupNames
                                                               {
@@ -69,13 +69,13 @@ namespace MelsaNix.DataService.Repository
                                                               })
                                                               .FirstOrDefaultAsync();
             // An image id that names no group has no images.
-            if (imagecategoryName == null)
+            if (imageGroup == null)
             {
                 return softwareImages;
             }
 
-            var masterimageId = await _context.Query<tblSoftwareImageCategory>(Global.SelectedDatabase)
-                                                .Where(a => a.image_category_name == imagecategoryName.group_name)
+            var imageCategory = await _context.Query<tblSoftwareImageCategory>(Global.SelectedDatabase)
+                                                .Where(a => a.image_category_name == imageGroup.group_name)
                                                 .FirstOrDefaultAsync();
             if (isfiltering == true)
             {
@@ -101,7 +101,7 @@ namespace MelsaNix.DataService.Repository
                         user_modified = bios.user_modified,
                         date_modified = bios.date_modified,
                         labels = bios.labels,
-                        category_name = imagecategoryName.group_name,
+                        category_name = imageGroup.group_name,
                         filesize = bios.filesize,
                     };
                     softwareImages.Add(MyBiosImages);
@@ -124,18 +124,18 @@ namespace MelsaNix.DataService.Repository
                         user_modified = data.user_modified,
                         date_modified = data.date_modified,
                         labels = data.labels,
-                        category_name = imagecategoryName.group_name,
+                        category_name = imageGroup.group_name,
                         filesize = data.filesize,
 
                     };
                     softwareImages.Add(MyBiosImages);
                 }
             }
-            else if (masterimageId != null)
+            else if (imageCategory != null)
             {
 
                 var exactMatchImages = await _context.Query<tblSoftwareImages>(Global.SelectedDatabase)
-                            .Where(a => a.image_category_id == masterimageId.image_category_id)
+                            .Where(a => a.image_category_id == imageCategory.image_category_id)
                             .ToListAsync();
 
                 foreach (var data in exactMatchImages)
@@ -152,7 +152,7 @@ namespace MelsaNix.DataService.Repository
                         user_modified = data.user_modified,
                         date_modified = data.date_modified,
                         labels = data.labels,
-                        category_name = imagecategoryName.group_name,
+                        category_name = imageGroup.group_name,
                         filesize = data.filesize,
                     };
                     softwareImages.Add(MyBiosImages);
@@ -173,15 +173,13 @@ namespace MelsaNix.DataService.Repository
         /// <summary>
         /// Adding BIOS Image to bios path
         /// </summary>
-        public async Task<bool> AddBIOSImage(IFormFile formFile, string tagsArray, string category, string creadeUser, string filesize, string condition, int imageid, string url)
+        public async Task<bool> AddBIOSImage(IFormFile formFile, string tagsArray, string category, string username, string filesize, string condition, int imageid, string url)
         {
             bool success = false;
             List<tblSoftwareImages> softwareImages = new List<tblSoftwareImages>();
             var basePath = Configuration["AppSettings:WindowsISOPath"];
             string subFolderPath = Path.Combine(basePath, "softwares");
             string keysFolderPath = Path.Combine(basePath, "keys");
-            String filePath = string.Empty;
-            List<Imagefiledata> ImagefileData = new List<Imagefiledata>();
             string hostname = Dns.GetHostName();
             try
             {
@@ -216,19 +214,19 @@ namespace MelsaNix.DataService.Repository
                 if(condition == "add")
                 {
                     var count = _context.Query<tblSoftwareImages>(Global.SelectedDatabase).Count();
-                    var memory = new tblSoftwareImages()
+                    var newImage = new tblSoftwareImages()
                     {
                         image_name = Path.GetFileName(formFile.FileName),
                         image_category_id = Convert.ToInt32(category),
                         image_url = Convert.ToInt32(category) == 7 ? Path.Combine(keysFolderPath, Path.GetFileName(formFile.FileName)) : "https://" + hostname + "/isopath/" + Path.GetFileName(formFile.FileName),
                         image_path = Convert.ToInt32(category) == 7 ? Path.Combine(keysFolderPath, Path.GetFileName(formFile.FileName)) : Path.Combine(subFolderPath, Path.GetFileName(formFile.FileName)),
-                        owner = creadeUser,
+                        owner = username,
                         date_created = DateTime.Now,
                         date_modified = DateTime.Now,
                         labels = tagsArray.ToString(),
                         filesize = filesize
                     };
-                    softwareImages.Add(memory);
+                    softwareImages.Add(newImage);
                     _context.AddRange(Global.SelectedDatabase,softwareImages);
                     await _context.SaveChangesAsync(Global.SelectedDatabase);
                     success = true;
@@ -254,7 +252,7 @@ namespace MelsaNix.DataService.Repository
                     biosImages.image_category_id = Convert.ToInt32(category);
                     biosImages.image_url = sv_image_url;
                     biosImages.image_path = sv_image_path;
-                    biosImages.user_modified = creadeUser;
+                    biosImages.user_modified = username;
                     biosImages.date_modified = DateTime.Now;
                     biosImages.labels = tagsArray == string.Empty ? null : tagsArray.ToString();
                     biosImages.filesize = filesize != null ? filesize : biosImages.filesize;
@@ -288,8 +286,7 @@ namespace MelsaNix.DataService.Repository
                     if (imageDetails != null)
                     {
                         //Getting the file from the path and check whether the file exists in the path.
-                        string value = imageDetails.image_path;
-                        FileInfo fi = new FileInfo(value);
+                        FileInfo fi = new FileInfo(imageDetails.image_path);
                         if(fi.Exists)
                         {
                             fi.Delete();
