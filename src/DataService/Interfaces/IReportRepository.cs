@@ -11,7 +11,7 @@ namespace MelsaNix.DataService.Interfaces
     {
         Task<IEnumerable<tblsystems?>> GetReportRepository(string combinedQueryString);
         Task<int> AddReport(string headername, string menuname, string username, string selectedquery, bool condition, int menuid, string selectedviewquery, bool show_pie);
-        Task<Reportquery?> GetReportquery(int headername);
+        Task<Reportquery?> GetReportquery(int groupid);
         Task<IEnumerable<tblsystems>?> GetreportbasedonQuery(string query);
         /// <summary>
         /// Turns a JSON filter array into a query string, or gives null.

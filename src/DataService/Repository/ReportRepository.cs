@@ -25,53 +25,53 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jArrayfiltercollection != null)
                 {
-                    var STRArray = new List<string>();
+                    var queryList = new List<string>();
                     foreach (var item in jArrayfiltercollection)
                     {
                         switch (item.ToString())
                         {
                             case "Power Status":
-                                STRArray.Add("last_powerstate");
+                                queryList.Add("last_powerstate");
                                 break;
                             case "Chassis":
-                                STRArray.Add("chassis");
+                                queryList.Add("chassis");
                                 break;
                             case "Memory":
-                                STRArray.Add("total_memory");
+                                queryList.Add("total_memory");
                                 break;
                             case "System name":
-                                STRArray.Add("dnsname");
+                                queryList.Add("dnsname");
                                 break;
                             case "=":
-                                STRArray.Add(item.ToString());
+                                queryList.Add(item.ToString());
                                 break;
                             case "!=":
-                                STRArray.Add(item.ToString());
+                                queryList.Add(item.ToString());
                                 break;
                             case ">":
-                                STRArray.Add(item.ToString());
+                                queryList.Add(item.ToString());
                                 break;
                             case "ASC":
-                                STRArray.Add(item.ToString());
+                                queryList.Add(item.ToString());
                                 break;
                             case "DESC":
-                                STRArray.Add(item.ToString());
+                                queryList.Add(item.ToString());
                                 break;
                             case "And":
-                                STRArray.Add(item.ToString());
+                                queryList.Add(item.ToString());
                                 break;
                             case "Or":
-                                STRArray.Add(item.ToString());
+                                queryList.Add(item.ToString());
                                 break;
                             case "OrderBy":
-                                STRArray.Add("ORDERBY");
+                                queryList.Add("ORDERBY");
                                 break;
                             default:
-                                STRArray.Add("\"" + item.ToString().Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
+                                queryList.Add("\"" + item.ToString().Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
                                 break;
                         }
                     }
-                    formattedquery = string.Join(" ", STRArray);
+                    formattedquery = string.Join(" ", queryList);
                 }
                 return formattedquery;
             }
@@ -122,7 +122,7 @@ namespace MelsaNix.DataService.Repository
             }
             catch (Exception ex)
             {
-                throw new ArgumentException(ex.Message.ToString());
+                throw new ArgumentException(ex.Message);
             }
 
         }
@@ -226,7 +226,6 @@ namespace MelsaNix.DataService.Repository
                         var objGroupHeaderValue = await _context.group_names
                        .Where(a => a.group_id == menuid)
                        .FirstOrDefaultAsync();
-                        objGroupHeaderValue.group_id = objGroupHeaderValue.group_id;
                         objGroupHeaderValue.group_name = menuname.Trim();
                         objGroupHeaderValue.menu_id = existingGroupHeader.menu_id;
                         objGroupHeaderValue.owner = username;
@@ -249,10 +248,10 @@ namespace MelsaNix.DataService.Repository
                 throw new ArgumentException(ex.Message);
             }
         }
-        public async Task<Reportquery> GetReportquery(int headername)
+        public async Task<Reportquery> GetReportquery(int groupid)
         {
             Reportquery querylist = null;
-            var objGroup = await _context.group_names.Where(a => a.group_id == headername).FirstOrDefaultAsync();
+            var objGroup = await _context.group_names.Where(a => a.group_id == groupid).FirstOrDefaultAsync();
             if (objGroup != null)
             {
                 querylist = new Reportquery
@@ -263,7 +262,7 @@ namespace MelsaNix.DataService.Repository
             }
             else
             {
-                var objMasterGroup = await _context.master_group_names.Where(a => a.group_id == headername).FirstOrDefaultAsync();
+                var objMasterGroup = await _context.master_group_names.Where(a => a.group_id == groupid).FirstOrDefaultAsync();
                 querylist = new Reportquery
                 {
                     querystring = objMasterGroup.query_string,
@@ -335,15 +334,15 @@ namespace MelsaNix.DataService.Repository
             int groupid = 0;
             if(filtername != string.Empty)
             {
-                var listmenunamestbl = await _context.group_names.Where(a => a.group_name.ToLower() == filtername.ToLower()  && a.is_active == true && a.menu_id == 4).FirstOrDefaultAsync();
-                if(listmenunamestbl != null)
+                var group = await _context.group_names.Where(a => a.group_name.ToLower() == filtername.ToLower()  && a.is_active == true && a.menu_id == 4).FirstOrDefaultAsync();
+                if(group != null)
                 {
-                    groupid = listmenunamestbl.group_id;
+                    groupid = group.group_id;
                 }
                 else
                 {
-                    var listmenunamesmasterdeltbl = await _context.master_group_names.Where(a => a.group_name.ToLower() == filtername.ToLower()  && a.is_active == true && a.menu_id== 4).FirstOrDefaultAsync();
-                    groupid = listmenunamesmasterdeltbl?.group_id ?? 0;
+                    var masterGroup = await _context.master_group_names.Where(a => a.group_name.ToLower() == filtername.ToLower()  && a.is_active == true && a.menu_id== 4).FirstOrDefaultAsync();
+                    groupid = masterGroup?.group_id ?? 0;
                 }
                 return groupid;
             }
