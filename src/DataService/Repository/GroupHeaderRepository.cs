@@ -49,7 +49,7 @@ namespace MelsaNix.DataService.Repository
             try
             {
                 var listOfGroupitems = new List<GroupItem>();
-                var countoflicenselist=new List<GroupItem>();
+                var groupItemsForSystem=new List<GroupItem>();
                 var selectedgroupHeaderValues = new List<tblGroupSystems>();
                 // A null systemname leaves selectedgroupHeaderValues empty, so the full list is
                 // returned at the end.
@@ -57,7 +57,7 @@ namespace MelsaNix.DataService.Repository
                 {
                     // Only group_id and system_id are filled in these rows. They are used only to
                     // test membership below.
-                    var groupHeaderValues = await (from s in _context.Query<tblGroupSystems>(Global.SelectedDatabase)
+                    selectedgroupHeaderValues = await (from s in _context.Query<tblGroupSystems>(Global.SelectedDatabase)
                                                    join c in _context.Query<tblsystems>(Global.SelectedDatabase)
                                                  on s.system_id equals c.system_id
                                                    where c.dnsname== systemname
@@ -66,7 +66,6 @@ namespace MelsaNix.DataService.Repository
                                                        group_id = s.group_id,
                                                        system_id = s.system_id,
                                                    }).ToListAsync();
-                    selectedgroupHeaderValues = groupHeaderValues;
                 }
 
                 if(groupname=="software")
@@ -132,7 +131,7 @@ namespace MelsaNix.DataService.Repository
                     }
 
                     listOfGroupitems = menuDetails;
-                    countoflicenselist = listOfGroupitems;
+                    groupItemsForSystem = listOfGroupitems;
 
                 }
                 else if (groupname != "activitylogs")
@@ -164,7 +163,7 @@ namespace MelsaNix.DataService.Repository
                     listOfGroupitems = countvalue;
 
                     // Keeps only the groups that the given system is not already linked to.
-                    countoflicenselist = listOfGroupitems
+                    groupItemsForSystem = listOfGroupitems
                     .Where(a => !selectedgroupHeaderValues.Any(b => b.group_id == a.GroupItemId)).ToList();
                 }
                 else
@@ -206,10 +205,10 @@ namespace MelsaNix.DataService.Repository
                         GroupItem itemvalue = new GroupItem { GroupItemId = i, GroupItemName = listOfDistinctNames[i - 1], GroupId = menuDetails[0].menu_id };
                         listOfGroupitems.Add(itemvalue);
                     }
-                    countoflicenselist = listOfGroupitems;
+                    groupItemsForSystem = listOfGroupitems;
                 }
                 
-                return selectedgroupHeaderValues.Count > 0 ? countoflicenselist : listOfGroupitems;
+                return selectedgroupHeaderValues.Count > 0 ? groupItemsForSystem : listOfGroupitems;
             }
             catch (Exception ex)
             {
@@ -629,12 +628,12 @@ namespace MelsaNix.DataService.Repository
         {
             try
             {
-                var dash_password = await (from c in _context.Query<tblSystemCredentials>(Global.SelectedDatabase)
+                var authentication = await (from c in _context.Query<tblSystemCredentials>(Global.SelectedDatabase)
                                            join g in _context.Query<tblDashAuthentication>(Global.SelectedDatabase) on c.authentication_id equals g.authentication_id
                                            where c.system_id == system_id
                                            select g).FirstOrDefaultAsync();
 
-                return dash_password.password;
+                return authentication.password;
             }
             catch (Exception ex)
             {
