@@ -214,7 +214,7 @@ namespace MelsaNix.DataService.Repository
                 {
                     // This projection copies no query_string. The value only decides which branch
                     // below runs.
-                    tblGroupNames groupDetailsval2 = await _context.Query<tblMasterGroupNames>(Global.SelectedDatabase).Where(mgn => mgn.menu_id == menuid && mgn.group_name.ToLower().Trim() == groupname.ToLower().Trim()).Select(mgn => new tblGroupNames
+                    groupDetailsval = await _context.Query<tblMasterGroupNames>(Global.SelectedDatabase).Where(mgn => mgn.menu_id == menuid && mgn.group_name.ToLower().Trim() == groupname.ToLower().Trim()).Select(mgn => new tblGroupNames
                     {
                         group_id = mgn.group_id,
                         group_name = mgn.group_name,
@@ -226,7 +226,6 @@ namespace MelsaNix.DataService.Repository
                         is_active = mgn.is_active
                     }).
                     FirstOrDefaultAsync();
-                    groupDetailsval = groupDetailsval2;
                 }
 
                 // A new group is added only when neither the id lookup nor the master-name lookup
