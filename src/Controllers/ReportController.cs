@@ -102,7 +102,7 @@ namespace MelsaNix.Controllers
 
                 expression = string.Join(" ", queryList);
             }
-            var result= await reportRepository.GetReportRepository(expression);
+            var result= await reportRepository.GetReportSystems(expression);
             return Ok(result);
 
         }

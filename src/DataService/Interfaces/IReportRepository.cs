@@ -9,7 +9,7 @@ namespace MelsaNix.DataService.Interfaces
     /// </summary>
     public interface IReportRepository
     {
-        Task<IEnumerable<tblsystems?>> GetReportRepository(string combinedQueryString);
+        Task<IEnumerable<tblsystems?>> GetReportSystems(string combinedQueryString);
         Task<int> AddReport(string headername, string menuname, string username, string selectedquery, bool condition, int menuid, string selectedviewquery, bool show_pie);
         Task<Reportquery?> GetReportquery(int groupid);
         Task<IEnumerable<tblsystems>?> GetreportbasedonQuery(string query);

@@ -80,7 +80,7 @@ namespace MelsaNix.DataService.Repository
                 throw new ArgumentException(ex.Message);
             }
         }
-        public async Task<IEnumerable<tblsystems>> GetReportRepository(string combinedQueryString)
+        public async Task<IEnumerable<tblsystems>> GetReportSystems(string combinedQueryString)
         {
             try
             {
