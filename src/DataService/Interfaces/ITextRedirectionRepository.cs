@@ -9,6 +9,6 @@ namespace MelsaNix.DataService.Interfaces
     {
         public Task<TextRedirectionCollection?> GetTextRedirection(string systemName, int target_id, string username, string session_id, string group_name, string connection_id);
         public Task<TextRedirectionCollection?> GetTextredirectionfromDB(string system_name, int system_id, string json_response, string user_id);
-        public Task<DashResponse?> ConnectDisconnect(string systemName, int target_id, string action, int insetencenumber, string username, string session_id, string group_name, string connection_id);
+        public Task<DashResponse?> ConnectDisconnect(string systemName, int target_id, string action, int instanceNumber, string username, string session_id, string group_name, string connection_id);
     }
 }

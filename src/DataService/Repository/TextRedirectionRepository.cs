@@ -40,7 +40,7 @@ namespace MelsaNix.DataService.Repository
         public async Task<TextRedirectionCollection> GetTextRedirection(string systemName, int target_id, string username, string session_id, string group_name, string connection_id)
         {
 
-            int eventId = 0; string originIP = ""; string sapIDName = "";
+            int eventId = 0; string originIP = ""; string sessionIDName = "";
             int currenteventCount = 1; int NoOfDevices = 1; int processcount = 0;
             try
             {
@@ -56,7 +56,7 @@ namespace MelsaNix.DataService.Repository
 
                 #region Validate User permission to perform control action
                 originIP = group_name.Split('|')[2]?.ToString().Replace("_", ":");
-                sapIDName = group_name.Split('|')[1]?.ToString().Trim() + "@" + systemName;
+                sessionIDName = group_name.Split('|')[1]?.ToString().Trim() + "@" + systemName;
                 group_name = group_name.Split('|')[0];
            
                 bool valid = false;
@@ -124,7 +124,7 @@ namespace MelsaNix.DataService.Repository
                         events = Global.CreateEvent(username, originIP, "TEXT REDIRECTION VIEWED", eventId, systemName, "", originIP, target_id);
                         //Update event (last one event)
                         Source_Files.Global.UpdateEvent(events.eventDescr.Replace("{User}", username), events.eventId, username, username, originIP, currenteventCount, NoOfDevices, ++processcount,
-                                 "Target: " + systemName, sessionIDName: sapIDName);
+                                 "Target: " + systemName, sessionIDName: sessionIDName);
 
 
 
@@ -163,7 +163,7 @@ namespace MelsaNix.DataService.Repository
                 events = Global.CreateEvent(username, originIP, "TEXT REDIRECTION VIEWED", eventId, systemName, "", originIP, target_id);
                 //Update event (last one event)
                 Source_Files.Global.UpdateEvent(events.eventDescr.Replace("{User}", username), events.eventId, username, username, originIP, currenteventCount, NoOfDevices, ++processcount,
-                         "Target: " + systemName, sessionIDName: sapIDName);
+                         "Target: " + systemName, sessionIDName: sessionIDName);
 
                 // save notification to "Error" 
                 utilitiesRepository.SaveNotifications_Error(events.eventId.ToString(), events.eventName, events.eventDescr.Replace("{User}", username), systemName, "Error", session_id, username, "UI", Sendsuccess: false, Senderror: true, Senderrorinbulk: false, Sendinfoinbulk: false, Sendsuccessinbulk: false);
@@ -184,7 +184,6 @@ namespace MelsaNix.DataService.Repository
         {
             try
             {
-                List<string> telements = new List<string>();
                 ValidCredential Credentials = await utilitiesRepository.CheckConnection(user_id, "", "", system_id, system_name, ""); //this will check target allive or not
                 TextRedirectionCollection txt = new TextRedirectionCollection();
                 if (Credentials.status == "NoResponse")
@@ -216,9 +215,9 @@ namespace MelsaNix.DataService.Repository
         }
 
 
-        public async Task<DashResponse> ConnectDisconnect(string systemName, int target_id, string action, int instencenumber, string username, string session_id, string group_name, string connection_id)
+        public async Task<DashResponse> ConnectDisconnect(string systemName, int target_id, string action, int instanceNumber, string username, string session_id, string group_name, string connection_id)
         {
-            int eventId = 0; string originIP = ""; string sapIDName = "";
+            int eventId = 0; string originIP = ""; string sessionIDName = "";
             int currenteventCount = 1; int NoOfDevices = 1; int processcount = 0;
             context = _contextFactory.Create(systemName);
             try
@@ -248,7 +247,7 @@ namespace MelsaNix.DataService.Repository
 
                 #region Validate User permission to perform control action
                 originIP = group_name.Split('|')[2]?.ToString().Replace("_", ":");
-                sapIDName = group_name.Split('|')[1]?.ToString().Trim() + "@" + systemName;
+                sessionIDName = group_name.Split('|')[1]?.ToString().Trim() + "@" + systemName;
                 group_name = group_name.Split('|')[0];
 
                 bool valid = false;
@@ -319,7 +318,7 @@ namespace MelsaNix.DataService.Repository
                             events = Global.CreateEvent(username, originIP, "TEXT REDIRECTION CONNECTED", eventId, systemName, "", originIP, target_id);
                             //Update event (last one event)
                             Source_Files.Global.UpdateEvent(events.eventDescr.Replace("{User}", username), events.eventId, username, username, originIP, currenteventCount, NoOfDevices, ++processcount,
-                                     "Target: " + systemName, sessionIDName: sapIDName);
+                                     "Target: " + systemName, sessionIDName: sessionIDName);
 
 
                             //save notification "info" for all devices
@@ -348,7 +347,7 @@ namespace MelsaNix.DataService.Repository
                             events = Global.CreateEvent(username, originIP, "TEXT REDIRECTION DISCONNECTED", eventId, systemName, "", originIP, target_id);
                             //Update event (last one event)
                             Source_Files.Global.UpdateEvent(events.eventDescr.Replace("{User}", username), events.eventId, username, username, originIP, currenteventCount, NoOfDevices, ++processcount,
-                                     "Target: " + systemName, sessionIDName: sapIDName);
+                                     "Target: " + systemName, sessionIDName: sessionIDName);
 
                             var targetIds = new[] { target_id };
 
@@ -358,8 +357,7 @@ namespace MelsaNix.DataService.Repository
                         }
 
                         #region Send command request
-                        CommandError commandError = new CommandError();
-                        commandError = await utilitiesRepository.ProcessRequest(method, IntelAMTDetails.DeviceAddress, username, IntelAMTDetails.AmtUserName, IntelAMTDetails.AmtPassword, instencenumber, IntelAMTDetails.Id, systemName);
+                        CommandError commandError = await utilitiesRepository.ProcessRequest(method, IntelAMTDetails.DeviceAddress, username, IntelAMTDetails.AmtUserName, IntelAMTDetails.AmtPassword, instanceNumber, IntelAMTDetails.Id, systemName);
                         #endregion
 
                         #region Fill response JSON
@@ -415,7 +413,7 @@ namespace MelsaNix.DataService.Repository
                 var events = new Events();
                 await utilitiesRepository.EventsSave(Global.DeviceConnectivity(username, originIP, target_id, 0, username, "Connect", null, "Text Redirection"));
                 Source_Files.Global.UpdateEvent(events.eventDescr.Replace("{User}", username), events.eventId, username, username, originIP, currenteventCount, NoOfDevices, ++processcount,
-                         "Target: " + systemName, sessionIDName: sapIDName);
+                         "Target: " + systemName, sessionIDName: sessionIDName);
 
                 // save connection error notifications
                 utilitiesRepository.SaveNotifications_Error(events.eventId.ToString(), events.eventName, events.eventDescr.Replace("{User}", username), systemName, "Error", session_id, username, "UI", Sendsuccess: false, Senderror: true, Senderrorinbulk: false, Sendinfoinbulk: false, Sendsuccessinbulk: false);
