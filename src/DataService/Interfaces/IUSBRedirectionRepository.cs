@@ -13,6 +13,6 @@ namespace MelsaNix.DataService.Interfaces
         /// <summary>
         /// url names the image to redirect; action picks connect or disconnect.
         /// </summary>
-        public Task<CommandError?> ConnectDisconnect(string systemname, int targetid, string url, string action, int insetencenumber, string username, string session_id, string group_name, string connection_id);
+        public Task<CommandError?> ConnectDisconnect(string systemname, int targetid, string url, string action, int instanceNumber, string username, string session_id, string group_name, string connection_id);
     }
 }

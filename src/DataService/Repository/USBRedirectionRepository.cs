@@ -44,8 +44,7 @@ namespace MelsaNix.DataService.Repository
         //Get USB redirection
         public async Task<List<USBRedirectionMember>> GetUSBRedirection(string systemName, int target_id, string username, string session_id, string group_name, string connection_id)
         {
-            List<USBRedirectionMember> lstUSBRedirectionMember = new List<USBRedirectionMember>();
-            int eventId = 0; string originIP = ""; string sapIDName = "";
+            int eventId = 0; string originIP = ""; string sessionIDName = "";
             int currenteventCount = 1; int NoOfDevices = 1; int processcount = 0;
             try
             {
@@ -60,7 +59,7 @@ namespace MelsaNix.DataService.Repository
                 #region Validate User permission to perform control action
                 
                 originIP = group_name.Split('|')[2]?.ToString().Replace("_", ":");
-                sapIDName = group_name.Split('|')[1]?.ToString().Trim() + "@" + systemName;
+                sessionIDName = group_name.Split('|')[1]?.ToString().Trim() + "@" + systemName;
                 group_name = group_name.Split('|')[0];
 
                
@@ -87,11 +86,11 @@ namespace MelsaNix.DataService.Repository
                     ValidCredential Credentials = await utilitiesRepository.CheckConnection(username,session_id,group_name,target_id,systemName,connection_id);
                     if (Credentials.status == "NoResponse")
                     {
-                       List<USBRedirectionMember> repo1 = new List<USBRedirectionMember>();
-                        var repo = new USBRedirectionMember
+                       List<USBRedirectionMember> members = new List<USBRedirectionMember>();
+                        var member = new USBRedirectionMember
                         {
                             status = Credentials.status,
-                            message = Credentials.message,   // ✅ add message
+                            message = Credentials.message,
                             ConnectionMode = null,
                             ElementName = null,
                             EnabledState = null,
@@ -99,16 +98,16 @@ namespace MelsaNix.DataService.Repository
                             RedirectionName = null,
                             RequestedState = null
                         };
-                        repo1.Add(repo);
-                        return repo1;
+                        members.Add(member);
+                        return members;
                     }
                     else if (Credentials.status == "Unauthorized")
                     {
-                        List<USBRedirectionMember> repo1 = new List<USBRedirectionMember>();
-                        var repo = new USBRedirectionMember
+                        List<USBRedirectionMember> members = new List<USBRedirectionMember>();
+                        var member = new USBRedirectionMember
                         {
                             status = Credentials.status,
-                            message = Credentials.message,   // ✅ add message
+                            message = Credentials.message,
                             ConnectionMode = null,
                             ElementName = null,
                             EnabledState = null,
@@ -116,17 +115,17 @@ namespace MelsaNix.DataService.Repository
                             RedirectionName = null,
                             RequestedState = null
                         };
-                        repo1.Add(repo);
-                        return repo1;
+                        members.Add(member);
+                        return members;
                     }
 
                     else if (Credentials.status == "LockedUser")
                     {
-                        List<USBRedirectionMember> repo1 = new List<USBRedirectionMember>();
-                        var repo = new USBRedirectionMember
+                        List<USBRedirectionMember> members = new List<USBRedirectionMember>();
+                        var member = new USBRedirectionMember
                         {
                             status = Credentials.status,
-                            message = Credentials.message,   // ✅ add message
+                            message = Credentials.message,
                             ConnectionMode = null,
                             ElementName = null,
                             EnabledState = null,
@@ -134,8 +133,8 @@ namespace MelsaNix.DataService.Repository
                             RedirectionName = null,
                             RequestedState = null
                         };
-                        repo1.Add(repo);
-                        return repo1;
+                        members.Add(member);
+                        return members;
                     }
 
 
@@ -164,7 +163,7 @@ namespace MelsaNix.DataService.Repository
                         events = Global.CreateEvent(username, originIP, "USB REDIRECTION VIEWED", eventId, systemName, "", originIP, target_id);
                         //Update event (last one event)
                         Source_Files.Global.UpdateEvent(events.eventDescr.Replace("{User}", username), events.eventId, username, username, originIP, currenteventCount, NoOfDevices, ++processcount,
-                                 "Target: " + systemName, sessionIDName: sapIDName);
+                                 "Target: " + systemName, sessionIDName: sessionIDName);
 
                         //save notification "info" for all devices
                         await utilitiesRepository.SaveNotifications_System(events, systemName, session_id, username, "UI", Sendsuccess: true, Sendinfo: false, SenderrorinBulk: true, SendSuccessinBulk: true, Sendinfoinbulk: false, targetIds: targetIds);
@@ -178,11 +177,11 @@ namespace MelsaNix.DataService.Repository
                 else
                 {
                     
-                    List<USBRedirectionMember> repo1 = new List<USBRedirectionMember>();
-                    var repo = new USBRedirectionMember
+                    List<USBRedirectionMember> members = new List<USBRedirectionMember>();
+                    var member = new USBRedirectionMember
                     {
                         status = "Error",
-                        message = "Target Permission Denied! Please contact Administrator",   // ✅ add message
+                        message = "Target Permission Denied! Please contact Administrator",
                         ConnectionMode = null,
                         ElementName = null,
                         EnabledState = null,
@@ -190,8 +189,8 @@ namespace MelsaNix.DataService.Repository
                         RedirectionName = null,
                         RequestedState = null
                     };
-                    repo1.Add(repo);
-                    return repo1;
+                    members.Add(member);
+                    return members;
 
                 }
 
@@ -203,7 +202,7 @@ namespace MelsaNix.DataService.Repository
                 events = Global.CreateEvent(username, originIP, "USB REDIRECTION VIEWED", eventId, systemName, "", originIP, target_id);
                 //Update event (last one event)
                 Source_Files.Global.UpdateEvent(events.eventDescr.Replace("{User}", username), events.eventId, username, username, originIP, currenteventCount, NoOfDevices, ++processcount,
-                         "Target: " + systemName, sessionIDName: sapIDName);
+                         "Target: " + systemName, sessionIDName: sessionIDName);
 
                 // save notification to "Error" 
                 utilitiesRepository.SaveNotifications_Error(events.eventId.ToString(), events.eventName, events.eventDescr.Replace("{User}", username), systemName, "Error", session_id, username, "UI", Sendsuccess: false, Senderror: true, Senderrorinbulk: false, Sendinfoinbulk: false, Sendsuccessinbulk: false);
@@ -212,11 +211,11 @@ namespace MelsaNix.DataService.Repository
 #if DEBUG
                 throw new Exception("Error:- " + ex.Message);
 #endif
-                List<USBRedirectionMember> repo1 = new List<USBRedirectionMember>();
-                var repo = new USBRedirectionMember
+                List<USBRedirectionMember> members = new List<USBRedirectionMember>();
+                var member = new USBRedirectionMember
                 {
                     status = "Error",
-                    message = "Error:- " + ex.Message,   // ✅ add message
+                    message = "Error:- " + ex.Message,
                     ConnectionMode = null,
                     ElementName = null,
                     EnabledState = null,
@@ -224,8 +223,8 @@ namespace MelsaNix.DataService.Repository
                     RedirectionName = null,
                     RequestedState = null
                 };
-                repo1.Add(repo);
-                return repo1;
+                members.Add(member);
+                return members;
 
             }
         }
@@ -236,7 +235,6 @@ namespace MelsaNix.DataService.Repository
             List<USBRedirectionMember> USB = new List<USBRedirectionMember>();
             try
             {
-                string accesstoken = string.Empty;
                 JArray members = new JArray();
                 JObject data = JObject.Parse(json_response); //parses the string response from target to Jobj string, datetime, date
                        try
@@ -272,9 +270,9 @@ namespace MelsaNix.DataService.Repository
 
 
         //Post USB redirection connect/disconnect
-        public async Task<CommandError> ConnectDisconnect(string systemName, int target_Id, string URL, string action, int insetencenumber, string username, string session_id, string group_name, string connection_id)
+        public async Task<CommandError> ConnectDisconnect(string systemName, int target_Id, string URL, string action, int instanceNumber, string username, string session_id, string group_name, string connection_id)
         {
-            int eventId = 0; string originIP = ""; string sapIDName = "";
+            int eventId = 0; string originIP = ""; string sessionIDName = "";
             int currenteventCount = 1; int NoOfDevices = 1; int processcount = 0;
             _context = _contextFactory.Create(systemName);
             try
@@ -285,7 +283,7 @@ namespace MelsaNix.DataService.Repository
 
                 #region Validate User permission to perform control action
                 originIP = group_name.Split('|')[2]?.ToString().Replace("_", ":");
-                sapIDName = group_name.Split('|')[1]?.ToString().Trim() + "@" + systemName;
+                sessionIDName = group_name.Split('|')[1]?.ToString().Trim() + "@" + systemName;
                 group_name = group_name.Split('|')[0];
 
                 bool valid = false;
@@ -349,7 +347,7 @@ namespace MelsaNix.DataService.Repository
                             events = Global.CreateEvent(username, originIP, "USB REDIRECTION CONNECTED", eventId, systemName, "", originIP, target_Id);
                             //Update event (last one event)
                             Source_Files.Global.UpdateEvent(events.eventDescr.Replace("{User}", username), events.eventId, username, username, originIP, currenteventCount, NoOfDevices, ++processcount,
-                                     "Target: " + systemName, sessionIDName: sapIDName);
+                                     "Target: " + systemName, sessionIDName: sessionIDName);
 
                             
                             //save notification "info" for all devices
@@ -375,7 +373,7 @@ namespace MelsaNix.DataService.Repository
                             var events = new Events();
                             events = Global.CreateEvent(username, originIP, "USB REDIRECTION DISCONNECTED", eventId, systemName, "", originIP, target_Id);
                             //Update event (last one event)
-                            Source_Files.Global.UpdateEvent(events.eventDescr.Replace("{User}", username), events.eventId, username, username, originIP, currenteventCount, NoOfDevices, ++processcount, "Target: " + systemName, sessionIDName: sapIDName);
+                            Source_Files.Global.UpdateEvent(events.eventDescr.Replace("{User}", username), events.eventId, username, username, originIP, currenteventCount, NoOfDevices, ++processcount, "Target: " + systemName, sessionIDName: sessionIDName);
 
                             var targetIds = new[] { target_Id };
 
@@ -385,9 +383,8 @@ namespace MelsaNix.DataService.Repository
                         }
 
                         #region Send command request
-                        CommandError commandError = new CommandError();
                         string method = action == "connect" ? "NotifyUserOfGetUsbRedirection" : "NotifyUserOfRevokeUsbRedirection";
-                        commandError = await utilitiesRepository.ProcessRequest(method, IntelAMTDetails.DeviceAddress, username, IntelAMTDetails.AmtUserName, IntelAMTDetails.AmtPassword, insetencenumber, IntelAMTDetails.Id, systemName, URL);
+                        CommandError commandError = await utilitiesRepository.ProcessRequest(method, IntelAMTDetails.DeviceAddress, username, IntelAMTDetails.AmtUserName, IntelAMTDetails.AmtPassword, instanceNumber, IntelAMTDetails.Id, systemName, URL);
                         #endregion
                         return commandError;
                     }
@@ -413,7 +410,7 @@ namespace MelsaNix.DataService.Repository
                 var events = new Events();
                 await utilitiesRepository.EventsSave(Global.DeviceConnectivity(username, originIP, target_Id, 0, username, "Connect", null, "USB Redirection"));
                 Source_Files.Global.UpdateEvent(events.eventDescr.Replace("{User}", username), events.eventId, username, username, originIP, currenteventCount, NoOfDevices, ++processcount,
-                         "Target: " + systemName, sessionIDName: sapIDName);
+                         "Target: " + systemName, sessionIDName: sessionIDName);
 
                 // save connection error notifications
                 utilitiesRepository.SaveNotifications_Error(events.eventId.ToString(), events.eventName, events.eventDescr.Replace("{User}", username), systemName, "Error", session_id, username, "UI", Sendsuccess: false, Senderror: true, Senderrorinbulk: false, Sendinfoinbulk: false, Sendsuccessinbulk: false);
