@@ -117,9 +117,9 @@ namespace MelsaNix.DataService.Repository
                             message = "Getting Text redirection from " + systemName + ""
                         };
 
-                        // ✅ Broadcast notification
+                        // Broadcast notification
                         await _hubContext.Clients.All.broadcastMessage(username, notifyMessage);
-                        // ✅ Create event
+                        // Create event
                         var events = new Events();
                         events = Global.CreateEvent(username, originIP, "TEXT REDIRECTION VIEWED", eventId, systemName, "", originIP, target_id);
                         //Update event (last one event)
@@ -310,10 +310,10 @@ namespace MelsaNix.DataService.Repository
                                 message = "Activating Text redirection on " + systemName + ""
                             };
 
-                            // ✅ Broadcast notification
+                            // Broadcast notification
                             await _hubContext.Clients.All.broadcastMessage(username, notifyMessage);
 
-                            // ✅ Create event
+                            // Create event
                             var events = new Events();
                             events = Global.CreateEvent(username, originIP, "TEXT REDIRECTION CONNECTED", eventId, systemName, "", originIP, target_id);
                             //Update event (last one event)
@@ -339,10 +339,10 @@ namespace MelsaNix.DataService.Repository
                                 message = "Deactivating Text redirection on " + systemName + ""
                             };
 
-                            // ✅ Broadcast notification
+                            // Broadcast notification
                             await _hubContext.Clients.All.broadcastMessage(username, notifyMessage);
 
-                            // ✅ Create event
+                            // Create event
                             var events = new Events();
                             events = Global.CreateEvent(username, originIP, "TEXT REDIRECTION DISCONNECTED", eventId, systemName, "", originIP, target_id);
                             //Update event (last one event)

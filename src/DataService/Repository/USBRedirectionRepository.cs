@@ -155,10 +155,10 @@ namespace MelsaNix.DataService.Repository
                             message = "Getting USB redirection from " + systemName + ""
                         };
 
-                        // ✅ Broadcast notification
+                        // Broadcast notification
                         await _hubContext.Clients.All.broadcastMessage(username, notifyMessage);
 
-                        // ✅ Create event
+                        // Create event
                         var events = new Events();
                         events = Global.CreateEvent(username, originIP, "USB REDIRECTION VIEWED", eventId, systemName, "", originIP, target_id);
                         //Update event (last one event)
@@ -339,10 +339,10 @@ namespace MelsaNix.DataService.Repository
                                 message = "Activating USB Redirection on " + systemName + ""
                             };
 
-                            // ✅ Broadcast notification
+                            // Broadcast notification
                             await _hubContext.Clients.All.broadcastMessage(username, notifyMessage);
 
-                            // ✅ Create event
+                            // Create event
                             var events = new Events();
                             events = Global.CreateEvent(username, originIP, "USB REDIRECTION CONNECTED", eventId, systemName, "", originIP, target_Id);
                             //Update event (last one event)
@@ -366,10 +366,10 @@ namespace MelsaNix.DataService.Repository
                                 message = "Deactivating USB Redirection on " + systemName + ""
                             };
 
-                            // ✅ Broadcast notification
+                            // Broadcast notification
                             await _hubContext.Clients.All.broadcastMessage(username, notifyMessage);
 
-                            // ✅ Create event
+                            // Create event
                             var events = new Events();
                             events = Global.CreateEvent(username, originIP, "USB REDIRECTION DISCONNECTED", eventId, systemName, "", originIP, target_Id);
                             //Update event (last one event)
