@@ -59,10 +59,9 @@ namespace MelsaNix.DataService.Repository
                 int system_id = await context.GetSystemID(targetid, systemName);
                 string json = "Attribute:CollectInformation";
                 string json_response = await new IloRESTAPI(systemName).RunIloRequest(json, "C");
-                string data = json_response;
                 // An empty controller reply is treated as a failure; the caught exception only
                 // sets the error flag used when choosing the event.
-                if (string.IsNullOrEmpty(data))
+                if (string.IsNullOrEmpty(json_response))
                 {
                     throw new ArgumentException("Boot operation failed.");
                 }
@@ -123,7 +122,6 @@ namespace MelsaNix.DataService.Repository
         {
             ValidCredential validCredential = new ValidCredential();
             string message = string.Empty;
-            BootConfigurationMember bootConfja = new BootConfigurationMember();
            
             List<BootConfigurationMember> bt = new List<BootConfigurationMember>();
             try
@@ -146,8 +144,7 @@ namespace MelsaNix.DataService.Repository
                 string bootconfigres = JsonConvert.SerializeObject(jsonResponse);
                 try
                 {
-                    var jsonToindiconffpl = JsonConvert.DeserializeObject<BootConfigurationMember>(bootconfigres);
-                    bt.Add(jsonToindiconffpl); 
+                    bt.Add(JsonConvert.DeserializeObject<BootConfigurationMember>(bootconfigres));
                 }
                 catch(Exception ex)
                 {
@@ -206,7 +203,7 @@ namespace MelsaNix.DataService.Repository
                     throw new ArgumentException("Boot operation failed");
                 }
                 // Get System ID
-                systemid = Convert.ToInt32(await context.GetSystemID(targetid, systemName));
+                systemid = await context.GetSystemID(targetid, systemName);
 
                 // Get Boot Configuration
                 List<BootConfigurationMember> bt = await GetBootConfig(systemName, targetid, username, session_id, group_name, connection_id);
@@ -530,15 +527,15 @@ namespace MelsaNix.DataService.Repository
                         // Rejects the change when every legacy boot order entry is 0. The throw
                         // fires once the zero count reaches the list length, for example 3 zeros
                         // in a list of 3.
-                        int nextlbs = bt[0].Oem.Hp.LegacyBootOrder.Count;
-                        int prv = 0;
-                        foreach (var lbs in bt[0].Oem.Hp.LegacyBootOrder)
+                        int entryCount = bt[0].Oem.Hp.LegacyBootOrder.Count;
+                        int zeroCount = 0;
+                        foreach (var entry in bt[0].Oem.Hp.LegacyBootOrder)
                         {
-                            if (lbs == 0)
+                            if (entry == 0)
                             {
-                                prv = prv + 1;
+                                zeroCount = zeroCount + 1;
                             }
-                            if (prv == nextlbs)
+                            if (zeroCount == entryCount)
                             {
                                 throw new ArgumentException("Value not correct in BIOS");
                             }
