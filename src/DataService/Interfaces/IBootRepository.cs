@@ -14,6 +14,6 @@ namespace MelsaNix.DataService.Interfaces
         /// The three bool flags choose whether bootorder applies to the default, the next, or the
         /// next single configuration.
         /// </summary>
-        public Task<List<CommandError>?> ChangeBootConfig(string systemName, int targetid, int selectedinstence, string[] bootorder, bool isDefaultconfiguration, bool isNextConfiguration, bool IsNextSingleConfiguration, string username, string session_id, string group_name, string connection_id);
+        public Task<List<CommandError>?> ChangeBootConfig(string systemName, int targetid, int selectedInstance, string[] bootorder, bool isDefaultconfiguration, bool isNextConfiguration, bool IsNextSingleConfiguration, string username, string session_id, string group_name, string connection_id);
     }
 }

@@ -171,7 +171,7 @@ namespace MelsaNix.DataService.Repository
         /// are returned as a single CommandError carrying the exception message; an empty list
         /// means no exception was raised.
         /// </summary>
-        public async Task<List<CommandError>> ChangeBootConfig(string systemName, int targetid, int selectedinstence, string[] bootorder, bool isDefaultconfiguration, bool isNextConfiguration, bool IsNextSingleConfiguration, string username, string session_id, string group_name, string connection_id)
+        public async Task<List<CommandError>> ChangeBootConfig(string systemName, int targetid, int selectedInstance, string[] bootorder, bool isDefaultconfiguration, bool isNextConfiguration, bool IsNextSingleConfiguration, string username, string session_id, string group_name, string connection_id)
         {
             CommandError error = new CommandError();
             List<CommandError> errorresult = new List<CommandError>();
@@ -217,7 +217,7 @@ namespace MelsaNix.DataService.Repository
                 {
                     // Index 0 of the boot data and of its trusted modules must exist, or these
                     // lookups throw and the error is returned to the caller.
-                    if (selectedinstence == (int)CommonEnum.SetBootConfig.CurrentBoot && isDefaultconfiguration == true)
+                    if (selectedInstance == (int)CommonEnum.SetBootConfig.CurrentBoot && isDefaultconfiguration == true)
                     {
                         string tpmstate = bt[0].TrustedModules[0].Status.State;
                         string tpmInterface = bt[0].TrustedModules[0].InterfaceType;
@@ -225,7 +225,7 @@ namespace MelsaNix.DataService.Repository
                         // and clears the boot order.
                         jsonresponse = "\"CurrentBootSourceOverrideEnabled\":\"Disabled\",\"BootSourceOverrideEnabled\":\"Disabled\",\"BootOrder\":[]";
                     }
-                    else if (selectedinstence == (int)CommonEnum.SetBootConfig.CurrentBoot)
+                    else if (selectedInstance == (int)CommonEnum.SetBootConfig.CurrentBoot)
                     {
                         string tpmstate = bt[0].TrustedModules[0].Status.State;
                         string tpmInterface = bt[0].TrustedModules[0].InterfaceType;
@@ -300,7 +300,7 @@ namespace MelsaNix.DataService.Repository
                     }
                 }
                 // For Execute BIOS Boot configuration
-                if (selectedinstence == (int)CommonEnum.SetBootConfig.ProvisionBootmenu && isDefaultconfiguration == false)
+                if (selectedInstance == (int)CommonEnum.SetBootConfig.ProvisionBootmenu && isDefaultconfiguration == false)
                 {
                     string json = string.Empty;
                     string[] bootsplitresult = bootorder;
@@ -435,7 +435,7 @@ namespace MelsaNix.DataService.Repository
                     }
                 }
 
-                if (selectedinstence == (int)CommonEnum.SetBootConfig.Onetimeboot && isDefaultconfiguration == false)
+                if (selectedInstance == (int)CommonEnum.SetBootConfig.Onetimeboot && isDefaultconfiguration == false)
                 {
                     jsonresponse = "";
                     string[] bootsplitresult = bootorder;
@@ -493,7 +493,7 @@ namespace MelsaNix.DataService.Repository
 
                 // Next-boot default clears bootNext and sets the attempt-once policy, overriding
                 // any payload built above.
-                if (selectedinstence == (int)CommonEnum.SetBootConfig.NextbootDefault)
+                if (selectedInstance == (int)CommonEnum.SetBootConfig.NextbootDefault)
                 {
                     jsonresponse = "";
                     jsonresponse = "\"bootNext\":\"None\",\"bootOrderPolicy\":\"AttemptOnce\",\"exitOnFailedAttempt\":\"True\"";
@@ -502,7 +502,7 @@ namespace MelsaNix.DataService.Repository
 
                 // The current-boot, one-time-boot and next-boot-default choices send the settings
                 // built above to the controller.
-                if (selectedinstence != (int)CommonEnum.SetBootConfig.ProvisionBootmenu && jsonresponse != "")
+                if (selectedInstance != (int)CommonEnum.SetBootConfig.ProvisionBootmenu && jsonresponse != "")
                 {
                     jsonresponse = await new IloRESTAPI(systemName).RunIloRequest("{" + jsonresponse + "}", "C");
                     if (jsonresponse.Contains("Unable to set") == true)
@@ -512,7 +512,7 @@ namespace MelsaNix.DataService.Repository
                 }
 
                 // bootmode is never assigned in this method, so this branch cannot run as written.
-                if (bootmode == "LEGACY BIOS MODE" && selectedinstence == (int)CommonEnum.SetBootConfig.NextbootDefault)
+                if (bootmode == "LEGACY BIOS MODE" && selectedInstance == (int)CommonEnum.SetBootConfig.NextbootDefault)
                 {
 
                     jsonresponse = "";
