@@ -51,7 +51,7 @@ namespace MelsaNix.DataService.Repository
         /// </summary>
         public async Task<Alertfilter> GetFiltercollection(string systemName, int target_id, IPAddress ipaddress, string username, string session_id, string? group_name, string connection_id)
         {
-            string upAddress = ipaddress.ToString();
+            string callerAddress = ipaddress.ToString();
 
             Alertfilter alertfilter = new Alertfilter();
             try
@@ -75,7 +75,7 @@ namespace MelsaNix.DataService.Repository
                             // destination.
                             httprequest = (HttpWebRequest)WebRequest.Create("http://localhost:8080/CollectionFilters");
                             httprequest.Method = "GET";
-                            (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(upAddress, username);
+                            (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(callerAddress, username);
                             if (authuser != "" && authpass != "")
                             {
                                 httprequest.Credentials = new NetworkCredential(authuser, authpass);
@@ -88,11 +88,11 @@ namespace MelsaNix.DataService.Repository
                                     {
                                         reader = new StreamReader(stream);
                                         responseString = reader.ReadToEnd();
-                                        Logging.AppendLog(upAddress + "- Response From WMI - " + responseString, connection_id);
+                                        Logging.AppendLog(callerAddress + "- Response From WMI - " + responseString, connection_id);
                                     }
                                     catch (Exception ex)
                                     {
-                                        Logging.AppendLog(upAddress + "- Error - " + ex.Message, connection_id);
+                                        Logging.AppendLog(callerAddress + "- Error - " + ex.Message, connection_id);
                                         // A read failure marks the target's connection state as 0
                                         // before the caller receives UnabletoConnect.
                                         utilitiesRepository.updateConnectionState(target_id, 0);
@@ -107,7 +107,7 @@ namespace MelsaNix.DataService.Repository
                                 httprequest = (HttpWebRequest)WebRequest.Create("http://localhost:8080/CollectionSubscriptions");
 
                                 httprequest.Method = "GET";
-                                (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(upAddress, username);
+                                (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(callerAddress, username);
                                 if (authuser != "" && authpass != "")
                                 {
                                     httprequest.Credentials = new NetworkCredential(authuser, authpass);
@@ -125,11 +125,11 @@ namespace MelsaNix.DataService.Repository
                                             {
                                                 reader = new StreamReader(stream);
                                                 responseString = reader.ReadToEnd();
-                                                Logging.AppendLog(upAddress + "- Response From WMI - " + responseString, connection_id);
+                                                Logging.AppendLog(callerAddress + "- Response From WMI - " + responseString, connection_id);
                                             }
                                             catch (Exception ex)
                                             {
-                                                Logging.AppendLog(upAddress + "- Error - " + ex.Message, connection_id);
+                                                Logging.AppendLog(callerAddress + "- Error - " + ex.Message, connection_id);
                                                 utilitiesRepository.updateConnectionState(target_id, 0);
                                                 mywebresp.Close();
                                                 reader.Close();
@@ -141,7 +141,7 @@ namespace MelsaNix.DataService.Repository
                                     }
                                     catch (Exception ex)
                                     {
-                                        Logging.AppendLog(upAddress + "- Error - " + ex.Message, connection_id);
+                                        Logging.AppendLog(callerAddress + "- Error - " + ex.Message, connection_id);
                                         response2 = "{}";
                                     }
             
@@ -155,7 +155,7 @@ namespace MelsaNix.DataService.Repository
                                     }
                                     catch (Exception ex)
                                     {
-                                        Logging.AppendLog(upAddress + "- Signalr Filter Collection Error - " + ex, connection_id);
+                                        Logging.AppendLog(callerAddress + "- Signalr Filter Collection Error - " + ex, connection_id);
                                     }
                                 }
                             }
@@ -191,7 +191,7 @@ namespace MelsaNix.DataService.Repository
         {
             Alertfilter alertfilter = new Alertfilter();
 
-            string upAddress = string.Empty;
+            string callerAddress = string.Empty;
             List<Filtercollection> Filtercollections = new List<Filtercollection>();
             List<Subsribedcollection> subsribedcollections = new List<Subsribedcollection>();
             if (ipaddress != null)
@@ -204,7 +204,7 @@ namespace MelsaNix.DataService.Repository
                     // unsubscribing name the caller the same way.
                     ipaddress = ipaddress.IsIPv4MappedToIPv6 ? ipaddress.MapToIPv4() : Dns.GetHostEntry(ipaddress).AddressList.First(x => x.AddressFamily == AddressFamily.InterNetwork);
                 }
-                upAddress = ipaddress.ToString();
+                callerAddress = ipaddress.ToString();
             }
             try
             {
@@ -293,7 +293,7 @@ namespace MelsaNix.DataService.Repository
         /// </summary>
         public async Task<List<CommandError>> SubscribeFiltercollection(string systemName, int target_Id, List<Filtercollection> filtercollection, List<Filtercollection> filtercollection2,IPAddress ipaddress, string username, string session_id, string group_name, string connection_id)
         {
-            string upAddress = ipaddress.ToString();
+            string callerAddress = ipaddress.ToString();
             List<CommandError> errorlist = new List<CommandError>();
             try
             {
@@ -314,18 +314,18 @@ namespace MelsaNix.DataService.Repository
                         string authpass = string.Empty;
                         if (validCredential.ISVALIDUSER == "YES" || groupid > 0)
                         {
-                            foreach (Filtercollection objClass in filtercollection)
+                            foreach (Filtercollection collection in filtercollection)
                             {
                                 httprequest = (HttpWebRequest)WebRequest.Create("http://localhost:8080/CollectionSubscriptionSubscribe");
 
                                 httprequest.Method = "POST";
-                                (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(upAddress, username);
+                                (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(callerAddress, username);
                                 if (authuser != "" && authpass != "")
                                 {
                                     httprequest.Credentials = new NetworkCredential(authuser, authpass);
                                     // InstanceNumber is an int, so it is written unquoted. The
                                     // destination names the caller's address on port 8080.
-                                    var data = "{\"InstanceNumber\": " + objClass.InstanceNumber + ", \"Destination\": \"http://" + ipaddress + ":8080/eventsink\"}";
+                                    var data = "{\"InstanceNumber\": " + collection.InstanceNumber + ", \"Destination\": \"http://" + ipaddress + ":8080/eventsink\"}";
                                     var bytes = Encoding.UTF8.GetBytes(data);
 
                                     httprequest.ContentType = "application/json";
@@ -348,11 +348,11 @@ namespace MelsaNix.DataService.Repository
                                             {
                                                 reader = new StreamReader(stream);
                                                 responseString = reader.ReadToEnd();
-                                                Logging.AppendLog(upAddress + "- Response From WMI - " + responseString, connection_id);
+                                                Logging.AppendLog(callerAddress + "- Response From WMI - " + responseString, connection_id);
                                             }
                                             catch (Exception ex)
                                             {
-                                                Logging.AppendLog(upAddress + "- Error - " + ex.Message, connection_id);
+                                                Logging.AppendLog(callerAddress + "- Error - " + ex.Message, connection_id);
                                                 utilitiesRepository.updateConnectionState(target_Id, 0);
                                                 mywebresp.Close();
                                                 reader.Close();
@@ -360,7 +360,7 @@ namespace MelsaNix.DataService.Repository
                                             }
                                             errorlist.Add(new CommandError
                                             {
-                                                IPAddress = upAddress,
+                                                IPAddress = callerAddress,
                                                 commandType = "Alert Subscribe",
                                                 commandResult = "Success"
                                             });
@@ -375,7 +375,7 @@ namespace MelsaNix.DataService.Repository
                                     }
                                 }
                             }
-                            foreach (var addedc in filtercollection2)
+                            foreach (var subscribed in filtercollection2)
                             {
                                 // Only instances in filtercollection2 that are missing from
                                 // filtercollection are unsubscribed. Every entry in
@@ -383,15 +383,15 @@ namespace MelsaNix.DataService.Repository
                                 // whether or not it was subscribed before. For example, with
                                 // filtercollection2 = {3,5} and filtercollection = {5,7}, 5 and 7
                                 // get a subscribe and only 3 gets an unsubscribe.
-                                if (!filtercollection.Any(x => x.InstanceNumber == addedc.InstanceNumber))
+                                if (!filtercollection.Any(x => x.InstanceNumber == subscribed.InstanceNumber))
                                 {
                                     httprequest = (HttpWebRequest)WebRequest.Create("http://localhost:8080/CollectionSubscriptionUnsubscribe");
                                     httprequest.Method = "POST";
-                                    (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(upAddress, username);
+                                    (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(callerAddress, username);
                                     if (authuser != "" && authpass != "")
                                     {
                                         httprequest.Credentials = new NetworkCredential(authuser, authpass);
-                                        var data = "{\"InstanceNumber\": " + addedc.InstanceNumber + ", \"Destination\": \"http://" + ipaddress + ":8080/eventsink\"}";
+                                        var data = "{\"InstanceNumber\": " + subscribed.InstanceNumber + ", \"Destination\": \"http://" + ipaddress + ":8080/eventsink\"}";
                                         var bytes = Encoding.UTF8.GetBytes(data);
                                         httprequest.ContentType = "application/json";
                                         httprequest.ContentLength = bytes.Length;
@@ -411,11 +411,11 @@ namespace MelsaNix.DataService.Repository
                                                 {
                                                     reader = new StreamReader(stream);
                                                     responseString = reader.ReadToEnd();
-                                                    Logging.AppendLog(upAddress + "- Response From WMI - " + responseString, connection_id);
+                                                    Logging.AppendLog(callerAddress + "- Response From WMI - " + responseString, connection_id);
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    Logging.AppendLog(upAddress + "- Error - " + ex.Message, connection_id);
+                                                    Logging.AppendLog(callerAddress + "- Error - " + ex.Message, connection_id);
                                                     utilitiesRepository.updateConnectionState(target_Id, 0);
                                                     mywebresp.Close();
                                                     reader.Close();
@@ -423,7 +423,7 @@ namespace MelsaNix.DataService.Repository
                                                 }
                                                 errorlist.Add(new CommandError
                                                 {
-                                                    IPAddress = upAddress,
+                                                    IPAddress = callerAddress,
                                                     commandType = "Alert Unsubscribe",
                                                     commandResult = "Success"
                                                 });
@@ -446,11 +446,11 @@ namespace MelsaNix.DataService.Repository
                         }
                         // Reached only when the access check passed, since the rejected branch
                         // returns before this line.
-                        Logging.AppendLog(upAddress + "- SE Filter Collection Subscribe Ended - " + DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss"), connection_id);
+                        Logging.AppendLog(callerAddress + "- SE Filter Collection Subscribe Ended - " + DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss"), connection_id);
                     }
                     else
                         throw new ArgumentException(Constants.InvalidHostId);
-                    Logging.AppendLog(upAddress + "- " + filtercollection.Count + " Filter Collection SE Subscribe Ended - " + DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss"), connection_id);
+                    Logging.AppendLog(callerAddress + "- " + filtercollection.Count + " Filter Collection SE Subscribe Ended - " + DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss"), connection_id);
                 }
                 else
                     throw new ArgumentException(Constants.InvalidToken);
@@ -472,7 +472,7 @@ namespace MelsaNix.DataService.Repository
         /// </summary>
         public async Task<List<CommandError>> UnsubscribeFiltercollection(string systemName, int target_Id, List<Filtercollection> filtercollection,IPAddress ipaddress, string username, string session_id, string group_name)
         {
-            string upAddress = ipaddress.ToString();
+            string callerAddress = ipaddress.ToString();
             // No connection id is passed in, so every log line from this method is written with an
             // empty id.
             string connection_id = string.Empty;
@@ -497,16 +497,16 @@ namespace MelsaNix.DataService.Repository
                         if (validCredential.ISVALIDUSER == "YES" || groupid > 0)
                         {
                             // An empty list sends no requests and returns an empty result.
-                            foreach (Filtercollection objClass in filtercollection)
+                            foreach (Filtercollection collection in filtercollection)
                             {
                                 httprequest = (HttpWebRequest)WebRequest.Create("http://localhost:8080/CollectionSubscriptionUnsubscribe");
 
                                 httprequest.Method = "POST";
-                                (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(upAddress, username);
+                                (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(callerAddress, username);
                                 if (authuser != "" && authpass != "")
                                 {
                                     httprequest.Credentials = new NetworkCredential(authuser, authpass);
-                                    var data = "{\"InstanceNumber\": " + objClass.InstanceNumber + ", \"Destination\": \"http://" + ipaddress + ":8080/eventsink\"}";
+                                    var data = "{\"InstanceNumber\": " + collection.InstanceNumber + ", \"Destination\": \"http://" + ipaddress + ":8080/eventsink\"}";
                                     var bytes = Encoding.UTF8.GetBytes(data);
                                     httprequest.ContentType = "application/json";
                                     httprequest.ContentLength = bytes.Length;
@@ -526,11 +526,11 @@ namespace MelsaNix.DataService.Repository
                                             {
                                                 reader = new StreamReader(stream);
                                                 responseString = reader.ReadToEnd();
-                                                Logging.AppendLog(upAddress + "- Response From WMI - " + responseString, connection_id);
+                                                Logging.AppendLog(callerAddress + "- Response From WMI - " + responseString, connection_id);
                                             }
                                             catch (Exception ex)
                                             {
-                                                Logging.AppendLog(upAddress + "- Error - " + ex.Message, connection_id);
+                                                Logging.AppendLog(callerAddress + "- Error - " + ex.Message, connection_id);
                                                 utilitiesRepository.updateConnectionState(target_Id, 0);
                                                 mywebresp.Close();
                                                 reader.Close();
@@ -538,7 +538,7 @@ namespace MelsaNix.DataService.Repository
                                             }
                                             errorlist.Add(new CommandError
                                             {
-                                                IPAddress = upAddress,
+                                                IPAddress = callerAddress,
                                                 commandType = "Alert Unsubscribe",
                                                 commandResult = "Success"
                                             });
@@ -559,7 +559,7 @@ namespace MelsaNix.DataService.Repository
                     }
                     else
                         throw new ArgumentException(Constants.InvalidHostId);
-                    Logging.AppendLog(upAddress + "- " + filtercollection.Count + " Filter Collection SE Unsubscribe Ended - " + DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss"), connection_id);
+                    Logging.AppendLog(callerAddress + "- " + filtercollection.Count + " Filter Collection SE Unsubscribe Ended - " + DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss"), connection_id);
                 }
                 else
                     throw new ArgumentException(Constants.InvalidToken);
