@@ -49,7 +49,7 @@ namespace MelsaNix.DataService.Repository
 
             try
             {
-                string restringentMode = string.Empty;
+                string restrictedMode = string.Empty;
                 if (username == null || username == "")
                 {
                     result = false; username = "Anybody"; session_id = "86516516516";
@@ -77,7 +77,7 @@ namespace MelsaNix.DataService.Repository
                     }
                     if (valid.user_group.ToLower().Trim() == "restricted")
                     {
-                        restringentMode = "RESTRICTED";
+                        restrictedMode = "RESTRICTED";
                     }
                 }
 
@@ -104,28 +104,28 @@ namespace MelsaNix.DataService.Repository
                                                            select q).OrderByDescending(p => p.settings_id);
                     if (settingsdb.ToList()[0].button_dependency == "0")
                     {
-                        dashJsonResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.firmwareinventory, string.Empty, 0, null, string.Empty, username, eventId, false, restringentMode);
+                        dashJsonResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.firmwareinventory, string.Empty, 0, null, string.Empty, username, eventId, false, restrictedMode);
                     }
                     else
                     {
-                        dashJsonResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.firmwareinventoryforbootconfig, string.Empty, 0, null, string.Empty, username, eventId, false, restringentMode);
+                        dashJsonResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.firmwareinventoryforbootconfig, string.Empty, 0, null, string.Empty, username, eventId, false, restrictedMode);
                     }
 
-                    usbRedirectionJsonResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.usbRedirection, string.Empty, 0, null, string.Empty, username, eventId, false, restringentMode);
+                    usbRedirectionJsonResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.usbRedirection, string.Empty, 0, null, string.Empty, username, eventId, false, restrictedMode);
 
-                    ExternalNicResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.getexternalnic, string.Empty, 0, null, string.Empty, username, eventId, false, restringentMode);
+                    ExternalNicResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.getexternalnic, string.Empty, 0, null, string.Empty, username, eventId, false, restrictedMode);
 
-                    ExternalFCPortResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.getexternalfcport, string.Empty, 0, null, string.Empty, username, eventId, false, restringentMode);
+                    ExternalFCPortResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.getexternalfcport, string.Empty, 0, null, string.Empty, username, eventId, false, restrictedMode);
 
-                    InternalfcResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.getinternalfcport, string.Empty, 0, null, string.Empty, username, eventId, false, restringentMode);
+                    InternalfcResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.getinternalfcport, string.Empty, 0, null, string.Empty, username, eventId, false, restrictedMode);
 
-                    BootConfig_status = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.BootConfigStatus, string.Empty, 0, null, string.Empty, username, eventId, false, restringentMode);
+                    BootConfig_status = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.BootConfigStatus, string.Empty, 0, null, string.Empty, username, eventId, false, restrictedMode);
 
-                    ContinueTextRedirectionResponse continuetextRedirectionResponse = await GetContinueTextRedirection(url, getDns.ToList()[0].dnsname, restringentMode, target_id, username, eventId);
+                    ContinueTextRedirectionResponse continuetextRedirectionResponse = await GetContinueTextRedirection(url, getDns.ToList()[0].dnsname, restrictedMode, target_id, username, eventId);
 
-                    string textRedirectionResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.getbioscommandfile, string.Empty, 0, null, string.Empty, username, eventId, false, restringentMode);
+                    string textRedirectionResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.getbioscommandfile, string.Empty, 0, null, string.Empty, username, eventId, false, restrictedMode);
 
-                    string functionResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.getfunctionstatus, string.Empty, 0, null, string.Empty, username, eventId, false, restringentMode);
+                    string functionResponse = await utilitiesRepository.GetvalidJSON(null, target_id, getDns.ToList()[0].dnsname, MelsaNix.Source_Files.Global.getfunctionstatus, string.Empty, 0, null, string.Empty, username, eventId, false, restrictedMode);
 
                     if (MelsaNix.Source_Files.Global.SelectedDatabase.ToLower() == "sqlite")
                     {
@@ -150,8 +150,8 @@ namespace MelsaNix.DataService.Repository
                     }
 
                     HardwareConfigurationRepository bmotypeinfo = new HardwareConfigurationRepository(MelsaNix.Source_Files.Global.dbselector, _logger, utilitiesRepository);
-                    string response = await bmotypeinfo.GetBMOType(getDns.ToList()[0].dnsname, restringentMode, target_id, username, eventId);
-                    JObject bmotyperesponse = JObject.Parse(response.ToString());
+                    string response = await bmotypeinfo.GetBMOType(getDns.ToList()[0].dnsname, restrictedMode, target_id, username, eventId);
+                    JObject bmotyperesponse = JObject.Parse(response);
 
                     if (bmotyperesponse.ContainsKey("error"))
                     {
@@ -198,8 +198,8 @@ namespace MelsaNix.DataService.Repository
                 }
                 if (eventId != 0)
                 {
-                    await discoverRepository.Update_ADMP_Events(ex.Message.ToString(), MelsaNix.Source_Files.Global.basesettings[9].ToString(), "", eveObj);
-                    await discoverRepository.Insert_ADMP_Faults(systemName, "Failed_To_Connect_SSH_image", ex.Message.ToString(), username);
+                    await discoverRepository.Update_ADMP_Events(ex.Message, MelsaNix.Source_Files.Global.basesettings[9], "", eveObj);
+                    await discoverRepository.Insert_ADMP_Faults(systemName, "Failed_To_Connect_SSH_image", ex.Message, username);
                 }
 
                 throw new ArgumentException(ex.Message);
@@ -214,7 +214,7 @@ namespace MelsaNix.DataService.Repository
                 string ValidateHost = "predefinedcommand " + systemName + " " + username + "/" + session_id;
                 string dummyusername = String.Empty;
                 Events eveObj = new Events();
-                string restringentMode = string.Empty;
+                string restrictedMode = string.Empty;
 
                 if (username == null || username == "")
                 {
@@ -243,7 +243,7 @@ namespace MelsaNix.DataService.Repository
                     }
                     if (valid.user_group.ToLower().Trim() == "restricted")
                     {
-                        restringentMode = "RESTRICTED";
+                        restrictedMode = "RESTRICTED";
                     }
                 }
 
@@ -257,7 +257,7 @@ namespace MelsaNix.DataService.Repository
                     }
 
                     httprequest = MelsaNix.Source_Files.Global.ConstructHttpRequestForRemoteConsole("predefinedcommand", systemName);
-                    string jsonResponse = await utilitiesRepository.RestRequestAsync(httprequest, "BootToText", username, eventId, restringentMode);
+                    string jsonResponse = await utilitiesRepository.RestRequestAsync(httprequest, "BootToText", username, eventId, restrictedMode);
                     return await GetUSBredirectionfromDB(systemName, target_id, jsonResponse, username);
                 }
                 else
@@ -270,7 +270,7 @@ namespace MelsaNix.DataService.Repository
                     }
                     if (eventId != 0)
                     {
-                        await discoverRepository.Update_ADMP_Events("Invalid Session id", MelsaNix.Source_Files.Global.basesettings[9].ToString(), "", eveObj);
+                        await discoverRepository.Update_ADMP_Events("Invalid Session id", MelsaNix.Source_Files.Global.basesettings[9], "", eveObj);
                         await discoverRepository.Insert_ADMP_Faults(systemName, "Failed_To_Connect_SSH_image", "Invalid Session id", username);
                     }
                     throw new ArgumentException("Invalid Session id");
