@@ -11,9 +11,9 @@ namespace MelsaNix.DataService.Interfaces
         public Task<List<BoottoBIOSMember>?> GetBootToBIOS(string systemName, int target_id, string username, string session_id, string group_name, string connection_id);
         public Task<List<BoottoBIOSMember>?> GetBootobiosfromDB(string system_name, int system_id, string json_response, string user_id);
         /// <summary>
-        /// action picks connect or disconnect; instenceNumber picks the instance on the target.
+        /// action picks connect or disconnect; instanceNumber picks the instance on the target.
         /// </summary>
-        public Task<Members?> BootToBIOSConnectDisconnect(string systemName, string action, int target_Id, int instenceNumber, string username, string session_id, string group_name, string connection_id);
+        public Task<Members?> BootToBIOSConnectDisconnect(string systemName, string action, int target_Id, int instanceNumber, string username, string session_id, string group_name, string connection_id);
         public Task<List<IPinterface>> GetBootToBIOSIPinterface(string systemName, int target_id, string username);
     }
 }

@@ -95,7 +95,7 @@ namespace MelsaNix.DataService.Repository
             {
                 int count = 0;
                 JArray items = new JArray();
-                object data = null;
+                string data = null;
                 JObject members = JObject.Parse(json_response);
                 try
                 {
@@ -111,7 +111,7 @@ namespace MelsaNix.DataService.Repository
                 // deserialization gives null, and the loop throws.
                 items = (JArray)members["Members"];
                 data = JsonConvert.SerializeObject(items);
-                List<BoottoBIOSMember> res = JsonConvert.DeserializeObject<List<BoottoBIOSMember>>(data.ToString());
+                List<BoottoBIOSMember> res = JsonConvert.DeserializeObject<List<BoottoBIOSMember>>(data);
 
                 foreach (var item in res)
                 {
@@ -203,7 +203,7 @@ namespace MelsaNix.DataService.Repository
         /// connection details for the first returned member, merged with the cloud server settings.
         /// The result is null if Members is empty.
         /// </summary>
-        public async Task<Members> BootToBIOSConnectDisconnect(string systemName, string action, int target_Id, int instenceNumber,
+        public async Task<Members> BootToBIOSConnectDisconnect(string systemName, string action, int target_Id, int instanceNumber,
              string username, string session_id, string group_name, string connection_id)
         {
             var eventId = 0;
@@ -212,7 +212,7 @@ namespace MelsaNix.DataService.Repository
             CommandError cmm = new CommandError();
             string get_Response = string.Empty;
             JArray items = new JArray();
-            object data2 = null;
+            string data = null;
             JObject members = null;
             Members member = null;
             try
@@ -221,7 +221,7 @@ namespace MelsaNix.DataService.Repository
                    "Change USB redirection Operation Started on :" + systemName, systemName, username);
 
                 get_Response = await this.utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName,
-                    Source_Files.Global.kvmredirectionaction, action, instenceNumber, null, action, action, instenceNumber, false, "");
+                    Source_Files.Global.kvmredirectionaction, action, instanceNumber, null, action, action, instanceNumber, false, "");
 
                 httprequest = Global.ConstructHttpRequest(get_Response);
                 output = await this.utilitiesRepository.RestRequestAsync(httprequest, "kvmredirectionaction");
@@ -261,8 +261,8 @@ namespace MelsaNix.DataService.Repository
                     throw new Exception("Error: " + ex.Message);
                 }
                 items = (JArray)members["Members"];
-                data2 = JsonConvert.SerializeObject(items);
-                List<Members> res = JsonConvert.DeserializeObject<List<Members>>(data2.ToString());
+                data = JsonConvert.SerializeObject(items);
+                List<Members> res = JsonConvert.DeserializeObject<List<Members>>(data);
                 // Only the first dash settings row is used; if none exists, the property reads
                 // below throw once a member is present.
                 var dash_setting = await _context.Query<tblDashSettings>(Global.SelectedDatabase)
@@ -322,9 +322,8 @@ namespace MelsaNix.DataService.Repository
                     eventId = await this.utilitiesRepository.Addevents(events, false);
                     // The notification is built from the stored row rather than the local object,
                     // so it carries the saved date_created and date_modified.
-                    var data = await _context.Query<Events>(Global.SelectedDatabase)
+                    var res = await _context.Query<Events>(Global.SelectedDatabase)
                                     .Where(a => a.event_id == eventId).FirstOrDefaultAsync();
-                    var res = data;
                     var msg = new Message
                     {
                         profile_name = "boottobios",
