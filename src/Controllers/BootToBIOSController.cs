@@ -114,7 +114,7 @@ namespace MelsaNix.Controllers
             int systemid = system_id.Value<int>();
             string userId = user_id.Value<string>();
             string json_Response = json_response.Value<string>();
-            var output = await bootToBIOSRepository.GetBootobiosfromDB(systemname, systemid, json_Response, userId);
+            var output = await bootToBIOSRepository.GetBootToBIOSfromDB(systemname, systemid, json_Response, userId);
             return Ok(output);
         }
 

@@ -9,7 +9,7 @@ namespace MelsaNix.DataService.Interfaces
     {
 
         public Task<List<BoottoBIOSMember>?> GetBootToBIOS(string systemName, int target_id, string username, string session_id, string group_name, string connection_id);
-        public Task<List<BoottoBIOSMember>?> GetBootobiosfromDB(string system_name, int system_id, string json_response, string user_id);
+        public Task<List<BoottoBIOSMember>?> GetBootToBIOSfromDB(string system_name, int system_id, string json_response, string user_id);
         /// <summary>
         /// action picks connect or disconnect; instanceNumber picks the instance on the target.
         /// </summary>

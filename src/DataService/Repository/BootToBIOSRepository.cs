@@ -38,7 +38,7 @@ namespace MelsaNix.DataService.Repository
 
         /// <summary>
         /// Asks the host live for its KVM redirection services and keeps those that serve
-        /// firmware-setup sessions, as GetBootobiosfromDB does with a stored reply. The event is
+        /// firmware-setup sessions, as GetBootToBIOSfromDB does with a stored reply. The event is
         /// opened first and closed afterwards, and the outcome goes only to the caller's connection.
         /// </summary>
         public async Task<List<BoottoBIOSMember>> GetBootToBIOS(string systemName, int target_id, string username, string session_id, string group_name, string connection_id)
@@ -65,7 +65,7 @@ namespace MelsaNix.DataService.Repository
             List<BoottoBIOSMember> boot_to_BIOS = null;
             try
             {
-                boot_to_BIOS = await GetBootobiosfromDB(systemName, target_id, output, username);
+                boot_to_BIOS = await GetBootToBIOSfromDB(systemName, target_id, output, username);
             }
             finally
             {
@@ -86,7 +86,7 @@ namespace MelsaNix.DataService.Repository
         /// Filters the session list in json_response down to supported KVM redirection instances.
         /// system_id and user_id are accepted but not read here.
         /// </summary>
-        public async Task<List<BoottoBIOSMember>> GetBootobiosfromDB(string system_name, int system_id, string json_response,
+        public async Task<List<BoottoBIOSMember>> GetBootToBIOSfromDB(string system_name, int system_id, string json_response,
             string user_id)
         {
             List<BoottoBIOSMember> boot_to_BIOS = new List<BoottoBIOSMember>();
