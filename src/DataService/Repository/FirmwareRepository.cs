@@ -66,8 +66,7 @@ namespace MelsaNix.DataService.Repository
 					eventId = await utilitiesRepository.Addevents(_event_data, true);
 					path = Request_data;
 					httprequest = Global.ConstructHttpRequest(path);
-					string response = await utilitiesRepository.RestRequestAsync(httprequest, "install");
-					json_response = response;
+					json_response = await utilitiesRepository.RestRequestAsync(httprequest, "install");
 					JObject jsonObj = JObject.Parse(json_response);
 
 					try
@@ -144,30 +143,30 @@ namespace MelsaNix.DataService.Repository
 
 		public async Task<List<SoftwareMember>> GetsoftwareupgradefromDB(string system_name, int system_id, string json_response, string user_id)
         {
-            JArray collectioncontrollers = new JArray();
+            JArray members = new JArray();
             var response_list = new List<SoftwareMember>();
             try
             {
-                var _request = JObject.Parse(json_response);
+                var reply = JObject.Parse(json_response);
 
                 try
                 {
-                    Global.CheckHostError(_request, system_name);
+                    Global.CheckHostError(reply, system_name);
                 }
                 catch (Exception e)
                 {
                     throw new Exception("Error: " + e.Message);
                 }
 
-                collectioncontrollers = (JArray)_request["Members"];
+                members = (JArray)reply["Members"];
                 response_list = new List<SoftwareMember>();
 
-                foreach (JToken item in collectioncontrollers)
+                foreach (JToken item in members)
                 {
                     response_list.Add(new SoftwareMember(
-                        item["ElementName"].Value<string>(), //updated to match subdata
+                        item["ElementName"].Value<string>(),
                         item["VersionString"].Value<string>(),
-                       item["InstanceNumber"].Value<int>() //updated to match subdata
+                       item["InstanceNumber"].Value<int>()
                         ));
                 }
             }
@@ -179,11 +178,10 @@ namespace MelsaNix.DataService.Repository
             return response_list;
         }
 
-		public async Task<CommandError> Applysoftwareupgrade(string systemName, int target_Id, string URL, int instencenumber, string username, string session_id, string group_name, string connection_id)
+		public async Task<CommandError> Applysoftwareupgrade(string systemName, int target_Id, string URL, int instanceNumber, string username, string session_id, string group_name, string connection_id)
 		{
 
 			var eventId = 0;
-			string path, URI = string.Empty;
 			CommandError error = new CommandError();
 			bool isSuccess = true;
 			string json_response = null;
@@ -195,9 +193,7 @@ namespace MelsaNix.DataService.Repository
 				{
 					await utilitiesRepository.AddLogs(LogSeverity.Information, "User Interface", "Software Upgrade", "Software Upgrade Operation Started on :" + systemName, systemName, username);
 
-					URI = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.applysoftwareupgrade, null, instencenumber, null, string.Empty, URL);
-
-					json_request = URI;
+					json_request = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.applysoftwareupgrade, null, instanceNumber, null, string.Empty, URL);
 
 					Events _event_data = new Events()
 					{
@@ -217,10 +213,8 @@ namespace MelsaNix.DataService.Repository
 						is_viewed = false
 					};
 					eventId = await utilitiesRepository.Addevents(_event_data, true);
-					path = URI;
-					httprequest = Global.ConstructHttpRequest(path);
-					string response = await utilitiesRepository.RestRequestAsync(httprequest, "install");
-					json_response = response;
+					httprequest = Global.ConstructHttpRequest(json_request);
+					json_response = await utilitiesRepository.RestRequestAsync(httprequest, "install");
 					JObject jsonObj = JObject.Parse(json_response);
 
 					try
