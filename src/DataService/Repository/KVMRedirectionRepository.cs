@@ -94,15 +94,12 @@ namespace MelsaNix.DataService.Repository
             // passes false with the same event_id, so both steps land on one event row.
             var eventId = await utilitiesRepository.Addevents(startEvent, true);
 
-            string SoapRequest = string.Empty;
-
             //AddLog to Log Console
             await utilitiesRepository.AddLogs(LogSeverity.Information, "User Interface", "KVM Redirection", $"KVM Redirection Operation Started on :{systemName}", systemName, username);
 
-            SoapRequest = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.kvmredirectionaction, Global.startoskvm, 0, null, string.Empty, string.Empty);
-            json_request = SoapRequest;
+            json_request = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.kvmredirectionaction, Global.startoskvm, 0, null, string.Empty, string.Empty);
 
-            httprequest = Global.ConstructHttpRequest(SoapRequest);
+            httprequest = Global.ConstructHttpRequest(json_request);
 
             json_response = await utilitiesRepository.RestRequestAsync(httprequest, Global.kvmredirectionaction);
             var responseObject = JObject.Parse(json_response);
@@ -155,13 +152,10 @@ namespace MelsaNix.DataService.Repository
                 json_response = json_response,
                 is_viewed = false
             };
-            var resultId = await utilitiesRepository.Addevents(events, false);
-            eventId = resultId;
+            eventId = await utilitiesRepository.Addevents(events, false);
             // The event is read back from the database so the message carries the stored values,
             // including date_created and date_modified, not the local ones.
-            var result = _context.Query<Events>(Global.SelectedDatabase).FirstOrDefaultAsync(a => a.event_id == eventId);
-            var resul = await result;
-            var ev = resul;
+            var ev = await _context.Query<Events>(Global.SelectedDatabase).FirstOrDefaultAsync(a => a.event_id == eventId);
             var message = new Message()
             {
                 profile_name = "kvmredirection",
@@ -250,10 +244,9 @@ namespace MelsaNix.DataService.Repository
         /// </summary>
         public async Task<string> GetContentType(string path)
         {
-            var Filepath = path;
             var provider = new FileExtensionContentTypeProvider();
             string contentType;
-            if (!provider.TryGetContentType(Filepath, out contentType))
+            if (!provider.TryGetContentType(path, out contentType))
             {
                 contentType = "application/octet-stream";
             }
@@ -266,7 +259,7 @@ namespace MelsaNix.DataService.Repository
         /// returns its connection details, joined with the cloud server settings. The finally block always closes the
         /// event and notifies the caller, even when the request throws.
         /// </summary>
-        public async Task<Members> KVMConnectDisconnect(string systemName, int target_Id, int instenceNumber, string username, string session_id, string group_name, string connection_id, string action)
+        public async Task<Members> KVMConnectDisconnect(string systemName, int target_Id, int instanceNumber, string username, string session_id, string group_name, string connection_id, string action)
         {
             Members members = new Members();
             CommandError commandError = new CommandError();
@@ -302,20 +295,19 @@ namespace MelsaNix.DataService.Repository
                     eventId = await utilitiesRepository.Addevents(startEvent, true);
 
                     //Check remote provisioning status
-                    var csms = await _context.Query<tblsystems>(Global.SelectedDatabase).FirstOrDefaultAsync(a => a.ip4address == systemName);
+                    var system = await _context.Query<tblsystems>(Global.SelectedDatabase).FirstOrDefaultAsync(a => a.ip4address == systemName);
 
                     // For systems marked "AD", the request is addressed by DNS name rather than
                     // the IP address the caller passed. Later logs and the closing event also use
                     // that name.
-                    if (csms != null && csms.system_environment == "AD")
+                    if (system != null && system.system_environment == "AD")
                     {
-                        systemName = csms.dnsname;
+                        systemName = system.dnsname;
                     }
 
-                    var SoapRequest = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.kvmredirectionaction, Global.startoskvm, instenceNumber, null, action, string.Empty);
-                    json_request = SoapRequest;
+                    json_request = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.kvmredirectionaction, Global.startoskvm, instanceNumber, null, action, string.Empty);
 
-                    httprequest = Global.ConstructHttpRequest(SoapRequest);
+                    httprequest = Global.ConstructHttpRequest(json_request);
 
                     json_response = await utilitiesRepository.RestRequestAsync(httprequest, "kvmredirectionaction");
                     var responseObject = JObject.Parse(json_response);
@@ -382,13 +374,10 @@ namespace MelsaNix.DataService.Repository
                     json_response = json_response,
                     is_viewed = false
                 };
-                var resultId = await utilitiesRepository.Addevents(events, false);
                 // The id returned by the update call is used for the lookup and the message. It is
                 // not assumed to match the id of the pending event.
-                eventId = resultId;
-                var result = _context.Query<Events>(Global.SelectedDatabase).FirstOrDefaultAsync(a => a.event_id == eventId);
-                var resul = await result;
-                var ev = resul;
+                eventId = await utilitiesRepository.Addevents(events, false);
+                var ev = await _context.Query<Events>(Global.SelectedDatabase).FirstOrDefaultAsync(a => a.event_id == eventId);
                 var message = new Message()
                 {
                     profile_name = "kvmredirection",
