@@ -61,12 +61,10 @@ namespace MelsaNix.DataService.Repository
                     _logger.LogInformation("Getting available power status on: " + target.dnsname);
 
                     // Get power status URL
-                    string dataUrl = await utilitiesRepository.GetvalidJSON(string.Empty, 0, target.dnsname, Global.powerstatus, string.Empty, 0, null, string.Empty, string.Empty, 0, false, "");
-                    jsonresponse = dataUrl;
+                    jsonresponse = await utilitiesRepository.GetvalidJSON(string.Empty, 0, target.dnsname, Global.powerstatus, string.Empty, 0, null, string.Empty, string.Empty, 0, false, "");
                     httprequest = Global.ConstructHttpRequest(jsonresponse);
 
-                    string timeOutRes = await utilitiesRepository.RestRequestAsync(httprequest, "powerstatus");
-                    responseData = timeOutRes;
+                    responseData = await utilitiesRepository.RestRequestAsync(httprequest, "powerstatus");
                     JObject jsonResult = JObject.Parse(responseData);
 
                     try
