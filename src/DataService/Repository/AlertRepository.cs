@@ -73,7 +73,7 @@ namespace MelsaNix.DataService.Repository
                             // The agent is always reached at localhost:8080. The caller's address
                             // is used only to look up credentials and to build the event sink
                             // destination.
-                            httprequest = (HttpWebRequest)WebRequest.Create("http://localhost:8080/CollectionFilters");
+                            httprequest = (HttpWebRequest)WebRequest.Create(Global.AgentUrl + "/CollectionFilters");
                             httprequest.Method = "GET";
                             (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(callerAddress, username);
                             if (authuser != "" && authpass != "")
@@ -104,7 +104,7 @@ namespace MelsaNix.DataService.Repository
                                     response = responseString;
                                 }
                 
-                                httprequest = (HttpWebRequest)WebRequest.Create("http://localhost:8080/CollectionSubscriptions");
+                                httprequest = (HttpWebRequest)WebRequest.Create(Global.AgentUrl + "/CollectionSubscriptions");
 
                                 httprequest.Method = "GET";
                                 (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(callerAddress, username);
@@ -316,7 +316,7 @@ namespace MelsaNix.DataService.Repository
                         {
                             foreach (Filtercollection collection in filtercollection)
                             {
-                                httprequest = (HttpWebRequest)WebRequest.Create("http://localhost:8080/CollectionSubscriptionSubscribe");
+                                httprequest = (HttpWebRequest)WebRequest.Create(Global.AgentUrl + "/CollectionSubscriptionSubscribe");
 
                                 httprequest.Method = "POST";
                                 (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(callerAddress, username);
@@ -385,7 +385,7 @@ namespace MelsaNix.DataService.Repository
                                 // get a subscribe and only 3 gets an unsubscribe.
                                 if (!filtercollection.Any(x => x.InstanceNumber == subscribed.InstanceNumber))
                                 {
-                                    httprequest = (HttpWebRequest)WebRequest.Create("http://localhost:8080/CollectionSubscriptionUnsubscribe");
+                                    httprequest = (HttpWebRequest)WebRequest.Create(Global.AgentUrl + "/CollectionSubscriptionUnsubscribe");
                                     httprequest.Method = "POST";
                                     (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(callerAddress, username);
                                     if (authuser != "" && authpass != "")
@@ -499,7 +499,7 @@ namespace MelsaNix.DataService.Repository
                             // An empty list sends no requests and returns an empty result.
                             foreach (Filtercollection collection in filtercollection)
                             {
-                                httprequest = (HttpWebRequest)WebRequest.Create("http://localhost:8080/CollectionSubscriptionUnsubscribe");
+                                httprequest = (HttpWebRequest)WebRequest.Create(Global.AgentUrl + "/CollectionSubscriptionUnsubscribe");
 
                                 httprequest.Method = "POST";
                                 (authuser, authpass) = utilitiesRepository.Login_Credentials_For_Agent(callerAddress, username);
