@@ -38,7 +38,7 @@ namespace MelsaNix.DataService.Repository
         public async Task<DashResponse> GetBootToText(string systemName, string url, int target_id, string username, string session_id, string group_name, string connection_id)
         {
             string dashJsonResponse; string usbRedirectionJsonResponse; string ExternalNicResponse; string ExternalFCPortResponse; string InternalfcResponse; string BootConfig_status;
-            string dummyusername = string.Empty; bool result;
+            string bareUsername = string.Empty; bool result;
             string redirectionType = string.Empty; bool TceSmrControlFunc = false;  // To decide to check keyboard and mouse request sent updation status
             BootConfigDetails keyboardandmouse = null; // To get keyboard and mouse request sent details
             BootConfigDetails functionstatus = null;
@@ -61,14 +61,14 @@ namespace MelsaNix.DataService.Repository
                         username = username.ToLower();
                         string[] UserstringSeperator = new string[] { "//", "\\" };
                         string[] structureList = username.Split(UserstringSeperator, StringSplitOptions.None);
-                        dummyusername = structureList[1];
+                        bareUsername = structureList[1];
                     }
                     else
                     {
-                        dummyusername = username;
+                        bareUsername = username;
                     }
 
-                    ValidCredential valid = await authenticateRepository.CheckUserRolePermissionByUsername(dummyusername, MelsaNix.Source_Files.Global.SelectedDatabase);
+                    ValidCredential valid = await authenticateRepository.CheckUserRolePermissionByUsername(bareUsername, MelsaNix.Source_Files.Global.SelectedDatabase);
 
                     result = await utilitiesRepository.CheckSessionId(username, session_id, valid.user_group);
                     if (valid.user_group == null)
@@ -212,7 +212,7 @@ namespace MelsaNix.DataService.Repository
             {
                 string eventAffectedIP; int eventId = 0; bool result;
                 string ValidateHost = "predefinedcommand " + systemName + " " + username + "/" + session_id;
-                string dummyusername = String.Empty;
+                string bareUsername = String.Empty;
                 Events eveObj = new Events();
                 string restrictedMode = string.Empty;
 
@@ -227,14 +227,14 @@ namespace MelsaNix.DataService.Repository
                         username = username.ToLower();
                         string[] UserstringSeperator = new string[] { "//", "\\" };
                         string[] structureList = username.Split(UserstringSeperator, System.StringSplitOptions.None);
-                        dummyusername = structureList[1];
+                        bareUsername = structureList[1];
                     }
                     else
                     {
-                        dummyusername = username;
+                        bareUsername = username;
                     }
 
-                    ValidCredential valid = await authenticateRepository.CheckUserRolePermissionByUsername(dummyusername, MelsaNix.Source_Files.Global.SelectedDatabase);
+                    ValidCredential valid = await authenticateRepository.CheckUserRolePermissionByUsername(bareUsername, MelsaNix.Source_Files.Global.SelectedDatabase);
 
                     result = await utilitiesRepository.CheckSessionId(username, session_id, valid.user_group);
                     if (valid.user_group == null)
