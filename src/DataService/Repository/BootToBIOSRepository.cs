@@ -153,7 +153,7 @@ namespace MelsaNix.DataService.Repository
         public async Task<List<IPinterface>> GetBootToBIOSIPinterface(string systemName, int target_id, string username)
         {
             ValidCredential validCredential = new ValidCredential();
-            string get_url = string.Empty;
+            string json_request = string.Empty;
             await this.utilitiesRepository.AddLogs(LogSeverity.Information, "User Interface", "Boot to BIOS",
                    "Boot to BIOS Operation Started on : " + systemName, systemName, username);
 
@@ -161,12 +161,11 @@ namespace MelsaNix.DataService.Repository
             try
             {
                 string output = null;
-                string get_Response = string.Empty;
                 JArray items = new JArray();
-                get_url = await this.utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName,
+                json_request = await this.utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName,
                     Source_Files.Global.ipinterface, string.Empty, 0, null, string.Empty, string.Empty, 0, false, "");
 
-                httprequest = Global.ConstructHttpRequest(get_url);
+                httprequest = Global.ConstructHttpRequest(json_request);
                 output = await this.utilitiesRepository.RestRequestAsync(httprequest, "ipinterface");
                 JObject members = JObject.Parse(output);
                 try
@@ -209,8 +208,7 @@ namespace MelsaNix.DataService.Repository
             var eventId = 0;
             bool isSuccessful = true;
             string output = null;
-            CommandError cmm = new CommandError();
-            string get_Response = string.Empty;
+            string json_request = string.Empty;
             JArray items = new JArray();
             string data = null;
             JObject members = null;
@@ -220,10 +218,10 @@ namespace MelsaNix.DataService.Repository
                 await this.utilitiesRepository.AddLogs(LogSeverity.Information, "User Interface", "USB Redirection",
                    "Change USB redirection Operation Started on :" + systemName, systemName, username);
 
-                get_Response = await this.utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName,
+                json_request = await this.utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName,
                     Source_Files.Global.kvmredirectionaction, action, instanceNumber, null, action, action, instanceNumber, false, "");
 
-                httprequest = Global.ConstructHttpRequest(get_Response);
+                httprequest = Global.ConstructHttpRequest(json_request);
                 output = await this.utilitiesRepository.RestRequestAsync(httprequest, "kvmredirectionaction");
                 members = JObject.Parse(output);
 
@@ -239,7 +237,7 @@ namespace MelsaNix.DataService.Repository
                     is_completed = false,
                     is_success = false,
                     date_created = DateTime.Now,
-                    json_request = get_Response,
+                    json_request = json_request,
                     json_response = string.Empty,
                     is_viewed = false
                 };
