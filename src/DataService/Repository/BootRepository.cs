@@ -309,77 +309,77 @@ namespace MelsaNix.DataService.Repository
                     // instead.
                     if (bootorder.Length == 1)
                     {
-                        foreach (string bit in bootarray)
+                        foreach (string device in bootarray)
                         {
                             // If several known names occur, the last match in the list order wins.
                             // If none match, bootType stays empty.
-                            if (bootsplitresult.Contains(bit))
+                            if (bootsplitresult.Contains(device))
                             {
-                                if (bit == "BiosSetup")
+                                if (device == "BiosSetup")
                                 {
                                     bootType = "0x0001";
                                 }
-                                else if (bit == "F11BootMenu")
+                                else if (device == "F11BootMenu")
                                 {
                                     bootType = "0x0002";
                                 }
-                                else if (bit == "HttpBoot")
+                                else if (device == "HttpBoot")
                                 {
                                     bootType = "0x0003";
                                 }
-                                else if (bit == "None")
+                                else if (device == "None")
                                 {
                                     bootType = "0x0004";
                                 }
-                                else if (bit == "NotBooted")
+                                else if (device == "NotBooted")
                                 {
                                     bootType = "0x0005";
                                 }
-                                else if (bit == "Pxe")
+                                else if (device == "Pxe")
                                 {
                                     bootType = "0x0006";
                                 }
-                                else if (bit == "UefiBootMenu")
+                                else if (device == "UefiBootMenu")
                                 {
                                     bootType = "0x0007";
                                 }
-                                else if (bit == "UefiHttp")
+                                else if (device == "UefiHttp")
                                 {
                                     bootType = "0x0008";
                                 }
-                                else if (bit == "UefiShell")
+                                else if (device == "UefiShell")
                                 {
                                     bootType = "0x0009";
                                 }
-                                else if (bit == "uefiTarget")
+                                else if (device == "uefiTarget")
                                 {
                                     bootType = "0x000a";
                                 }
-                                else if (bit == "Usb")
+                                else if (device == "Usb")
                                 {
                                     bootType = "0x000b";
                                 }
-                                else if (bit == "UsbBoot")
+                                else if (device == "UsbBoot")
                                 {
                                     bootType = "0x000c";
                                 }
-                                else if (bit == "CD")
+                                else if (device == "CD")
                                 {
                                     bootType = "0x000d";
                                 }
-                                else if (bit == "Floppy")
+                                else if (device == "Floppy")
                                 {
                                     bootType = "0x000e";
                                 }
-                                else if (bit == "Hdd")
+                                else if (device == "Hdd")
                                 {
                                     bootType = "0x000f";
                                 }
-                                else if (bit == "BiosCd")
+                                else if (device == "BiosCd")
                                 {
                                     bootType = "0x0010";
                                 }
-                                else if (bit == "UsbCd")
+                                else if (device == "UsbCd")
                                 {
                                     bootType = "0x0011";
                                 }
