@@ -59,10 +59,9 @@ namespace MelsaNix.DataService.Repository
                 int system_id = await context.GetSystemID(targetid, systemName);
                 string json = "Attribute:CollectInformation";
                 string json_response = await new IloRESTAPI(systemName).RunIloRequest(json, "C");
-                string data = json_response;
                 // An empty controller reply is treated as a failure; the caught exception only
                 // sets the error flag used when choosing the event.
-                if (string.IsNullOrEmpty(data))
+                if (string.IsNullOrEmpty(json_response))
                 {
                     throw new ArgumentException("Boot operation failed.");
                 }
@@ -123,7 +122,6 @@ namespace MelsaNix.DataService.Repository
         {
             ValidCredential validCredential = new ValidCredential();
             string message = string.Empty;
-            BootConfigurationMember bootConfja = new BootConfigurationMember();
            
             List<BootConfigurationMember> bt = new List<BootConfigurationMember>();
             try
@@ -146,8 +144,7 @@ namespace MelsaNix.DataService.Repository
                 string bootconfigres = JsonConvert.SerializeObject(jsonResponse);
                 try
                 {
-                    var jsonToindiconffpl = JsonConvert.DeserializeObject<BootConfigurationMember>(bootconfigres);
-                    bt.Add(jsonToindiconffpl); 
+                    bt.Add(JsonConvert.DeserializeObject<BootConfigurationMember>(bootconfigres));
                 }
                 catch(Exception ex)
                 {
@@ -174,7 +171,7 @@ namespace MelsaNix.DataService.Repository
         /// are returned as a single CommandError carrying the exception message; an empty list
         /// means no exception was raised.
         /// </summary>
-        public async Task<List<CommandError>> ChangeBootConfig(string systemName, int targetid, int selectedinstence, string[] bootorder, bool isDefaultconfiguration, bool isNextConfiguration, bool IsNextSingleConfiguration, string username, string session_id, string group_name, string connection_id)
+        public async Task<List<CommandError>> ChangeBootConfig(string systemName, int targetid, int selectedInstance, string[] bootorder, bool isDefaultconfiguration, bool isNextConfiguration, bool IsNextSingleConfiguration, string username, string session_id, string group_name, string connection_id)
         {
             CommandError error = new CommandError();
             List<CommandError> errorresult = new List<CommandError>();
@@ -206,7 +203,7 @@ namespace MelsaNix.DataService.Repository
                     throw new ArgumentException("Boot operation failed");
                 }
                 // Get System ID
-                systemid = Convert.ToInt32(await context.GetSystemID(targetid, systemName));
+                systemid = await context.GetSystemID(targetid, systemName);
 
                 // Get Boot Configuration
                 List<BootConfigurationMember> bt = await GetBootConfig(systemName, targetid, username, session_id, group_name, connection_id);
@@ -220,7 +217,7 @@ namespace MelsaNix.DataService.Repository
                 {
                     // Index 0 of the boot data and of its trusted modules must exist, or these
                     // lookups throw and the error is returned to the caller.
-                    if (selectedinstence == (int)CommonEnum.SetBootConfig.CurrentBoot && isDefaultconfiguration == true)
+                    if (selectedInstance == (int)CommonEnum.SetBootConfig.CurrentBoot && isDefaultconfiguration == true)
                     {
                         string tpmstate = bt[0].TrustedModules[0].Status.State;
                         string tpmInterface = bt[0].TrustedModules[0].InterfaceType;
@@ -228,7 +225,7 @@ namespace MelsaNix.DataService.Repository
                         // and clears the boot order.
                         jsonresponse = "\"CurrentBootSourceOverrideEnabled\":\"Disabled\",\"BootSourceOverrideEnabled\":\"Disabled\",\"BootOrder\":[]";
                     }
-                    else if (selectedinstence == (int)CommonEnum.SetBootConfig.CurrentBoot)
+                    else if (selectedInstance == (int)CommonEnum.SetBootConfig.CurrentBoot)
                     {
                         string tpmstate = bt[0].TrustedModules[0].Status.State;
                         string tpmInterface = bt[0].TrustedModules[0].InterfaceType;
@@ -303,7 +300,7 @@ namespace MelsaNix.DataService.Repository
                     }
                 }
                 // For Execute BIOS Boot configuration
-                if (selectedinstence == (int)CommonEnum.SetBootConfig.ProvisionBootmenu && isDefaultconfiguration == false)
+                if (selectedInstance == (int)CommonEnum.SetBootConfig.ProvisionBootmenu && isDefaultconfiguration == false)
                 {
                     string json = string.Empty;
                     string[] bootsplitresult = bootorder;
@@ -312,77 +309,77 @@ namespace MelsaNix.DataService.Repository
                     // instead.
                     if (bootorder.Length == 1)
                     {
-                        foreach (string bit in bootarray)
+                        foreach (string device in bootarray)
                         {
                             // If several known names occur, the last match in the list order wins.
                             // If none match, bootType stays empty.
-                            if (bootsplitresult.Contains(bit))
+                            if (bootsplitresult.Contains(device))
                             {
-                                if (bit == "BiosSetup")
+                                if (device == "BiosSetup")
                                 {
                                     bootType = "0x0001";
                                 }
-                                else if (bit == "F11BootMenu")
+                                else if (device == "F11BootMenu")
                                 {
                                     bootType = "0x0002";
                                 }
-                                else if (bit == "HttpBoot")
+                                else if (device == "HttpBoot")
                                 {
                                     bootType = "0x0003";
                                 }
-                                else if (bit == "None")
+                                else if (device == "None")
                                 {
                                     bootType = "0x0004";
                                 }
-                                else if (bit == "NotBooted")
+                                else if (device == "NotBooted")
                                 {
                                     bootType = "0x0005";
                                 }
-                                else if (bit == "Pxe")
+                                else if (device == "Pxe")
                                 {
                                     bootType = "0x0006";
                                 }
-                                else if (bit == "UefiBootMenu")
+                                else if (device == "UefiBootMenu")
                                 {
                                     bootType = "0x0007";
                                 }
-                                else if (bit == "UefiHttp")
+                                else if (device == "UefiHttp")
                                 {
                                     bootType = "0x0008";
                                 }
-                                else if (bit == "UefiShell")
+                                else if (device == "UefiShell")
                                 {
                                     bootType = "0x0009";
                                 }
-                                else if (bit == "uefiTarget")
+                                else if (device == "uefiTarget")
                                 {
                                     bootType = "0x000a";
                                 }
-                                else if (bit == "Usb")
+                                else if (device == "Usb")
                                 {
                                     bootType = "0x000b";
                                 }
-                                else if (bit == "UsbBoot")
+                                else if (device == "UsbBoot")
                                 {
                                     bootType = "0x000c";
                                 }
-                                else if (bit == "CD")
+                                else if (device == "CD")
                                 {
                                     bootType = "0x000d";
                                 }
-                                else if (bit == "Floppy")
+                                else if (device == "Floppy")
                                 {
                                     bootType = "0x000e";
                                 }
-                                else if (bit == "Hdd")
+                                else if (device == "Hdd")
                                 {
                                     bootType = "0x000f";
                                 }
-                                else if (bit == "BiosCd")
+                                else if (device == "BiosCd")
                                 {
                                     bootType = "0x0010";
                                 }
-                                else if (bit == "UsbCd")
+                                else if (device == "UsbCd")
                                 {
                                     bootType = "0x0011";
                                 }
@@ -438,7 +435,7 @@ namespace MelsaNix.DataService.Repository
                     }
                 }
 
-                if (selectedinstence == (int)CommonEnum.SetBootConfig.Onetimeboot && isDefaultconfiguration == false)
+                if (selectedInstance == (int)CommonEnum.SetBootConfig.Onetimeboot && isDefaultconfiguration == false)
                 {
                     jsonresponse = "";
                     string[] bootsplitresult = bootorder;
@@ -496,7 +493,7 @@ namespace MelsaNix.DataService.Repository
 
                 // Next-boot default clears bootNext and sets the attempt-once policy, overriding
                 // any payload built above.
-                if (selectedinstence == (int)CommonEnum.SetBootConfig.NextbootDefault)
+                if (selectedInstance == (int)CommonEnum.SetBootConfig.NextbootDefault)
                 {
                     jsonresponse = "";
                     jsonresponse = "\"bootNext\":\"None\",\"bootOrderPolicy\":\"AttemptOnce\",\"exitOnFailedAttempt\":\"True\"";
@@ -505,7 +502,7 @@ namespace MelsaNix.DataService.Repository
 
                 // The current-boot, one-time-boot and next-boot-default choices send the settings
                 // built above to the controller.
-                if (selectedinstence != (int)CommonEnum.SetBootConfig.ProvisionBootmenu && jsonresponse != "")
+                if (selectedInstance != (int)CommonEnum.SetBootConfig.ProvisionBootmenu && jsonresponse != "")
                 {
                     jsonresponse = await new IloRESTAPI(systemName).RunIloRequest("{" + jsonresponse + "}", "C");
                     if (jsonresponse.Contains("Unable to set") == true)
@@ -515,7 +512,7 @@ namespace MelsaNix.DataService.Repository
                 }
 
                 // bootmode is never assigned in this method, so this branch cannot run as written.
-                if (bootmode == "LEGACY BIOS MODE" && selectedinstence == (int)CommonEnum.SetBootConfig.NextbootDefault)
+                if (bootmode == "LEGACY BIOS MODE" && selectedInstance == (int)CommonEnum.SetBootConfig.NextbootDefault)
                 {
 
                     jsonresponse = "";
@@ -530,15 +527,15 @@ namespace MelsaNix.DataService.Repository
                         // Rejects the change when every legacy boot order entry is 0. The throw
                         // fires once the zero count reaches the list length, for example 3 zeros
                         // in a list of 3.
-                        int nextlbs = bt[0].Oem.Hp.LegacyBootOrder.Count;
-                        int prv = 0;
-                        foreach (var lbs in bt[0].Oem.Hp.LegacyBootOrder)
+                        int entryCount = bt[0].Oem.Hp.LegacyBootOrder.Count;
+                        int zeroCount = 0;
+                        foreach (var entry in bt[0].Oem.Hp.LegacyBootOrder)
                         {
-                            if (lbs == 0)
+                            if (entry == 0)
                             {
-                                prv = prv + 1;
+                                zeroCount = zeroCount + 1;
                             }
-                            if (prv == nextlbs)
+                            if (zeroCount == entryCount)
                             {
                                 throw new ArgumentException("Value not correct in BIOS");
                             }

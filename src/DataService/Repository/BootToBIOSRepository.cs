@@ -38,7 +38,7 @@ namespace MelsaNix.DataService.Repository
 
         /// <summary>
         /// Asks the host live for its KVM redirection services and keeps those that serve
-        /// firmware-setup sessions, as GetBootobiosfromDB does with a stored reply. The event is
+        /// firmware-setup sessions, as GetBootToBIOSfromDB does with a stored reply. The event is
         /// opened first and closed afterwards, and the outcome goes only to the caller's connection.
         /// </summary>
         public async Task<List<BoottoBIOSMember>> GetBootToBIOS(string systemName, int target_id, string username, string session_id, string group_name, string connection_id)
@@ -65,7 +65,7 @@ namespace MelsaNix.DataService.Repository
             List<BoottoBIOSMember> boot_to_BIOS = null;
             try
             {
-                boot_to_BIOS = await GetBootobiosfromDB(systemName, target_id, output, username);
+                boot_to_BIOS = await GetBootToBIOSfromDB(systemName, target_id, output, username);
             }
             finally
             {
@@ -86,7 +86,7 @@ namespace MelsaNix.DataService.Repository
         /// Filters the session list in json_response down to supported KVM redirection instances.
         /// system_id and user_id are accepted but not read here.
         /// </summary>
-        public async Task<List<BoottoBIOSMember>> GetBootobiosfromDB(string system_name, int system_id, string json_response,
+        public async Task<List<BoottoBIOSMember>> GetBootToBIOSfromDB(string system_name, int system_id, string json_response,
             string user_id)
         {
             List<BoottoBIOSMember> boot_to_BIOS = new List<BoottoBIOSMember>();
@@ -95,7 +95,7 @@ namespace MelsaNix.DataService.Repository
             {
                 int count = 0;
                 JArray items = new JArray();
-                object data = null;
+                string data = null;
                 JObject members = JObject.Parse(json_response);
                 try
                 {
@@ -111,7 +111,7 @@ namespace MelsaNix.DataService.Repository
                 // deserialization gives null, and the loop throws.
                 items = (JArray)members["Members"];
                 data = JsonConvert.SerializeObject(items);
-                List<BoottoBIOSMember> res = JsonConvert.DeserializeObject<List<BoottoBIOSMember>>(data.ToString());
+                List<BoottoBIOSMember> res = JsonConvert.DeserializeObject<List<BoottoBIOSMember>>(data);
 
                 foreach (var item in res)
                 {
@@ -153,7 +153,7 @@ namespace MelsaNix.DataService.Repository
         public async Task<List<IPinterface>> GetBootToBIOSIPinterface(string systemName, int target_id, string username)
         {
             ValidCredential validCredential = new ValidCredential();
-            string get_url = string.Empty;
+            string json_request = string.Empty;
             await this.utilitiesRepository.AddLogs(LogSeverity.Information, "User Interface", "Boot to BIOS",
                    "Boot to BIOS Operation Started on : " + systemName, systemName, username);
 
@@ -161,12 +161,11 @@ namespace MelsaNix.DataService.Repository
             try
             {
                 string output = null;
-                string get_Response = string.Empty;
                 JArray items = new JArray();
-                get_url = await this.utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName,
+                json_request = await this.utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName,
                     Source_Files.Global.ipinterface, string.Empty, 0, null, string.Empty, string.Empty, 0, false, "");
 
-                httprequest = Global.ConstructHttpRequest(get_url);
+                httprequest = Global.ConstructHttpRequest(json_request);
                 output = await this.utilitiesRepository.RestRequestAsync(httprequest, "ipinterface");
                 JObject members = JObject.Parse(output);
                 try
@@ -203,16 +202,15 @@ namespace MelsaNix.DataService.Repository
         /// connection details for the first returned member, merged with the cloud server settings.
         /// The result is null if Members is empty.
         /// </summary>
-        public async Task<Members> BootToBIOSConnectDisconnect(string systemName, string action, int target_Id, int instenceNumber,
+        public async Task<Members> BootToBIOSConnectDisconnect(string systemName, string action, int target_Id, int instanceNumber,
              string username, string session_id, string group_name, string connection_id)
         {
             var eventId = 0;
             bool isSuccessful = true;
             string output = null;
-            CommandError cmm = new CommandError();
-            string get_Response = string.Empty;
+            string json_request = string.Empty;
             JArray items = new JArray();
-            object data2 = null;
+            string data = null;
             JObject members = null;
             Members member = null;
             try
@@ -220,10 +218,10 @@ namespace MelsaNix.DataService.Repository
                 await this.utilitiesRepository.AddLogs(LogSeverity.Information, "User Interface", "USB Redirection",
                    "Change USB redirection Operation Started on :" + systemName, systemName, username);
 
-                get_Response = await this.utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName,
-                    Source_Files.Global.kvmredirectionaction, action, instenceNumber, null, action, action, instenceNumber, false, "");
+                json_request = await this.utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName,
+                    Source_Files.Global.kvmredirectionaction, action, instanceNumber, null, action, action, instanceNumber, false, "");
 
-                httprequest = Global.ConstructHttpRequest(get_Response);
+                httprequest = Global.ConstructHttpRequest(json_request);
                 output = await this.utilitiesRepository.RestRequestAsync(httprequest, "kvmredirectionaction");
                 members = JObject.Parse(output);
 
@@ -239,7 +237,7 @@ namespace MelsaNix.DataService.Repository
                     is_completed = false,
                     is_success = false,
                     date_created = DateTime.Now,
-                    json_request = get_Response,
+                    json_request = json_request,
                     json_response = string.Empty,
                     is_viewed = false
                 };
@@ -261,8 +259,8 @@ namespace MelsaNix.DataService.Repository
                     throw new Exception("Error: " + ex.Message);
                 }
                 items = (JArray)members["Members"];
-                data2 = JsonConvert.SerializeObject(items);
-                List<Members> res = JsonConvert.DeserializeObject<List<Members>>(data2.ToString());
+                data = JsonConvert.SerializeObject(items);
+                List<Members> res = JsonConvert.DeserializeObject<List<Members>>(data);
                 // Only the first dash settings row is used; if none exists, the property reads
                 // below throw once a member is present.
                 var dash_setting = await _context.Query<tblDashSettings>(Global.SelectedDatabase)
@@ -322,9 +320,8 @@ namespace MelsaNix.DataService.Repository
                     eventId = await this.utilitiesRepository.Addevents(events, false);
                     // The notification is built from the stored row rather than the local object,
                     // so it carries the saved date_created and date_modified.
-                    var data = await _context.Query<Events>(Global.SelectedDatabase)
+                    var res = await _context.Query<Events>(Global.SelectedDatabase)
                                     .Where(a => a.event_id == eventId).FirstOrDefaultAsync();
-                    var res = data;
                     var msg = new Message
                     {
                         profile_name = "boottobios",
