@@ -44,10 +44,10 @@ namespace MelsaNix.Controllers
             JObject jsonObject = JObject.Parse(data.ToString());
             string hostName = jsonObject["selectedHostOrIp"].Value<string>();
             string username = jsonObject["username"].Value<string>();
-            string radioitetypeeffemType = jsonObject["selectedradioitem"].Value<string>();
+            string selectedradioitem = jsonObject["selectedradioitem"].Value<string>();
             string connection_id = jsonObject["connection_id"].Value<string>();
-            SystemInfoDetails mamberResult = await discoverRepository.DiscoverByNameOrIp(hostName, username, radioitetypeeffemType, connection_id);
-            return Ok(mamberResult);
+            SystemInfoDetails systemInfo = await discoverRepository.DiscoverByNameOrIp(hostName, username, selectedradioitem, connection_id);
+            return Ok(systemInfo);
         }
         [HttpPost("info")]
         public async Task<IActionResult> DiscoverInfo([FromBody]object data)
@@ -70,9 +70,9 @@ namespace MelsaNix.Controllers
             JObject jsonObject = JObject.Parse(data.ToString());
             string host_name = jsonObject["selectedHostOrIp"].Value<string>();
             string username = jsonObject["username"].Value<string>();
-            string radioitetypeeffemType = jsonObject["selectedradioitem"].Value<string>();
-            SystemInfoDetails mamberResult = await discoverRepository.DiscoverInfo(host_name, username, radioitetypeeffemType);
-            return Ok(mamberResult);
+            string selectedradioitem = jsonObject["selectedradioitem"].Value<string>();
+            SystemInfoDetails systemInfo = await discoverRepository.DiscoverInfo(host_name, username, selectedradioitem);
+            return Ok(systemInfo);
         }
         [HttpPost("systeminfo")]
         public async Task<IActionResult> GetsystemInfo([FromBody] object data)
