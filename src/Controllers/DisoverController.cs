@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore.Storage;
 using Newtonsoft.Json.Linq;
 using System.Security.Claims;
-using ResponseTypeAttribute = Microsoft.AspNetCore.Mvc.ProducesAttribute;
 namespace MelsaNix.Controllers
 {
     [Authorize]
@@ -99,7 +98,7 @@ namespace MelsaNix.Controllers
         }
 
         [HttpPost("addiprange")]
-        [ResponseType(typeof(string))]
+        [Produces(typeof(string))]
         public async Task<IActionResult> AddIpRange([FromBody] object inputs)
         {
             var identity = HttpContext.User.Identity as ClaimsIdentity;
@@ -127,7 +126,7 @@ namespace MelsaNix.Controllers
             return new JsonResult(result);
         }
         [HttpPost("removeiprange")]
-        [ResponseType(typeof(bool))]
+        [Produces(typeof(bool))]
         public async Task<IActionResult> RemoveIpRange([FromBody] object inputs)
         {
             var identity = HttpContext.User.Identity as ClaimsIdentity;
