@@ -74,8 +74,8 @@ namespace MelsaNix.Controllers
                 connection_id1 = Convert.ToString(connection_id.Value);
             }
 
-            List<SoftwareMember> mamberResult = await firmwareRepository.GetFirmwareRedirection(hostname1, target_id1, username1, session_id1, group_name1, connection_id1);
-            return Ok(mamberResult);
+            List<SoftwareMember> softwareMembers = await firmwareRepository.GetFirmwareRedirection(hostname1, target_id1, username1, session_id1, group_name1, connection_id1);
+            return Ok(softwareMembers);
         }
 
         [HttpPost("firmwareupgradefromdb")]
@@ -102,8 +102,8 @@ namespace MelsaNix.Controllers
             string user_id = jsonObject["user_id"].Value<string>();
             string json_response = jsonObject["json_response"].Value<string>();
 
-            List<SoftwareMember> mamberResult = await firmwareRepository.GetsoftwareupgradefromDB(system_name, system_id, json_response, user_id);
-            return Ok(mamberResult);
+            List<SoftwareMember> softwareMembers = await firmwareRepository.GetsoftwareupgradefromDB(system_name, system_id, json_response, user_id);
+            return Ok(softwareMembers);
         }
 
         [HttpPost("apply")]
@@ -128,7 +128,7 @@ namespace MelsaNix.Controllers
             var hostnametoken = (JValue)jsonObject["hostname"];
             var target_idtoken = (JValue)jsonObject["target_id"];
             var urltoken = (JValue)jsonObject["url"];
-            var insistenceNumbertoken = (JValue)jsonObject["instencenumber"];
+            var instencenumbertoken = (JValue)jsonObject["instencenumber"];
             var usernametoken = (JValue)jsonObject["username"];
             var sessionIDtoken = (JValue)jsonObject["session_id"];
             var groupnametoken = (JValue)jsonObject["group_name"];
@@ -146,9 +146,9 @@ namespace MelsaNix.Controllers
             {
                 url = Convert.ToString(urltoken.Value);
             }
-            if (insistenceNumbertoken != null)
+            if (instencenumbertoken != null)
             {
-                instencenumber = Convert.ToInt32(insistenceNumbertoken.Value);
+                instencenumber = Convert.ToInt32(instencenumbertoken.Value);
             }
             if (usernametoken != null)
             {
