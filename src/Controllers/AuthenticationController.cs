@@ -56,7 +56,7 @@ namespace MelsaNix.Controllers
         }
         [HttpPost]
         [Route("addauthdata")]
-        public async Task<IActionResult> AddUser()
+        public async Task<IActionResult> AddAuthData()
         {
             #region "Check Permissions"
             var identity = HttpContext.User.Identity as ClaimsIdentity;

@@ -85,7 +85,7 @@ namespace MelsaNix.Controllers
         }
 
         [HttpPost("boottobiosfromdb")]
-        public async Task<IActionResult> GetBootobiosfromDB(object data)
+        public async Task<IActionResult> GetBootToBIOSfromDB(object data)
         {
             var identity = HttpContext.User.Identity as System.Security.Claims.ClaimsIdentity;
             if (identity != null)
@@ -145,7 +145,7 @@ namespace MelsaNix.Controllers
             return Ok(output);
         }
         [HttpPost("boottobiosconnectdisconnect")]
-        public async Task<IActionResult> KVMConnectDisconnect(object data)
+        public async Task<IActionResult> BootToBIOSConnectDisconnect(object data)
         {
             var identity = HttpContext.User.Identity as System.Security.Claims.ClaimsIdentity;
             if (identity != null)

@@ -35,7 +35,7 @@ namespace MelsaNix.Controllers
         }
 
         [HttpPost("groupitems")]
-        public async Task<IActionResult> AddGroupItems(object data)
+        public async Task<IActionResult> GetGroupItems(object data)
         {
             if (data == null)
             {

@@ -151,7 +151,7 @@ namespace MelsaNix.Controllers
         }
 
         [HttpGet("downloadfile")]
-        public async Task<IActionResult> Getreedit(string file)
+        public async Task<IActionResult> DownloadFile(string file)
         {
 
             var identity = HttpContext.User.Identity as ClaimsIdentity;

@@ -40,7 +40,7 @@ namespace MelsaNix.Controllers
 
         [Route("filteredreportdata")]
         [HttpPost]
-        public async Task<IActionResult> GetSummaryDetails(object inputs)
+        public async Task<IActionResult> GetFilteredReportData(object inputs)
         {
             string expression = string.Empty;
             if (inputs == null)

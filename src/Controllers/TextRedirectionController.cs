@@ -119,7 +119,7 @@ namespace MelsaNix.Controllers
         ///  Enable Extended Desktop
         /// </summary>
         [HttpPost("connectdisconnect")]
-        public async Task<IActionResult> Connect(object input)
+        public async Task<IActionResult> ConnectDisconnect(object input)
         {
             if (HttpContext.User.Identity is ClaimsIdentity identity)
             {
