@@ -119,9 +119,9 @@ namespace MelsaNix.Controllers
             string _system_name = obj["system_name"].Value<string>();
             int _system_id = obj["system_id"].Value<int>();
             string _user_name = obj["user_id"].Value<string>();
-            string _requestparamter = obj["json_response"].Value<string>();
+            string _json_response = obj["json_response"].Value<string>();
 
-            var logreport = await logentryRepository.GetLogentryfromDB(_system_name, _system_id, _requestparamter, _user_name);
+            var logreport = await logentryRepository.GetLogentryfromDB(_system_name, _system_id, _json_response, _user_name);
 
             return Ok(logreport);
         }

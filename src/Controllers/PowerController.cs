@@ -119,10 +119,10 @@ namespace MelsaNix.Controllers
             string _system_name = obj["system_name"].Value<string>();
             int _system_id = obj["system_id"].Value<int>();
             string _user_name = obj["user_id"].Value<string>();
-            string _requestparamter = obj["json_response"].Value<string>();
+            string _json_response = obj["json_response"].Value<string>();
 
 
-            var availablepowerstatusreport = await powerRepository.GetavailablePowerstatusDB(_system_name, _system_id, _requestparamter, _user_name);
+            var availablepowerstatusreport = await powerRepository.GetavailablePowerstatusDB(_system_name, _system_id, _json_response, _user_name);
 
             return Ok(availablepowerstatusreport);
         }
@@ -165,8 +165,8 @@ namespace MelsaNix.Controllers
             }
             var obj = JObject.Parse(inputs.ToString());
             string username = obj["username"].Value<string>();
-            var alltargetcpuuwithcurrentstatus = await powerRepository.GetAllTargetCurrentPowerstatus(username);
-            return new JsonResult(alltargetcpuuwithcurrentstatus);
+            var alltargetcurrentstatus = await powerRepository.GetAllTargetCurrentPowerstatus(username);
+            return new JsonResult(alltargetcurrentstatus);
         }
 
         [HttpPost]
@@ -264,8 +264,8 @@ namespace MelsaNix.Controllers
                 _connection_id = Convert.ToString(connection_id.Value);
             }
 
-            var localmachineerror = await powerRepository.ApplypowerState(_hostname, _powerstatecode, _target_id, _username, _session_id, _group_name, _connection_id);
-            return Ok(localmachineerror);
+            var commandErrors = await powerRepository.ApplypowerState(_hostname, _powerstatecode, _target_id, _username, _session_id, _group_name, _connection_id);
+            return Ok(commandErrors);
         }
 
         [HttpPost]
@@ -295,8 +295,8 @@ namespace MelsaNix.Controllers
             string _username = obj["username"].Value<string>();
             string _session_id = obj["session_id"].Value<string>();
 
-            var localmachineerror = await powerRepository.ApplyGrouppowerState(_groupid, _powerstatecode, _username, _session_id);
-            return Ok(localmachineerror);
+            var commandErrors = await powerRepository.ApplyGrouppowerState(_groupid, _powerstatecode, _username, _session_id);
+            return Ok(commandErrors);
 
         }
 
