@@ -29,7 +29,7 @@ namespace MelsaNix.Controllers
             ClaimsIdentity identity = HttpContext.User.Identity as ClaimsIdentity;
             if (identity != null)
             {
-                Claim role = identity.Claims.Where(x => x.Type == ("http://schemas.microsoft.com/ws/2008/06/identity/claims/role")).FirstOrDefault();
+                Claim role = identity.Claims.Where(x => x.Type == ClaimTypes.Role).FirstOrDefault();
                 if (role != null)
                 {
                     if (role.Value != "Standard User")
@@ -101,7 +101,7 @@ namespace MelsaNix.Controllers
             ClaimsIdentity identity = HttpContext.User.Identity as ClaimsIdentity;
             if (identity != null)
             {
-                Claim role = identity.Claims.Where(x => x.Type == ("http://schemas.microsoft.com/ws/2008/06/identity/claims/role")).FirstOrDefault();
+                Claim role = identity.Claims.Where(x => x.Type == ClaimTypes.Role).FirstOrDefault();
                 if (role != null)
                 {
                     if (role.Value != "Standard User")
