@@ -159,8 +159,8 @@ namespace MelsaNix.Controllers
             JValue? connection_id = (JValue?)JsonValue["connection_id"]!;
             JArray alertfilter = (JArray?)JsonValue["filtercollection"]!;
             JArray Unsuscribeddata = (JArray?)JsonValue["unsuscribedcollection"]!;
-            List<Filtercollection> alertfiltercollection = ((JToken)alertfilter).ToObject<List<Filtercollection>>()!;
-            List<Filtercollection> filtercollection = ((JToken)Unsuscribeddata).ToObject<List<Filtercollection>>()!;
+            List<Filtercollection> alertfiltercollection = alertfilter.ToObject<List<Filtercollection>>()!;
+            List<Filtercollection> filtercollection = Unsuscribeddata.ToObject<List<Filtercollection>>()!;
             var ipaddress = HttpContext.Connection.RemoteIpAddress!;
             var res = await alertRepository.SubscribeFiltercollection(systemname.ToString()!, Convert.ToInt32(targetid),
                 alertfiltercollection, filtercollection, ipaddress, username.ToString()!,
@@ -195,7 +195,7 @@ namespace MelsaNix.Controllers
             JValue? session_id = (JValue?)JsonValue["session_id"]!;
             JValue? group_nameval = (JValue?)JsonValue["group_name"]!;
             JArray Unsuscribeddata = (JArray?)JsonValue["filtercollection"]!;
-            List<Filtercollection> filtercollection = ((JToken)Unsuscribeddata).ToObject<List<Filtercollection>>()!;
+            List<Filtercollection> filtercollection = Unsuscribeddata.ToObject<List<Filtercollection>>()!;
             var ipaddress = HttpContext.Connection.RemoteIpAddress!;
             var res = await alertRepository.UnsubscribeFiltercollection(systemname.ToString()!, Convert.ToInt32(targetid), filtercollection, ipaddress, username.ToString()!,
                 session_id.ToString()!, group_nameval.ToString()!);

@@ -72,7 +72,7 @@ namespace MelsaNix.Controllers
             // Accessing the form data
             var JsonValue = JObject.Parse((string)Request.Form["settings"]);
             //Get the data from the JSON settings
-            var dashData = ((JToken)JsonValue).ToObject<DashCredentials>();
+            var dashData = JsonValue.ToObject<DashCredentials>();
 
             List<IFormFile> filesList = new List<IFormFile>();
 

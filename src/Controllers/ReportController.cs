@@ -162,10 +162,10 @@ namespace MelsaNix.Controllers
             {
                 queryString = Convert.ToString(tempQueryString);
             }
-            JValue? tempExpression = (JValue?)tempInput["condition"];
-            if (tempExpression is not null)
+            JValue? tempCondition = (JValue?)tempInput["condition"];
+            if (tempCondition is not null)
             {
-                condition = Convert.ToBoolean(tempExpression.Value);
+                condition = Convert.ToBoolean(tempCondition.Value);
             }
             JValue? tempMenuId = (JValue?)tempInput["menuid"];
             if (tempMenuId is not null)

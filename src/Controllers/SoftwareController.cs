@@ -62,14 +62,14 @@ namespace MelsaNix.Controllers
             }
             Uri accessUri = new Uri($"{Request.Scheme}://{Request.Host}");
             string accessUrl = accessUri.AbsoluteUri;
-            var files1 = files.File;
-            var filevpd = files.Array == null ? "" : files.Array.Replace("\"", ""); ;
+            var file = files.File;
+            var filevpd = files.Array == null ? "" : files.Array.Replace("\"", "");
             var filecategory = files.Category;
             var username = files.Username;
             var filesize = files.Filesize;
             var filecondition = files.Condition;
             var imageid = files.ImageId;
-            var result = await softwareRepository.AddBIOSImage(files1, filevpd, filecategory, username, filesize, filecondition, imageid, accessUrl.ToString());
+            var result = await softwareRepository.AddBIOSImage(file, filevpd, filecategory, username, filesize, filecondition, imageid, accessUrl);
             return Ok(result);
         }
 

@@ -53,7 +53,7 @@ namespace MelsaNix.Controllers
 
             string hostname = null;
             int targetid = 0;
-            string useName = null;
+            string userName = null;
             string sessionid = null;
             string groupname = null;
             string connectionid = null;
@@ -68,7 +68,7 @@ namespace MelsaNix.Controllers
             }
             if (username != null)
             {
-                useName = Convert.ToString(username.Value);
+                userName = Convert.ToString(username.Value);
             }
             if (sessionId != null)
             {
@@ -83,7 +83,7 @@ namespace MelsaNix.Controllers
                 connectionid = Convert.ToString(connectionId.Value);
             }
 
-            var textRedirection = await textredirectionRepository.GetTextRedirection(hostname, targetid, useName, sessionid, groupname, connectionid);
+            var textRedirection = await textredirectionRepository.GetTextRedirection(hostname, targetid, userName, sessionid, groupname, connectionid);
             return Ok(textRedirection);
         }
 
@@ -147,7 +147,7 @@ namespace MelsaNix.Controllers
             int targetid = 0;
             string useraction = null;
             int instencenumber = 0;
-            string useName = null;
+            string userName = null;
             string sessionid = null;
             string groupname = null;
             string connectionid = null;
@@ -170,7 +170,7 @@ namespace MelsaNix.Controllers
             }
             if (username != null)
             {
-                useName = Convert.ToString(username.Value);
+                userName = Convert.ToString(username.Value);
             }
             if (sessionId != null)
             {
@@ -185,7 +185,7 @@ namespace MelsaNix.Controllers
                 connectionid = Convert.ToString(connectionId.Value);
             }
 
-            var textRedirection = await textredirectionRepository.ConnectDisconnect(hostname, targetid, useraction, instencenumber, useName, sessionid, groupname, connectionid);
+            var textRedirection = await textredirectionRepository.ConnectDisconnect(hostname, targetid, useraction, instencenumber, userName, sessionid, groupname, connectionid);
             return Ok(textRedirection);
         }
 
