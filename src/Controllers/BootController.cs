@@ -141,10 +141,10 @@ namespace MelsaNix.Controllers
             var target_id = ((JValue)finalParams["target_id"]).Value<int>();
             var selectedInstence = ((JValue)finalParams["selectedinstence"]).Value<int>();
             var OtherParams = finalParams["otherparams"];
-            var IsOtherParams = JObject.Parse(OtherParams.ToString());
-            var IsDefaultconfiguration = ((JValue)IsOtherParams["isDefaultconfiguration"]).Value<bool>();
-            var IsNextConfiguration = ((JValue)IsOtherParams["isNextConfiguration"]).Value<bool>();
-            var IsNextSingleConfiguration = ((JValue)IsOtherParams["IsNextSingleConfiguration"]).Value<bool>();
+            var otherParamsObject = JObject.Parse(OtherParams.ToString());
+            var IsDefaultconfiguration = ((JValue)otherParamsObject["isDefaultconfiguration"]).Value<bool>();
+            var IsNextConfiguration = ((JValue)otherParamsObject["isNextConfiguration"]).Value<bool>();
+            var IsNextSingleConfiguration = ((JValue)otherParamsObject["IsNextSingleConfiguration"]).Value<bool>();
             var bootorders = (JArray)finalParams["bootorder"];
             var sessionId = (JValue)finalParams["session_id"];
             var groupname = (JValue)finalParams["group_name"];
