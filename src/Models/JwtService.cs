@@ -48,7 +48,7 @@ namespace MelsaNix.Models
                 expires: DateTime.Now.AddMinutes(TokenDuration),
                 signingCredentials: credentials
             );
-            var removejwt = new DataAccess.Tables.tblblocklistedJwtTokens
+            var issuedJwt = new DataAccess.Tables.tblblocklistedJwtTokens
             {
                 token_id = 0,
                 used_by = username,
@@ -58,7 +58,7 @@ namespace MelsaNix.Models
 
             };
 
-            dBSelector.Add(SelectedDatabase, removejwt);
+            dBSelector.Add(SelectedDatabase, issuedJwt);
             await dBSelector.SaveChangesAsync(SelectedDatabase);
 
             return new JwtSecurityTokenHandler().WriteToken(jwtToken);
@@ -122,7 +122,7 @@ namespace MelsaNix.Models
                 audience: "http://127.0.0.1",
                 claims: claims,
                 notBefore: null,
-                expires: DateTime.Now.AddMinutes((double)TokenDuration),
+                expires: DateTime.Now.AddMinutes(TokenDuration),
                 signingCredentials: credentials
             );
             return new JwtSecurityTokenHandler().WriteToken(jwtToken);
