@@ -22,7 +22,7 @@ namespace MelsaNix.DataAccess.Context
                 return;
             }
 
-            context.Response.StatusCode = 401; //Unauthorized
+            context.Response.StatusCode = StatusCodes.Status401Unauthorized;
         }  
     }
 }

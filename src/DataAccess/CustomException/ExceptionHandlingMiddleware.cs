@@ -48,7 +48,6 @@ namespace MelsaNix.DataAccess.CustomException
                 // Skips the cookie when the header is absent or not in scheme-plus-parameter form.
                 if (!String.IsNullOrEmpty(authorizationHeaderValue) && AuthenticationHeaderValue.TryParse(authorizationHeaderValue, out var authorizationHeader))
                 {
-                    var schema = authorizationHeader.Scheme;
                     var token = authorizationHeader.Parameter;
                     // Deferred to OnStarting because cookies can only be added before headers are
                     // sent.
@@ -90,7 +89,7 @@ namespace MelsaNix.DataAccess.CustomException
             var message = ex is ArgumentException || ex is AccessViolationException || ex.GetType() == typeof(Exception) ? ex.Message : "Something Went Wrong";
             var result = JsonConvert.SerializeObject(new { error = message == "Object reference not set to an instance of an object." ? "Something Went Wrong" : message, code = 400 });
             context.Response.ContentType = "application/json";
-            context.Response.StatusCode = (int)StatusCodes.Status400BadRequest;
+            context.Response.StatusCode = StatusCodes.Status400BadRequest;
             return context.Response.WriteAsync(result);
         }
 
