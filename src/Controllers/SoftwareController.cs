@@ -63,13 +63,13 @@ namespace MelsaNix.Controllers
             Uri accessUri = new Uri($"{Request.Scheme}://{Request.Host}");
             string accessUrl = accessUri.AbsoluteUri;
             var file = files.File;
-            var filevpd = files.Array == null ? "" : files.Array.Replace("\"", "");
+            var tagsArray = files.TagsArray == null ? "" : files.TagsArray.Replace("\"", "");
             var filecategory = files.Category;
             var username = files.Username;
             var filesize = files.Filesize;
             var filecondition = files.Condition;
             var imageid = files.ImageId;
-            var result = await softwareRepository.AddBIOSImage(file, filevpd, filecategory, username, filesize, filecondition, imageid, accessUrl);
+            var result = await softwareRepository.AddBIOSImage(file, tagsArray, filecategory, username, filesize, filecondition, imageid, accessUrl);
             return Ok(result);
         }
 

@@ -13,7 +13,7 @@ public partial class FormData
     public IFormFile? File { get; set; }
 
     [FromForm(Name = "array")]
-    public string Array { get; set; }
+    public string TagsArray { get; set; }
 
     [FromForm(Name = "category")]
     public string Category { get; set; } = default!;
