@@ -226,9 +226,9 @@ namespace MelsaNix.Controllers
         [HttpGet("handshake/{process_id}/{browser_session_id}/{system_id}")]
         public async Task<IActionResult> Updatestatus(int process_id, string browser_session_id, int system_id)
         {
-            var task = await utilitiesRepository.Updatestatus(process_id, browser_session_id, system_id);
+            var response = await utilitiesRepository.Updatestatus(process_id, browser_session_id, system_id);
 
-            return new JsonResult(task);
+            return new JsonResult(response);
         }
 
         /// <summary>
@@ -241,8 +241,8 @@ namespace MelsaNix.Controllers
         [HttpGet("waitinglobby/{process_id}/{browser_session_id}/{system_id}")]
         public async Task<IActionResult> Waiting(int process_id, string browser_session_id, int system_id)
         {
-            var task = await utilitiesRepository.Waiting(process_id, browser_session_id, system_id);
-            return new JsonResult(task);
+            var response = await utilitiesRepository.Waiting(process_id, browser_session_id, system_id);
+            return new JsonResult(response);
         }
     }
 }
