@@ -17,11 +17,11 @@ namespace MelsaNix.DataAccess.Context
         {
             Connectionstring = connstr;
         }
-        public AMPWebApiContext Create(string connid)
+        public AMPWebApiContext Create(string databaseChoice)
         {
-            if (!string.IsNullOrEmpty(connid))
+            if (!string.IsNullOrEmpty(databaseChoice))
             {
-                string connstr= Connectionstring[connid];
+                string connstr= Connectionstring[databaseChoice];
                 var builder = new DbContextOptionsBuilder<AMPWebApiContext>();
                 builder.UseNpgsql(connstr);
                 return new AMPWebApiContext(builder.Options);
