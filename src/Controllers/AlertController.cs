@@ -52,13 +52,13 @@ namespace MelsaNix.Controllers
             {
                 throw new ArgumentException("inputs are empty");
             }
-            var JsonValue = JObject.Parse(data.ToString()!);
-            JValue? hostnameval = (JValue?)JsonValue["hostname"];
-            JValue? target_idval = (JValue?)JsonValue["target_id"];
-            JValue? usernameval = (JValue?)JsonValue["username"];
-            JValue? session_idval = (JValue?)JsonValue["session_id"];
-            JValue? group_nameval = (JValue?)JsonValue["group_name"];
-            JValue? connection_idval = (JValue?)JsonValue["connection_id"];
+            var jsonObject = JObject.Parse(data.ToString()!);
+            JValue? hostnameval = (JValue?)jsonObject["hostname"];
+            JValue? target_idval = (JValue?)jsonObject["target_id"];
+            JValue? usernameval = (JValue?)jsonObject["username"];
+            JValue? session_idval = (JValue?)jsonObject["session_id"];
+            JValue? group_nameval = (JValue?)jsonObject["group_name"];
+            JValue? connection_idval = (JValue?)jsonObject["connection_id"];
 
             string? hostname = null;
             int target_id = 0;
@@ -119,12 +119,12 @@ namespace MelsaNix.Controllers
                 throw new ArgumentException("inputs are empty");
             }
             var ipaddress = HttpContext.Connection.RemoteIpAddress!;
-            var JsonValue = JObject.Parse(data.ToString()!);
-            string systemname = ((JValue)JsonValue["system_name"]!).Value<string>()!;
-            int targetid = ((JValue)JsonValue["system_id"]!).Value<int>()!;
-            string userid = ((JValue)JsonValue["user_id"]!).Value<string>()!;
-            string jsondata = ((JValue)JsonValue["json_response"]!).Value<string>()!;
-            string status_json = ((JValue)JsonValue["json_response2"]!).Value<string>()!;
+            var jsonObject = JObject.Parse(data.ToString()!);
+            string systemname = ((JValue)jsonObject["system_name"]!).Value<string>()!;
+            int targetid = ((JValue)jsonObject["system_id"]!).Value<int>()!;
+            string userid = ((JValue)jsonObject["user_id"]!).Value<string>()!;
+            string jsondata = ((JValue)jsonObject["json_response"]!).Value<string>()!;
+            string status_json = ((JValue)jsonObject["json_response2"]!).Value<string>()!;
 
             var res = await alertRepository.filtercollectionfromDB(systemname, targetid, jsondata, status_json, userid, ipaddress);
             return Ok(res);
@@ -150,15 +150,15 @@ namespace MelsaNix.Controllers
             {
                 throw new ArgumentException("inputs are empty");
             }
-            var JsonValue = JObject.Parse(inputs.ToString()!);
-            JValue? systemname = (JValue?)JsonValue["systemname"]!;
-            JValue? targetid = (JValue?)JsonValue["target_id"]!;
-            JValue? username = (JValue?)JsonValue["username"]!;
-            JValue? session_id = (JValue?)JsonValue["session_id"]!;
-            JValue? group_nameval = (JValue?)JsonValue["group_name"]!;
-            JValue? connection_id = (JValue?)JsonValue["connection_id"]!;
-            JArray alertfilter = (JArray?)JsonValue["filtercollection"]!;
-            JArray Unsuscribeddata = (JArray?)JsonValue["unsuscribedcollection"]!;
+            var jsonObject = JObject.Parse(inputs.ToString()!);
+            JValue? systemname = (JValue?)jsonObject["systemname"]!;
+            JValue? targetid = (JValue?)jsonObject["target_id"]!;
+            JValue? username = (JValue?)jsonObject["username"]!;
+            JValue? session_id = (JValue?)jsonObject["session_id"]!;
+            JValue? group_nameval = (JValue?)jsonObject["group_name"]!;
+            JValue? connection_id = (JValue?)jsonObject["connection_id"]!;
+            JArray alertfilter = (JArray?)jsonObject["filtercollection"]!;
+            JArray Unsuscribeddata = (JArray?)jsonObject["unsuscribedcollection"]!;
             List<Filtercollection> alertfiltercollection = alertfilter.ToObject<List<Filtercollection>>()!;
             List<Filtercollection> filtercollection = Unsuscribeddata.ToObject<List<Filtercollection>>()!;
             var ipaddress = HttpContext.Connection.RemoteIpAddress!;
@@ -188,13 +188,13 @@ namespace MelsaNix.Controllers
             {
                 throw new ArgumentException("inputs are empty");
             }
-            var JsonValue = JObject.Parse(inputs.ToString()!);
-            JValue? systemname = (JValue?)JsonValue["systemname"]!;
-            JValue? targetid = (JValue?)JsonValue["target_id"]!;
-            JValue? username = (JValue?)JsonValue["username"]!;
-            JValue? session_id = (JValue?)JsonValue["session_id"]!;
-            JValue? group_nameval = (JValue?)JsonValue["group_name"]!;
-            JArray Unsuscribeddata = (JArray?)JsonValue["filtercollection"]!;
+            var jsonObject = JObject.Parse(inputs.ToString()!);
+            JValue? systemname = (JValue?)jsonObject["systemname"]!;
+            JValue? targetid = (JValue?)jsonObject["target_id"]!;
+            JValue? username = (JValue?)jsonObject["username"]!;
+            JValue? session_id = (JValue?)jsonObject["session_id"]!;
+            JValue? group_nameval = (JValue?)jsonObject["group_name"]!;
+            JArray Unsuscribeddata = (JArray?)jsonObject["filtercollection"]!;
             List<Filtercollection> filtercollection = Unsuscribeddata.ToObject<List<Filtercollection>>()!;
             var ipaddress = HttpContext.Connection.RemoteIpAddress!;
             var res = await alertRepository.UnsubscribeFiltercollection(systemname.ToString()!, Convert.ToInt32(targetid), filtercollection, ipaddress, username.ToString()!,

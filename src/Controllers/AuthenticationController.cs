@@ -70,9 +70,9 @@ namespace MelsaNix.Controllers
             }
             #endregion
             // Accessing the form data
-            var JsonValue = JObject.Parse((string)Request.Form["settings"]);
+            var jsonObject = JObject.Parse((string)Request.Form["settings"]);
             //Get the data from the JSON settings
-            var dashData = JsonValue.ToObject<DashCredentials>();
+            var dashData = jsonObject.ToObject<DashCredentials>();
 
             List<IFormFile> filesList = new List<IFormFile>();
 
