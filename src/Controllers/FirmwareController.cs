@@ -42,39 +42,39 @@ namespace MelsaNix.Controllers
                 throw new AccessViolationException("inputs are empty");
             }
             JObject jsonObject = JObject.Parse(input.ToString());
-            var hostname = (JValue)jsonObject["hostname"];
-            var target_id = (JValue)jsonObject["target_id"];
-            var username = (JValue)jsonObject["username"];
-            var session_id = (JValue)jsonObject["session_id"];
-            var group_name = (JValue)jsonObject["group_name"];
-            var connection_id = (JValue)jsonObject["connection_id"];
-            string? hostname1 = null; int target_id1 = 0; string? username1 = null;string session_id1 = null; string? group_name1 = null;string? connection_id1 = null;
-            if (hostname!=null)
+            var hostnametoken = (JValue)jsonObject["hostname"];
+            var target_idtoken = (JValue)jsonObject["target_id"];
+            var usernametoken = (JValue)jsonObject["username"];
+            var session_idtoken = (JValue)jsonObject["session_id"];
+            var group_nametoken = (JValue)jsonObject["group_name"];
+            var connection_idtoken = (JValue)jsonObject["connection_id"];
+            string? hostname = null; int target_id = 0; string? username = null;string session_id = null; string? group_name = null;string? connection_id = null;
+            if (hostnametoken!=null)
             {
-                hostname1 = Convert.ToString(hostname.Value);
+                hostname = Convert.ToString(hostnametoken.Value);
             }
-            if (target_id!=null)
+            if (target_idtoken!=null)
             {
-                target_id1 = Convert.ToInt32(target_id.Value);
+                target_id = Convert.ToInt32(target_idtoken.Value);
             }
-            if (username != null)
+            if (usernametoken != null)
             {
-                username1 = Convert.ToString(username.Value);
+                username = Convert.ToString(usernametoken.Value);
             }
-            if (session_id != null)
+            if (session_idtoken != null)
             {
-                session_id1 = Convert.ToString(session_id.Value);
+                session_id = Convert.ToString(session_idtoken.Value);
             }
-            if (group_name != null)
+            if (group_nametoken != null)
             {
-                group_name1 = Convert.ToString(group_name.Value);
+                group_name = Convert.ToString(group_nametoken.Value);
             }
-            if (connection_id != null)
+            if (connection_idtoken != null)
             {
-                connection_id1 = Convert.ToString(connection_id.Value);
+                connection_id = Convert.ToString(connection_idtoken.Value);
             }
 
-            List<SoftwareMember> softwareMembers = await firmwareRepository.GetFirmwareRedirection(hostname1, target_id1, username1, session_id1, group_name1, connection_id1);
+            List<SoftwareMember> softwareMembers = await firmwareRepository.GetFirmwareRedirection(hostname, target_id, username, session_id, group_name, connection_id);
             return Ok(softwareMembers);
         }
 
