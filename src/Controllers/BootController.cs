@@ -52,7 +52,7 @@ namespace MelsaNix.Controllers
             string? userName = null;
             string? sessionid = null;
             string? groupname = null;
-            string? connectionId1 = null;
+            string? connectionid = null;
 
             if (hostname != null)
             {
@@ -76,9 +76,9 @@ namespace MelsaNix.Controllers
             }
             if (connectionId != null)
             {
-                connectionId1 = Convert.ToString(connectionId.Value);
+                connectionid = Convert.ToString(connectionId.Value);
             }
-            var output = await bootRepository.GetBootConfig(hostName, Targetid, userName, sessionid, groupname, connectionId1);
+            var output = await bootRepository.GetBootConfig(hostName, Targetid, userName, sessionid, groupname, connectionid);
             return Ok(output);
         }
 

@@ -52,7 +52,7 @@ namespace MelsaNix.Controllers
             string? userName = null;
             string? sessionid = null;
             string? groupname = null;
-            string? connectionId1 = null;
+            string? connectionid = null;
 
             if (hostname != null)
             {
@@ -76,11 +76,11 @@ namespace MelsaNix.Controllers
             }
             if (connectionId != null)
             {
-                connectionId1 = Convert.ToString(connectionId.Value);
+                connectionid = Convert.ToString(connectionId.Value);
             }
 
 
-            var output = await bootToBIOSRepository.GetBootToBIOS(hostName, Targetid, userName, sessionid, groupname, connectionId1);
+            var output = await bootToBIOSRepository.GetBootToBIOS(hostName, Targetid, userName, sessionid, groupname, connectionid);
             return Ok(output);
         }
 
@@ -180,7 +180,7 @@ namespace MelsaNix.Controllers
             string? userName = null;
             string? sessionid = null;
             string? groupname = null;
-            string? connectionId1 = null;
+            string? connectionid = null;
 
             if (hostname != null)
             {
@@ -215,10 +215,10 @@ namespace MelsaNix.Controllers
             }
             if (connectionId != null)
             {
-                connectionId1 = Convert.ToString(connectionId.Value);
+                connectionid = Convert.ToString(connectionId.Value);
             }
 
-            var output = await bootToBIOSRepository.BootToBIOSConnectDisconnect(hostName, Action, targetid, InstenceNumber, userName, sessionid, groupname, connectionId1);
+            var output = await bootToBIOSRepository.BootToBIOSConnectDisconnect(hostName, Action, targetid, InstenceNumber, userName, sessionid, groupname, connectionid);
             return Ok(output);
         }
 

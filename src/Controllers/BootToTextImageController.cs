@@ -51,7 +51,7 @@ namespace MelsaNix.Controllers
             string? userName = null;
             string? sessionid = null;
             string? groupname = null;
-            string? connectionId1 = null;
+            string? connectionid = null;
 
             if (hostname != null)
             {
@@ -75,9 +75,9 @@ namespace MelsaNix.Controllers
             }
             if (connectionId != null)
             {
-                connectionId1 = Convert.ToString(connectionId.Value);
+                connectionid = Convert.ToString(connectionId.Value);
             }
-            var output = await bootToTextImageRepository.GetBootToText(hostName, Url, Targetid, userName, sessionid, groupname, connectionId1);
+            var output = await bootToTextImageRepository.GetBootToText(hostName, Url, Targetid, userName, sessionid, groupname, connectionid);
             return Ok(output);
         }
 
@@ -112,7 +112,7 @@ namespace MelsaNix.Controllers
             string? userName = null;
             string? sessionid = null;
             string? groupname = null;
-            string? connectionId1 = null;
+            string? connectionid = null;
 
             if (hostname != null)
             {
@@ -136,11 +136,11 @@ namespace MelsaNix.Controllers
             }
             if (connectionId != null)
             {
-                connectionId1 = Convert.ToString(connectionId.Value);
+                connectionid = Convert.ToString(connectionId.Value);
             }
 
 
-            var output = await bootToTextImageRepository.GetUSBRedirection(hostName, Targetid, userName, sessionid, groupname, connectionId1);
+            var output = await bootToTextImageRepository.GetUSBRedirection(hostName, Targetid, userName, sessionid, groupname, connectionid);
             return Ok(output);
         }
 
