@@ -56,7 +56,7 @@ namespace MelsaNix.Controllers
         }
         [HttpPost]
         [Route("addauthdata")]
-        public async Task<IActionResult> AddUser()
+        public async Task<IActionResult> AddAuthData()
         {
             #region "Check Permissions"
             var identity = HttpContext.User.Identity as ClaimsIdentity;
@@ -70,9 +70,9 @@ namespace MelsaNix.Controllers
             }
             #endregion
             // Accessing the form data
-            var JsonValue = JObject.Parse((string)Request.Form["settings"]);
+            var jsonObject = JObject.Parse((string)Request.Form["settings"]);
             //Get the data from the JSON settings
-            var dashData = ((JToken)JsonValue).ToObject<DashCredentials>();
+            var dashData = jsonObject.ToObject<DashCredentials>();
 
             List<IFormFile> filesList = new List<IFormFile>();
 
