@@ -8,7 +8,7 @@ namespace MelsaNix.DataService.Interfaces
         /// <summary>
         /// The credential stored for the system target_id, or null when it has none.
         /// </summary>
-        Task<ValidCredential?> Fn_ckeck_user_Auth_With_Domain(string username, int target_id);
+        Task<ValidCredential?> GetSystemCredential(string username, int target_id);
 
         /// <summary>
         /// The stored system whose DNS name or IPv4 address is systemName, or null.

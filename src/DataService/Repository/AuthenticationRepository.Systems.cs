@@ -7,7 +7,7 @@ namespace MelsaNix.DataService.Repository
 {
     public partial class AuthenticationRepository
     {
-        public async Task<ValidCredential?> Fn_ckeck_user_Auth_With_Domain(string username, int target_id)
+        public async Task<ValidCredential?> GetSystemCredential(string username, int target_id)
         {
             return await (from c in _context.Query<tblSystemCredentials>(Global.SelectedDatabase)
                           join a in _context.Query<tblDashAuthentication>(Global.SelectedDatabase) on c.authentication_id equals a.authentication_id

@@ -42,7 +42,7 @@ namespace MelsaNix.DataService.Repository
 				{
 					await utilitiesRepository.AddLogs(LogSeverity.Information, "User Interface", "Software Upgrade", "Software Upgrade Operation Started on :" + systemName, systemName, username);
 
-					Models.ValidCredential credential = await authenticateRepository.Fn_ckeck_user_Auth_With_Domain(username, target_id);
+					Models.ValidCredential credential = await authenticateRepository.GetSystemCredential(username, target_id);
 					string JSONResponse = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.applysoftwareupgrade, null, 0, null, string.Empty, "https://" + systemName + "/redfish/v1/UpdateService/FirmwareInventory");
 					string replaced_value = await utilitiesRepository.RestGet_API_for_data_UsingMachinename(JSONResponse, systemName, username, authenticateRepository.Find_Machine_details(systemName));
 					string Request_data = JSONResponse.Replace(Global.SubData_Place_Holder, replaced_value);
