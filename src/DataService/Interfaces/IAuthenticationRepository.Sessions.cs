@@ -13,7 +13,7 @@ namespace MelsaNix.DataService.Interfaces
         /// <summary>
         /// The group that holds the system, 0 when none does.
         /// </summary>
-        Task<int> Validateuserssessionperinstance(string username, int target_id, string session_id);
+        Task<int> GetSystemGroupId(string username, int target_id, string session_id);
 
         /// <summary>
         /// The user and session, encrypted with the active token key, for the other members of a

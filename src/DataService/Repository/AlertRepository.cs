@@ -61,7 +61,7 @@ namespace MelsaNix.DataService.Repository
                 {
                     // The per-instance check runs before target_id is validated, so it also runs
                     // for ids of zero or less.
-                    int groupid = await authenticateRepository.Validateuserssessionperinstance(username, target_id, session_id);
+                    int groupid = await authenticateRepository.GetSystemGroupId(username, target_id, session_id);
    
                     if (target_id > 0)
                     {
@@ -306,7 +306,7 @@ namespace MelsaNix.DataService.Repository
 
                 if (validCredential != null)
                 {
-                    int groupid = await authenticateRepository.Validateuserssessionperinstance(username, target_Id, session_id);
+                    int groupid = await authenticateRepository.GetSystemGroupId(username, target_Id, session_id);
 
                     if (target_Id > 0)
                     {
@@ -488,7 +488,7 @@ namespace MelsaNix.DataService.Repository
 
                 if (validCredential != null)
                 {
-                    int groupid = await authenticateRepository.Validateuserssessionperinstance(username, target_Id, session_id);
+                    int groupid = await authenticateRepository.GetSystemGroupId(username, target_Id, session_id);
 
                     if (target_Id > 0)
                     {

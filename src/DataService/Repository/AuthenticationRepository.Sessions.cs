@@ -20,7 +20,7 @@ namespace MelsaNix.DataService.Repository
             return user == null ? null : new ValidCredential { Username = user.username, ISVALIDUSER = user.is_active && user.session_active ? "YES" : "NO" };
         }
 
-        public Task<int> Validateuserssessionperinstance(string username, int target_id, string session_id)
+        public Task<int> GetSystemGroupId(string username, int target_id, string session_id)
         {
             return _context.Query<tblGroupSystems>(Global.SelectedDatabase).Where(g => g.system_id == target_id).Select(g => g.group_id).FirstOrDefaultAsync();
         }
