@@ -221,7 +221,7 @@ namespace MelsaNix.Controllers
         {
             CheckPermissions();
             var file = Request.Form.Files[0];
-            return Ok(OperatingSystem.IsLinux() ? await userManagementRepository.UplaodAppdata(file) : await userManagementRepository.UploadAppdataWindows(file));
+            return Ok(OperatingSystem.IsLinux() ? await userManagementRepository.UploadAppdata(file) : await userManagementRepository.UploadAppdataWindows(file));
         }
 
         [Route("verifydatabase")]

@@ -21,7 +21,7 @@ public interface IUserManagementRepository
     /// files.
     /// </summary>
     public Task<bool> UpdateAppsetting(List< IFormFile> files, string selectedDatabase, string serverName, string selectedAuthInstance,string username, string password);
-    public Task<bool> UplaodAppdata(IFormFile formFile);
+    public Task<bool> UploadAppdata(IFormFile formFile);
     public Task<bool> UploadAppdataWindows(IFormFile formFile);
 
     /// <summary>

@@ -292,7 +292,7 @@ namespace MelsaNix.DataService.Repository
             return true;
         }
 
-        public Task<bool> UplaodAppdata(IFormFile formFile)
+        public Task<bool> UploadAppdata(IFormFile formFile)
         {
             return SaveAppdata(formFile, Global.linuxappSettingsPath);
         }
