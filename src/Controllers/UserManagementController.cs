@@ -99,7 +99,7 @@ namespace MelsaNix.Controllers
         [HttpGet]
         public async Task<IActionResult> GetUsers()
         {
-            return Ok(await userManagementRepository.GetPotalusers(CurrentUsername));
+            return Ok(await userManagementRepository.GetPortalusers(CurrentUsername));
         }
 
         [Route("roles")]

@@ -41,7 +41,7 @@ public interface IUserManagementRepository
     /// </summary>
     public Task<string?> VerifyUserInformation(string username,string password, string challenge);
 
-    public Task<List<Userinformation>> GetPotalusers(string username);
+    public Task<List<Userinformation>> GetPortalusers(string username);
 
     /// <summary>
     /// Both the current and the new password are given, along with the salt and challenge used to

@@ -60,7 +60,7 @@ namespace MelsaNix.DataService.Repository
                 dBSelector.Add(Global.SelectedDatabase, new tblValidsessions { session_id = sessionId, request_from = iPAddress?.ToString() });
                 await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
             }
-            return (await GetPotalusers(string.Empty)).FirstOrDefault(u => u.username.ToLower() == username.ToLower());
+            return (await GetPortalusers(string.Empty)).FirstOrDefault(u => u.username.ToLower() == username.ToLower());
         }
 
         public async Task<string?> RefreshToken(string username, string token)

@@ -49,7 +49,7 @@ namespace MelsaNix.DataService.Repository
         /// user whose role_id has no matching role row, such as the role_id 0 placeholder rows
         /// created by ValidatePortalUser and ValidateAdminUser.
         /// </summary>
-        public async Task<List<Userinformation>> GetPotalusers(string username)
+        public async Task<List<Userinformation>> GetPortalusers(string username)
         {
             List<Userinformation> userinformation = new List<Userinformation>();
 
