@@ -259,7 +259,7 @@ namespace MelsaNix.Controllers
         public async Task<IActionResult> Backup()
         {
             CheckPermissions();
-            return Ok(await userManagementRepository.ApplicationBakup(CurrentUsername));
+            return Ok(await userManagementRepository.ApplicationBackup(CurrentUsername));
         }
     }
 }

@@ -61,7 +61,7 @@ public interface IUserManagementRepository
 
     public Task<bool> Userexists();
     public Task<List<tblportalusersroles>?> GetUserroles();
-    public Task<bool> ApplicationBakup(string username);
+    public Task<bool> ApplicationBackup(string username);
     public Task<bool> Verifycurrentpassword(string username, string session_id, string password);
     public Task<bool> UpdateuserPassword(int userid, string loggedinusername, string username, string email, string password, string salt);
     public Task<bool> Updateemail(string username, string email);

@@ -332,7 +332,7 @@ namespace MelsaNix.DataService.Repository
         /// <summary>
         /// Writes a script of the database into the backups folder of the application data.
         /// </summary>
-        public async Task<bool> ApplicationBakup(string username)
+        public async Task<bool> ApplicationBackup(string username)
         {
             string folder = Path.Combine(Global.appDataPath, "backups");
             Directory.CreateDirectory(folder);
