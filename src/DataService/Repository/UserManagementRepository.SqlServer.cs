@@ -240,7 +240,7 @@ namespace MelsaNix.DataService.Repository
                 return false; // Return failure
             }
         }
-        public async Task<MelsaNix.DataAccess.Tables.tbleportalusers> IsValidUserAsync(string username)
+        public async Task<MelsaNix.DataAccess.Tables.tbleportalusers> GetUserAsync(string username)
 		{
 			// This only looks up the user's details. No credential is checked here.
 			return await this.GetbyUsername(username);
