@@ -11,7 +11,7 @@ namespace MelsaNix.DataService.Interfaces
     {
         Task<IEnumerable<Scheme>> GetSchemes();
         Task<List<ApplicationBackup>?> GetAppBackups();
-        Task<string> AddAuthData(DashCredentials authUser, List<IFormFile> files);
+        Task<string> AddAuthData(DashCredentials dashCredentials, List<IFormFile> files);
         Task<DashCredentialsDetails> GetAuthenticationDetails();
     }
 }

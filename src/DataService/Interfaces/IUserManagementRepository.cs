@@ -35,7 +35,7 @@ public interface IUserManagementRepository
 
     public Task<bool> AddSessionid(string sessionid);
     public Task<bool> CheckAppsettings();
-    public Task<bool> SetApplicationBackup(string interval, string condition,bool is_active);
+    public Task<bool> SetApplicationBackup(string interval, string backupName,bool is_active);
     /// <summary>
     /// Checks the password against the challenge and returns a string result, or null.
     /// </summary>
@@ -62,7 +62,7 @@ public interface IUserManagementRepository
     public Task<bool> Userexists();
     public Task<List<tblportalusersroles>?> GetUserroles();
     public Task<bool> ApplicationBackup(string username);
-    public Task<bool> Verifycurrentpassword(string username, string session_id, string password);
+    public Task<bool> Verifycurrentpassword(string username, string challenge, string password);
     public Task<bool> UpdateuserPassword(int userid, string loggedinusername, string username, string email, string password, string salt);
     public Task<bool> Updateemail(string username, string email);
     /// <summary>

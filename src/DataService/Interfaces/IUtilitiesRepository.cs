@@ -15,7 +15,7 @@ namespace MelsaNix.DataService.Interfaces
         /// <summary>
         /// Same as GetvalidJSON but runs on the given DbContext. Used for IP range work.
         /// </summary>
-        public Task<string> GetvalidJSONForIPRange(string username,DbContext context, int authenticationid, string systemName, string command, string action, int instenceNumber, IPAddress ipaddress, string instenceNumberstringValue, string URL, int powerstateCode, bool isdiscovering, string discoveryType = "");
+        public Task<string> GetvalidJSONForIPRange(string username,DbContext context, int authenticationid, string systemName, string command, string action, int instanceNumber, IPAddress ipaddress, string instanceValue, string URL, int powerstateCode, bool isdiscovering, string discoveryType = "");
         public Task<List<AuthenticatedUser>?> GetAuthenticationDetails();
         public Task<ValidCredential?> Getvalidcredentials(string systemName, int target_id, string selectedradioitem = "");
         public Task<bool> AddLogs(LogSeverity logSeverity, string source, string component, string description, string inputs, string username);
@@ -25,7 +25,7 @@ namespace MelsaNix.DataService.Interfaces
         /// <summary>
         /// One builder for every command. Arguments a command does not use must still be passed.
         /// </summary>
-        public Task<string> GetvalidJSON(string username, int authenticationid, string systemName, string command, string action, int instenceNumber, IPAddress ipaddress = null, string instenceNumberstringValue = "", string URL = "", int powerstateCode = 0, bool isdiscovering = false, string discoveryType = "");
+        public Task<string> GetvalidJSON(string username, int authenticationid, string systemName, string command, string action, int instanceNumber, IPAddress ipaddress = null, string instanceValue = "", string URL = "", int powerstateCode = 0, bool isdiscovering = false, string discoveryType = "");
 
         /// <summary>
         /// Turns an epoch timestamp string into a display string.

@@ -233,12 +233,12 @@ namespace MelsaNix.DataService.Repository
         }
 
         /// <summary>
-        /// session_id is the challenge this session was given; password is the response to it.
+        /// challenge is the challenge this session was given; password is the response to it.
         /// </summary>
-        public async Task<bool> Verifycurrentpassword(string username, string session_id, string password)
+        public async Task<bool> Verifycurrentpassword(string username, string challenge, string password)
         {
             var user = await FindUser(username);
-            return user?.password != null && ChallengeResponseMatches(utilitiesRepository.ComputeHmacSha256(Encoding.UTF8.GetString(user.password), session_id), password);
+            return user?.password != null && ChallengeResponseMatches(utilitiesRepository.ComputeHmacSha256(Encoding.UTF8.GetString(user.password), challenge), password);
         }
 
         /// <summary>
@@ -312,9 +312,9 @@ namespace MelsaNix.DataService.Repository
 
         /// <summary>
         /// Keeps one backup schedule: interval is the schedule's name (Daily, Weekly, Monthly) and
-        /// condition the name of the backup.
+        /// backupName the name of the backup.
         /// </summary>
-        public async Task<bool> SetApplicationBackup(string interval, string condition, bool is_active)
+        public async Task<bool> SetApplicationBackup(string interval, string backupName, bool is_active)
         {
             var backup = await dBSelector.Query<tblApplicationBackup>(Global.SelectedDatabase).OrderBy(a => a.backup_id).FirstOrDefaultAsync();
             if (backup == null)
@@ -323,7 +323,7 @@ namespace MelsaNix.DataService.Repository
                 dBSelector.Add(Global.SelectedDatabase, backup);
             }
             backup.backup_interval_name = interval;
-            backup.backup_name = condition;
+            backup.backup_name = backupName;
             backup.is_active = is_active;
             backup.date_modified = DateTime.Now;
             return await dBSelector.SaveChangesAsync(Global.SelectedDatabase) > 0;

@@ -72,13 +72,13 @@ namespace MelsaNix.DataService.Repository
         /// HealthDetail and the other Global.ReplyCommands the request is sent here and the agent's
         /// reply is returned.
         /// </summary>
-        public async Task<string> GetvalidJSON(string username, int authenticationid, string systemName, string command, string action, int instenceNumber, IPAddress ipaddress = null, string instenceNumberstringValue = "", string URL = "", int powerstateCode = 0, bool isdiscovering = false, string discoveryType = "")
+        public async Task<string> GetvalidJSON(string username, int authenticationid, string systemName, string command, string action, int instanceNumber, IPAddress ipaddress = null, string instanceValue = "", string URL = "", int powerstateCode = 0, bool isdiscovering = false, string discoveryType = "")
         {
             using var contexts = new DbContextFactory();
-            return await GetvalidJSONForIPRange(username, contexts.GetContext(Global.SelectedDatabase), authenticationid, systemName, command, action, instenceNumber, ipaddress, instenceNumberstringValue, URL, powerstateCode, isdiscovering, discoveryType);
+            return await GetvalidJSONForIPRange(username, contexts.GetContext(Global.SelectedDatabase), authenticationid, systemName, command, action, instanceNumber, ipaddress, instanceValue, URL, powerstateCode, isdiscovering, discoveryType);
         }
 
-        public async Task<string> GetvalidJSONForIPRange(string username, DbContext context, int authenticationid, string systemName, string command, string action, int instenceNumber, IPAddress ipaddress, string instenceNumberstringValue, string URL, int powerstateCode, bool isdiscovering, string discoveryType = "")
+        public async Task<string> GetvalidJSONForIPRange(string username, DbContext context, int authenticationid, string systemName, string command, string action, int instanceNumber, IPAddress ipaddress, string instanceValue, string URL, int powerstateCode, bool isdiscovering, string discoveryType = "")
         {
             if (authenticationid == 0)
             {
@@ -96,9 +96,9 @@ namespace MelsaNix.DataService.Repository
                 ["UserName"] = credential?.username ?? username,
                 ["Password"] = credential?.password ?? string.Empty,
                 ["Action"] = action,
-                ["InstanceNumber"] = instenceNumber,
+                ["InstanceNumber"] = instanceNumber,
                 ["IPAddress"] = ipaddress?.ToString(),
-                ["InstanceValue"] = instenceNumberstringValue,
+                ["InstanceValue"] = instanceValue,
                 ["URL"] = URL,
                 ["PowerStateCode"] = powerstateCode,
                 ["IsDiscovering"] = isdiscovering,
