@@ -29,8 +29,7 @@ namespace MelsaNix.DataService.Repository
         }
         public async Task<IEnumerable<Scheme>> GetSchemes()
         {
-            List<Scheme> schemeResponse = await _context.Query<Scheme>(Global.SelectedDatabase).OrderBy(a => a.scheme_id).ToListAsync();
-            return schemeResponse;
+            return await _context.Query<Scheme>(Global.SelectedDatabase).OrderBy(a => a.scheme_id).ToListAsync();
         }
         public async Task<List<ApplicationBackup>> GetAppBackups()
         {
@@ -64,7 +63,7 @@ namespace MelsaNix.DataService.Repository
         }
         public async Task<List<DashAuthentication>> GetCredentials()
         {
-            List<DashAuthentication> DashAuthResponse = await _context.Query<tblDashAuthentication>(Global.SelectedDatabase)
+            return await _context.Query<tblDashAuthentication>(Global.SelectedDatabase)
                 .Select(u => new DashAuthentication
                 {
                     authentication_id = u.authentication_id,
@@ -78,14 +77,11 @@ namespace MelsaNix.DataService.Repository
                     date_modified = u.date_modified,
                     is_active = u.is_active
                 }).AsNoTracking().ToListAsync();
-
-            return DashAuthResponse;
         }
 
         public async Task<DashCredentialsDetails> GetAuthenticationDetails()
         {
-            List<AuthenticatedUser> DashAuthentications = new List<AuthenticatedUser>();
-            var DashCredentials = new DashCredentialsDetails();
+            var credentialsDetails = new DashCredentialsDetails();
             var dashAuthentication = await _context.Query<tblDashAuthentication>(Global.SelectedDatabase)
             .Join(_context.Query<Scheme>(Global.SelectedDatabase), d => d.scheme_id, dr => dr.scheme_id, (d, dr) => new AuthenticatedUser
             {
@@ -103,36 +99,35 @@ namespace MelsaNix.DataService.Repository
 
             }).ToListAsync();
 
-            List<tblDashSettings> tblDashSettings = await _context.Query<tblDashSettings>(Global.SelectedDatabase).ToListAsync();
+            List<tblDashSettings> dashSettings = await _context.Query<tblDashSettings>(Global.SelectedDatabase).ToListAsync();
 
-            if (tblDashSettings.Any())
+            if (dashSettings.Any())
             {
-                foreach (var dashSetting in tblDashSettings)
+                foreach (var dashSetting in dashSettings)
                 {
-                    DashCredentials.port = dashSetting.https_port == "" ? "623" : "664";
-                    DashCredentials.transport = dashSetting.http_port == "" ? "Https" : "Http";
-                    DashCredentials.isselfsigned = dashSetting.accept_selfsigned_cert;
-                    DashCredentials.ismutualauth = dashSetting.is_mutual_authentication_enabled;
-                    DashCredentials.iscloudenabled = dashSetting.is_cloud_managebility_enabled;
-                    DashCredentials.cloud_server_name = dashSetting.cloud_server_name;
-                    DashCredentials.cloud_server_port = dashSetting.cloud_server_port;
-                    DashCredentials.mutual_auth_file = dashSetting.mutual_auth_file;
-                    DashCredentials.cloud_cert_file = dashSetting.cloud_cert_file;
-                    DashCredentials.cloud_key_file = dashSetting.cloud_key_file;
-                    DashCredentials.cloud_ca_file = dashSetting.cloud_ca_file;
+                    credentialsDetails.port = dashSetting.https_port == "" ? "623" : "664";
+                    credentialsDetails.transport = dashSetting.http_port == "" ? "Https" : "Http";
+                    credentialsDetails.isselfsigned = dashSetting.accept_selfsigned_cert;
+                    credentialsDetails.ismutualauth = dashSetting.is_mutual_authentication_enabled;
+                    credentialsDetails.iscloudenabled = dashSetting.is_cloud_managebility_enabled;
+                    credentialsDetails.cloud_server_name = dashSetting.cloud_server_name;
+                    credentialsDetails.cloud_server_port = dashSetting.cloud_server_port;
+                    credentialsDetails.mutual_auth_file = dashSetting.mutual_auth_file;
+                    credentialsDetails.cloud_cert_file = dashSetting.cloud_cert_file;
+                    credentialsDetails.cloud_key_file = dashSetting.cloud_key_file;
+                    credentialsDetails.cloud_ca_file = dashSetting.cloud_ca_file;
                 }
-                DashCredentials.tblDashAuthentications = dashAuthentication;
-                DashCredentials.tblDashAuthentications = dashAuthentication;
+                credentialsDetails.tblDashAuthentications = dashAuthentication;
             }
             else
             {
-                DashCredentials.port = string.Empty;
-                DashCredentials.transport = string.Empty;
-                DashCredentials.isselfsigned = true;
-                DashCredentials.tblDashAuthentications = dashAuthentication;
+                credentialsDetails.port = string.Empty;
+                credentialsDetails.transport = string.Empty;
+                credentialsDetails.isselfsigned = true;
+                credentialsDetails.tblDashAuthentications = dashAuthentication;
             }
 
-            return DashCredentials;
+            return credentialsDetails;
         }
         public async Task<string> AddAuthData(DashCredentials dashCredentials, List<IFormFile> files)
         {
@@ -199,14 +194,13 @@ namespace MelsaNix.DataService.Repository
 
                 var current_time = DateTime.Now;
                 bool rowPresent = false;
-                int count = 0;
                 List<DashAuthentication> authDetails = await GetCredentials();
 
                 tblDashAuthentication tblAuthUser = null;
 
 
-                var _replicaContext = _contextFactory.GetContext(Global.SelectedDatabase);
-                using (var transaction = _replicaContext.Database.BeginTransaction())
+                var transactionContext = _contextFactory.GetContext(Global.SelectedDatabase);
+                using (var transaction = transactionContext.Database.BeginTransaction())
                 {
                     try
                     {
@@ -214,10 +208,8 @@ namespace MelsaNix.DataService.Repository
                         tblDashAuthentication tblDashAuthentication = null;
                         tblAuthUser = null;
                         // Update or Save Credentials
-                        foreach (var authUser in dashCredentials.tblDashAuthentications)
+                        foreach (var selectedAuth in dashCredentials.tblDashAuthentications)
                         {
-                            var selectedAuth = authUser;
-
                             foreach (DashAuthentication dbAuth in authDetails)
                             {
                                 if (dbAuth.authentication_id == selectedAuth.authentication_id)
@@ -294,8 +286,6 @@ namespace MelsaNix.DataService.Repository
                             }
                             #endregion
                             createdUser = selectedAuth.username;
-
-                            count++;
                         }
 
 
@@ -313,11 +303,11 @@ namespace MelsaNix.DataService.Repository
                         objDashSettings.cloud_ca_file = cloudcaFilePath;
                         objDashSettings.accept_selfsigned_cert = dashCredentials.isselfsigned;
 
-                        List<tblDashSettings> tblDashSetting = await _context.Query<tblDashSettings>(Global.SelectedDatabase).ToListAsync();
+                        List<tblDashSettings> storedSettings = await _context.Query<tblDashSettings>(Global.SelectedDatabase).ToListAsync();
 
-                        if (tblDashSetting.Any())
+                        if (storedSettings.Any())
                         {
-                            _context.RemoveRange(Global.SelectedDatabase, tblDashSetting);
+                            _context.RemoveRange(Global.SelectedDatabase, storedSettings);
                         }
 
                         _context.Add(Global.SelectedDatabase, objDashSettings);
@@ -358,16 +348,15 @@ namespace MelsaNix.DataService.Repository
                         GlobalCache.Clear();// Clear Cache
                         foreach (var selectedUser in authDetailsUpdated)
                         {
-                            tblAuthUser = selectedUser;
                             InputData inputParameter = new InputData();
                             inputParameter.connectionString = Global.SelectedDatabase == "postgres" ? Configuration["Locations:PostgreSqlConnectionString"] : Configuration["Locations:SqlServerConnection"];
-                            inputParameter.authenticationID = tblAuthUser.authentication_id.ToString();
+                            inputParameter.authenticationID = selectedUser.authentication_id.ToString();
                             inputParameter.json = string.Empty;
                             inputParameter.selectedDatabase = Global.SelectedDatabase;
                             var paramsJSON = JsonConvert.SerializeObject(inputParameter);
                             var result = await utilitiesRepository.GetEncryptedPassword(paramsJSON);
                             var authBasedOnUser = JsonConvert.DeserializeObject<InputData>(result);
-                            GlobalCache.Set(tblAuthUser.authentication_id.ToString(), authBasedOnUser.authenticationID);
+                            GlobalCache.Set(selectedUser.authentication_id.ToString(), authBasedOnUser.authenticationID);
                         }
                     }
                     catch (Exception ex)
