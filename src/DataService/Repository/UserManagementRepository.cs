@@ -28,8 +28,7 @@ namespace MelsaNix.DataService.Repository
             var loginDetails = await dBSelector.Query<tblinvalidLogins>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).ToListAsync();
             int numberofAttempts = 0;
 
-            var applicationuserall = await dBSelector.Query<tblApplicationUsers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).ToListAsync();
-            applicationuser = applicationuserall;
+            applicationuser = await dBSelector.Query<tblApplicationUsers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).ToListAsync();
            
             if (applicationuser.Any())
             {
@@ -44,17 +43,13 @@ namespace MelsaNix.DataService.Repository
                 }
                 await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
             }
-            var applicationuserblocked = await dBSelector.Query<tblApplicationUsers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).ToListAsync();
-            applicationuser = applicationuserblocked;
+            applicationuser = await dBSelector.Query<tblApplicationUsers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).ToListAsync();
             foreach (var item in applicationuser)
             {
                 double diff = DateTime.Now.Subtract(item.loginattempted_time).TotalMinutes;
                 if (diff < 3 && !item.is_active)
                 {
-
-                    var attempt = item.number_of_attempts;
-                  
-                    numberofAttempts = numberofAttempts + attempt;
+                    numberofAttempts = numberofAttempts + item.number_of_attempts;
                 }
             }
             foreach (var item in loginDetails)
@@ -62,10 +57,7 @@ namespace MelsaNix.DataService.Repository
                 double diff = DateTime.Now.Subtract(item.loginattempted_time).TotalMinutes;
                 if (diff < 3 )
                 {
-
-                    var attempt = item.number_of_attempts;
-                   
-                    numberofAttempts = numberofAttempts + attempt;
+                    numberofAttempts = numberofAttempts + item.number_of_attempts;
                 }
             }
 
@@ -153,9 +145,9 @@ namespace MelsaNix.DataService.Repository
                     tblinvalidLogins? latestInvalidLogin = await dBSelector.Query<tblinvalidLogins>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).OrderByDescending(p => p.user_id).FirstOrDefaultAsync();
 
                     var stringpassword = System.Text.Encoding.UTF8.GetString(portalusersDetails.password);
-                    var challenge1 = utilitiesRepository.ComputeHmacSha256(stringpassword, challenge);
+                    var expectedResponse = utilitiesRepository.ComputeHmacSha256(stringpassword, challenge);
 
-                    bool verified = ChallengeResponseMatches(challenge1, password);
+                    bool verified = ChallengeResponseMatches(expectedResponse, password);
                     if (verified)
                     {
                         isVerified = true;
@@ -233,9 +225,9 @@ namespace MelsaNix.DataService.Repository
                 tblApplicationUsers? existingapplicationuser = await dBSelector.Query<tblApplicationUsers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower() && a.is_active == false).FirstOrDefaultAsync();
 
                 var stringpassword = System.Text.Encoding.UTF8.GetString(portalusersDetails.password);
-                var challenge1 = utilitiesRepository.ComputeHmacSha256(stringpassword, challenge);
+                var expectedResponse = utilitiesRepository.ComputeHmacSha256(stringpassword, challenge);
 
-                bool verified = ChallengeResponseMatches(challenge1, password);
+                bool verified = ChallengeResponseMatches(expectedResponse, password);
                 if (!verified)
                 {
 
@@ -334,9 +326,7 @@ namespace MelsaNix.DataService.Repository
 
                     //remove invalidlogins from database
                     loginDetails = await dBSelector.Query<tblinvalidLogins>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).ToListAsync();
-                    applicationuserall = await dBSelector.Query<tblApplicationUsers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).ToListAsync();
-
-                    applicationuser = applicationuserall;
+                    applicationuser = await dBSelector.Query<tblApplicationUsers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).ToListAsync();
 
                     if (loginDetails.Any())
                     {
@@ -378,9 +368,7 @@ namespace MelsaNix.DataService.Repository
                     tblportalusersroles portalusersroles = await dBSelector.Query<tblportalusersroles>(Global.SelectedDatabase).Where(a => a.role_id == portalusersDetails.role_id).FirstOrDefaultAsync();
                     var jwtService = new JwtService(Configuration, dBSelector);
 
-                    var jwttoken = await jwtService.GenerateToken(username, stringpassword, portalusersroles.role_name);
-
-                   result = jwttoken;
+                    result = await jwtService.GenerateToken(username, stringpassword, portalusersroles.role_name);
                 }
 
             }
