@@ -51,11 +51,9 @@ namespace MelsaNix.DataService.Repository
         /// </summary>
         public async Task<List<Userinformation>> GetPortalusers(string username)
         {
-            List<Userinformation> userinformation = new List<Userinformation>();
-
             // The username filter is part of the query, so it runs on the database side and the
             // caller is never loaded.
-            var potalusers = await (from s in dBSelector.Query<tbleportalusers>(Global.SelectedDatabase)
+            return await (from s in dBSelector.Query<tbleportalusers>(Global.SelectedDatabase)
                                     join c in dBSelector.Query<tblportalusersroles>(Global.SelectedDatabase) on s.role_id equals c.role_id
                                     select new Userinformation
                                     {
@@ -69,9 +67,6 @@ namespace MelsaNix.DataService.Repository
                                         role_id=c.role_id,
 
                                     }).Where(a => a.username != username).ToListAsync();
-
-            userinformation = potalusers;
-            return userinformation;
         }
         /// <summary>
         /// Converts a SecureString to an unsecured string.
@@ -316,12 +311,10 @@ namespace MelsaNix.DataService.Repository
 
             if (objtbleportal != null)
             {
+                objCrypto = new CryptoInfo();
                 // The challenge is a new bcrypt salt with cost 10 and revision 'a', so every call
                 // gives a different value.
-                string ch = BCrypt.Net.BCrypt.GenerateSalt(10, 'a');
-
-                objCrypto = new CryptoInfo();
-                objCrypto.challenge = ch;
+                objCrypto.challenge = BCrypt.Net.BCrypt.GenerateSalt(10, 'a');
                 objCrypto.salt = objtbleportal.salt;
                 objCrypto.iterations = objtbleportal.iterations;
             }
