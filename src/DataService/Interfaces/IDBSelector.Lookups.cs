@@ -21,6 +21,6 @@ namespace MelsaNix.DataService.Interfaces
         /// <summary>
         /// The texts of an event (Events.BootSuccess, ...); "XXXX" in them stands for the system name.
         /// </summary>
-        Task<tblMasterEvents> GetEvents(int eventId);
+        Task<tblMasterEvents> GetMasterEvent(int eventId);
     }
 }

@@ -80,7 +80,7 @@ namespace MelsaNix.DataService.Repository
                 int eventId = hasError ? (int)Events.BootError : (int)Events.BootSuccess;
                 tblsystems system = await context.GetSystemDetailsBasedOnSystemName(systemName);
 
-                var _event = await context.GetEvents(eventId);
+                var _event = await context.GetMasterEvent(eventId);
                 string eventName = _event.event_desc;
 
                 // Update ClientResource

@@ -34,7 +34,7 @@ namespace MelsaNix.DataService.Repository
             return await SystemsNamed(systemName).FirstOrDefaultAsync();
         }
 
-        public async Task<tblMasterEvents> GetEvents(int eventId)
+        public async Task<tblMasterEvents> GetMasterEvent(int eventId)
         {
             return await GetOrCreateContext(Global.SelectedDatabase).Database
                 .SqlQuery<tblMasterEvents>($"select event_id, event_desc, additional_details from master_events where event_id = {eventId}")
