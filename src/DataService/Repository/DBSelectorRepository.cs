@@ -22,8 +22,7 @@ namespace MelsaNix.DataService.Repository
             }
 
             var context = _contextFactory.GetContext(databaseChoice);
-            var newWrapper = new DbContextWrapper(databaseChoice, context);
-            _contextWrappers.Add(newWrapper);
+            _contextWrappers.Add(new DbContextWrapper(databaseChoice, context));
 
             return context;
         }
@@ -74,8 +73,7 @@ namespace MelsaNix.DataService.Repository
         public async Task<int> SaveChangesAsync(string databaseChoice)
         {
             var context = GetOrCreateContext(databaseChoice);
-            var result = await context.SaveChangesAsync();
-            return result;
+            return await context.SaveChangesAsync();
         }
 
         public int SaveChanges(string databaseChoice)
