@@ -47,7 +47,7 @@ public interface IUserManagementRepository
     /// Both the current and the new password are given, along with the salt and challenge used to
     /// check and store them.
     /// </summary>
-    public Task<bool> updateCurrentUser(int userid, string loggedinusername, string username, string email, string password, string currentpassword,string passwordoriginal,string salt, string challenge);
+    public Task<bool> updateCurrentUser(int userid, string loggedinusername, string username, string email, string password, string currentpassword,string confirmpassword,string salt, string challenge);
     public Task<bool> UpdatePortalUser(tbleportalusers tbleportalusers);
 
     public Task<bool> DeletePortalUser(tbleportalusers tbleportalusers);

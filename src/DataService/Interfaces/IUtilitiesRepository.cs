@@ -56,7 +56,7 @@ namespace MelsaNix.DataService.Interfaces
         /// </summary>
         string ComputeHmacSha256(string message, string salt);
 
-        Task<string?> GetEncryptedPassword(string command);
+        Task<string?> GetEncryptedPassword(string inputJson);
 
         Task<string> RunExternalProcess(string arguments);
 

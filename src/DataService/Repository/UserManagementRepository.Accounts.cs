@@ -200,9 +200,9 @@ namespace MelsaNix.DataService.Repository
 
         /// <summary>
         /// Updates the signed-in user. currentpassword is the challenge response for the current
-        /// password; password is the new one in plain text and passwordoriginal its repetition.
+        /// password; password is the new one in plain text and confirmpassword its repetition.
         /// </summary>
-        public async Task<bool> updateCurrentUser(int userid, string loggedinusername, string username, string email, string password, string currentpassword, string passwordoriginal, string salt, string challenge)
+        public async Task<bool> updateCurrentUser(int userid, string loggedinusername, string username, string email, string password, string currentpassword, string confirmpassword, string salt, string challenge)
         {
             var user = await dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).FirstOrDefaultAsync(a => a.user_id == userid && a.username.ToLower() == loggedinusername.ToLower());
             if (user == null)
@@ -217,7 +217,7 @@ namespace MelsaNix.DataService.Repository
             if (!string.IsNullOrEmpty(password))
             {
                 this.ValidatePassword(password);
-                if (password != passwordoriginal)
+                if (password != confirmpassword)
                 {
                     throw new Exception("Passwords do not match");
                 }

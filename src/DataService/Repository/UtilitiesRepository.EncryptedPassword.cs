@@ -10,14 +10,14 @@ namespace MelsaNix.DataService.Repository
     public partial class UtilitiesRepository
     {
         /// <summary>
-        /// command is InputData JSON naming a stored credential (authenticationID) and the database
+        /// inputJson is InputData JSON naming a stored credential (authenticationID) and the database
         /// that holds it (connectionString, selectedDatabase). The reply is the same InputData whose
         /// authenticationID carries the credential's password, AES-encrypted with the key kept for
         /// that credential.
         /// </summary>
-        public async Task<string?> GetEncryptedPassword(string command)
+        public async Task<string?> GetEncryptedPassword(string inputJson)
         {
-            var input = JsonConvert.DeserializeObject<InputData>(command)!;
+            var input = JsonConvert.DeserializeObject<InputData>(inputJson)!;
             await using DbConnection connection = input.selectedDatabase == "mssql" ? new SqlConnection(input.connectionString) : new NpgsqlConnection(input.connectionString);
             await connection.OpenAsync();
             await using var query = connection.CreateCommand();
