@@ -32,7 +32,7 @@ namespace MelsaNix.DataService.Repository
         /// <summary>
         /// Attempts left out of three; 0 means the account is locked.
         /// </summary>
-        public int GetremainingAttemps(int attempts)
+        public int GetRemainingAttempts(int attempts)
         {
             return Math.Max(0, 3 - attempts);
         }

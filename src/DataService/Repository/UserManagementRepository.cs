@@ -135,7 +135,7 @@ namespace MelsaNix.DataService.Repository
                         await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
                     }
 
-                    int remainingattempts = GetremainingAttemps(numberofAttempts);
+                    int remainingattempts = GetRemainingAttempts(numberofAttempts);
                     throw new Exception((remainingattempts == 0) ? "Your account has been locked. Please try after 3 minutes" : "Password is incorrect. Remaining Attempts " + remainingattempts);
 
                 }
@@ -242,7 +242,7 @@ namespace MelsaNix.DataService.Repository
                         dBSelector.Add<tblApplicationUsers>(Global.SelectedDatabase, user);
                         await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
                         existingapplicationuser = await dBSelector.Query<tblApplicationUsers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower() && a.is_active == false).FirstOrDefaultAsync();
-                        int remainingattempts = GetremainingAttemps(existingapplicationuser.number_of_attempts);
+                        int remainingattempts = GetRemainingAttempts(existingapplicationuser.number_of_attempts);
                         throw new Exception("Password is incorrect. Remaining Attempts " + remainingattempts);
 
                     }
@@ -256,7 +256,7 @@ namespace MelsaNix.DataService.Repository
 
                             await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
                             existingapplicationuser = await dBSelector.Query<tblApplicationUsers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower() && a.is_active == false).FirstOrDefaultAsync();
-                            int remainingattempts = GetremainingAttemps(existingapplicationuser.number_of_attempts);
+                            int remainingattempts = GetRemainingAttempts(existingapplicationuser.number_of_attempts);
                             throw new Exception( (remainingattempts==0)?  "Your account has been locked. Please try after 3 minutes": "Password is incorrect. Remaining Attempts " + remainingattempts);
                         }
                         else
@@ -289,7 +289,7 @@ namespace MelsaNix.DataService.Repository
                            
                                 await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
                                 existingapplicationuser = await dBSelector.Query<tblApplicationUsers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower() && a.is_active == false).FirstOrDefaultAsync();
-                                int remainingattempts = GetremainingAttemps(existingapplicationuser.number_of_attempts);
+                                int remainingattempts = GetRemainingAttempts(existingapplicationuser.number_of_attempts);
 
                                 throw new Exception("Password is incorrect. Remaining Attempts " + remainingattempts);
 
@@ -392,7 +392,7 @@ namespace MelsaNix.DataService.Repository
                             user.number_of_attempts = user.number_of_attempts + 1;
 
                             await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
-                            int remainingattempts = GetremainingAttemps(numberofAttempts);
+                            int remainingattempts = GetRemainingAttempts(numberofAttempts);
                             throw new Exception((remainingattempts == 0) ? "Your account has been locked. Please try after 3 minutes" : "Password is incorrect. Remaining Attempts " + remainingattempts);
                         }
                         else
@@ -414,7 +414,7 @@ namespace MelsaNix.DataService.Repository
                             loginattempt.loginattempted_time = DateTime.Now;
                             dBSelector.Add<tblinvalidLogins>(Global.SelectedDatabase, loginattempt);
                             await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
-                            int remainingattempts = GetremainingAttemps(numberofAttempts);
+                            int remainingattempts = GetRemainingAttempts(numberofAttempts);
                             throw new Exception("Password is incorrect. Remaining Attempts " + remainingattempts);
 
 
@@ -433,7 +433,7 @@ namespace MelsaNix.DataService.Repository
                         loginattempt.loginattempted_time = DateTime.Now;
                         dBSelector.Add<tblinvalidLogins>(Global.SelectedDatabase, loginattempt);
                         await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
-                        int remainingattempts = GetremainingAttemps(numberofAttempts);
+                        int remainingattempts = GetRemainingAttempts(numberofAttempts);
                         throw new Exception("Password is incorrect. Remaining Attempts " + remainingattempts);
                     }
 
@@ -448,7 +448,7 @@ namespace MelsaNix.DataService.Repository
                         loginattempt.loginattempted_time = DateTime.Now;
                         dBSelector.Add<tblinvalidLogins>(Global.SelectedDatabase, loginattempt);
                         await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
-                    int remainingattempts = GetremainingAttemps(numberofAttempts);
+                    int remainingattempts = GetRemainingAttempts(numberofAttempts);
                     throw new Exception("Password is incorrect. Remaining Attempts " + remainingattempts);
 
                 }
