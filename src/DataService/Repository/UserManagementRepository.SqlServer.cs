@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
+using MelsaNix.Models;
 
 namespace MelsaNix.DataService.Repository
 {
@@ -12,12 +13,12 @@ namespace MelsaNix.DataService.Repository
 		/// Instances are read from the registry, not discovered over the network. When the key is
 		/// missing, the result is an empty list.
 		/// </summary>
-		public async System.Threading.Tasks.Task<System.Collections.Generic.List<MelsaNix.Models.SQLInstances>> GetLocalSqlInstancesAsync()
+		public async Task<List<SQLInstances>> GetLocalSqlInstancesAsync()
 		{
-			System.Collections.Generic.List<MelsaNix.Models.SQLInstances> instances = await System.Threading.Tasks.Task.Run<System.Collections.Generic.List<MelsaNix.Models.SQLInstances>>(delegate
+			return await Task.Run<List<SQLInstances>>(delegate
 			{
-				System.Collections.Generic.List<MelsaNix.Models.SQLInstances> list = new System.Collections.Generic.List<MelsaNix.Models.SQLInstances>();
-				MelsaNix.Models.SQLInstances sqlInstances = new MelsaNix.Models.SQLInstances();
+				List<SQLInstances> list = new List<SQLInstances>();
+				SQLInstances sqlInstances = new SQLInstances();
 				string subkey = "SOFTWARE\\Microsoft\\Microsoft SQL Server\\Instance Names\\SQL";
 				using (Microsoft.Win32.RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subkey))
 				{
@@ -30,7 +31,7 @@ namespace MelsaNix.DataService.Repository
 						foreach (string instanceName in valueNames)
 						{
 							string machineName = System.Environment.MachineName;
-							sqlInstances = new MelsaNix.Models.SQLInstances
+							sqlInstances = new SQLInstances
 							{
 								Id = id,
 								Name = machineName + "\\" + instanceName
@@ -42,9 +43,8 @@ namespace MelsaNix.DataService.Repository
 				}
 				return list;
 			});
-			return instances;
 		}
-		public async System.Threading.Tasks.Task<bool> GenerateFullSqlScript(string connectionString, string outputPath)
+		public async Task<bool> GenerateFullSqlScript(string connectionString, string outputPath)
         {
             try
             {
