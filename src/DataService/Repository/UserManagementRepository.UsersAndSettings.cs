@@ -142,22 +142,12 @@ namespace MelsaNix.DataService.Repository
             // password never reaches the database.
             this.ValidateuserName(username);
             this.ValidatePassword(password);
-            var maxid = 0;
             //Fetch role id based on role string
             var userRoleId = await this.dBSelector.Query<tblportalusersroles>(Global.SelectedDatabase).Where(a => a.role_string == usertype.Trim()).FirstOrDefaultAsync();
 
             // The lookup ignores case, so "Admin" finds the placeholder created for "admin". The
             // stored username is then overwritten with the casing passed in here.
             tbleportalusers tbleportalusers = await this.dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).FirstOrDefaultAsync();
-            var count = this.dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Count();
-            if (count != 0)
-            {
-                maxid = dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Max(p => p.user_id);
-            }
-            else
-            {
-                maxid = 0;
-            }
 
             if (tbleportalusers != null && tbleportalusers.password == null)
             {
@@ -241,7 +231,6 @@ namespace MelsaNix.DataService.Repository
         {
             // Same flow as CreateUser, but this one also resets session_active.
             bool isuserCreated = false;
-            var maxid = 0;
             // Any exception raised inside this try, validation failures included, is handled by
             // the catch below. The catch removes this username's unfinished row and rethrows.
             try
@@ -254,15 +243,6 @@ namespace MelsaNix.DataService.Repository
                 // The match ignores case, as in the other lookups, so the placeholder is found
                 // whatever casing the caller uses.
                 tbleportalusers tbleportalusers = await this.dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).FirstOrDefaultAsync();
-                var count = this.dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Count();
-                if (count != 0)
-                {
-                    maxid = dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Max(p => p.user_id);
-                }
-                else
-                {
-                    maxid = 0;
-                }
                 // Only a placeholder row with a null password is filled in. An existing user with
                 // a password makes this return false with no changes.
                 if (tbleportalusers != null && tbleportalusers.password == null)
