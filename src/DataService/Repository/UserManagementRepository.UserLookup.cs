@@ -1,20 +1,7 @@
-using Microsoft.Data.SqlClient;
-using System;
-using System.Data;
-using System.Linq;
-using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using MelsaNix.DataService.Interfaces;
 using MelsaNix.Source_Files;
 using MelsaNix.DataAccess.Tables;
-using System.Security.AccessControl;
-using Microsoft.AspNetCore.Mvc;
-using System.Security.Cryptography;
-using System.Net.Mail;
-using Npgsql;
-using System.Security;
-using BCrypt.Net;
-using System.Data.SqlTypes;
 namespace MelsaNix.DataService.Repository
 {
     public partial class UserManagementRepository : IUserManagementRepository
