@@ -99,7 +99,7 @@ namespace MelsaNix.Controllers
         [HttpGet]
         public async Task<IActionResult> GetUsers()
         {
-            return Ok(await userManagementRepository.GetPotalusers(CurrentUsername));
+            return Ok(await userManagementRepository.GetPortalusers(CurrentUsername));
         }
 
         [Route("roles")]
@@ -221,7 +221,7 @@ namespace MelsaNix.Controllers
         {
             CheckPermissions();
             var file = Request.Form.Files[0];
-            return Ok(OperatingSystem.IsLinux() ? await userManagementRepository.UplaodAppdata(file) : await userManagementRepository.UploadAppdataWindows(file));
+            return Ok(OperatingSystem.IsLinux() ? await userManagementRepository.UploadAppdata(file) : await userManagementRepository.UploadAppdataWindows(file));
         }
 
         [Route("verifydatabase")]
@@ -259,7 +259,7 @@ namespace MelsaNix.Controllers
         public async Task<IActionResult> Backup()
         {
             CheckPermissions();
-            return Ok(await userManagementRepository.ApplicationBakup(CurrentUsername));
+            return Ok(await userManagementRepository.ApplicationBackup(CurrentUsername));
         }
     }
 }

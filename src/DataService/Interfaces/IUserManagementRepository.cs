@@ -21,7 +21,7 @@ public interface IUserManagementRepository
     /// files.
     /// </summary>
     public Task<bool> UpdateAppsetting(List< IFormFile> files, string selectedDatabase, string serverName, string selectedAuthInstance,string username, string password);
-    public Task<bool> UplaodAppdata(IFormFile formFile);
+    public Task<bool> UploadAppdata(IFormFile formFile);
     public Task<bool> UploadAppdataWindows(IFormFile formFile);
 
     /// <summary>
@@ -35,19 +35,19 @@ public interface IUserManagementRepository
 
     public Task<bool> AddSessionid(string sessionid);
     public Task<bool> CheckAppsettings();
-    public Task<bool> SetApplicationBackup(string interval, string condition,bool is_active);
+    public Task<bool> SetApplicationBackup(string interval, string backupName,bool is_active);
     /// <summary>
     /// Checks the password against the challenge and returns a string result, or null.
     /// </summary>
     public Task<string?> VerifyUserInformation(string username,string password, string challenge);
 
-    public Task<List<Userinformation>> GetPotalusers(string username);
+    public Task<List<Userinformation>> GetPortalusers(string username);
 
     /// <summary>
     /// Both the current and the new password are given, along with the salt and challenge used to
     /// check and store them.
     /// </summary>
-    public Task<bool> updateCurrentUser(int userid, string loggedinusername, string username, string email, string password, string currentpassword,string passwordoriginal,string salt, string challenge);
+    public Task<bool> updateCurrentUser(int userid, string loggedinusername, string username, string email, string password, string currentpassword,string confirmpassword,string salt, string challenge);
     public Task<bool> UpdatePortalUser(tbleportalusers tbleportalusers);
 
     public Task<bool> DeletePortalUser(tbleportalusers tbleportalusers);
@@ -61,8 +61,8 @@ public interface IUserManagementRepository
 
     public Task<bool> Userexists();
     public Task<List<tblportalusersroles>?> GetUserroles();
-    public Task<bool> ApplicationBakup(string username);
-    public Task<bool> Verifycurrentpassword(string username, string session_id, string password);
+    public Task<bool> ApplicationBackup(string username);
+    public Task<bool> Verifycurrentpassword(string username, string challenge, string password);
     public Task<bool> UpdateuserPassword(int userid, string loggedinusername, string username, string email, string password, string salt);
     public Task<bool> Updateemail(string username, string email);
     /// <summary>

@@ -3,38 +3,11 @@ using MelsaNix.DataService.Interfaces;
 using MelsaNix.Models;
 using MelsaNix.Source_Files;
 using Microsoft.EntityFrameworkCore;
-using Newtonsoft.Json;
-using Microsoft.IdentityModel.Tokens;
-using Microsoft.Extensions.Configuration;
 using System.Security;
-using System.Security.Cryptography;
 using System.Text;
-using System.Data;
-using Microsoft.EntityFrameworkCore.Infrastructure;
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
-using System.IO;
 using OperatingSystem = System.OperatingSystem;
-using Microsoft.AspNetCore.Connections.Features;
-using Newtonsoft.Json.Linq;
-using System.Net.Http;
-using Microsoft.AspNetCore.SignalR.Internal;
-using System.Net.Http.Headers;
-using System.Security.Principal;
-using System.Buffers.Text;
-using Microsoft.AspNetCore.Antiforgery;
-using System.Net.Sockets;
-using System.Net.NetworkInformation;
-using Microsoft.AspNetCore.WebSockets;
-using Microsoft.AspNetCore.JsonPatch.Internal;
 using System.Runtime.InteropServices;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.Extensions.Hosting.Internal;
-using Microsoft.Extensions.Hosting;
-using System.Reflection;
 using Npgsql;
 
 namespace MelsaNix.DataService.Repository
@@ -49,13 +22,11 @@ namespace MelsaNix.DataService.Repository
         /// user whose role_id has no matching role row, such as the role_id 0 placeholder rows
         /// created by ValidatePortalUser and ValidateAdminUser.
         /// </summary>
-        public async Task<List<Userinformation>> GetPotalusers(string username)
+        public async Task<List<Userinformation>> GetPortalusers(string username)
         {
-            List<Userinformation> userinformation = new List<Userinformation>();
-
             // The username filter is part of the query, so it runs on the database side and the
             // caller is never loaded.
-            var potalusers = await (from s in dBSelector.Query<tbleportalusers>(Global.SelectedDatabase)
+            return await (from s in dBSelector.Query<tbleportalusers>(Global.SelectedDatabase)
                                     join c in dBSelector.Query<tblportalusersroles>(Global.SelectedDatabase) on s.role_id equals c.role_id
                                     select new Userinformation
                                     {
@@ -69,9 +40,6 @@ namespace MelsaNix.DataService.Repository
                                         role_id=c.role_id,
 
                                     }).Where(a => a.username != username).ToListAsync();
-
-            userinformation = potalusers;
-            return userinformation;
         }
         /// <summary>
         /// Converts a SecureString to an unsecured string.
@@ -147,22 +115,12 @@ namespace MelsaNix.DataService.Repository
             // password never reaches the database.
             this.ValidateuserName(username);
             this.ValidatePassword(password);
-            var maxid = 0;
             //Fetch role id based on role string
             var userRoleId = await this.dBSelector.Query<tblportalusersroles>(Global.SelectedDatabase).Where(a => a.role_string == usertype.Trim()).FirstOrDefaultAsync();
 
             // The lookup ignores case, so "Admin" finds the placeholder created for "admin". The
             // stored username is then overwritten with the casing passed in here.
             tbleportalusers tbleportalusers = await this.dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).FirstOrDefaultAsync();
-            var count = this.dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Count();
-            if (count != 0)
-            {
-                maxid = dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Max(p => p.user_id);
-            }
-            else
-            {
-                maxid = 0;
-            }
 
             if (tbleportalusers != null && tbleportalusers.password == null)
             {
@@ -246,7 +204,6 @@ namespace MelsaNix.DataService.Repository
         {
             // Same flow as CreateUser, but this one also resets session_active.
             bool isuserCreated = false;
-            var maxid = 0;
             // Any exception raised inside this try, validation failures included, is handled by
             // the catch below. The catch removes this username's unfinished row and rethrows.
             try
@@ -259,15 +216,6 @@ namespace MelsaNix.DataService.Repository
                 // The match ignores case, as in the other lookups, so the placeholder is found
                 // whatever casing the caller uses.
                 tbleportalusers tbleportalusers = await this.dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Where(a => a.username.ToLower() == username.ToLower()).FirstOrDefaultAsync();
-                var count = this.dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Count();
-                if (count != 0)
-                {
-                    maxid = dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).Max(p => p.user_id);
-                }
-                else
-                {
-                    maxid = 0;
-                }
                 // Only a placeholder row with a null password is filled in. An existing user with
                 // a password makes this return false with no changes.
                 if (tbleportalusers != null && tbleportalusers.password == null)
@@ -316,12 +264,10 @@ namespace MelsaNix.DataService.Repository
 
             if (objtbleportal != null)
             {
+                objCrypto = new CryptoInfo();
                 // The challenge is a new bcrypt salt with cost 10 and revision 'a', so every call
                 // gives a different value.
-                string ch = BCrypt.Net.BCrypt.GenerateSalt(10, 'a');
-
-                objCrypto = new CryptoInfo();
-                objCrypto.challenge = ch;
+                objCrypto.challenge = BCrypt.Net.BCrypt.GenerateSalt(10, 'a');
                 objCrypto.salt = objtbleportal.salt;
                 objCrypto.iterations = objtbleportal.iterations;
             }

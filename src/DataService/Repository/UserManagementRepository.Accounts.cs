@@ -32,7 +32,7 @@ namespace MelsaNix.DataService.Repository
         /// <summary>
         /// Attempts left out of three; 0 means the account is locked.
         /// </summary>
-        public int GetremainingAttemps(int attempts)
+        public int GetRemainingAttempts(int attempts)
         {
             return Math.Max(0, 3 - attempts);
         }
@@ -60,7 +60,7 @@ namespace MelsaNix.DataService.Repository
                 dBSelector.Add(Global.SelectedDatabase, new tblValidsessions { session_id = sessionId, request_from = iPAddress?.ToString() });
                 await dBSelector.SaveChangesAsync(Global.SelectedDatabase);
             }
-            return (await GetPotalusers(string.Empty)).FirstOrDefault(u => u.username.ToLower() == username.ToLower());
+            return (await GetPortalusers(string.Empty)).FirstOrDefault(u => u.username.ToLower() == username.ToLower());
         }
 
         public async Task<string?> RefreshToken(string username, string token)
@@ -200,9 +200,9 @@ namespace MelsaNix.DataService.Repository
 
         /// <summary>
         /// Updates the signed-in user. currentpassword is the challenge response for the current
-        /// password; password is the new one in plain text and passwordoriginal its repetition.
+        /// password; password is the new one in plain text and confirmpassword its repetition.
         /// </summary>
-        public async Task<bool> updateCurrentUser(int userid, string loggedinusername, string username, string email, string password, string currentpassword, string passwordoriginal, string salt, string challenge)
+        public async Task<bool> updateCurrentUser(int userid, string loggedinusername, string username, string email, string password, string currentpassword, string confirmpassword, string salt, string challenge)
         {
             var user = await dBSelector.Query<tbleportalusers>(Global.SelectedDatabase).FirstOrDefaultAsync(a => a.user_id == userid && a.username.ToLower() == loggedinusername.ToLower());
             if (user == null)
@@ -217,7 +217,7 @@ namespace MelsaNix.DataService.Repository
             if (!string.IsNullOrEmpty(password))
             {
                 this.ValidatePassword(password);
-                if (password != passwordoriginal)
+                if (password != confirmpassword)
                 {
                     throw new Exception("Passwords do not match");
                 }
@@ -233,12 +233,12 @@ namespace MelsaNix.DataService.Repository
         }
 
         /// <summary>
-        /// session_id is the challenge this session was given; password is the response to it.
+        /// challenge is the challenge this session was given; password is the response to it.
         /// </summary>
-        public async Task<bool> Verifycurrentpassword(string username, string session_id, string password)
+        public async Task<bool> Verifycurrentpassword(string username, string challenge, string password)
         {
             var user = await FindUser(username);
-            return user?.password != null && ChallengeResponseMatches(utilitiesRepository.ComputeHmacSha256(Encoding.UTF8.GetString(user.password), session_id), password);
+            return user?.password != null && ChallengeResponseMatches(utilitiesRepository.ComputeHmacSha256(Encoding.UTF8.GetString(user.password), challenge), password);
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace MelsaNix.DataService.Repository
             return true;
         }
 
-        public Task<bool> UplaodAppdata(IFormFile formFile)
+        public Task<bool> UploadAppdata(IFormFile formFile)
         {
             return SaveAppdata(formFile, Global.linuxappSettingsPath);
         }
@@ -312,9 +312,9 @@ namespace MelsaNix.DataService.Repository
 
         /// <summary>
         /// Keeps one backup schedule: interval is the schedule's name (Daily, Weekly, Monthly) and
-        /// condition the name of the backup.
+        /// backupName the name of the backup.
         /// </summary>
-        public async Task<bool> SetApplicationBackup(string interval, string condition, bool is_active)
+        public async Task<bool> SetApplicationBackup(string interval, string backupName, bool is_active)
         {
             var backup = await dBSelector.Query<tblApplicationBackup>(Global.SelectedDatabase).OrderBy(a => a.backup_id).FirstOrDefaultAsync();
             if (backup == null)
@@ -323,7 +323,7 @@ namespace MelsaNix.DataService.Repository
                 dBSelector.Add(Global.SelectedDatabase, backup);
             }
             backup.backup_interval_name = interval;
-            backup.backup_name = condition;
+            backup.backup_name = backupName;
             backup.is_active = is_active;
             backup.date_modified = DateTime.Now;
             return await dBSelector.SaveChangesAsync(Global.SelectedDatabase) > 0;
@@ -332,7 +332,7 @@ namespace MelsaNix.DataService.Repository
         /// <summary>
         /// Writes a script of the database into the backups folder of the application data.
         /// </summary>
-        public async Task<bool> ApplicationBakup(string username)
+        public async Task<bool> ApplicationBackup(string username)
         {
             string folder = Path.Combine(Global.appDataPath, "backups");
             Directory.CreateDirectory(folder);
