@@ -5,8 +5,8 @@ using System.Data;
 namespace MelsaNix.DataService.Repository
 {
     // Members that only code reached by no route calls (range discovery by batches, directory
-    // discovery of DiscoverRepository.8, the Redfish and in-band readers): the fewest lines that let
-    // that code compile.
+    // discovery of DiscoverRepository.DirectoryDiscovery.cs, the Redfish and in-band readers):
+    // the fewest lines that let that code compile.
     public partial class DiscoverRepository
     {
         private Task<bool> IsHostReachable(string ipAddress) => throw new NotImplementedException();
