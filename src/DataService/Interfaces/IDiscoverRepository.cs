@@ -28,6 +28,6 @@ namespace MelsaNix.DataService.Interfaces
 
         Task<bool> RemoveIpRange(int rangeid);
         Task<List<string>?> GetDomainComputers(string domainName, string username, string connection_id);
-        Task<List<string>?> GetDomainComputers1(string domainName);
+        Task<List<string>?> GetDomainComputerNames(string domainName);
     }
 }

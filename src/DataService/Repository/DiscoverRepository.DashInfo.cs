@@ -573,7 +573,7 @@ public partial class DiscoverRepository : IDiscoverRepository
     /// <summary>
     /// Lists the "name" of every computer object under the given LDAP domain root.
     /// </summary>
-    public async Task<List<string>> GetDomainComputers1(string domainName)
+    public async Task<List<string>> GetDomainComputerNames(string domainName)
     {
         var computerNames = new List<string>();
 
