@@ -24,7 +24,7 @@ namespace MelsaNix.DataService.Interfaces
         /// a system gave no details.
         /// </summary>
         Task<List<SystemInfoDetails?>> GetAllSystemsFromRange(string jipRangeFrom, string jipRangeTo, string jusername, string connection_id);
-        Task<bool> RunningPowerstatusonallTargets(string systemData, string currentpowerstate, string selectedradioitem);
+        Task<bool> UpdateLastPowerState(string systemData, string currentpowerstate, string selectedradioitem);
 
         Task<bool> RemoveIpRange(int rangeid);
         Task<List<string>?> GetDomainComputers(string domainName, string username, string connection_id);

@@ -187,7 +187,7 @@ namespace MelsaNix.DataService.Repository
             }
         }
 
-        public async Task<bool> RunningPowerstatusonallTargets(string systemData, string currentpowerstate, string selectedradioitem)
+        public async Task<bool> UpdateLastPowerState(string systemData, string currentpowerstate, string selectedradioitem)
         {
             DiscoveryCollection discoveryCollection = new DiscoveryCollection();
             bool savestatus = false;

@@ -418,7 +418,7 @@ namespace MelsaNix.DataService.Repository
 
                         _logger.LogInformation("Current power status on : " + target.dnsname + "is " + powerState);
                         target.last_powerstate = powerState;
-                       var result= await discoverRepository.RunningPowerstatusonallTargets(target.dnsname, target.last_powerstate, selectedradioitem);
+                       var result= await discoverRepository.UpdateLastPowerState(target.dnsname, target.last_powerstate, selectedradioitem);
                     }
                 }
             }
