@@ -57,7 +57,7 @@ namespace MelsaNix.DataService.Repository
             try
             {
                 int.TryParse(Configuration["timeout"], out int timeout);
-                bool transactionStatus = true; string ipaddress = string.Empty;
+                bool transactionStatus = true;
                 var context = _contextFactory.GetContext(Global.SelectedDatabase);
                 // Only the first settings row is used. If the table is empty, the dereference
                 // below throws, the outer catch logs it, and the method returns null.
@@ -69,8 +69,7 @@ namespace MelsaNix.DataService.Repository
                 DateTime current_time = DateTime.Now;
                 DiscoveryCollection discoveryCollection = new DiscoveryCollection(); string response = null;
                 string validjson = await utilitiesRepository.GetvalidJSON("", 0, systemData, Global.discover, "", 0, null, "", "", 0, true, String.Empty);
-                ipaddress = validjson;
-                httprequest = Global.ConstructHttpRequest(ipaddress);
+                httprequest = Global.ConstructHttpRequest(validjson);
                 response = await utilitiesRepository.RestRequestAsync(httprequest, "Discover");
                 List<DiscoveryMember> jMembers = new List<DiscoveryMember>();
                 JObject discoveryresult = JObject.Parse(response);
@@ -128,7 +127,7 @@ namespace MelsaNix.DataService.Repository
         public async Task<SystemInfoDetails> DiscoverByNameOrIpForRangeDiscovery(IDBSelector _context, Microsoft.EntityFrameworkCore.DbContext context, string systemData, string username, string selectedradioitem, string connection_id)
         {
             int timeout = 0;
-            bool transactionStatus = true; string ipaddress = string.Empty;
+            bool transactionStatus = true;
             string response = null; DiscoveryCollection discoveryCollection = new DiscoveryCollection();
             try
             {
@@ -139,8 +138,7 @@ namespace MelsaNix.DataService.Repository
                 // Radio option "3" asks GetvalidJSON for a domain-style lookup. Every other option
                 // passes an empty string.
                 string validjson = await utilitiesRepository.GetvalidJSON("", 0, systemData, Global.discover, "", 0, null, "", "", 0, true, selectedradioitem == "3" ? "domain" : String.Empty);
-                ipaddress = validjson;
-                httprequest = Global.ConstructHttpRequest(ipaddress);
+                httprequest = Global.ConstructHttpRequest(validjson);
                 response = await utilitiesRepository.RestRequestAsync(httprequest, "Discover");
                 List<DiscoveryMember> jMembers = new List<DiscoveryMember>();
                 JObject discoveryresult = JObject.Parse(response);
@@ -219,10 +217,9 @@ namespace MelsaNix.DataService.Repository
                 tblDashSettings selsettings = dBSelector.Query<tblDashSettings>(Global.SelectedDatabase).ToList().FirstOrDefault();
                 int accept_selfsigned_cert = selsettings.accept_selfsigned_cert == true ? 1 : 0;
 
-                DateTime current_time = DateTime.Now; string ipaddress = string.Empty;
+                DateTime current_time = DateTime.Now;
                 string validjson = await utilitiesRepository.GetvalidJSON("", 0, systemData, Global.discover, "", 0, null, "", "", 0, true, "");
-                ipaddress = validjson;
-                httprequest = Global.ConstructHttpRequest(ipaddress);
+                httprequest = Global.ConstructHttpRequest(validjson);
                 response = await utilitiesRepository.RestRequestAsync(httprequest, "Discover");
                 List<DiscoveryMember> jMembers = new List<DiscoveryMember>();
                 JObject discoveryresult = JObject.Parse(response);
@@ -319,10 +316,10 @@ namespace MelsaNix.DataService.Repository
                                 switch (key)
                                 {
                                     case Global.BIOS: 
-                                        tblinventory filtersystemqry = item.Value.Where(p => p.display_name == Global.SystemBoardDisplayName).FirstOrDefault();
-                                        if (filtersystemqry != null)
+                                        tblinventory systemBoard = item.Value.Where(p => p.display_name == Global.SystemBoardDisplayName).FirstOrDefault();
+                                        if (systemBoard != null)
                                         {
-                                            foreach (SOFTWAREINFORMATION bios in filtersystemqry.softwareinventoryinfo)
+                                            foreach (SOFTWAREINFORMATION bios in systemBoard.softwareinventoryinfo)
                                             {
                                                // If several entries carry the BIOS version key, the
                                                // last one wins.
@@ -341,7 +338,6 @@ namespace MelsaNix.DataService.Repository
                     DateTime? LastUpdatedTime = existing_system != null ? existing_system.lastupdatetime : current_time;
                     string oslowered = _member.OS == null ? String.Empty : _member.OS.ToLower();
                     string oemlowered = _member.VendorName == null ? String.Empty : _member.VendorName.ToLower();
-                    tblsystems lstobjsystems = new tblsystems();
                     // Health and power strings are trimmed and then looked up with the dictionary
                     // indexer, so a value not in the map throws KeyNotFoundException and fails the
                     // whole batch. The systemid grouping is as follows. A Dell system with group
@@ -349,7 +345,7 @@ namespace MelsaNix.DataService.Repository
                     // "Linux" gives "linux@admin". A null OSFamily gives "" with no "@user". In
                     // os_properties, any OS text that matches none of the checks, including an
                     // empty one, becomes "Linux".
-                    lstobjsystems = new tblsystems()
+                    tblsystems systemRow = new tblsystems()
                     {
                         dnsname = dnsname,
                         username = username,
@@ -383,7 +379,7 @@ namespace MelsaNix.DataService.Repository
                         IsManaged = _member.IsManaged,
                         IP = _member.IP,
                     };
-                    lstSystems_To_Insert.Add(lstobjsystems);
+                    lstSystems_To_Insert.Add(systemRow);
                 }
                 // Nothing is written when no members were built. Update_Device decides per row
                 // whether to insert or update.
@@ -471,10 +467,10 @@ namespace MelsaNix.DataService.Repository
                                 switch (key)
                                 {
                                     case Global.BIOS:
-                                        tblinventory filtersystemqry = item.Value.Where(p => p.display_name == Global.SystemBoardDisplayName).FirstOrDefault();
-                                        if (filtersystemqry != null)
+                                        tblinventory systemBoard = item.Value.Where(p => p.display_name == Global.SystemBoardDisplayName).FirstOrDefault();
+                                        if (systemBoard != null)
                                         {
-                                            foreach (SOFTWAREINFORMATION bios in filtersystemqry.softwareinventoryinfo)
+                                            foreach (SOFTWAREINFORMATION bios in systemBoard.softwareinventoryinfo)
                                             {
                                                 if (bios.Key == Global.BIOSVersion) biosversion = bios.Value;
                                             }
@@ -491,7 +487,7 @@ namespace MelsaNix.DataService.Repository
                     // The same mapping as in DiscoverSystems applies here, except that a null
                     // VendorName gives an empty ostype. Unknown health or power strings throw
                     // KeyNotFoundException.
-                    tblsystems lstobjsystems = new tblsystems()
+                    tblsystems systemRow = new tblsystems()
                     {
                         dnsname = dnsname,
                         username = username,
@@ -525,7 +521,7 @@ namespace MelsaNix.DataService.Repository
                         IsManaged = _member.IsManaged,
                         IP = _member.IP,
                     };
-                    lstSystems_To_Insert.Add(lstobjsystems);
+                    lstSystems_To_Insert.Add(systemRow);
                 }
                 if (lstSystems_To_Insert.Count > 0)
                 {
