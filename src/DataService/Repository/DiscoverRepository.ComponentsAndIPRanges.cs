@@ -31,12 +31,12 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["processor"] != null && jsonObj["processor"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["processor"];
+                    JObject? section = (JObject?)jsonObj["processor"];
 
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -118,10 +118,10 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["registeredProfilesList"] != null && jsonObj["registeredProfilesList"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["registeredProfilesList"];
-                    if (pobjmemebers != null)
+                    JObject? section = (JObject?)jsonObj["registeredProfilesList"];
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -183,10 +183,10 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["roleDetails"] != null && jsonObj["roleDetails"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["roleDetails"];
-                    if (pobjmemebers != null)
+                    JObject? section = (JObject?)jsonObj["roleDetails"];
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -246,10 +246,10 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["SensorList"] != null && jsonObj["SensorList"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["SensorList"];
-                    if (pobjmemebers != null)
+                    JObject? section = (JObject?)jsonObj["SensorList"];
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -315,11 +315,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["SoftwareList"] != null && jsonObj["SoftwareList"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["SoftwareList"];
+                    JObject? section = (JObject?)jsonObj["SoftwareList"];
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -381,11 +381,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["sshList"] != null && jsonObj["sshList"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["sshList"];
+                    JObject? section = (JObject?)jsonObj["sshList"];
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -446,11 +446,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["telnetList"] != null && jsonObj["telnetList"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["telnetList"];
+                    JObject? section = (JObject?)jsonObj["telnetList"];
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -512,11 +512,11 @@ namespace MelsaNix.DataService.Repository
 
                 if (jsonObj["textrediSettings"] != null && jsonObj["textrediSettings"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["textrediSettings"];
+                    JObject? section = (JObject?)jsonObj["textrediSettings"];
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -578,11 +578,11 @@ namespace MelsaNix.DataService.Repository
 
                 if (jsonObj["usbrediSettings"] != null && jsonObj["usbrediSettings"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["usbrediSettings"];
+                    JObject? section = (JObject?)jsonObj["usbrediSettings"];
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -642,12 +642,12 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["userPresence"] != null && jsonObj["userPresence"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["userPresence"];
+                    JObject? section = (JObject?)jsonObj["userPresence"];
 
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -707,11 +707,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["processor"] != null && jsonObj["processor"].HasValues)
                 {
-                    var memebers = (JObject?)jsonObj["processor"];
+                    var section = (JObject?)jsonObj["processor"];
 
-                    if (memebers != null)
+                    if (section != null)
                     {
-                        JArray? members = (JArray?)memebers["Members"];
+                        JArray? members = (JArray?)section["Members"];
 
                         if (members != null)
                         {
@@ -754,11 +754,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["memory"] != null && jsonObj["memory"].HasValues)
                 {
-                    var memebers = (JObject?)jsonObj["memory"];
+                    var section = (JObject?)jsonObj["memory"];
 
-                    if (memebers != null)
+                    if (section != null)
                     {
-                        JArray? members = (JArray?)memebers["Members"];
+                        JArray? members = (JArray?)section["Members"];
 
                         if (members != null)
                         {
@@ -793,11 +793,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["asset"] != null && jsonObj["asset"].HasValues)
                 {
-                    var memebers = (JObject?)jsonObj["asset"];
+                    var section = (JObject?)jsonObj["asset"];
 
-                    if (memebers != null)
+                    if (section != null)
                     {
-                        JArray? members = (JArray?)memebers["Members"];
+                        JArray? members = (JArray?)section["Members"];
 
                         if (members != null)
                         {
@@ -832,11 +832,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["ethernetport"] != null && jsonObj["ethernetport"].HasValues)
                 {
-                    var memebers = (JObject?)jsonObj["ethernetport"];
+                    var section = (JObject?)jsonObj["ethernetport"];
 
-                    if (memebers != null)
+                    if (section != null)
                     {
-                        JArray? members = (JArray?)memebers["Members"];
+                        JArray? members = (JArray?)section["Members"];
 
                         if (members != null)
                         {
@@ -874,12 +874,11 @@ namespace MelsaNix.DataService.Repository
                 // GetHashCode on an enum value returns its underlying integer, so
                 // selectedradioitem must hold that number as a string, for example "3", to request
                 // the domain variant.
-                string url = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.systemname, string.Empty, 0, null, string.Empty, string.Empty, 0, true, selectedradioitem == DiscoverType.Domain.GetHashCode().ToString() ? Global.Domain : "");
+                string request = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.systemname, string.Empty, 0, null, string.Empty, string.Empty, 0, true, selectedradioitem == DiscoverType.Domain.GetHashCode().ToString() ? Global.Domain : "");
 
-                string res = url;
                 // httprequest is a shared field that is overwritten here and in the other agent
                 // calls. Each call reads it right after assigning it.
-                httprequest = Global.ConstructHttpRequest(res);
+                httprequest = Global.ConstructHttpRequest(request);
                 string strPowerstate = await utilitiesRepository.RestRequestAsync(httprequest, "systemname",string.Empty);
                 var jsonresultPowerState = JObject.Parse(strPowerstate);
                 var jPowerStateMembers = (JArray?)jsonresultPowerState["Members"];
@@ -930,10 +929,9 @@ namespace MelsaNix.DataService.Repository
             string ErrorMessage = null;
             try
             {
-                string url = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.systemname, string.Empty, 0, null, string.Empty, string.Empty, 0, true);
+                string request = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.systemname, string.Empty, 0, null, string.Empty, string.Empty, 0, true);
 
-                string res = url;
-                httprequest = Global.ConstructHttpRequest(res);
+                httprequest = Global.ConstructHttpRequest(request);
                 string strPowerstate = await utilitiesRepository.RestRequestAsync(httprequest, "systemname",string.Empty);
                 var jsonresultPowerState = JObject.Parse(strPowerstate);
                 var jPowerStateMembers = (JArray?)jsonresultPowerState["Members"];
@@ -997,9 +995,8 @@ namespace MelsaNix.DataService.Repository
         {
             // The domain variant is chosen when the radio item is exactly "3". This is a string
             // literal rather than the DiscoverType value used in GetPowerStateDetails.
-            string url = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.operatingsystem, string.Empty, 0, null, string.Empty, string.Empty, 0, true, selectedRadioItem == "3" ? "domain" : "");
-            string res = url;
-            httprequest = Global.ConstructHttpRequest(res);
+            string request = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.operatingsystem, string.Empty, 0, null, string.Empty, string.Empty, 0, true, selectedRadioItem == "3" ? "domain" : "");
+            httprequest = Global.ConstructHttpRequest(request);
             string strResult = await utilitiesRepository.RestRequestAsync(httprequest, "operatingsystem");
             var jsonresult = JObject.Parse(strResult);
             var jMembers = (JArray?)jsonresult["Members"];
@@ -1008,25 +1005,25 @@ namespace MelsaNix.DataService.Repository
         }
         /// <summary>
         /// Requests discovery info with an empty user name and authentication id 0, so no stored
-        /// credentials are used. transport and selectedradioitem do not affect the request.
+        /// credentials are used. acceptSelfSignedCert and selectedradioitem do not affect the
+        /// request.
         /// </summary>
-        private async Task<JArray> GetSystemInfoDetails(string systemName, int transport, string username, string selectedradioitem)
+        private async Task<JArray> GetSystemInfoDetails(string systemName, int acceptSelfSignedCert, string username, string selectedradioitem)
         {
             JArray jMembers = new JArray();
             try
             {
-                string? url = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.discoverinfo, string.Empty, 0, null, string.Empty, string.Empty, 0, true, "");
-                string res = url;
-                httprequest = Global.ConstructHttpRequest(res);
-                string strHttpPower = await utilitiesRepository.RestRequestAsync(httprequest, "discoverinfo");
+                string? request = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.discoverinfo, string.Empty, 0, null, string.Empty, string.Empty, 0, true, "");
+                httprequest = Global.ConstructHttpRequest(request);
+                string response = await utilitiesRepository.RestRequestAsync(httprequest, "discoverinfo");
 
-                var jsonPower = JObject.Parse(strHttpPower);
+                var discoverInfo = JObject.Parse(response);
                 try
                 {
                     // Host errors in the response are logged with the system name, then rethrown.
                     // The outer catch logs the same failure a second time without the system name
                     // before rethrowing.
-                    Global.CheckHostError(jsonPower, systemName);
+                    Global.CheckHostError(discoverInfo, systemName);
                 }
                 catch (Exception err)
                 {
@@ -1034,7 +1031,7 @@ namespace MelsaNix.DataService.Repository
                     throw new Exception($"Error: {err.Message}");
                 }
                 // Can be null if the response has no Members, replacing the empty array set above.
-                jMembers = (JArray?)jsonPower["Members"];
+                jMembers = (JArray?)discoverInfo["Members"];
             }
 
             catch (Exception exp)
@@ -1087,8 +1084,8 @@ namespace MelsaNix.DataService.Repository
                 string result = string.Empty;
                 // The existence check is a separate query from the insert. Two requests with the
                 // same name at the same time can both pass it.
-                tblSavedIPRanges? objIPRange1 = dBSelector.Query<tblSavedIPRanges>(Global.SelectedDatabase).Where(a => a.iprange_name == ipRange.IPRangeName).FirstOrDefault();
-                if (objIPRange1 == null)
+                tblSavedIPRanges? existingRange = dBSelector.Query<tblSavedIPRanges>(Global.SelectedDatabase).Where(a => a.iprange_name == ipRange.IPRangeName).FirstOrDefault();
+                if (existingRange == null)
                 {
                     DateTime currentTime = DateTime.Now;
 

@@ -45,9 +45,9 @@ public partial class DiscoverRepository : IDiscoverRepository
             }
             // Any value other than false gives 1, so a default settings object still accepts
             // self-signed certificates.
-            var selfsignedcerttimeout = authsetting.accept_selfsigned_cert != false ? 1 : 0;
+            var acceptSelfSignedCert = authsetting.accept_selfsigned_cert != false ? 1 : 0;
             _logger.LogInformation("Discovery Started on :" + systemname);
-            JArray? systemsJson = await GetSystemInfoDetails(systemname, selfsignedcerttimeout, username, selectedradioitem);
+            JArray? systemsJson = await GetSystemInfoDetails(systemname, acceptSelfSignedCert, username, selectedradioitem);
 
             if (systemsJson != null)
             {
@@ -208,7 +208,7 @@ public partial class DiscoverRepository : IDiscoverRepository
         List<string> securityProfilesList = new List<string>();
 
         // As above, a null or true setting gives 1.
-        var selfsignedcerttimeout = authentication.accept_selfsigned_cert != false ? 1 : 0;
+        var acceptSelfSignedCert = authentication.accept_selfsigned_cert != false ? 1 : 0;
         // A non-empty https_port wins over http_port. Both are lowercased, so "HTTP" and "http"
         // select the same port.
         string httpsTransport = authentication.https_port != "" ? authentication.https_port.ToLower() : authentication.http_port.ToLower();
@@ -470,8 +470,8 @@ public partial class DiscoverRepository : IDiscoverRepository
                 {
                     dashSettings = new tblDashSettings();
                 }
-                var selfsignedcerttimeout = dashSettings.accept_selfsigned_cert != false ? 1 : 0;
-                JArray? systemsJson = await GetSystemInfoDetails(ip, selfsignedcerttimeout, jusername, "0");
+                var acceptSelfSignedCert = dashSettings.accept_selfsigned_cert != false ? 1 : 0;
+                JArray? systemsJson = await GetSystemInfoDetails(ip, acceptSelfSignedCert, jusername, "0");
 
                 // These guards keep an empty or flagless reply from throwing, which would abort
                 // the whole range. Such a reply is logged as not capable instead.
