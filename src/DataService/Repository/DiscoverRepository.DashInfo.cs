@@ -78,7 +78,7 @@ public partial class DiscoverRepository : IDiscoverRepository
 
                     objSystemInfoDetail = new SystemInfoDetails
                     {
-                        isDiscovered = Convert.ToBoolean(isDiscovered),
+                        isDiscovered = isDiscovered,
                         dashport = dashPort.Value<string>(),
                         dashVersion = dashVersion,
                         productVendor = productVendor,
@@ -126,7 +126,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                         tblsystems objsystems = new tblsystems();
                         // Only the exact string "664" marks the system secure. Any other port
                         // text, including empty or null, stores false.
-                        objsystems.is_secure = objSystemInfoDetail.dashport == "664" ? true : false;
+                        objsystems.is_secure = objSystemInfoDetail.dashport == "664";
                         // If the name could not be resolved, both dnsname and ip4address fall back
                         // to the raw input, so one string fills both columns.
                         objsystems.dnsname = string.IsNullOrEmpty(hostError) ? hostnameDetails.HostName : systemname;
@@ -154,7 +154,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                     {
                         // The row is read again after the possible insert so that a newly added
                         // system carries its database-generated system_id. It matches on the
-                        // resolved host name, the same value written to dnsname at line 116.
+                        // resolved host name, the same value written to dnsname above.
                         systemDetails = dBSelector.Query<tblsystems>(Global.SelectedDatabase).Where(p => p.dnsname == hostnameDetails.HostName).ToList().FirstOrDefault();
                         objSystemInfoDetail.system_id = systemDetails.system_id;
                     }
@@ -162,8 +162,8 @@ public partial class DiscoverRepository : IDiscoverRepository
                     {
                         // This branch runs only when the lookup failed, so the right-hand side
                         // always reduces to systemname. Option "2" compares it with ip4address and
-                        // every other option compares it with dnsname, which matches how lines 116
-                        // and 117 stored the raw input.
+                        // every other option compares it with dnsname; the insert above stored the
+                        // raw input in both columns.
                         systemDetails = dBSelector.Query<tblsystems>(Global.SelectedDatabase).Where(p => (selectedradioitem == "2" ? p.ip4address : p.dnsname) == (string.IsNullOrEmpty(hostError) ? hostnameDetails.HostName : systemname)).ToList().FirstOrDefault();
                         objSystemInfoDetail.system_id = systemDetails.system_id;
                     }
@@ -311,7 +311,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                         }
                         objSystemInfoDetail = new SystemInfoDetails
                         {
-                            isDiscovered = Convert.ToBoolean(isDiscovered),
+                            isDiscovered = isDiscovered,
                             dashport = dashPort.Value<string>(),
                             dashVersion = dashVersion,
                             productVendor = productVendor,
@@ -341,7 +341,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                         if (systemDetails == null)
                         {
                             tblsystems objsystems = new tblsystems();
-                            objsystems.is_secure = objSystemInfoDetail.dashport == "664" ? true : false;
+                            objsystems.is_secure = objSystemInfoDetail.dashport == "664";
                             objsystems.dnsname = string.IsNullOrEmpty(hostError) ? hostnameDetails.HostName : systemname;
                             // When the name also resolves to an IPv6 address, the first IPv4 entry
                             // of the lookup's address list is stored, or its first entry when it has
@@ -388,7 +388,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                         await utilitiesRepository.AddLogs(LogSeverity.Warning, "AMA", "Discover", "System " + selectedSystemName + " is Not DASH capable", selectedSystemName, username);
                         objSystemInfoDetail = new SystemInfoDetails
                         {
-                            isDiscovered = Convert.ToBoolean(isDiscovered),
+                            isDiscovered = isDiscovered,
                             dashport = string.Empty,
                             dashVersion = dashVersion,
                             productVendor = productVendor,
@@ -501,7 +501,7 @@ public partial class DiscoverRepository : IDiscoverRepository
 
                             discoveredSystem = new SystemInfoDetails
                             {
-                                isDiscovered = Convert.ToBoolean(isDiscovered),
+                                isDiscovered = isDiscovered,
                                 dashport = Convert.ToString(dashPort),
                                 dashVersion = dashVersion,
                                 productVendor = productVendor,
