@@ -14,7 +14,7 @@ namespace MelsaNix.DataService.Repository
         /// under the "Text Redirection" header. Rows are appended to lstInventory, and that same
         /// list is returned.
         /// </summary>
-        public async Task<List<tblinventory>> GetTextredirectionDisInformation(JObject jsonObj, DateTime currentTime, int target_id)
+        public async Task<List<tblinventory>> GetTextRedirectionInventory(JObject jsonObj, DateTime currentTime, int target_id)
         {
 
             try
@@ -24,13 +24,13 @@ namespace MelsaNix.DataService.Repository
                 int instance_id = 0;
                 // The section is skipped when it is absent or empty, so the call then returns
                 // lstInventory with nothing added from this section.
-                if ((object)jsonObj["textredirection"] != null && jsonObj["textredirection"].HasValues)
+                if (jsonObj["textredirection"] != null && jsonObj["textredirection"].HasValues)
                 {
-                    JObject leaf_supportAdmin = (JObject)jsonObj["textredirection"];
-                    if ((object)leaf_supportAdmin != null)
+                    JObject textRedirection = (JObject)jsonObj["textredirection"];
+                    if (textRedirection != null)
                     {
-                        JArray Members = (JArray)leaf_supportAdmin["Members"];
-                        if ((object)Members != null)
+                        JArray Members = (JArray)textRedirection["Members"];
+                        if (Members != null)
                         {
                             foreach (var member in Members)
                             {
@@ -81,7 +81,7 @@ namespace MelsaNix.DataService.Repository
         /// under the "USB Redirection" header. It follows the same numbering and failure rules as
         /// the text redirection reader.
         /// </summary>
-        public async Task<List<tblinventory>> GetUsbredirectionDisInformation(JObject jsonObj, DateTime currentTime, int target_id)
+        public async Task<List<tblinventory>> GetUsbRedirectionInventory(JObject jsonObj, DateTime currentTime, int target_id)
         {
 
             try
@@ -90,13 +90,13 @@ namespace MelsaNix.DataService.Repository
 
                 tblinventory inventory;
                 int instance_id = 0;
-                if ((object)jsonObj["usbredirection"] != null && jsonObj["usbredirection"].HasValues)
+                if (jsonObj["usbredirection"] != null && jsonObj["usbredirection"].HasValues)
                 {
-                    JObject leaf_supportAdmin = (JObject)jsonObj["usbredirection"];
-                    if ((object)leaf_supportAdmin != null)
+                    JObject usbRedirection = (JObject)jsonObj["usbredirection"];
+                    if (usbRedirection != null)
                     {
-                        JArray Members = (JArray)leaf_supportAdmin["Members"];
-                        if ((object)Members != null)
+                        JArray Members = (JArray)usbRedirection["Members"];
+                        if (Members != null)
                         {
                             foreach (var member in Members)
                             {
@@ -149,13 +149,13 @@ namespace MelsaNix.DataService.Repository
 
                 tblinventory inventory;
                 int instance_id = 0;
-                if ((object)jsonObj["user"] != null && jsonObj["user"].HasValues)
+                if (jsonObj["user"] != null && jsonObj["user"].HasValues)
                 {
-                    JObject leaf_supportAdmin = (JObject)jsonObj["user"];
-                    if ((object)leaf_supportAdmin != null)
+                    JObject userSection = (JObject)jsonObj["user"];
+                    if (userSection != null)
                     {
-                        JArray Members = (JArray)leaf_supportAdmin["Members"];
-                        if ((object)Members != null)
+                        JArray Members = (JArray)userSection["Members"];
+                        if (Members != null)
                         {
                             foreach (var member in Members)
                             {
