@@ -2,9 +2,9 @@ using MelsaNix.DataAccess.Tables;
 using MelsaNix.DataService.Interfaces;
 using MelsaNix.Models;
 using MelsaNix.Source_Files;
-using Microsoft.EntityFrameworkCore; // dotnet add package Microsoft.EntityFrameworkCore --version 8.0.7
-using Microsoft.Extensions.Logging; // dotnet add package Microsoft.Extensions.Logging –version 8.0.0
-using Newtonsoft.Json; // dotnet add package Newtonsoft.Json --version 13.0.3
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Dynamic;
 
@@ -75,12 +75,12 @@ namespace MelsaNix.DataService.Repository
                         }
                         // Any stored row of this code for this target counts as present, whether
                         // or not tblMasterPowerstates knows the code.
-                        var same = await dBSelector.Query<tblSupportedPowerStates>(Global.SelectedDatabase)
+                        var storedCodes = await dBSelector.Query<tblSupportedPowerStates>(Global.SelectedDatabase)
                                 .Where(sp => sp.power_state_value == selectedsupportedstate.Code
                                             && sp.system_id == target_id)
                                 .Select(sp => new { sp.power_state_value })
                                 .ToListAsync();
-                        if (!same.Any())
+                        if (!storedCodes.Any())
                         {
                             tblSupportedPowerStates o = new tblSupportedPowerStates()
                             {
@@ -118,7 +118,7 @@ namespace MelsaNix.DataService.Repository
         /// lstInventory field, which is also what is returned, so rows from earlier calls stay in
         /// the list.
         /// </summary>
-        public async Task<List<tblinventory>> GetInventory_new(JObject jsonObj, int target_id, DateTime currentTime)
+        public async Task<List<tblinventory>> GetProcessorSectionInventory(JObject jsonObj, int target_id, DateTime currentTime)
         {
             try
             {
@@ -129,16 +129,16 @@ namespace MelsaNix.DataService.Repository
                 // unchanged.
                 if (jsonObj["processor"] != null && jsonObj["processor"].HasValues)
                 {
-                    JObject systemMemorySummaryObject = (JObject)jsonObj["processor"];
-                    if (systemMemorySummaryObject != null)
+                    JObject processorSection = (JObject)jsonObj["processor"];
+                    if (processorSection != null)
                     {
                         // Get the inner object that contains the data
-                        JArray systemMemorySummaryArray = (JArray)systemMemorySummaryObject["Members"];
-                        if (systemMemorySummaryArray != null)
+                        JArray processorMembers = (JArray)processorSection["Members"];
+                        if (processorMembers != null)
                         {
                             // Each member must be a JSON object, since its children are read as
                             // JProperty below.
-                            foreach (JToken item in systemMemorySummaryArray) // It will always be an array.
+                            foreach (JToken item in processorMembers) // It will always be an array.
                             {
                                 // Iterate through each JToken in the outerArray
                                 foreach (JProperty element in item) // May or may not be an array.
