@@ -31,34 +31,33 @@ namespace MelsaNix.DataService.Repository
                 string? reqstring = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.powerstatus, String.Empty, 0, null, String.Empty, String.Empty, 0, true, selectedradioitem == "3" ? "domain" : String.Empty);
                 httprequest = Global.ConstructHttpRequest(reqstring!);
                 string response = await utilitiesRepository.RestRequestAsync(httprequest!, "powerstatus");
-                PowerStatus psts = new PowerStatus();
-                CommandError ee = (CommandError)JSONDoubleSerializable.ReadToObject(response, typeof(CommandError));
+                PowerStatus powerStatus = new PowerStatus();
+                CommandError commandError = (CommandError)JSONDoubleSerializable.ReadToObject(response, typeof(CommandError));
                 // The response is read as an error first. The power state is parsed only when
-                // there is no error message and the code is 0. Otherwise psts keeps PowerState
-                // null, and the else branch below returns the error fields.
-                if (ee.errorMessage == null && ee.errorCode == 0)
+                // there is no error message and the code is 0. Otherwise powerStatus keeps
+                // PowerState null, and the else branch below returns the error fields.
+                if (commandError.errorMessage == null && commandError.errorCode == 0)
                 {
-                    psts = (PowerStatus)JSONDoubleSerializable.ReadToObject(response, typeof(PowerStatus));
+                    powerStatus = (PowerStatus)JSONDoubleSerializable.ReadToObject(response, typeof(PowerStatus));
                 }
                 // JObject.Parse throws on a response that is not a JSON object, which sends
                 // control to the catch block.
                 var joResponse = JObject.Parse(response);
-                if (psts.PowerState != null)
+                if (powerStatus.PowerState != null)
                 {
-                    data = psts.PowerState;
+                    data = powerStatus.PowerState;
                 }
                 else
                 {
-                    error_code = ee.errorCode;
-                    error_message = ee.errorMessage;
+                    error_code = commandError.errorCode;
+                    error_message = commandError.errorMessage;
                 }
 
                 string ApplyingPowerstates = string.Empty;
 
                 string? reqstringsupportedpowerstates2 = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.availablepowerstates2, String.Empty, 0, null, String.Empty, String.Empty, 0, true, selectedradioitem == "3" ? "domain" : String.Empty);
                 httprequest = Global.ConstructHttpRequest(reqstringsupportedpowerstates2!);
-                string resultavailablepowerstates = await utilitiesRepository.RestRequestAsync(httprequest!, "availablepowerstates");
-                response = resultavailablepowerstates;
+                response = await utilitiesRepository.RestRequestAsync(httprequest!, "availablepowerstates");
                 joResponse = JObject.Parse(response);
                 // A missing key gives null and only logs. A key holding something other than an
                 // array makes the cast throw.
@@ -81,14 +80,14 @@ namespace MelsaNix.DataService.Repository
                         // Any stored row of this code counts, whether or not tblMasterPowerstates
                         // knows it. The query is scoped to this target, so other systems' rows
                         // never suppress an insert.
-                        List<int> check = await (from sp in dBSelector.Query<tblSupportedPowerStates>(Global.SelectedDatabase)
+                        List<int> codes = await (from sp in dBSelector.Query<tblSupportedPowerStates>(Global.SelectedDatabase)
                                                  where sp.power_state_value == selectedsupportedstate!.Code
                                                        && sp.system_id == target_id
                                                  select new { power_state_value = sp.power_state_value }).Select(session => session.power_state_value).ToListAsync();
 
                         // A new row is added only when no matching row exists, so repeated calls
                         // do not add the same code twice for a system.
-                        if (!check.Any())
+                        if (!codes.Any())
                         {
                             tblSupportedPowerStates supportedPowerStatesInsert = new tblSupportedPowerStates()
                             {
