@@ -74,7 +74,7 @@ namespace MelsaNix.DataService.Repository
                             for (int batchIndex = 0; batchIndex < numberOfBatches; batchIndex++)
                             {
                                 var currentBatch = activeComputers.Skip(batchIndex * batchSize).Take(batchSize).ToList();
-                                var tasks = currentBatch.Select(async createcomputer =>
+                                var tasks = currentBatch.Select(async computer =>
                                 {
                                     return await Task.Run(async () =>
                                     {
@@ -89,7 +89,7 @@ namespace MelsaNix.DataService.Repository
                                                 // directory gets one looked up by name. If that
                                                 // lookup also yields null, the computer is skipped
                                                 // and contributes no result.
-                                                string? hostname = createcomputer.hostName == null ? GetHostnameFromSoftware(createcomputer.Name, username) : createcomputer.hostName;
+                                                string? hostname = computer.hostName == null ? GetHostnameFromSoftware(computer.Name, username) : computer.hostName;
 
                                                 if (hostname != null)
                                                 {
@@ -97,7 +97,7 @@ namespace MelsaNix.DataService.Repository
                                                     // what gets passed to getSystemInfo. The resolved
                                                     // value only decides whether the call is made.
                                                     sysInfo = await getSystemInfo(
-                                                        createcomputer.Name.ToString(),
+                                                        computer.Name.ToString(),
                                                         "discovery",
                                                         username,
                                                         domainName,
@@ -150,8 +150,7 @@ namespace MelsaNix.DataService.Repository
                     {
                         // The finally block runs on both success and failure, so the log entry,
                         // the event row and the SignalR message are produced either way. If it
-                        // throws, that exception replaces the ArgumentException thrown at line
-                        // 120.
+                        // throws, that exception replaces the ArgumentException thrown above.
                         var information = is_success ? "Active Directory discovery completed on domain " + domainName : "Active Directory discovery failed on domain " + domainName;
                         await utilitiesRepository.AddLogs(is_success ? LogSeverity.Information : LogSeverity.Error, "User Interface", "Discover", information, "Active Directory discovery", username);
                         Events events = new Events()
@@ -172,9 +171,7 @@ namespace MelsaNix.DataService.Repository
                         // The event is written twice. This first insert, with is_completed false,
                         // is what allocates event_id; the second call then writes the completed
                         // state under that id.
-                        var id = await utilitiesRepository.Addevents(events, true);
-
-                        eventId = id;
+                        eventId = await utilitiesRepository.Addevents(events, true);
                         events = new Events()
                         {
                             event_id = eventId,
@@ -192,15 +189,12 @@ namespace MelsaNix.DataService.Repository
                             json_request = string.Empty,
                             is_viewed = false
                         };
-                        id = await utilitiesRepository.Addevents(events, false);
-
-                        eventId = id;
+                        eventId = await utilitiesRepository.Addevents(events, false);
 
                         // The event is read back from the database so the pushed message carries
                         // the values as stored, including date_created and date_modified. A
                         // missing row makes eventData null and the assignments below throw.
-                        var eventinfo = await dBSelector.Query<Events>(Global.SelectedDatabase).Where(a => a.event_id == eventId).FirstOrDefaultAsync();
-                        Events eventData = eventinfo;
+                        Events eventData = await dBSelector.Query<Events>(Global.SelectedDatabase).Where(a => a.event_id == eventId).FirstOrDefaultAsync();
                         Message message = new Message()
                         {
                             profile_name = "discovery",
@@ -249,7 +243,7 @@ namespace MelsaNix.DataService.Repository
         /// property, keyed by the entry's index in instance_id. Rows are appended to the shared
         /// lstInventory field, so the returned list also holds rows from any earlier calls.
         /// </summary>
-        public async Task<List<tblinventory>> tblinventoryethernetport(JObject jsonObj, int target_id, DateTime currentTime)
+        public async Task<List<tblinventory>> GetEthernetPortInventory(JObject jsonObj, int target_id, DateTime currentTime)
         {
             try
             {
@@ -259,10 +253,10 @@ namespace MelsaNix.DataService.Repository
                 // unchanged.
                 if (jsonObj["ethernetport"] != null && jsonObj["ethernetport"].HasValues)
                 {
-                    var fan = (JObject)jsonObj["ethernetport"];
-                    if (fan != null)
+                    var ethernetPort = (JObject)jsonObj["ethernetport"];
+                    if (ethernetPort != null)
                     {
-                        var specs = (JArray)fan["Members"];
+                        var specs = (JArray)ethernetPort["Members"];
                         if (specs != null)
                         {
                             foreach (var spec in specs)
@@ -357,10 +351,10 @@ namespace MelsaNix.DataService.Repository
             }
         }
         /// <summary>
-        /// Same mapping as tblinventoryethernetport, but over fan.Members with header "Fan". Here
+        /// Same mapping as GetEthernetPortInventory, but over fan.Members with header "Fan". Here
         /// OperationalState is the property that may be an array.
         /// </summary>
-        public async Task<List<tblinventory>> tblinventoryFan(JObject jsonObj, int target_id, DateTime currentTime)
+        public async Task<List<tblinventory>> GetFanInventory(JObject jsonObj, int target_id, DateTime currentTime)
         {
             try
             {
