@@ -23,7 +23,7 @@ namespace MelsaNix.DataService.Repository
         /// <param name="system_id"></param>
         /// <param name="systemData">Ip/Hostname of the systems to discover</param>
         /// <param name="username"></param>
-        /// <param name="selectedradioitem">Radio boBtn item selected.</param>
+        /// <param name="selectedradioitem">Radio button item selected.</param>
         /// <returns>The discovered system.</returns>
         public async Task<SystemInfoDetails> Discover(string connection_id, int system_id, string systemData, string username, string selectedradioitem)
         {
@@ -45,7 +45,7 @@ namespace MelsaNix.DataService.Repository
                 {
                     var authentication = dBSelector.Query<tblDashSettings>(Global.SelectedDatabase).ToList().FirstOrDefault();
 
-                    int accept_selfsigned_cert = (bool)authentication.accept_selfsigned_cert ? 1 : 0;
+                    int accept_selfsigned_cert = authentication.accept_selfsigned_cert ? 1 : 0;
 
                     _ = await utilitiesRepository.AddLogs(LogSeverity.Information, "User Interface", "Discover", $"Discovery started on machine {systemData}", systemData, username);
 

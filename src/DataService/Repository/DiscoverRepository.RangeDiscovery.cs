@@ -147,23 +147,22 @@ namespace MelsaNix.DataService.Repository
                 // Reads the stored event back so the message carries the values as saved,
                 // including the dates set on write.
                 events = await dBSelector.Query<Events>(Global.SelectedDatabase).FirstOrDefaultAsync(a => a.event_id == eventId);
-                var events_ = events;
                 var messages = new Message()
                 {
                     profile_name = "discovery",
                     information = description,
                     event_id = eventId,
-                    system_id = events_.system_id,
-                    system_name = events_.system_name,
-                    group_name = events_.group_name,
-                    session_id = events_.session_id,
-                    user_id = events_.user_id,
-                    is_success = events_.is_success,
-                    json_response = events_.json_response,
-                    is_viewed = events_.is_viewed,
-                    action_type = events_.action_type,
-                    date_created = events_.date_created,
-                    date_modified = events_.date_modified
+                    system_id = events.system_id,
+                    system_name = events.system_name,
+                    group_name = events.group_name,
+                    session_id = events.session_id,
+                    user_id = events.user_id,
+                    is_success = events.is_success,
+                    json_response = events.json_response,
+                    is_viewed = events.is_viewed,
+                    action_type = events.action_type,
+                    date_created = events.date_created,
+                    date_modified = events.date_modified
                 };
 
                 // Sent only to the caller's own SignalR connection, not to all clients.
@@ -171,8 +170,7 @@ namespace MelsaNix.DataService.Repository
                 description = null;
             }
 
-            List<SystemInfoDetails> result = await Task.FromResult(fetchResult);
-            return result;
+            return await Task.FromResult(fetchResult);
         }
 
         #region Extract Details
