@@ -316,7 +316,7 @@ namespace MelsaNix.DataService.Repository
 
                 // Holds the array elements being joined for the current property and is reset
                 // after each join.
-                List<string> bootconfigList = new List<string>();
+                List<string> powerStates = new List<string>();
 
                 if (jsonObj["computersystem"] != null && jsonObj["computersystem"].HasValues)
                 {
@@ -357,7 +357,7 @@ namespace MelsaNix.DataService.Repository
                                                             // Value<string>() turns each element into a string;
                                                             // a JSON null element adds a null entry, which Join
                                                             // writes as empty text.
-                                                            bootconfigList.Add(r.Value<string>());
+                                                            powerStates.Add(r.Value<string>());
                                                         }
 
                                                     }
@@ -365,7 +365,7 @@ namespace MelsaNix.DataService.Repository
                                                     {
                                                         foreach (JToken r in (JArray)item["SupportedPowerChangeCapabilities"])
                                                         {
-                                                            bootconfigList.Add(r.Value<string>());
+                                                            powerStates.Add(r.Value<string>());
                                                         }
 
                                                     }
@@ -373,16 +373,16 @@ namespace MelsaNix.DataService.Repository
                                                     {
                                                         foreach (JToken r in (JArray)item["SupportedPowerStates"])
                                                         {
-                                                            bootconfigList.Add(r.Value<string>());
+                                                            powerStates.Add(r.Value<string>());
                                                         }
 
                                                     }
 
                                                     // For example, the elements 2, 8 and 9 give "2,8,9".
                                                     // An empty array gives an empty string value.
-                                                    securityprifileValue = String.Join(",", bootconfigList);
+                                                    securityProfileValue = String.Join(",", powerStates);
 
-                                                    bootconfigList = new List<string>();
+                                                    powerStates = new List<string>();
 
                                                     row = new tblinventory()
                                                     {
@@ -390,7 +390,7 @@ namespace MelsaNix.DataService.Repository
                                                         instance_id = j,
                                                         header = "Computer System",
                                                         key = ((JProperty)row1).Name,
-                                                        value = securityprifileValue,
+                                                        value = securityProfileValue,
                                                         date_updated = currentTime,
                                                     };
 

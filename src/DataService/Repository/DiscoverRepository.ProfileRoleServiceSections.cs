@@ -412,7 +412,7 @@ namespace MelsaNix.DataService.Repository
         /// Converts software.Members into rows headed "Software". Four properties may be arrays,
         /// and each array becomes a single comma-joined row.
         /// </summary>
-        async Task<List<tblinventory>> softwareprifile(JObject jsonObj, int target_id, DateTime currentTime)
+        async Task<List<tblinventory>> software_profile(JObject jsonObj, int target_id, DateTime currentTime)
         {
             try
             {
@@ -489,7 +489,7 @@ namespace MelsaNix.DataService.Repository
                                                 // Records holds only this property's items because
                                                 // it is emptied after each join. For example, [2,6]
                                                 // becomes "2,6".
-                                                softwareprifileValue = string.Join(",", Records);
+                                                softwareProfileValue = string.Join(",", Records);
 
                                                 Records = new List<string>();
 
@@ -499,7 +499,7 @@ namespace MelsaNix.DataService.Repository
                                                     instance_id = instanceID,
                                                     header = "Software",
                                                     key = membername,
-                                                    value = softwareprifileValue,
+                                                    value = softwareProfileValue,
                                                     date_updated = currentTime
                                                 };
 

@@ -230,7 +230,7 @@ namespace MelsaNix.DataService.Repository
                                                 val.Add(embedded_item.Value<string>());
                                             }
 
-                                            opeartionalstateValue = string.Join(",", val);
+                                            operationalStateValue = string.Join(",", val);
 
                                             val = new List<string>();
                                             inventory = new tblinventory
@@ -239,7 +239,7 @@ namespace MelsaNix.DataService.Repository
                                                 instance_id = i,
                                                 header = "Battery",
                                                 key = attribute.Name,
-                                                value = opeartionalstateValue,
+                                                value = operationalStateValue,
                                                 date_updated = currentTime
                                             };
                                             lstInventory.Add(inventory);

@@ -332,16 +332,16 @@ namespace MelsaNix.DataService.Repository
                                                         SecurityProfiles.Add(profile.Value<string>());
                                                     }
                                                     // This assigns the shared field
-                                                    // securityprifileValue, so the value survives past
+                                                    // securityProfileValue, so the value survives past
                                                     // this call.
-                                                    securityprifileValue = string.Join(",", SecurityProfiles);
+                                                    securityProfileValue = string.Join(",", SecurityProfiles);
                                                     objInventory = new tblinventory
                                                     {
                                                         system_id = target_id,
                                                         instance_id = count,
                                                         header = "System Information",
                                                         key = "SecurityProfiles",
-                                                        value = securityprifileValue,
+                                                        value = securityProfileValue,
                                                         date_updated = currentTime
                                                     };
                                                     lstInventory.Add(objInventory);

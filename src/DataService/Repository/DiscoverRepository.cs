@@ -28,7 +28,7 @@ namespace MelsaNix.DataService.Repository
         private HttpWebRequest httprequest;
         private readonly IAuthenticationRepository authenticateRepository;
         private readonly IUtilitiesRepository utilitiesRepository;
-        private string securityprifileValue, opeartionalstateValue, softwareprifileValue, selectedbootconfigListValue, macaddressValue, fanValue, kvmredirectionValue, userprofileValue, processorValue, AdvertiseTypeValue, possiblestatesValue;
+        private string securityProfileValue, operationalStateValue, softwareProfileValue, selectedbootconfigListValue, macaddressValue, fanValue, kvmredirectionValue, userprofileValue, processorValue, AdvertiseTypeValue, possiblestatesValue;
         private readonly Microsoft.Extensions.Logging.ILogger<DiscoverRepository> _logger;
         private Microsoft.AspNetCore.SignalR.IHubContext<NotifyHub, INotifyHub> _hubContext;
         private readonly IActiveDirectoryService _adService;
