@@ -2152,7 +2152,7 @@ namespace MelsaNix.DataService.Repository
             #endregion
         }
 
-        public async Task<List<tblinventory>> GetEnvironmem(int target_id, tblDashAuthentication credentials, string systemName, string selectedradioitem)
+        public async Task<List<tblinventory>> GetEnvironmentInventory(int target_id, tblDashAuthentication credentials, string systemName, string selectedradioitem)
         {
             if (selectedradioitem == "Inband")
             {

@@ -276,11 +276,11 @@ namespace MelsaNix.DataService.Repository
                 // When selectedRadioItem equals "domain", "domain" is passed through; every other
                 // value passes an empty string. The range variant of this pattern tests for "3"
                 // instead.
-                string discoverinfourl = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, discoverinfo, string.Empty, 0, null, string.Empty, string.Empty, 0, true, selectedRadioItem == "domain" ? "domain" : "");
+                string discoverInfoRequest = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, discoverinfo, string.Empty, 0, null, string.Empty, string.Empty, 0, true, selectedRadioItem == "domain" ? "domain" : "");
                
                 // This writes the shared httprequest field. Concurrent calls on the same
                 // repository instance would overwrite each other's request.
-                httprequest = Global.ConstructHttpRequest(discoverinfourl);
+                httprequest = Global.ConstructHttpRequest(discoverInfoRequest);
 
                 string responsemessage = await utilitiesRepository.RestRequestAsync(httprequest, "discoverinfo");
                
@@ -312,22 +312,22 @@ namespace MelsaNix.DataService.Repository
                                 if (key == "Info")
                                 {
 
-                                    foreach (var httpobj in item)
+                                    foreach (var info in item)
                                     {
-                                        foreach (var secpro in httpobj)
+                                        foreach (var infoProperty in info)
                                         {
-                                            string secproiten = ((JProperty)secpro).Name;
-                                            if (secproiten == "SecurityProfile")
+                                            string infoPropertyName = ((JProperty)infoProperty).Name;
+                                            if (infoPropertyName == "SecurityProfile")
                                             {
                                                 // An array-valued SecurityProfile is joined with
                                                 // commas into one record keyed "SecurityProfiles".
                                                 // For example, ["A","B"] becomes "A,B". A scalar
                                                 // value keeps its own name as the key.
-                                                if (((JProperty)secpro).Value.Type == JTokenType.Array)
+                                                if (((JProperty)infoProperty).Value.Type == JTokenType.Array)
                                                 {
                                                     // Each array element must be a JSON value; a nested
                                                     // object in the array fails this cast.
-                                                    foreach (JValue profile in (JArray)httpobj["SecurityProfile"])
+                                                    foreach (JValue profile in (JArray)info["SecurityProfile"])
                                                     {
                                                         SecurityProfiles.Add(profile.Value<string>());
                                                     }
@@ -353,8 +353,8 @@ namespace MelsaNix.DataService.Repository
                                                         system_id = target_id,
                                                         instance_id = count,
                                                         header = "System Information",
-                                                        key = ((JProperty)secpro).Name,
-                                                        value = ((JValue)((JProperty)secpro).Value).Value?.ToString(),
+                                                        key = ((JProperty)infoProperty).Name,
+                                                        value = ((JValue)((JProperty)infoProperty).Value).Value?.ToString(),
                                                         date_updated = currentTime
                                                     };
                                                     lstInventory.Add(objInventory);
@@ -369,8 +369,8 @@ namespace MelsaNix.DataService.Repository
                                                     system_id = target_id,
                                                     instance_id = count,
                                                     header = "System Information",
-                                                    key = ((JProperty)secpro).Name,
-                                                    value = ((JValue)((JProperty)secpro).Value).Value?.ToString(),
+                                                    key = ((JProperty)infoProperty).Name,
+                                                    value = ((JValue)((JProperty)infoProperty).Value).Value?.ToString(),
                                                     date_updated = currentTime
                                                 };
                                                 lstInventory.Add(objInventory);
@@ -1252,7 +1252,7 @@ namespace MelsaNix.DataService.Repository
         /// Builds operating system records from the "operatingsystem" section, keeping the name,
         /// number, type and version fields.
         /// </summary>
-        private async Task<List<tblinventory>> GetOpeartingSystemDetails(int target_id, JObject jsonObj, DateTime currentTime)
+        private async Task<List<tblinventory>> GetOperatingSystemDetails(int target_id, JObject jsonObj, DateTime currentTime)
         {
             int count = 0;
             if (jsonObj["operatingsystem"] != null)
@@ -1343,7 +1343,7 @@ namespace MelsaNix.DataService.Repository
         /// Builds watchdog records from the "platformwatchdog" section. Both Enabled and
         /// EnabledState are kept as separate keys.
         /// </summary>
-        private async Task<List<tblinventory>> GetPlateformWatchdogDetails(int target_id, JObject jsonObj, DateTime currentTime)
+        private async Task<List<tblinventory>> GetPlatformWatchdogDetails(int target_id, JObject jsonObj, DateTime currentTime)
         {
             int count = 0;
             if (jsonObj["platformwatchdog"] != null)

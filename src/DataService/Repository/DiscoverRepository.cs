@@ -124,7 +124,7 @@ namespace MelsaNix.DataService.Repository
                 return null;
             }
         }
-        public async Task<SystemInfoDetails> DiscoverByNameOrIpForRangeDiscovery(IDBSelector _context, Microsoft.EntityFrameworkCore.DbContext context, string systemData, string username, string selectedradioitem, string connection_id)
+        public async Task<SystemInfoDetails> DiscoverByNameOrIpForRangeDiscovery(IDBSelector selector, Microsoft.EntityFrameworkCore.DbContext context, string systemData, string username, string selectedradioitem, string connection_id)
         {
             int timeout = 0;
             bool transactionStatus = true;
