@@ -7,7 +7,7 @@ namespace MelsaNix.DataService.Interfaces
         /// <summary>
         /// Opens an event of an activity on the system, recorded under the session's number.
         /// </summary>
-        Task<EventsResult> Insert_ADMP_Events(string systemName, string eventName, string description, string username, string tprno);
+        Task<EventsResult> Insert_ADMP_Events(string systemName, string eventName, string description, string username, string sessionId);
 
         /// <summary>
         /// Closes the event with the message; it succeeded when status is "Success".

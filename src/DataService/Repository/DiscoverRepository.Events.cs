@@ -5,12 +5,12 @@ namespace MelsaNix.DataService.Repository
 {
     public partial class DiscoverRepository
     {
-        public async Task<EventsResult> Insert_ADMP_Events(string systemName, string eventName, string description, string username, string tprno)
+        public async Task<EventsResult> Insert_ADMP_Events(string systemName, string eventName, string description, string username, string sessionId)
         {
             var events = new Events
             {
                 system_id = await dBSelector.GetSystemID(0, systemName), system_name = systemName, group_name = "", profile_name = eventName, action_type = eventName,
-                information = description, session_id = tprno, user_id = username, date_created = DateTime.Now,
+                information = description, session_id = sessionId, user_id = username, date_created = DateTime.Now,
             };
             await utilitiesRepository.Addevents(events, true);
             return new EventsResult { EventResult = events };
