@@ -788,7 +788,7 @@ namespace MelsaNix.DataService.Repository
         {
             var ErrorCode = 0;
             string ErrorMessage = null;
-            string serialNumber = string.Empty;
+            string manufacturer = string.Empty;
             try
             {
                 if (jsonObj["asset"] != null && jsonObj["asset"].HasValues)
@@ -801,7 +801,7 @@ namespace MelsaNix.DataService.Repository
 
                         if (members != null)
                         {
-                            serialNumber = members[0]["Manufacturer"].Value<string>();
+                            manufacturer = members[0]["Manufacturer"].Value<string>();
                         }
                         else
                         {
@@ -815,7 +815,7 @@ namespace MelsaNix.DataService.Repository
             {
                 throw new ArgumentException(exp.Message);
             }
-            return new Tuple<Int32?, string?, string?>(ErrorCode, ErrorMessage, serialNumber);
+            return new Tuple<Int32?, string?, string?>(ErrorCode, ErrorMessage, manufacturer);
         }
 
         /// <summary>
@@ -865,7 +865,7 @@ namespace MelsaNix.DataService.Repository
         /// <returns></returns>
         private async Task<Tuple<Int32?, string?, string?>> GetPowerStateDetails(string systemName, tblDashAuthentication credentials, int target_id, string selectedradioitem = "")
         {
-            var tagetsystemPowerState = string.Empty;
+            var targetPowerState = string.Empty;
 
             int ErrorCode = 0;
             string ErrorMessage = null;
@@ -887,16 +887,16 @@ namespace MelsaNix.DataService.Repository
                 {
                     // Only the first member's PowerState is used. An empty Members array throws
                     // and is rethrown as ArgumentException.
-                    tagetsystemPowerState = jPowerStateMembers[0]["PowerState"].Value<string>();
+                    targetPowerState = jPowerStateMembers[0]["PowerState"].Value<string>();
 
                     // The raw state is replaced only by an entry whose value is a
                     // KeyValuePair<string, string> whose key equals the state. The first such
                     // entry wins. If nothing matches, the raw text is returned unchanged.
                     foreach (var item in Technical_To_HumanReadable_Name_Mapping)
                     {
-                        if (item.Value is KeyValuePair<string, string> && ((KeyValuePair<string, string>)item.Value).Key == tagetsystemPowerState)
+                        if (item.Value is KeyValuePair<string, string> && ((KeyValuePair<string, string>)item.Value).Key == targetPowerState)
                         {
-                            tagetsystemPowerState = ((KeyValuePair<string, string>)item.Value).Value;
+                            targetPowerState = ((KeyValuePair<string, string>)item.Value).Value;
                             break;
                         }
                     }
@@ -915,7 +915,7 @@ namespace MelsaNix.DataService.Repository
             {
                 throw new ArgumentException(exp.Message);
             }
-            return new Tuple<Int32?, string?, string?>(ErrorCode, ErrorMessage, tagetsystemPowerState);
+            return new Tuple<Int32?, string?, string?>(ErrorCode, ErrorMessage, targetPowerState);
         }
         /// <summary>
         /// Same lookup as GetPowerStateDetails, but never passes the domain argument. context and
@@ -923,7 +923,7 @@ namespace MelsaNix.DataService.Repository
         /// </summary>
         private async Task<Tuple<Int32?, string?, string?>> GetPowerStateDetailsForRange(string systemName, DbContext context, tblDashAuthentication credentials, int target_id)
         {
-            var tagetsystemPowerState = string.Empty;
+            var targetPowerState = string.Empty;
 
             int ErrorCode = 0;
             string ErrorMessage = null;
@@ -938,13 +938,13 @@ namespace MelsaNix.DataService.Repository
 
                 if (jPowerStateMembers != null)
                 {
-                    tagetsystemPowerState = jPowerStateMembers[0]["PowerState"].Value<string>();
+                    targetPowerState = jPowerStateMembers[0]["PowerState"].Value<string>();
 
                     foreach (var item in Technical_To_HumanReadable_Name_Mapping)
                     {
-                        if (item.Value is KeyValuePair<string, string> && ((KeyValuePair<string, string>)item.Value).Key == tagetsystemPowerState)
+                        if (item.Value is KeyValuePair<string, string> && ((KeyValuePair<string, string>)item.Value).Key == targetPowerState)
                         {
-                            tagetsystemPowerState = ((KeyValuePair<string, string>)item.Value).Value;
+                            targetPowerState = ((KeyValuePair<string, string>)item.Value).Value;
                             break;
                         }
                     }
@@ -961,7 +961,7 @@ namespace MelsaNix.DataService.Repository
             {
                 throw new ArgumentException(exp.Message);
             }
-            return new Tuple<Int32?, string?, string?>(ErrorCode, ErrorMessage, tagetsystemPowerState);
+            return new Tuple<Int32?, string?, string?>(ErrorCode, ErrorMessage, targetPowerState);
         }
         /// <summary>
         /// Purpose: This Method is responsible for Doing mapping

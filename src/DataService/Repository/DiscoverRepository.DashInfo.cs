@@ -432,7 +432,7 @@ public partial class DiscoverRepository : IDiscoverRepository
     /// </summary>
     public async Task<List<SystemInfoDetails>> GetAllSystemsFromRange(string jipRangeFrom, string jipRangeTo, string jusername, string connection_id)
     {
-        List<SystemInfoDetails> listobj = new List<SystemInfoDetails>();
+        List<SystemInfoDetails> discoveredSystems = new List<SystemInfoDetails>();
         await utilitiesRepository.AddLogs(LogSeverity.Information, "AMA", "Discovery", "Discovery Task Started for IP ADDRESS RANGE : " + jipRangeFrom + " - " + jipRangeTo + "", "", jusername);
         try
         {
@@ -517,7 +517,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                             var objSystemDiscovery = await DiscoverByNameOrIpForRangeDiscovery(dBSelector, context, ip, jusername, "0", "");
                             // Only systems that are discovered and report Info reach the returned
                             // list.
-                            listobj.Add(objSystemDiscovery);
+                            discoveredSystems.Add(objSystemDiscovery);
                         }
                     }
                     else
@@ -559,7 +559,7 @@ public partial class DiscoverRepository : IDiscoverRepository
             // The first exception stops the loop. Systems already added are still returned.
             await utilitiesRepository.AddLogs(LogSeverity.Error, "AMA", "Discovery", ex.Message, "", jusername);
         }
-        return listobj;
+        return discoveredSystems;
     }
 
     private async Task DiscoverAndAddSystemAsync(string system)
