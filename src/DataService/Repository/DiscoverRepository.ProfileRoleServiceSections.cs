@@ -29,21 +29,21 @@ namespace MelsaNix.DataService.Repository
                 if (jsonObj["registeredprofile"] != null && jsonObj["registeredprofile"].HasValues)
                 {
                 
-                    JObject MemberAttribute = (JObject)jsonObj["registeredprofile"];
+                    JObject section = (JObject)jsonObj["registeredprofile"];
 
-                    if (MemberAttribute != null)
+                    if (section != null)
                     {
                         // If Members is absent the cast gives null and nothing is added. If
                         // Members is present but is not an array, the cast throws.
-                        JArray ListMember = (JArray)MemberAttribute["Members"];
-                        if (ListMember != null)
+                        JArray members = (JArray)section["Members"];
+                        if (members != null)
                         {
                             // Each element must be a JSON object, because its children are cast to
                             // JProperty. A primitive or nested array here throws and aborts the
                             // whole section.
-                            foreach (var members in ListMember)
+                            foreach (var member in members)
                             {
-                                foreach (var Memberitem in members)
+                                foreach (var Memberitem in member)
                                 {
                                     string? membername = ((JProperty)Memberitem).Name;
 
@@ -65,7 +65,7 @@ namespace MelsaNix.DataService.Repository
                                             // string.Join writes as an empty segment.
                                             if (((JProperty)Memberitem).Value.Type == JTokenType.Array)
                                             {
-                                                foreach (JToken item in ((JArray)members["AdvertiseTypes"]))
+                                                foreach (JToken item in ((JArray)member["AdvertiseTypes"]))
                                                 {
                                                     // Each item must be a primitive value. A nested
                                                     // object or array fails the JValue cast.
@@ -159,16 +159,16 @@ namespace MelsaNix.DataService.Repository
                 if (jsonObj["role"] != null && jsonObj["role"].HasValues)
                 {
 
-                    JObject MemberAttribute = (JObject)jsonObj["role"];
+                    JObject section = (JObject)jsonObj["role"];
 
-                    if (MemberAttribute != null)
+                    if (section != null)
                     {
-                        JArray ListMember = (JArray)MemberAttribute["Members"];
-                        if (ListMember != null)
+                        JArray members = (JArray)section["Members"];
+                        if (members != null)
                         {
-                            foreach (var members in ListMember)
+                            foreach (var member in members)
                             {
-                                foreach (var Memberitem in members)
+                                foreach (var Memberitem in member)
                                 {
                                     string? membername = ((JProperty)Memberitem).Name;
 
@@ -219,16 +219,16 @@ namespace MelsaNix.DataService.Repository
                 if (jsonObj["ssh"] != null && jsonObj["ssh"].HasValues)
                 {
 
-                    JObject MemberAttribute = (JObject)jsonObj["ssh"];
+                    JObject section = (JObject)jsonObj["ssh"];
 
-                    if (MemberAttribute != null)
+                    if (section != null)
                     {
-                        JArray ListMember = (JArray)MemberAttribute["Members"];
-                        if (ListMember != null)
+                        JArray members = (JArray)section["Members"];
+                        if (members != null)
                         {
-                            foreach (var members in ListMember)
+                            foreach (var member in members)
                             {
-                                foreach (var Memberitem in members)
+                                foreach (var Memberitem in member)
                                 {
                                     string? membername = ((JProperty)Memberitem).Name;
 
@@ -308,16 +308,16 @@ namespace MelsaNix.DataService.Repository
                 if (jsonObj["sensor"] != null && jsonObj["sensor"].HasValues)
                 {
 
-                    JObject MemberAttribute = (JObject)jsonObj["sensor"];
+                    JObject section = (JObject)jsonObj["sensor"];
 
-                    if (MemberAttribute != null)
+                    if (section != null)
                     {
-                        JArray ListMember = (JArray)MemberAttribute["Members"];
-                        if (ListMember != null)
+                        JArray members = (JArray)section["Members"];
+                        if (members != null)
                         {
-                            foreach (var members in ListMember)
+                            foreach (var member in members)
                             {
-                                foreach (var Memberitem in members)
+                                foreach (var Memberitem in member)
                                 {
                                     string? membername = ((JProperty)Memberitem).Name;
                                     if (membername == "ElementName" || membername == "SensorType" ||
@@ -334,7 +334,7 @@ namespace MelsaNix.DataService.Repository
                                             // plain single-value path instead.
                                             if (((JProperty)Memberitem).Value.Type == JTokenType.Array)
                                             {
-                                                foreach (JToken item in ((JArray)members["PossibleStates"]))
+                                                foreach (JToken item in ((JArray)member["PossibleStates"]))
                                                 {
                                                     Records.Add(((JValue)item).Value<string>());
                                                 }
@@ -421,16 +421,16 @@ namespace MelsaNix.DataService.Repository
                 if (jsonObj["software"] != null && jsonObj["software"].HasValues)
                 {
 
-                    JObject MemberAttribute = (JObject)jsonObj["software"];
+                    JObject section = (JObject)jsonObj["software"];
 
-                    if (MemberAttribute != null)
+                    if (section != null)
                     {
-                        JArray ListMember = (JArray)MemberAttribute["Members"];
-                        if (ListMember != null)
+                        JArray members = (JArray)section["Members"];
+                        if (members != null)
                         {
-                            foreach (var members in ListMember)
+                            foreach (var member in members)
                             {
-                                foreach (var Memberitem in members)
+                                foreach (var Memberitem in member)
                                 {
                                     string? membername = ((JProperty)Memberitem).Name;
                                     if (membername == "ElementName" || membername == "InstanceID" ||
@@ -460,25 +460,25 @@ namespace MelsaNix.DataService.Repository
                                                 switch (membername)
                                                 {
                                                     case "IdentityInfoValue":
-                                                        foreach (JToken item in ((JArray)members[membername]))
+                                                        foreach (JToken item in ((JArray)member[membername]))
                                                         {
                                                             Records.Add(((JValue)item).Value<string>());
                                                         }
                                                         break;
                                                     case "IdentityInfoType":
-                                                        foreach (JToken item in ((JArray)members[membername]))
+                                                        foreach (JToken item in ((JArray)member[membername]))
                                                         {
                                                             Records.Add(((JValue)item).Value<string>());
                                                         }
                                                         break;
                                                     case "OperationalStatus":
-                                                        foreach (JToken item in ((JArray)members[membername]))
+                                                        foreach (JToken item in ((JArray)member[membername]))
                                                         {
                                                             Records.Add(((JValue)item).Value<string>());
                                                         }
                                                         break;
                                                     case "SoftwareClassifications":
-                                                        foreach (JToken item in ((JArray)members[membername]))
+                                                        foreach (JToken item in ((JArray)member[membername]))
                                                         {
                                                             Records.Add(((JValue)item).Value<string>());
                                                         }
@@ -572,16 +572,16 @@ namespace MelsaNix.DataService.Repository
                 if (jsonObj["telnet"] != null && jsonObj["telnet"].HasValues)
                 {
 
-                    JObject MemberAttribute = (JObject)jsonObj["telnet"];
+                    JObject section = (JObject)jsonObj["telnet"];
 
-                    if (MemberAttribute != null)
+                    if (section != null)
                     {
-                        JArray ListMember = (JArray)MemberAttribute["Members"];
-                        if (ListMember != null)
+                        JArray members = (JArray)section["Members"];
+                        if (members != null)
                         {
-                            foreach (var members in ListMember)
+                            foreach (var member in members)
                             {
-                                foreach (var Memberitem in members)
+                                foreach (var Memberitem in member)
                                 {
                                     string? membername = ((JProperty)Memberitem).Name;
 
