@@ -399,25 +399,25 @@ namespace MelsaNix.DataService.Repository
                             if (!string.IsNullOrEmpty(ssh_port) || !string.IsNullOrEmpty(ssh_client_alive_count_max) || !string.IsNullOrEmpty(ssh_client_alive_interval) || !string.IsNullOrEmpty(ssh_idle_timeout) || !string.IsNullOrEmpty(ssh_timeout))
                             {
 
-                                tblinventory software_inventory = new tblinventory();
-                                software_inventory.target_id = target_id;
-                                software_inventory.component = "SSH";
-                                software_inventory.inv_det_id = 0;
-                                software_inventory.inv_model = ssh_port;
-                                software_inventory.inv_serialno = ssh_client_alive_count_max;
-                                software_inventory.inv_voltage = ssh_client_alive_interval;
-                                software_inventory.inv_arch = ssh_idle_timeout;
-                                software_inventory.inv_frequency = ssh_timeout;
-                                software_inventory.inv_cores = "";
-                                software_inventory.inv_threads = "";
-                                software_inventory.inv_status = "";
-                                software_inventory.date_created = currentTime;
-                                software_inventory.user_modified = "";
-                                software_inventory.date_modified = currentTime;
-                                software_inventory.is_active = true;
-                                software_inventory.blade_id = 0;
-                                software_inventory.discovery_status = true;
-                                inventory_list.Add(software_inventory);
+                                tblinventory ssh_inventory = new tblinventory();
+                                ssh_inventory.target_id = target_id;
+                                ssh_inventory.component = "SSH";
+                                ssh_inventory.inv_det_id = 0;
+                                ssh_inventory.inv_model = ssh_port;
+                                ssh_inventory.inv_serialno = ssh_client_alive_count_max;
+                                ssh_inventory.inv_voltage = ssh_client_alive_interval;
+                                ssh_inventory.inv_arch = ssh_idle_timeout;
+                                ssh_inventory.inv_frequency = ssh_timeout;
+                                ssh_inventory.inv_cores = "";
+                                ssh_inventory.inv_threads = "";
+                                ssh_inventory.inv_status = "";
+                                ssh_inventory.date_created = currentTime;
+                                ssh_inventory.user_modified = "";
+                                ssh_inventory.date_modified = currentTime;
+                                ssh_inventory.is_active = true;
+                                ssh_inventory.blade_id = 0;
+                                ssh_inventory.discovery_status = true;
+                                inventory_list.Add(ssh_inventory);
                             }
 
                         }
@@ -462,28 +462,28 @@ namespace MelsaNix.DataService.Repository
                             if (!string.IsNullOrEmpty(telnet_port) || !string.IsNullOrEmpty(telnet_idle_timeout) || !string.IsNullOrEmpty(telnet_timeout))
                             {
 
-                                tblinventory software_inventory = new tblinventory();
-                                software_inventory.target_id = target_id;
+                                tblinventory telnet_inventory = new tblinventory();
+                                telnet_inventory.target_id = target_id;
                                 // The component name is lowercase here, unlike the other
                                 // components. Anything that filters rows by component must match
                                 // this exact text.
-                                software_inventory.component = "telnet";
-                                software_inventory.inv_det_id = 0;
-                                software_inventory.inv_model = telnet_port;
-                                software_inventory.inv_serialno = telnet_idle_timeout;
-                                software_inventory.inv_voltage = telnet_timeout;
-                                software_inventory.inv_arch = "";
-                                software_inventory.inv_frequency = "";
-                                software_inventory.inv_cores = "";
-                                software_inventory.inv_threads = "";
-                                software_inventory.inv_status = "";
-                                software_inventory.date_created = currentTime;
-                                software_inventory.user_modified = "";
-                                software_inventory.date_modified = currentTime;
-                                software_inventory.is_active = true;
-                                software_inventory.blade_id = 0;
-                                software_inventory.discovery_status = true;
-                                inventory_list.Add(software_inventory);
+                                telnet_inventory.component = "telnet";
+                                telnet_inventory.inv_det_id = 0;
+                                telnet_inventory.inv_model = telnet_port;
+                                telnet_inventory.inv_serialno = telnet_idle_timeout;
+                                telnet_inventory.inv_voltage = telnet_timeout;
+                                telnet_inventory.inv_arch = "";
+                                telnet_inventory.inv_frequency = "";
+                                telnet_inventory.inv_cores = "";
+                                telnet_inventory.inv_threads = "";
+                                telnet_inventory.inv_status = "";
+                                telnet_inventory.date_created = currentTime;
+                                telnet_inventory.user_modified = "";
+                                telnet_inventory.date_modified = currentTime;
+                                telnet_inventory.is_active = true;
+                                telnet_inventory.blade_id = 0;
+                                telnet_inventory.discovery_status = true;
+                                inventory_list.Add(telnet_inventory);
                             }
                         }
                        
@@ -657,25 +657,25 @@ namespace MelsaNix.DataService.Repository
                             if (!string.IsNullOrEmpty(user_Booleansensor))
                             {
 
-                                tblinventory processor_inventory = new tblinventory();
-                                processor_inventory.target_id = target_id;
-                                processor_inventory.component = "User";
-                                processor_inventory.inv_det_id = 0;
-                                processor_inventory.inv_model = user_Booleansensor;
-                                processor_inventory.inv_serialno = "";
-                                processor_inventory.inv_voltage = "";
-                                processor_inventory.inv_arch = "";
-                                processor_inventory.inv_frequency = "";
-                                processor_inventory.inv_cores = "";
-                                processor_inventory.inv_threads = "";
-                                processor_inventory.inv_status = "OK";
-                                processor_inventory.date_created = currentTime;
-                                processor_inventory.user_modified = "";
-                                processor_inventory.date_modified = currentTime;
-                                processor_inventory.is_active = true;
-                                processor_inventory.blade_id = 0;
-                                processor_inventory.discovery_status = true;
-                                inventory_list.Add(processor_inventory);
+                                tblinventory user_inventory = new tblinventory();
+                                user_inventory.target_id = target_id;
+                                user_inventory.component = "User";
+                                user_inventory.inv_det_id = 0;
+                                user_inventory.inv_model = user_Booleansensor;
+                                user_inventory.inv_serialno = "";
+                                user_inventory.inv_voltage = "";
+                                user_inventory.inv_arch = "";
+                                user_inventory.inv_frequency = "";
+                                user_inventory.inv_cores = "";
+                                user_inventory.inv_threads = "";
+                                user_inventory.inv_status = "OK";
+                                user_inventory.date_created = currentTime;
+                                user_inventory.user_modified = "";
+                                user_inventory.date_modified = currentTime;
+                                user_inventory.is_active = true;
+                                user_inventory.blade_id = 0;
+                                user_inventory.discovery_status = true;
+                                inventory_list.Add(user_inventory);
                             }
 
                         }
