@@ -414,7 +414,7 @@ namespace MelsaNix.DataService.Repository
 
                         _logger.LogInformation("Current power status on : " + target.dnsname + "is " + powerState);
                         target.last_powerstate = powerState;
-                       await discoverRepository.RunningPowerstatusonallTargets(target.dnsname, target.last_powerstate, selectedradioitem);
+                       await discoverRepository.UpdateLastPowerState(target.dnsname, target.last_powerstate, selectedradioitem);
                     }
                 }
             }

@@ -45,9 +45,9 @@ public partial class DiscoverRepository : IDiscoverRepository
             }
             // Any value other than false gives 1, so a default settings object still accepts
             // self-signed certificates.
-            var selfsignedcerttimeout = authsetting.accept_selfsigned_cert != false ? 1 : 0;
+            var acceptSelfSignedCert = authsetting.accept_selfsigned_cert != false ? 1 : 0;
             _logger.LogInformation("Discovery Started on :" + systemname);
-            JArray? systemsJson = await GetSystemInfoDetails(systemname, selfsignedcerttimeout, username, selectedradioitem);
+            JArray? systemsJson = await GetSystemInfoDetails(systemname, acceptSelfSignedCert, username, selectedradioitem);
 
             if (systemsJson != null)
             {
@@ -78,7 +78,7 @@ public partial class DiscoverRepository : IDiscoverRepository
 
                     objSystemInfoDetail = new SystemInfoDetails
                     {
-                        isDiscovered = Convert.ToBoolean(isDiscovered),
+                        isDiscovered = isDiscovered,
                         dashport = dashPort.Value<string>(),
                         dashVersion = dashVersion,
                         productVendor = productVendor,
@@ -126,7 +126,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                         tblsystems objsystems = new tblsystems();
                         // Only the exact string "664" marks the system secure. Any other port
                         // text, including empty or null, stores false.
-                        objsystems.is_secure = objSystemInfoDetail.dashport == "664" ? true : false;
+                        objsystems.is_secure = objSystemInfoDetail.dashport == "664";
                         // If the name could not be resolved, both dnsname and ip4address fall back
                         // to the raw input, so one string fills both columns.
                         objsystems.dnsname = string.IsNullOrEmpty(hostError) ? hostnameDetails.HostName : systemname;
@@ -154,7 +154,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                     {
                         // The row is read again after the possible insert so that a newly added
                         // system carries its database-generated system_id. It matches on the
-                        // resolved host name, the same value written to dnsname at line 116.
+                        // resolved host name, the same value written to dnsname above.
                         systemDetails = dBSelector.Query<tblsystems>(Global.SelectedDatabase).Where(p => p.dnsname == hostnameDetails.HostName).ToList().FirstOrDefault();
                         objSystemInfoDetail.system_id = systemDetails.system_id;
                     }
@@ -162,8 +162,8 @@ public partial class DiscoverRepository : IDiscoverRepository
                     {
                         // This branch runs only when the lookup failed, so the right-hand side
                         // always reduces to systemname. Option "2" compares it with ip4address and
-                        // every other option compares it with dnsname, which matches how lines 116
-                        // and 117 stored the raw input.
+                        // every other option compares it with dnsname; the insert above stored the
+                        // raw input in both columns.
                         systemDetails = dBSelector.Query<tblsystems>(Global.SelectedDatabase).Where(p => (selectedradioitem == "2" ? p.ip4address : p.dnsname) == (string.IsNullOrEmpty(hostError) ? hostnameDetails.HostName : systemname)).ToList().FirstOrDefault();
                         objSystemInfoDetail.system_id = systemDetails.system_id;
                     }
@@ -208,7 +208,7 @@ public partial class DiscoverRepository : IDiscoverRepository
         List<string> securityProfilesList = new List<string>();
 
         // As above, a null or true setting gives 1.
-        var selfsignedcerttimeout = authentication.accept_selfsigned_cert != false ? 1 : 0;
+        var acceptSelfSignedCert = authentication.accept_selfsigned_cert != false ? 1 : 0;
         // A non-empty https_port wins over http_port. Both are lowercased, so "HTTP" and "http"
         // select the same port.
         string httpsTransport = authentication.https_port != "" ? authentication.https_port.ToLower() : authentication.http_port.ToLower();
@@ -311,7 +311,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                         }
                         objSystemInfoDetail = new SystemInfoDetails
                         {
-                            isDiscovered = Convert.ToBoolean(isDiscovered),
+                            isDiscovered = isDiscovered,
                             dashport = dashPort.Value<string>(),
                             dashVersion = dashVersion,
                             productVendor = productVendor,
@@ -341,7 +341,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                         if (systemDetails == null)
                         {
                             tblsystems objsystems = new tblsystems();
-                            objsystems.is_secure = objSystemInfoDetail.dashport == "664" ? true : false;
+                            objsystems.is_secure = objSystemInfoDetail.dashport == "664";
                             objsystems.dnsname = string.IsNullOrEmpty(hostError) ? hostnameDetails.HostName : systemname;
                             // When the name also resolves to an IPv6 address, the first IPv4 entry
                             // of the lookup's address list is stored, or its first entry when it has
@@ -388,7 +388,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                         await utilitiesRepository.AddLogs(LogSeverity.Warning, "AMA", "Discover", "System " + selectedSystemName + " is Not DASH capable", selectedSystemName, username);
                         objSystemInfoDetail = new SystemInfoDetails
                         {
-                            isDiscovered = Convert.ToBoolean(isDiscovered),
+                            isDiscovered = isDiscovered,
                             dashport = string.Empty,
                             dashVersion = dashVersion,
                             productVendor = productVendor,
@@ -432,7 +432,7 @@ public partial class DiscoverRepository : IDiscoverRepository
     /// </summary>
     public async Task<List<SystemInfoDetails>> GetAllSystemsFromRange(string jipRangeFrom, string jipRangeTo, string jusername, string connection_id)
     {
-        List<SystemInfoDetails> listobj = new List<SystemInfoDetails>();
+        List<SystemInfoDetails> discoveredSystems = new List<SystemInfoDetails>();
         await utilitiesRepository.AddLogs(LogSeverity.Information, "AMA", "Discovery", "Discovery Task Started for IP ADDRESS RANGE : " + jipRangeFrom + " - " + jipRangeTo + "", "", jusername);
         try
         {
@@ -470,8 +470,8 @@ public partial class DiscoverRepository : IDiscoverRepository
                 {
                     dashSettings = new tblDashSettings();
                 }
-                var selfsignedcerttimeout = dashSettings.accept_selfsigned_cert != false ? 1 : 0;
-                JArray? systemsJson = await GetSystemInfoDetails(ip, selfsignedcerttimeout, jusername, "0");
+                var acceptSelfSignedCert = dashSettings.accept_selfsigned_cert != false ? 1 : 0;
+                JArray? systemsJson = await GetSystemInfoDetails(ip, acceptSelfSignedCert, jusername, "0");
 
                 // These guards keep an empty or flagless reply from throwing, which would abort
                 // the whole range. Such a reply is logged as not capable instead.
@@ -501,7 +501,7 @@ public partial class DiscoverRepository : IDiscoverRepository
 
                             discoveredSystem = new SystemInfoDetails
                             {
-                                isDiscovered = Convert.ToBoolean(isDiscovered),
+                                isDiscovered = isDiscovered,
                                 dashport = Convert.ToString(dashPort),
                                 dashVersion = dashVersion,
                                 productVendor = productVendor,
@@ -517,7 +517,7 @@ public partial class DiscoverRepository : IDiscoverRepository
                             var objSystemDiscovery = await DiscoverByNameOrIpForRangeDiscovery(dBSelector, context, ip, jusername, "0", "");
                             // Only systems that are discovered and report Info reach the returned
                             // list.
-                            listobj.Add(objSystemDiscovery);
+                            discoveredSystems.Add(objSystemDiscovery);
                         }
                     }
                     else
@@ -559,7 +559,7 @@ public partial class DiscoverRepository : IDiscoverRepository
             // The first exception stops the loop. Systems already added are still returned.
             await utilitiesRepository.AddLogs(LogSeverity.Error, "AMA", "Discovery", ex.Message, "", jusername);
         }
-        return listobj;
+        return discoveredSystems;
     }
 
     private async Task DiscoverAndAddSystemAsync(string system)
@@ -573,7 +573,7 @@ public partial class DiscoverRepository : IDiscoverRepository
     /// <summary>
     /// Lists the "name" of every computer object under the given LDAP domain root.
     /// </summary>
-    public async Task<List<string>> GetDomainComputers1(string domainName)
+    public async Task<List<string>> GetDomainComputerNames(string domainName)
     {
         var computerNames = new List<string>();
 

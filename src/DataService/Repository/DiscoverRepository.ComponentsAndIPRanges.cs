@@ -31,12 +31,12 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["processor"] != null && jsonObj["processor"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["processor"];
+                    JObject? section = (JObject?)jsonObj["processor"];
 
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -118,10 +118,10 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["registeredProfilesList"] != null && jsonObj["registeredProfilesList"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["registeredProfilesList"];
-                    if (pobjmemebers != null)
+                    JObject? section = (JObject?)jsonObj["registeredProfilesList"];
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -183,10 +183,10 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["roleDetails"] != null && jsonObj["roleDetails"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["roleDetails"];
-                    if (pobjmemebers != null)
+                    JObject? section = (JObject?)jsonObj["roleDetails"];
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -246,10 +246,10 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["SensorList"] != null && jsonObj["SensorList"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["SensorList"];
-                    if (pobjmemebers != null)
+                    JObject? section = (JObject?)jsonObj["SensorList"];
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -315,11 +315,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["SoftwareList"] != null && jsonObj["SoftwareList"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["SoftwareList"];
+                    JObject? section = (JObject?)jsonObj["SoftwareList"];
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -381,11 +381,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["sshList"] != null && jsonObj["sshList"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["sshList"];
+                    JObject? section = (JObject?)jsonObj["sshList"];
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -399,25 +399,25 @@ namespace MelsaNix.DataService.Repository
                             if (!string.IsNullOrEmpty(ssh_port) || !string.IsNullOrEmpty(ssh_client_alive_count_max) || !string.IsNullOrEmpty(ssh_client_alive_interval) || !string.IsNullOrEmpty(ssh_idle_timeout) || !string.IsNullOrEmpty(ssh_timeout))
                             {
 
-                                tblinventory software_inventory = new tblinventory();
-                                software_inventory.target_id = target_id;
-                                software_inventory.component = "SSH";
-                                software_inventory.inv_det_id = 0;
-                                software_inventory.inv_model = ssh_port;
-                                software_inventory.inv_serialno = ssh_client_alive_count_max;
-                                software_inventory.inv_voltage = ssh_client_alive_interval;
-                                software_inventory.inv_arch = ssh_idle_timeout;
-                                software_inventory.inv_frequency = ssh_timeout;
-                                software_inventory.inv_cores = "";
-                                software_inventory.inv_threads = "";
-                                software_inventory.inv_status = "";
-                                software_inventory.date_created = currentTime;
-                                software_inventory.user_modified = "";
-                                software_inventory.date_modified = currentTime;
-                                software_inventory.is_active = true;
-                                software_inventory.blade_id = 0;
-                                software_inventory.discovery_status = true;
-                                inventory_list.Add(software_inventory);
+                                tblinventory ssh_inventory = new tblinventory();
+                                ssh_inventory.target_id = target_id;
+                                ssh_inventory.component = "SSH";
+                                ssh_inventory.inv_det_id = 0;
+                                ssh_inventory.inv_model = ssh_port;
+                                ssh_inventory.inv_serialno = ssh_client_alive_count_max;
+                                ssh_inventory.inv_voltage = ssh_client_alive_interval;
+                                ssh_inventory.inv_arch = ssh_idle_timeout;
+                                ssh_inventory.inv_frequency = ssh_timeout;
+                                ssh_inventory.inv_cores = "";
+                                ssh_inventory.inv_threads = "";
+                                ssh_inventory.inv_status = "";
+                                ssh_inventory.date_created = currentTime;
+                                ssh_inventory.user_modified = "";
+                                ssh_inventory.date_modified = currentTime;
+                                ssh_inventory.is_active = true;
+                                ssh_inventory.blade_id = 0;
+                                ssh_inventory.discovery_status = true;
+                                inventory_list.Add(ssh_inventory);
                             }
 
                         }
@@ -446,11 +446,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["telnetList"] != null && jsonObj["telnetList"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["telnetList"];
+                    JObject? section = (JObject?)jsonObj["telnetList"];
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -462,28 +462,28 @@ namespace MelsaNix.DataService.Repository
                             if (!string.IsNullOrEmpty(telnet_port) || !string.IsNullOrEmpty(telnet_idle_timeout) || !string.IsNullOrEmpty(telnet_timeout))
                             {
 
-                                tblinventory software_inventory = new tblinventory();
-                                software_inventory.target_id = target_id;
+                                tblinventory telnet_inventory = new tblinventory();
+                                telnet_inventory.target_id = target_id;
                                 // The component name is lowercase here, unlike the other
                                 // components. Anything that filters rows by component must match
                                 // this exact text.
-                                software_inventory.component = "telnet";
-                                software_inventory.inv_det_id = 0;
-                                software_inventory.inv_model = telnet_port;
-                                software_inventory.inv_serialno = telnet_idle_timeout;
-                                software_inventory.inv_voltage = telnet_timeout;
-                                software_inventory.inv_arch = "";
-                                software_inventory.inv_frequency = "";
-                                software_inventory.inv_cores = "";
-                                software_inventory.inv_threads = "";
-                                software_inventory.inv_status = "";
-                                software_inventory.date_created = currentTime;
-                                software_inventory.user_modified = "";
-                                software_inventory.date_modified = currentTime;
-                                software_inventory.is_active = true;
-                                software_inventory.blade_id = 0;
-                                software_inventory.discovery_status = true;
-                                inventory_list.Add(software_inventory);
+                                telnet_inventory.component = "telnet";
+                                telnet_inventory.inv_det_id = 0;
+                                telnet_inventory.inv_model = telnet_port;
+                                telnet_inventory.inv_serialno = telnet_idle_timeout;
+                                telnet_inventory.inv_voltage = telnet_timeout;
+                                telnet_inventory.inv_arch = "";
+                                telnet_inventory.inv_frequency = "";
+                                telnet_inventory.inv_cores = "";
+                                telnet_inventory.inv_threads = "";
+                                telnet_inventory.inv_status = "";
+                                telnet_inventory.date_created = currentTime;
+                                telnet_inventory.user_modified = "";
+                                telnet_inventory.date_modified = currentTime;
+                                telnet_inventory.is_active = true;
+                                telnet_inventory.blade_id = 0;
+                                telnet_inventory.discovery_status = true;
+                                inventory_list.Add(telnet_inventory);
                             }
                         }
                        
@@ -512,11 +512,11 @@ namespace MelsaNix.DataService.Repository
 
                 if (jsonObj["textrediSettings"] != null && jsonObj["textrediSettings"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["textrediSettings"];
+                    JObject? section = (JObject?)jsonObj["textrediSettings"];
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -578,11 +578,11 @@ namespace MelsaNix.DataService.Repository
 
                 if (jsonObj["usbrediSettings"] != null && jsonObj["usbrediSettings"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["usbrediSettings"];
+                    JObject? section = (JObject?)jsonObj["usbrediSettings"];
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -642,12 +642,12 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["userPresence"] != null && jsonObj["userPresence"].HasValues)
                 {
-                    JObject? pobjmemebers = (JObject?)jsonObj["userPresence"];
+                    JObject? section = (JObject?)jsonObj["userPresence"];
 
 
-                    if (pobjmemebers != null)
+                    if (section != null)
                     {
-                        JArray? pmembers = (JArray?)pobjmemebers["Members"];
+                        JArray? pmembers = (JArray?)section["Members"];
 
                         if (pmembers != null)
                         {
@@ -657,25 +657,25 @@ namespace MelsaNix.DataService.Repository
                             if (!string.IsNullOrEmpty(user_Booleansensor))
                             {
 
-                                tblinventory processor_inventory = new tblinventory();
-                                processor_inventory.target_id = target_id;
-                                processor_inventory.component = "User";
-                                processor_inventory.inv_det_id = 0;
-                                processor_inventory.inv_model = user_Booleansensor;
-                                processor_inventory.inv_serialno = "";
-                                processor_inventory.inv_voltage = "";
-                                processor_inventory.inv_arch = "";
-                                processor_inventory.inv_frequency = "";
-                                processor_inventory.inv_cores = "";
-                                processor_inventory.inv_threads = "";
-                                processor_inventory.inv_status = "OK";
-                                processor_inventory.date_created = currentTime;
-                                processor_inventory.user_modified = "";
-                                processor_inventory.date_modified = currentTime;
-                                processor_inventory.is_active = true;
-                                processor_inventory.blade_id = 0;
-                                processor_inventory.discovery_status = true;
-                                inventory_list.Add(processor_inventory);
+                                tblinventory user_inventory = new tblinventory();
+                                user_inventory.target_id = target_id;
+                                user_inventory.component = "User";
+                                user_inventory.inv_det_id = 0;
+                                user_inventory.inv_model = user_Booleansensor;
+                                user_inventory.inv_serialno = "";
+                                user_inventory.inv_voltage = "";
+                                user_inventory.inv_arch = "";
+                                user_inventory.inv_frequency = "";
+                                user_inventory.inv_cores = "";
+                                user_inventory.inv_threads = "";
+                                user_inventory.inv_status = "OK";
+                                user_inventory.date_created = currentTime;
+                                user_inventory.user_modified = "";
+                                user_inventory.date_modified = currentTime;
+                                user_inventory.is_active = true;
+                                user_inventory.blade_id = 0;
+                                user_inventory.discovery_status = true;
+                                inventory_list.Add(user_inventory);
                             }
 
                         }
@@ -707,11 +707,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["processor"] != null && jsonObj["processor"].HasValues)
                 {
-                    var memebers = (JObject?)jsonObj["processor"];
+                    var section = (JObject?)jsonObj["processor"];
 
-                    if (memebers != null)
+                    if (section != null)
                     {
-                        JArray? members = (JArray?)memebers["Members"];
+                        JArray? members = (JArray?)section["Members"];
 
                         if (members != null)
                         {
@@ -754,11 +754,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["memory"] != null && jsonObj["memory"].HasValues)
                 {
-                    var memebers = (JObject?)jsonObj["memory"];
+                    var section = (JObject?)jsonObj["memory"];
 
-                    if (memebers != null)
+                    if (section != null)
                     {
-                        JArray? members = (JArray?)memebers["Members"];
+                        JArray? members = (JArray?)section["Members"];
 
                         if (members != null)
                         {
@@ -788,20 +788,20 @@ namespace MelsaNix.DataService.Repository
         {
             var ErrorCode = 0;
             string ErrorMessage = null;
-            string serialNumber = string.Empty;
+            string manufacturer = string.Empty;
             try
             {
                 if (jsonObj["asset"] != null && jsonObj["asset"].HasValues)
                 {
-                    var memebers = (JObject?)jsonObj["asset"];
+                    var section = (JObject?)jsonObj["asset"];
 
-                    if (memebers != null)
+                    if (section != null)
                     {
-                        JArray? members = (JArray?)memebers["Members"];
+                        JArray? members = (JArray?)section["Members"];
 
                         if (members != null)
                         {
-                            serialNumber = members[0]["Manufacturer"].Value<string>();
+                            manufacturer = members[0]["Manufacturer"].Value<string>();
                         }
                         else
                         {
@@ -815,7 +815,7 @@ namespace MelsaNix.DataService.Repository
             {
                 throw new ArgumentException(exp.Message);
             }
-            return new Tuple<Int32?, string?, string?>(ErrorCode, ErrorMessage, serialNumber);
+            return new Tuple<Int32?, string?, string?>(ErrorCode, ErrorMessage, manufacturer);
         }
 
         /// <summary>
@@ -832,11 +832,11 @@ namespace MelsaNix.DataService.Repository
             {
                 if (jsonObj["ethernetport"] != null && jsonObj["ethernetport"].HasValues)
                 {
-                    var memebers = (JObject?)jsonObj["ethernetport"];
+                    var section = (JObject?)jsonObj["ethernetport"];
 
-                    if (memebers != null)
+                    if (section != null)
                     {
-                        JArray? members = (JArray?)memebers["Members"];
+                        JArray? members = (JArray?)section["Members"];
 
                         if (members != null)
                         {
@@ -865,7 +865,7 @@ namespace MelsaNix.DataService.Repository
         /// <returns></returns>
         private async Task<Tuple<Int32?, string?, string?>> GetPowerStateDetails(string systemName, tblDashAuthentication credentials, int target_id, string selectedradioitem = "")
         {
-            var tagetsystemPowerState = string.Empty;
+            var targetPowerState = string.Empty;
 
             int ErrorCode = 0;
             string ErrorMessage = null;
@@ -874,12 +874,11 @@ namespace MelsaNix.DataService.Repository
                 // GetHashCode on an enum value returns its underlying integer, so
                 // selectedradioitem must hold that number as a string, for example "3", to request
                 // the domain variant.
-                string url = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.systemname, string.Empty, 0, null, string.Empty, string.Empty, 0, true, selectedradioitem == DiscoverType.Domain.GetHashCode().ToString() ? Global.Domain : "");
+                string request = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.systemname, string.Empty, 0, null, string.Empty, string.Empty, 0, true, selectedradioitem == DiscoverType.Domain.GetHashCode().ToString() ? Global.Domain : "");
 
-                string res = url;
                 // httprequest is a shared field that is overwritten here and in the other agent
                 // calls. Each call reads it right after assigning it.
-                httprequest = Global.ConstructHttpRequest(res);
+                httprequest = Global.ConstructHttpRequest(request);
                 string strPowerstate = await utilitiesRepository.RestRequestAsync(httprequest, "systemname",string.Empty);
                 var jsonresultPowerState = JObject.Parse(strPowerstate);
                 var jPowerStateMembers = (JArray?)jsonresultPowerState["Members"];
@@ -888,16 +887,16 @@ namespace MelsaNix.DataService.Repository
                 {
                     // Only the first member's PowerState is used. An empty Members array throws
                     // and is rethrown as ArgumentException.
-                    tagetsystemPowerState = jPowerStateMembers[0]["PowerState"].Value<string>();
+                    targetPowerState = jPowerStateMembers[0]["PowerState"].Value<string>();
 
                     // The raw state is replaced only by an entry whose value is a
                     // KeyValuePair<string, string> whose key equals the state. The first such
                     // entry wins. If nothing matches, the raw text is returned unchanged.
                     foreach (var item in Technical_To_HumanReadable_Name_Mapping)
                     {
-                        if (item.Value is KeyValuePair<string, string> && ((KeyValuePair<string, string>)item.Value).Key == tagetsystemPowerState)
+                        if (item.Value is KeyValuePair<string, string> && ((KeyValuePair<string, string>)item.Value).Key == targetPowerState)
                         {
-                            tagetsystemPowerState = ((KeyValuePair<string, string>)item.Value).Value;
+                            targetPowerState = ((KeyValuePair<string, string>)item.Value).Value;
                             break;
                         }
                     }
@@ -916,7 +915,7 @@ namespace MelsaNix.DataService.Repository
             {
                 throw new ArgumentException(exp.Message);
             }
-            return new Tuple<Int32?, string?, string?>(ErrorCode, ErrorMessage, tagetsystemPowerState);
+            return new Tuple<Int32?, string?, string?>(ErrorCode, ErrorMessage, targetPowerState);
         }
         /// <summary>
         /// Same lookup as GetPowerStateDetails, but never passes the domain argument. context and
@@ -924,29 +923,28 @@ namespace MelsaNix.DataService.Repository
         /// </summary>
         private async Task<Tuple<Int32?, string?, string?>> GetPowerStateDetailsForRange(string systemName, DbContext context, tblDashAuthentication credentials, int target_id)
         {
-            var tagetsystemPowerState = string.Empty;
+            var targetPowerState = string.Empty;
 
             int ErrorCode = 0;
             string ErrorMessage = null;
             try
             {
-                string url = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.systemname, string.Empty, 0, null, string.Empty, string.Empty, 0, true);
+                string request = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.systemname, string.Empty, 0, null, string.Empty, string.Empty, 0, true);
 
-                string res = url;
-                httprequest = Global.ConstructHttpRequest(res);
+                httprequest = Global.ConstructHttpRequest(request);
                 string strPowerstate = await utilitiesRepository.RestRequestAsync(httprequest, "systemname",string.Empty);
                 var jsonresultPowerState = JObject.Parse(strPowerstate);
                 var jPowerStateMembers = (JArray?)jsonresultPowerState["Members"];
 
                 if (jPowerStateMembers != null)
                 {
-                    tagetsystemPowerState = jPowerStateMembers[0]["PowerState"].Value<string>();
+                    targetPowerState = jPowerStateMembers[0]["PowerState"].Value<string>();
 
                     foreach (var item in Technical_To_HumanReadable_Name_Mapping)
                     {
-                        if (item.Value is KeyValuePair<string, string> && ((KeyValuePair<string, string>)item.Value).Key == tagetsystemPowerState)
+                        if (item.Value is KeyValuePair<string, string> && ((KeyValuePair<string, string>)item.Value).Key == targetPowerState)
                         {
-                            tagetsystemPowerState = ((KeyValuePair<string, string>)item.Value).Value;
+                            targetPowerState = ((KeyValuePair<string, string>)item.Value).Value;
                             break;
                         }
                     }
@@ -963,7 +961,7 @@ namespace MelsaNix.DataService.Repository
             {
                 throw new ArgumentException(exp.Message);
             }
-            return new Tuple<Int32?, string?, string?>(ErrorCode, ErrorMessage, tagetsystemPowerState);
+            return new Tuple<Int32?, string?, string?>(ErrorCode, ErrorMessage, targetPowerState);
         }
         /// <summary>
         /// Purpose: This Method is responsible for Doing mapping
@@ -997,9 +995,8 @@ namespace MelsaNix.DataService.Repository
         {
             // The domain variant is chosen when the radio item is exactly "3". This is a string
             // literal rather than the DiscoverType value used in GetPowerStateDetails.
-            string url = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.operatingsystem, string.Empty, 0, null, string.Empty, string.Empty, 0, true, selectedRadioItem == "3" ? "domain" : "");
-            string res = url;
-            httprequest = Global.ConstructHttpRequest(res);
+            string request = await utilitiesRepository.GetvalidJSON(credentials.username, credentials.authentication_id, systemName, Global.operatingsystem, string.Empty, 0, null, string.Empty, string.Empty, 0, true, selectedRadioItem == "3" ? "domain" : "");
+            httprequest = Global.ConstructHttpRequest(request);
             string strResult = await utilitiesRepository.RestRequestAsync(httprequest, "operatingsystem");
             var jsonresult = JObject.Parse(strResult);
             var jMembers = (JArray?)jsonresult["Members"];
@@ -1008,25 +1005,25 @@ namespace MelsaNix.DataService.Repository
         }
         /// <summary>
         /// Requests discovery info with an empty user name and authentication id 0, so no stored
-        /// credentials are used. transport and selectedradioitem do not affect the request.
+        /// credentials are used. acceptSelfSignedCert and selectedradioitem do not affect the
+        /// request.
         /// </summary>
-        private async Task<JArray> GetSystemInfoDetails(string systemName, int transport, string username, string selectedradioitem)
+        private async Task<JArray> GetSystemInfoDetails(string systemName, int acceptSelfSignedCert, string username, string selectedradioitem)
         {
             JArray jMembers = new JArray();
             try
             {
-                string? url = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.discoverinfo, string.Empty, 0, null, string.Empty, string.Empty, 0, true, "");
-                string res = url;
-                httprequest = Global.ConstructHttpRequest(res);
-                string strHttpPower = await utilitiesRepository.RestRequestAsync(httprequest, "discoverinfo");
+                string? request = await utilitiesRepository.GetvalidJSON(string.Empty, 0, systemName, Global.discoverinfo, string.Empty, 0, null, string.Empty, string.Empty, 0, true, "");
+                httprequest = Global.ConstructHttpRequest(request);
+                string response = await utilitiesRepository.RestRequestAsync(httprequest, "discoverinfo");
 
-                var jsonPower = JObject.Parse(strHttpPower);
+                var discoverInfo = JObject.Parse(response);
                 try
                 {
                     // Host errors in the response are logged with the system name, then rethrown.
                     // The outer catch logs the same failure a second time without the system name
                     // before rethrowing.
-                    Global.CheckHostError(jsonPower, systemName);
+                    Global.CheckHostError(discoverInfo, systemName);
                 }
                 catch (Exception err)
                 {
@@ -1034,7 +1031,7 @@ namespace MelsaNix.DataService.Repository
                     throw new Exception($"Error: {err.Message}");
                 }
                 // Can be null if the response has no Members, replacing the empty array set above.
-                jMembers = (JArray?)jsonPower["Members"];
+                jMembers = (JArray?)discoverInfo["Members"];
             }
 
             catch (Exception exp)
@@ -1087,8 +1084,8 @@ namespace MelsaNix.DataService.Repository
                 string result = string.Empty;
                 // The existence check is a separate query from the insert. Two requests with the
                 // same name at the same time can both pass it.
-                tblSavedIPRanges? objIPRange1 = dBSelector.Query<tblSavedIPRanges>(Global.SelectedDatabase).Where(a => a.iprange_name == ipRange.IPRangeName).FirstOrDefault();
-                if (objIPRange1 == null)
+                tblSavedIPRanges? existingRange = dBSelector.Query<tblSavedIPRanges>(Global.SelectedDatabase).Where(a => a.iprange_name == ipRange.IPRangeName).FirstOrDefault();
+                if (existingRange == null)
                 {
                     DateTime currentTime = DateTime.Now;
 
