@@ -24,7 +24,7 @@ namespace MelsaNix.Controllers
         }
 
         [HttpPost("firmware")]
-        public async Task<IActionResult> GetFirmwareRedirection([FromBody] object input)
+        public async Task<IActionResult> GetFirmwareInventory([FromBody] object input)
         {
             var identity = HttpContext.User.Identity as ClaimsIdentity;
             if (identity != null)
@@ -74,7 +74,7 @@ namespace MelsaNix.Controllers
                 connection_id = Convert.ToString(connection_idtoken.Value);
             }
 
-            List<SoftwareMember> softwareMembers = await firmwareRepository.GetFirmwareRedirection(hostname, target_id, username, session_id, group_name, connection_id);
+            List<SoftwareMember> softwareMembers = await firmwareRepository.GetFirmwareInventory(hostname, target_id, username, session_id, group_name, connection_id);
             return Ok(softwareMembers);
         }
 

@@ -7,7 +7,7 @@ namespace MelsaNix.DataService.Interfaces
     /// </summary>
     public interface IFirmwareRepository
     {
-        public Task<List<SoftwareMember>?> GetFirmwareRedirection(string systemName, int target_id, string username, string session_id, string group_name, string connection_id);
+        public Task<List<SoftwareMember>?> GetFirmwareInventory(string systemName, int target_id, string username, string session_id, string group_name, string connection_id);
         public Task<List<SoftwareMember>?> GetsoftwareupgradefromDB(string system_name, int system_id, string json_response, string user_id);
         public Task<CommandError?> Applysoftwareupgrade(string systemName, int target_Id, string URL, int instanceNumber, string username, string session_id, string group_name, string connection_id);
     }

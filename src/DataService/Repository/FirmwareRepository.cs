@@ -30,7 +30,7 @@ namespace MelsaNix.DataService.Repository
         }
 
 
-		public async Task<List<SoftwareMember>> GetFirmwareRedirection(string systemName, int target_id, string username, string session_id, string group_name, string connection_id)
+		public async Task<List<SoftwareMember>> GetFirmwareInventory(string systemName, int target_id, string username, string session_id, string group_name, string connection_id)
 		{
 			int eventId = 0;
 			bool isSuccess = true;
